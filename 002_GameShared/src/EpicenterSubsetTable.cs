@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+
+namespace GameShared
+{
+	[JsonObject(MemberSerialization.OptIn)]
+	public class EpicenterSubsetTable : StaticDataObjectTable<EpicenterSubset>
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+
+namespace GameShared
+{
+    [JsonObject(MemberSerialization.OptIn)]
+    public class FTUECharacterInfoTable : StaticDataObjectTable<FTUECharacterInfo>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Identifies the march that a result belongs to.
+/// </summary>
+public interface IMarchResult
+{
+    long MarchId { get; }
+}

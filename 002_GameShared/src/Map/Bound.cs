@@ -1,0 +1,11 @@
+namespace GameShared.Map
+{
+    /// <summary>
+    /// The low or high edge of a range.
+    /// </summary>
+    public enum Bound
+    {
+        Lower,
+        Upper
+    }
+}

@@ -1,0 +1,9 @@
+using GameShared.Map;
+
+namespace GameShared.MapGeneration
+{
+    public interface IGeneratedMapLayer : IMapLayer
+    {
+        void WriteStaticData();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GameShared.MapGeneration
+{
+    public interface IMapLayerGenerationSettings
+    {
+        string Filepath { get; }
+    }
+}

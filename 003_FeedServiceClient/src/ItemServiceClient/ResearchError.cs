@@ -1,0 +1,11 @@
+namespace ItemServiceClient
+{
+    /// <summary>
+    /// Reasons research can be refused.
+    /// </summary>
+    public enum ResearchError
+    {
+        NotEnoughResources,
+        NotEnoughGold
+    }
+}

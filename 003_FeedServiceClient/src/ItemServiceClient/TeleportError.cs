@@ -1,0 +1,13 @@
+namespace ItemServiceClient
+{
+    /// <summary>
+    /// Reasons a teleport can be rejected.
+    /// </summary>
+    public enum TeleportError
+    {
+        NoItem,
+        ActiveMatch,
+        InSeatOfPower,
+        InvalidLocation
+    }
+}

@@ -1,0 +1,13 @@
+namespace ServiceClients
+{
+    /// <summary>
+    /// Error categories shared by every service client.
+    /// </summary>
+    public enum CommonError
+    {
+        Unhandled,
+        BadRequest,
+        IncorrectState,
+        Server
+    }
+}

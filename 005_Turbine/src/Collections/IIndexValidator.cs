@@ -1,0 +1,7 @@
+namespace Turbine.Collections
+{
+	public interface IIndexValidator
+	{
+		bool IsValidIndex( object[] indices );
+	}
+}

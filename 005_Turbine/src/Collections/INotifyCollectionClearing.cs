@@ -1,0 +1,9 @@
+using System;
+
+namespace Turbine.Collections
+{
+	public interface INotifyCollectionClearing
+	{
+		event EventHandler<EventArgs> CollectionClearing;
+	}
+}

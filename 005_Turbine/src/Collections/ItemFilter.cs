@@ -1,0 +1,6 @@
+using Turbine.Data;
+
+namespace Turbine.Collections
+{
+	public delegate bool ItemFilter<T>( T item );
+}

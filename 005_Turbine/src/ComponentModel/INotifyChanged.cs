@@ -1,0 +1,9 @@
+using System;
+
+namespace Turbine.ComponentModel
+{
+	public interface INotifyChanged
+	{
+		event EventHandler<EventArgs> Changed;
+	}
+}

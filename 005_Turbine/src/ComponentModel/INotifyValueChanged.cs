@@ -1,0 +1,9 @@
+using System;
+
+namespace Turbine.ComponentModel
+{
+	public interface INotifyValueChanged
+	{
+		event EventHandler<EventArgs> ValueChanged;
+	}
+}

@@ -1,0 +1,9 @@
+namespace Turbine.ComponentModel
+{
+	public interface ISealable
+	{
+		void Seal();
+
+		bool IsSealed { get; }
+	}
+}

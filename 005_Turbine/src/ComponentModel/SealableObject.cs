@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using Turbine.Collections;
+
+namespace Turbine.ComponentModel
+{
+    /// <summary>
+    /// Allows object sealing (to create immutable objects).
+    /// </summary>
+    public class SealableObject : ISealable
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SealableObject"/> class.
+        /// </summary>
+        public SealableObject()
+        {
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the object has been sealed.
+        /// </summary>
+        /// <seealso cref="Seal"/>
+        public bool IsSealed
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// Makes the object immutable (idempotent).
+        /// </summary>
+        public void Seal()
+        {
+            // Repeated calls return here, so OnSealed runs at most once per object.
+            if (IsSealed)
+            {
+                return;
+            }
+
+            // The flag is set before OnSealed runs, so overrides already see IsSealed as true and
+            // any SetProperty call from them throws.
+            IsSealed = true;
+
+            OnSealed();
+        }
+
+        /// <summary>
+        /// Called after the object is sealed.
+        /// </summary>
+        protected virtual void OnSealed()
+        {
+        }
+
+        /// <summary>
+        /// Throws an exception if the object is sealed.
+        /// </summary>
+        protected void VerifyAccess()
+        {
+            if (IsSealed)
+                throw new ObjectSealedException();
+        }
+
+        /// <summary>
+        /// Sets the value of a field to the specified value.
+        /// </summary>
+        /// <typeparam name="T">The type of the field.</typeparam>
+        /// <param name="storage">The field to set.</param>
+        /// <param name="value">The value to set.</param>
+        /// <returns>true if the value was changed, false otherwise.</returns>
+        protected virtual bool SetProperty<T>(ref T storage, T value)
+        {
+            // Runs before the equality test, so a sealed object throws even when the value would
+            // not change.
+            VerifyAccess();
+
+            // Uses the type's default equality. Equal values leave storage untouched and return
+            // false, so callers can skip follow-up work.
+            if (EqualityComparer<T>.Default.Equals(storage, value))
+            {
+                return false;
+            }
+
+            storage = value;
+
+            return true;
+        }
+
+        /// <summary>
+        /// Returns the specified list (if the object is not sealed)
+        /// or a read-only list wrapping the specified list (if the object is sealed).
+        /// </summary>
+        /// <typeparam name="T">The type of the list elements.</typeparam>
+        /// <param name="list">The list to return on non-sealed objects.</param>
+        /// <param name="readOnlyList">
+        /// The list to initialize if this is the first call on a sealed object
+        /// or the already initialized list to return on any other call on a sealed object.
+        /// It is initialized to a read-only list wrapping the specified <paramref name="list"/>.
+        /// </param>
+        protected IList<T> GetList<T>(IList<T> list, ref IList<T> readOnlyList)
+        {
+            // An unsealed object hands out the live list so callers can still edit it; the cached
+            // wrapper is neither created nor cleared here.
+            if (!IsSealed)
+            {
+                return list;
+            }
+
+            return GetReadOnlyList(list, ref readOnlyList);
+        }
+
+        protected IList<T> GetReadOnlyList<T>(IList<T> list, ref IList<T> readOnlyList)
+        {
+            // The wrapper is created once and cached in the caller's field. Later calls return it
+            // even if a different list is passed. A null list yields null until a list is
+            // supplied.
+            if (null == readOnlyList
+                && null != list)
+            {
+                readOnlyList = ReadOnlyCollectionUtils.Create(list);
+            }
+
+            return readOnlyList;
+        }
+
+        /// <summary>
+        /// Follows the same rules as GetList, applied to dictionaries.
+        /// </summary>
+        protected IDictionary<T, K> GetDictionary<T, K>(IDictionary<T, K> dictionary, ref IDictionary<T, K> readOnlyDictionary)
+        {
+            if (!IsSealed)
+            {
+                return dictionary;
+            }
+
+            return GetReadOnlyDictionary(dictionary, ref readOnlyDictionary);
+        }
+
+        protected IDictionary<T, K> GetReadOnlyDictionary<T, K>(IDictionary<T, K> dictionary, ref IDictionary<T, K> readOnlyDictionary)
+        {
+            // Caches the wrapper on first use; a null dictionary yields null.
+            if (null == readOnlyDictionary
+                && null != dictionary)
+            {
+                readOnlyDictionary = ReadOnlyCollectionUtils.Create(dictionary);
+            }
+
+            return readOnlyDictionary;
+        }
+    }
+}

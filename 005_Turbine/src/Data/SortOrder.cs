@@ -1,0 +1,9 @@
+namespace Turbine.Data
+{
+	public enum SortOrder
+	{
+		Default,
+		Ascending,
+		Descending
+	}
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace Turbine.DependencyInjection
+{
+	public delegate object ObjectFactory( IServiceProvider serviceProvider, object[] arguments );
+}

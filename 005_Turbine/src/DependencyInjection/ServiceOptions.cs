@@ -1,0 +1,14 @@
+using System;
+
+namespace Turbine.DependencyInjection
+{
+	/// <summary>
+	/// Flags enum; None is zero so it is also the default.
+	/// </summary>
+	[Flags]
+	public enum ServiceOptions
+	{
+		None = 0,
+		AutoResolve = 1
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Turbine
+{
+	public interface IDateTimeProvider
+	{
+		DateTime Now { get; }
+
+		DateTime UtcNow { get; }
+
+		event EventHandler<EventArgs> DateTimeChanged;
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Turbine
+{
+	public interface INotifyDisposable : IDisposable
+	{
+		event EventHandler<EventArgs> Disposed;
+	}
+}

@@ -1,0 +1,7 @@
+namespace Turbine.IO
+{
+	public interface IBinaryObjectFormatByNameResolver
+	{
+		IBinaryObjectFormat GetBinaryObjectFormat( string typeName );
+	}
+}

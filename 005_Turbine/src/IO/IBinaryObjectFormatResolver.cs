@@ -1,0 +1,9 @@
+using System;
+
+namespace Turbine.IO
+{
+	public interface IBinaryObjectFormatResolver
+	{
+		IBinaryObjectFormat GetBinaryObjectFormat( Type sourceType );
+	}
+}

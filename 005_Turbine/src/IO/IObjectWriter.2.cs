@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace Turbine.IO
+{
+	public interface IObjectWriter<in T> : IObjectWriter
+	{
+		void Write( ISerializationContext context, Stream stream, T instance );
+	}
+}

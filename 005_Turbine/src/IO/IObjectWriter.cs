@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace Turbine.IO
+{
+	public interface IObjectWriter
+	{
+		void Write( ISerializationContext context, Stream stream, object instance );
+	}
+}

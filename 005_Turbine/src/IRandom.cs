@@ -1,0 +1,9 @@
+namespace Turbine
+{
+	public interface IRandom
+	{
+		int Next();
+		int Next( int minValue, int maxValue );
+		double NextDouble();
+	}
+}

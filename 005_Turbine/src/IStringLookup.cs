@@ -1,0 +1,7 @@
+namespace Turbine
+{
+	public interface IStringLookup
+	{
+		string GetString( string source );
+	}
+}

@@ -1,0 +1,7 @@
+namespace Turbine.Logging
+{
+	public interface ILogManager
+	{
+		ILogger GetLogger( string name );
+	}
+}

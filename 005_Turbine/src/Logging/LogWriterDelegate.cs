@@ -1,0 +1,4 @@
+namespace Turbine.Logging
+{
+	public delegate void LogWriterDelegate( ILogger logger, string format, object[] arguments );
+}

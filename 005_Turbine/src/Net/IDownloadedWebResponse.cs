@@ -1,0 +1,7 @@
+namespace Turbine.Net
+{
+	public interface IDownloadedWebResponse
+	{
+		string DownloadedPath { get; }
+	}
+}

@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace Turbine.Net
+{
+	public interface IHttpWebResponse : IWebResponse
+	{
+		HttpStatusCode StatusCode { get; }
+	}
+}

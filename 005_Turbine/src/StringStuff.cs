@@ -1,0 +1,19 @@
+namespace Turbine
+{
+	public enum StringCase
+	{
+		Unchanged,
+		Upper,
+		Lower,
+		Title,
+		Sentence,
+	}
+
+	public enum StringMatch
+	{
+		Equals,
+		StartsWith,
+		EndsWith,
+		Contains
+	}
+}

@@ -1,0 +1,7 @@
+namespace Turbine.Threading.Deferrable
+{
+	public interface IProgress
+	{
+		bool IsCompleted { get; }
+	}
+}

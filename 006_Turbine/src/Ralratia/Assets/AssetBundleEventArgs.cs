@@ -1,0 +1,23 @@
+using System;
+using Ralratia.Assets;
+
+namespace Ralratia.Assets
+{
+    public class AssetBundleEventArgs : EventArgs
+    {
+        public IAssetBundleMetadata AssetBundleMetadata
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// Metadata is required; a null argument is rejected here.
+        /// </summary>
+        public AssetBundleEventArgs(IAssetBundleMetadata assetBundleMetadata)
+        {
+            Guard.Argument.IsNotNull(assetBundleMetadata, "assetBundleMetadata");
+            this.AssetBundleMetadata = assetBundleMetadata;
+        }
+    }
+}

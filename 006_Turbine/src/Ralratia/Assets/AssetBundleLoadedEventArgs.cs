@@ -1,0 +1,22 @@
+using UnityEngine;
+using Ralratia.Assets;
+
+namespace Ralratia.Assets
+{
+    public class AssetBundleLoadedEventArgs : AssetBundleEventArgs
+    {
+        public AssetBundle AssetBundle
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// The bundle itself is not checked and may be null.
+        /// </summary>
+        public AssetBundleLoadedEventArgs(IAssetBundleMetadata assetBundleMetadata, AssetBundle assetBundle) : base(assetBundleMetadata)
+        {
+            this.AssetBundle = assetBundle;
+        }
+    }
+}

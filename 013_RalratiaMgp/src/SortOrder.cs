@@ -1,0 +1,15 @@
+namespace Ralratia.Mgp
+{
+    using Newtonsoft.Json;
+    using Ralratia.Mgp.Converters;
+
+    /// <summary>
+    /// The converter turns these values into "ASC" and "DESC" and reads them back ignoring case.
+    /// </summary>
+    [JsonConverter(typeof(SortOrderConverter))]
+    public enum SortOrder
+    {
+        Ascending,
+        Descending
+    }
+}

@@ -1,0 +1,17 @@
+using Ralratia.Net;
+
+namespace Ralratia.Mgp.Logs
+{
+  /// <summary>
+  /// The <see cref="IMgpService"/> options for configuration.
+  /// </summary>
+  public class LogsServiceOptions : MgpServiceOptions
+  {
+    /// <summary>
+    /// Initializes a new instance of the <see cref="LogsServiceOptions" /> class.
+    /// </summary>
+    public LogsServiceOptions()
+    {
+    }
+  }
+}

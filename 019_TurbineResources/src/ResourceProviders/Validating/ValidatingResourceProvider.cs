@@ -1,0 +1,12 @@
+namespace Turbine.Resources.ResourceProviders.Validating
+{
+	/// <summary>
+	/// Takes no dependencies and implements no provider members.
+	/// </summary>
+	public class ValidatingResourceProvider
+	{
+		public ValidatingResourceProvider()
+		{
+		}
+	}
+}

@@ -1,0 +1,116 @@
+namespace Turbine.Unity.TypeConverters
+{
+	using System;
+	using System.ComponentModel;
+	using System.Globalization;
+	using UnityEngine;
+
+	/// <summary>
+	/// Represents a <see cref="TypeConverter"/> for <see cref="Vector3"/>.
+	/// </summary>
+	public class Vector3Converter : TypeConverter
+	{
+		/// <summary>
+		/// Returns whether this converter can convert an object of the specified source type to the native type of the converter using the specified context. 
+		/// </summary>
+		/// <returns>
+		/// true if an object of the specified type can be converted; otherwise, false, 
+		/// </returns>
+		/// <param name="context">An <see cref="T:System.ComponentModel.ITypeDescriptorContext" /> object that provides a format context. 
+		/// </param>
+		/// <param name="sourceType">A <see cref="T:System.Type" />, which represents the type of the source that is being evaluated for conversion. 
+		/// </param>
+		public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) {
+			// Only strings are added here; any other source type is decided by the base converter.
+			return (sourceType == typeof(string)) || base.CanConvertFrom(context, sourceType);
+		}
+
+		/// <summary>
+		/// Converts the specified object to the native type of the converter using the specified context. 
+		/// </summary>
+		/// <returns>
+		/// An <see cref="T:System.Object" /> with the converted value of the specified object. 
+		/// </returns>
+		/// <param name="context">A <see cref="T:System.ComponentModel.ITypeDescriptorContext" /> that provides a format context. 
+		/// </param>
+		/// <param name="culture">A <see cref="T:System.Globalization.CultureInfo" />, which holds the cultural environment for this conversion. If the value is null, then a global <see cref="P:System.Globalization.CultureInfo.CurrentCulture" /> is assumed. 
+		/// </param>
+		/// <param name="value">An <see cref="T:System.Object" /> to convert. 
+		/// </param>
+		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) {
+			var stringValue = value as string;
+			if (stringValue == null) {
+				return base.ConvertFrom(context, culture, value);
+			}
+
+			stringValue = stringValue.Trim();
+			if (stringValue.Length == 0) {
+				return KnownColors.Transparent;
+			}
+
+			if (culture == null) {
+				culture = CultureInfo.CurrentCulture;
+			}
+
+			// Only the first character of the culture's list separator is used to split the text.
+			var listSeparator = culture.TextInfo.ListSeparator[0];
+
+			var floatConverter = TypeDescriptor.GetConverter(typeof(float));
+			var components = stringValue.Split(listSeparator);
+
+			var args = new float[components.Length];
+			for (var i = 0; i < args.Length; ++i) {
+				args[i] = (float)floatConverter.ConvertFromString(context, culture, components[i]);
+			}
+
+			switch (args.Length) {
+				case 1:
+					// With one value, x and y both take it and z is 0.
+					return new Vector3(args[0], args[0]);
+				case 2:
+					// A missing z defaults to 0.
+					return new Vector3(args[0], args[1], 0);
+				case 3:
+					return new Vector3(args[0], args[1], args[2]);
+				default:
+					// Four or more components are left to the base converter.
+					return base.ConvertFrom(context, culture, value);
+			}
+		}
+
+		/// <summary>
+		/// Converts the given value object to the specified type, using the specified context and culture information. 
+		/// </summary>
+		/// <returns>
+		/// An <see cref="T:System.Object" /> that represents the converted value. 
+		/// </returns>
+		/// <param name="context">A <see cref="T:System.ComponentModel.ITypeDescriptorContext" /> that provides a format context. 
+		/// </param>
+		/// <param name="culture">A <see cref="T:System.Globalization.CultureInfo" />. If null is passed, the current culture is assumed. 
+		/// </param>
+		/// <param name="value">The <see cref="T:System.Object" /> to convert. 
+		/// </param>
+		/// <param name="destinationType">The Type to convert the value parameter to. 
+		/// </param>
+		/// <exception cref="T:System.ArgumentNullException">The destinationType parameter is null. 
+		/// </exception>
+		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType) {
+			Guard.Argument.IsNotNull(destinationType, "destinationType");
+
+			if (!(value is Vector3)) {
+				return base.ConvertTo(context, culture, value, destinationType);
+			}
+
+			var vector = (Vector3)value;
+
+			if (destinationType == typeof(string)) {
+				var listSeparator = (culture ?? CultureInfo.CurrentCulture).TextInfo.ListSeparator[0];
+				// Numbers are formatted with the current culture, and only the separator comes
+				// from the given culture.
+				return string.Format("{0}{1}{2}{3}{4}", vector.x, listSeparator, vector.y, listSeparator, vector.z);
+			}
+
+			return base.ConvertTo(context, culture, value, destinationType);
+		}
+	}
+}

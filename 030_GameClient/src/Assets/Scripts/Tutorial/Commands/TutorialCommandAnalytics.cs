@@ -1,0 +1,20 @@
+using Assets.Scripts.Analytics.Events.Player;
+using GameClient.Player;
+using GameShared;
+using Turbine.ResourceModel;
+using Turbine.Unity;
+using UnityEngine;
+
+namespace Assets.Scripts.Tutorial.Commands
+{
+	public partial class TutorialCommandAnalytics : TutorialCommandBase
+	{
+		/// <summary>
+		/// A tutorial command with no added behaviour here.
+		/// </summary>
+		public TutorialCommandAnalytics()
+			: base()
+		{
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using GameClient;
+using GameShared;
+
+/// <summary>
+/// Records an analytics step on entry and then advances at once through the base auto-advance.
+/// </summary>
+[FTUEStage( FTUEStageType.Analytics )]
+public class FTUEStageAnalytics : FTUEStageBase
+{
+    private string key;
+
+    protected override void OnEnterStage()
+    {
+        AnalyticEventUtils.FTUEAnalyticStage( key );
+    }
+}

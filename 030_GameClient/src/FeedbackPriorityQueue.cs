@@ -1,0 +1,92 @@
+using System;
+using GameClient;
+using Turbine;
+using Turbine.Logging;
+using Turbine.Threading.Deferrable;
+
+public enum FeedbackPriority
+{
+    /// <summary>
+    /// Lower values run first, because the queue orders entries by ascending priority.
+    /// </summary>
+    A = 1,
+    City = 2,
+    FTUE = 3,
+    B = 4,
+    LevelUp = 5,
+    PostCombat = 6,
+    /// <summary>
+    /// Values jump from 6 to 10; only the relative order matters to the queue.
+    /// </summary>
+    Notification = 10,
+    InGame = 11,
+    PVP = 12,
+    ObjectiveCollection = 13,
+}
+
+public class FeedbackPriorityQueue: GamePriorityQueue, IResyncable
+{
+    public static FeedbackPriorityQueue Current
+    {
+        get
+        {
+            return ServiceProvider.Current.GetRequiredService<FeedbackPriorityQueue>();
+        }
+    }
+
+    public void AddActionPriorityQueueEntry<T>(Action action,FeedbackPriority priority, eGameMode gameMode = eGameMode.Invalid) where T: ActionPriorityQueueEntry, new()
+    {
+        this.AddActionPriorityQueueEntry<T>(action, (int)priority, gameMode);
+    }
+
+    public void AddFuncPriorityQueueEntry<T>(Func<IPromise> func,FeedbackPriority priority, eGameMode gameMode = eGameMode.Invalid) where T : FuncPriorityQueueEntry, new()
+    {
+        this.AddFuncPriorityQueueEntry<T>(func, (int)priority, gameMode);
+    }
+
+    #region IResyncable implementation
+    
+    public ResyncImportanceType ResyncImportance
+    {
+        get
+        {
+            return ResyncImportanceType.NonCritical;
+        }
+    }
+    
+    public IPromise Resync(ResyncReason reason)
+    {
+        // Only the running entry is affected. Queued entries stay where they are.
+        if(this.currentlyRunningEntry != null)
+        {
+            switch(this.currentlyRunningEntry.ResyncAction)
+            {
+                case PriorityQueueEntry.ResyncActionType.Cancel:
+                    this.FinishEntry(this.currentlyRunningEntry);
+                    break;
+                case PriorityQueueEntry.ResyncActionType.Requeue:
+                    this.RequeueCurrentEntry();
+                    break;
+            }
+        }
+
+        return Promise.FromSuccess();
+    }
+
+    #endregion IResyncable implementation
+
+    private void RequeueCurrentEntry()
+    {
+        PriorityQueueEntry currentEntry = this.currentlyRunningEntry;
+        
+        //finish current entry w/o running the queue
+        this.FinishEntry(this.currentlyRunningEntry, false);
+        
+        //re-add entry to list 
+        this.AddEntryToQueue(currentEntry);
+
+        // The requeued entry is inserted by priority, so a higher-priority entry that is waiting
+        // may run ahead of it.
+        this.RunQueue();
+    }
+}

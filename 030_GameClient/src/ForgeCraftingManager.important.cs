@@ -1,0 +1,131 @@
+using UnityEngine;
+using Turbine;
+using Turbine.Unity;
+using Turbine.Unity.Bindings;
+using System;
+using Turbine.ComponentModel;
+using Turbine.Collections;
+using Turbine.Threading.Deferrable;
+using Turbine.Threading.Tasks;
+using GameClient;
+using GameClient.PushNotifications;
+using GameShared;
+using Turbine.Logging;
+
+using CraftingServiceClient;
+
+    public partial class ForgeCraftingManager
+    {
+        #region Forge
+        private Promise<bool> Forge(bool isInstant)
+        {
+            // returnPromise is never resolved here, so the pending branch below always runs.
+            Promise<bool> returnPromise = new Promise<bool>();
+            CraftingService craftingService = ServiceProvider.Current.GetRequiredService<CraftingService>();
+            IUnityTaskScheduler unityTaskScheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
+            Promise<InventoryResponse> forgePromise = new Promise<InventoryResponse>();
+
+            
+            // Built before the submit so analytics can pair the start and finish of this craft.
+            CraftGearStart craftingStartEvent = new CraftGearStart(RecipeEntry.RecipeData, ItemData);
+            long forgeBuildingID = CraftingManager.Instance.FindCrafterDID((int)RecipeEntry.RecipeData.CraftingType);
+                
+            forgePromise.Then(unityTaskScheduler, inventoryResponse =>
+            {
+                InventoryCache inventoryCache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
+                inventoryCache.UpdateInventory(inventoryResponse);
+                UpdateButtons();
+                    
+                if (isInstant)
+                {                
+                    System.Collections.ObjectModel.ReadOnlyCollection<InventoryItem> items = inventoryCache.GetItems(ReservedDataID.CraftingBag);
+                    
+                    // Assumes the new craft is the first item in the crafting bag once the
+                    // inventory has been updated above.
+                    craftingService.FinishDeferred(items[0].id, InstantCost)
+                        .Then(unityTaskScheduler, inventoryResponse2 =>
+                        {
+                            UpdateButtons();
+                            
+                            DialogUtils.CreateCookie(
+                                    LocalizationService.Current.Get("EQUIPMENT_FORGE_FORGINGNOTIFICATION_TITLE", true),
+                                    string.Format(
+                                        LocalizationService.Current.Get("EQUIPMENT_FORGE_INSTANT", true),
+                                        LocalizationService.Current.Get(RecipeEntry.ItemData.Name, true)),
+                                    DialogUtils.CookieType.MED);
+
+                            try
+                            {
+                                // Time is in seconds, and the analytics call receives
+                                // milliseconds.
+                                AnalyticEventUtils.FinalizeInstantCraftGearEvent(craftingStartEvent, Time * 1000);
+                            }
+                            catch (System.Exception ex)
+                            {
+                                Log.Error("Failed to finalize instant craft gear event [{0}], Error: [{1}]", craftingStartEvent, ex);
+                            }            
+                            
+                            // The inventory from the finish call is applied last, after the notice
+                            // and analytics.
+                            inventoryCache.UpdateInventory(inventoryResponse2);
+                        })
+                        .Catch(ex =>
+                        {
+                            DialogUtils.OpenHTTPError(ex);
+                        });
+                }
+                else
+                {
+                    DialogUtils.CreateCookie(
+                            LocalizationService.Current.Get("EQUIPMENT_FORGE_FORGINGNOTIFICATION_TITLE", true),
+                            string.Format(
+                                LocalizationService.Current.Get("EQUIPMENT_FORGE_START", true),
+                                LocalizationService.Current.Get(RecipeEntry.ItemData.Name, true)),
+                            DialogUtils.CookieType.MED);
+                        
+                    try
+                    {
+                        System.Collections.ObjectModel.ReadOnlyCollection<InventoryItem> items = inventoryCache.GetItems(ReservedDataID.CraftingBag);
+                        AnalyticEventUtils.FinalizeCraftGearEvent(craftingStartEvent, inventoryResponse, items[0].id);
+                    } 
+                    catch (System.Exception ex)
+                    {
+                        Log.Error("Failed to finalize craft gear event [{0}], Error: [{1}]", craftingStartEvent, ex);
+                    }
+                        
+                    if (NotificationService.Current.IsSupported)
+                    {
+                        try
+                        {
+                            // A local push notification is scheduled for when the building's craft
+                            // completes.
+                            NotificationService.Current.LocalCoordinator.Schedule(new BuildingCraftingPushNotification(forgeBuildingID)); 
+                        } 
+                        catch (Exception ex)
+                        {
+                            Log.Error("Failed to schedule local push notification, Error: [{0}]", ex);
+                        }
+                    }
+                }
+
+               
+            }).Catch(ex =>
+            {
+                // On a failed start the crafting panel is closed.
+                ServiceProvider.Current.GetRequiredService<PanelViewService>()
+                    .PanelViewStack.PopPanel();
+            });
+            
+            // The returned flag becomes the equipment slot's slotted state, so a submit that takes
+            // the equipment empties the slot.
+            equipmentSlot.IsSlotted = ForgingHelper.ForgeGearClientSubmit(FocusRecipeData, MaterialSlots, EquipmentSlot.EquipmentEntry, forgePromise);
+            
+            if (returnPromise.State == State.Pending)
+            {
+                ForgingHelper.ForgeGearSync();
+            }
+            
+            return returnPromise;
+        }
+        #endregion
+    }

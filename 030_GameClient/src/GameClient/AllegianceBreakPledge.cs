@@ -1,0 +1,373 @@
+namespace GameClient
+{
+	/// <summary>
+	/// Analytics record for a broken pledge. Fields 0 to 16 are the common player data shared with
+	/// the other alliance events; fields 17 to 19 belong to this event. The order of fields in
+	/// _SCHEMA, Get and Put must stay identical, because Avro reads and writes by position.
+	/// </summary>
+	public class AllegianceBreakPledge : Avro.Specific.ISpecificRecord, IAnalyticEvent, ICommonEventData
+	{
+		/// <summary>
+		/// Parsed once when the type is first used; a malformed JSON string throws there and makes
+		/// the whole type unusable. Every field is required except leige_id and allegiance_id,
+		/// whose union starts with "null" so those two may hold null.
+		/// </summary>
+		public static Avro.Schema _SCHEMA = Avro.Schema.Parse("{\"type\":\"record\",\"name\":\"AllegianceBreakPledge\",\"namespace\":\"GameClient\",\"fields\":[{\"name\":\"user_id\",\"type\":\"string\"},{\"name\":\"client_timestamp\",\"type\":\"long\",\"logicalType\":\"timestamp-millis\"},{\"name\":\"keep_level\",\"type\":\"int\"},{\"name\":\"lord_level\",\"type\":\"int\"},{\"name\":\"player_power\",\"type\":\"long\"},{\"name\":\"player_vip_level\",\"type\":\"int\"},{\"name\":\"vip_active\",\"type\":\"boolean\"},{\"name\":\"loc_x\",\"type\":\"int\"},{\"name\":\"loc_y\",\"type\":\"int\"},{\"name\":\"loc_k\",\"type\":\"long\"},{\"name\":\"leige_id\",\"type\":[\"null\",\"string\"]},{\"name\":\"allegiance_id\",\"type\":[\"null\",\"string\"]},{\"name\":\"dedupe_index\",\"type\":\"int\"},{\"name\":\"sop_name\",\"type\":\"string\"},{\"name\":\"data_version\",\"type\":\"string\"},{\"name\":\"build_version\",\"type\":\"string\"},{\"name\":\"EventName\",\"type\":\"string\"},{\"name\":\"vassal_id\",\"type\":\"string\"},{\"name\":\"liege_id\",\"type\":\"string\"},{\"name\":\"break_type\",\"type\":\"string\"}]}");
+		private string _user_id;
+		private long _client_timestamp;
+		private int _keep_level;
+		private int _lord_level;
+		private long _player_power;
+		private int _player_vip_level;
+		private bool _vip_active;
+		private int _loc_x;
+		private int _loc_y;
+		private long _loc_k;
+		/// <summary>
+		/// This field is spelled leige_id and liege_id at field 18 is spelled correctly. They are
+		/// two separate schema fields, so renaming either changes the wire schema.
+		/// </summary>
+		private string _leige_id;
+		private string _allegiance_id;
+		private int _dedupe_index;
+		private string _sop_name;
+		private string _data_version;
+		private string _build_version;
+		private string _EventName;
+		private string _vassal_id;
+		private string _liege_id;
+		private string _break_type;
+
+		public virtual Avro.Schema Schema
+		{
+			get
+			{
+				return AllegianceBreakPledge._SCHEMA;
+			}
+		}
+
+		public string user_id
+		{
+			get
+			{
+				return this._user_id;
+			}
+			set
+			{
+				this._user_id = value;
+			}
+		}
+
+		public long client_timestamp
+		{
+			get
+			{
+				return this._client_timestamp;
+			}
+			set
+			{
+				this._client_timestamp = value;
+			}
+		}
+
+		public int keep_level
+		{
+			get
+			{
+				return this._keep_level;
+			}
+			set
+			{
+				this._keep_level = value;
+			}
+		}
+
+		public int lord_level
+		{
+			get
+			{
+				return this._lord_level;
+			}
+			set
+			{
+				this._lord_level = value;
+			}
+		}
+
+		public long player_power
+		{
+			get
+			{
+				return this._player_power;
+			}
+			set
+			{
+				this._player_power = value;
+			}
+		}
+
+		public int player_vip_level
+		{
+			get
+			{
+				return this._player_vip_level;
+			}
+			set
+			{
+				this._player_vip_level = value;
+			}
+		}
+
+		public bool vip_active
+		{
+			get
+			{
+				return this._vip_active;
+			}
+			set
+			{
+				this._vip_active = value;
+			}
+		}
+
+		public int loc_x
+		{
+			get
+			{
+				return this._loc_x;
+			}
+			set
+			{
+				this._loc_x = value;
+			}
+		}
+
+		public int loc_y
+		{
+			get
+			{
+				return this._loc_y;
+			}
+			set
+			{
+				this._loc_y = value;
+			}
+		}
+
+		public long loc_k
+		{
+			get
+			{
+				return this._loc_k;
+			}
+			set
+			{
+				this._loc_k = value;
+			}
+		}
+
+		public string leige_id
+		{
+			get
+			{
+				return this._leige_id;
+			}
+			set
+			{
+				this._leige_id = value;
+			}
+		}
+
+		public string allegiance_id
+		{
+			get
+			{
+				return this._allegiance_id;
+			}
+			set
+			{
+				this._allegiance_id = value;
+			}
+		}
+
+		public int dedupe_index
+		{
+			get
+			{
+				return this._dedupe_index;
+			}
+			set
+			{
+				this._dedupe_index = value;
+			}
+		}
+
+		public string sop_name
+		{
+			get
+			{
+				return this._sop_name;
+			}
+			set
+			{
+				this._sop_name = value;
+			}
+		}
+
+		public string data_version
+		{
+			get
+			{
+				return this._data_version;
+			}
+			set
+			{
+				this._data_version = value;
+			}
+		}
+
+		public string build_version
+		{
+			get
+			{
+				return this._build_version;
+			}
+			set
+			{
+				this._build_version = value;
+			}
+		}
+
+		public string EventName
+		{
+			get
+			{
+				return this._EventName;
+			}
+			set
+			{
+				this._EventName = value;
+			}
+		}
+
+		public string vassal_id
+		{
+			get
+			{
+				return this._vassal_id;
+			}
+			set
+			{
+				this._vassal_id = value;
+			}
+		}
+
+		public string liege_id
+		{
+			get
+			{
+				return this._liege_id;
+			}
+			set
+			{
+				this._liege_id = value;
+			}
+		}
+
+		public string break_type
+		{
+			get
+			{
+				return this._break_type;
+			}
+			set
+			{
+				this._break_type = value;
+			}
+		}
+
+		/// <summary>
+		/// Returns the value at the schema position, boxing value types. Any position outside 0 to
+		/// 19 throws, so the range must grow with the schema.
+		/// </summary>
+		public virtual object Get(int fieldPos)
+		{
+			switch (fieldPos)
+			{
+				case 0: return this.user_id;
+				case 1: return this.client_timestamp;
+				case 2: return this.keep_level;
+				case 3: return this.lord_level;
+				case 4: return this.player_power;
+				case 5: return this.player_vip_level;
+				case 6: return this.vip_active;
+				case 7: return this.loc_x;
+				case 8: return this.loc_y;
+				case 9: return this.loc_k;
+				case 10: return this.leige_id;
+				case 11: return this.allegiance_id;
+				case 12: return this.dedupe_index;
+				case 13: return this.sop_name;
+				case 14: return this.data_version;
+				case 15: return this.build_version;
+				case 16: return this.EventName;
+				case 17: return this.vassal_id;
+				case 18: return this.liege_id;
+				case 19: return this.break_type;
+				// Reached for a negative position or one past the last field, for example 20 on
+				// this 20-field record.
+				default: throw new Avro.AvroRuntimeException("Bad index " + fieldPos + " in Get()");
+			};
+		}
+
+		/// <summary>
+		/// The casts are exact unboxing: an Int32 boxed for a long field throws
+		/// InvalidCastException. A null passed for an int, long or bool field also throws, while a
+		/// null string is stored as is.
+		/// </summary>
+		public virtual void Put(int fieldPos, object fieldValue)
+		{
+			switch (fieldPos)
+			{
+				case 0: this.user_id = (System.String)fieldValue; break;
+				case 1: this.client_timestamp = (System.Int64)fieldValue; break;
+				case 2: this.keep_level = (System.Int32)fieldValue; break;
+				case 3: this.lord_level = (System.Int32)fieldValue; break;
+				case 4: this.player_power = (System.Int64)fieldValue; break;
+				case 5: this.player_vip_level = (System.Int32)fieldValue; break;
+				case 6: this.vip_active = (System.Boolean)fieldValue; break;
+				// Non-string fields must receive exactly the boxed type named in the cast. The
+				// schema int and long map to Int32 and Int64, and boolean maps to Boolean.
+				case 7: this.loc_x = (System.Int32)fieldValue; break;
+				case 8: this.loc_y = (System.Int32)fieldValue; break;
+				case 9: this.loc_k = (System.Int64)fieldValue; break;
+				case 10: this.leige_id = (System.String)fieldValue; break;
+				case 11: this.allegiance_id = (System.String)fieldValue; break;
+				case 12: this.dedupe_index = (System.Int32)fieldValue; break;
+				case 13: this.sop_name = (System.String)fieldValue; break;
+				case 14: this.data_version = (System.String)fieldValue; break;
+				case 15: this.build_version = (System.String)fieldValue; break;
+				case 16: this.EventName = (System.String)fieldValue; break;
+				case 17: this.vassal_id = (System.String)fieldValue; break;
+				case 18: this.liege_id = (System.String)fieldValue; break;
+				case 19: this.break_type = (System.String)fieldValue; break;
+				default: throw new Avro.AvroRuntimeException("Bad index " + fieldPos + " in Put()");
+			};
+		}
+
+		/// <summary>
+		/// The shared fields come from CommonDataToString, and only the three fields of this event
+		/// are appended after them.
+		/// </summary>
+		public override string ToString()
+		{
+			var sb = new System.Text.StringBuilder();
+			sb.Append(AnalyticEventUtils.CommonDataToString(this));
+			// AppendLine together with the embedded "\n" leaves a blank line after each entry.
+			sb.AppendLine($"vassal_id=[{this.vassal_id}]\n");
+			sb.AppendLine($"liege_id=[{this.liege_id}]\n");
+			sb.AppendLine($"break_type=[{this.break_type}]\n");
+			return sb.ToString();
+		}
+	}
+}

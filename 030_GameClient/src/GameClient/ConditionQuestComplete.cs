@@ -1,0 +1,12 @@
+using Logic;
+using GameShared.ClientLogic;
+
+namespace GameClient
+{
+    /// <summary>
+    /// Condition with no members shown.
+    /// </summary>
+    internal class ConditionQuestComplete : IClientConditionLogic
+    {
+    }
+}

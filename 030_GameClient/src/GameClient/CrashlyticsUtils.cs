@@ -1,0 +1,12 @@
+using System;
+using UnityEngine;
+
+namespace GameClient
+{
+    public class CrashlyticsUtils
+    {
+        public static void RecordCustomException(Exception e)
+        {
+        }
+    }
+}

@@ -1,0 +1,389 @@
+#pragma warning disable 1591
+
+namespace GameClient
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Text;
+	using Avro;
+	using Avro.Specific;
+	using GameShared;
+	
+	/// <summary>
+	/// Avro record for opening the offer store: the common profile fields at positions 0 to 16,
+	/// then platform, ui_funnel_id and offer_defs at 17 to 19.
+	/// </summary>
+	public class EnterOfferStore : ISpecificRecord, IAnalyticEvent, ICommonEventData
+	{
+		/// <summary>
+		/// Field order in this schema fixes the positions used by Get and Put, so a field added,
+		/// removed or moved here must be matched in both switches.
+		/// </summary>
+		public static Schema _SCHEMA = Avro.Schema.Parse(@"{""type"":""record"",""name"":""EnterOfferStore"",""namespace"":""GameClient"",""fields"":[{""name"":""user_id"",""type"":""string""},{""name"":""client_timestamp"",""type"":""long"",""logicalType"":""timestamp-millis""},{""name"":""keep_level"",""type"":""int""},{""name"":""lord_level"",""type"":""int""},{""name"":""player_power"",""type"":""long""},{""name"":""player_vip_level"",""type"":""int""},{""name"":""vip_active"",""type"":""boolean""},{""name"":""loc_x"",""type"":""int""},{""name"":""loc_y"",""type"":""int""},{""name"":""loc_k"",""type"":""long""},{""name"":""leige_id"",""type"":[""null"",""string""]},{""name"":""allegiance_id"",""type"":[""null"",""string""]},{""name"":""dedupe_index"",""type"":""int""},{""name"":""sop_name"",""type"":""string""},{""name"":""data_version"",""type"":""string""},{""name"":""build_version"",""type"":""string""},{""name"":""EventName"",""type"":""string""},{""name"":""platform"",""type"":""string""},{""name"":""ui_funnel_id"",""type"":[""string"",""null""]},{""name"":""offer_defs"",""type"":[""null"",{""type"":""map"",""values"":""long""}]}]}");
+		/// <summary>
+		/// Returns the shared static schema, so every instance reports the same parsed schema
+		/// object.
+		/// </summary>
+		public virtual Schema Schema
+		{
+			get
+			{
+				return EnterOfferStore._SCHEMA;
+			}
+		}
+		private string _user_id;
+		private long _client_timestamp;
+		private int _keep_level;
+		private int _lord_level;
+		private long _player_power;
+		private int _player_vip_level;
+		private bool _vip_active;
+		private int _loc_x;
+		private int _loc_y;
+		private long _loc_k;
+		private string _leige_id;
+		private string _allegiance_id;
+		private int _dedupe_index;
+		private string _sop_name;
+		private string _data_version;
+		private string _build_version;
+		private string _EventName;
+		private string _platform;
+		private string _ui_funnel_id;
+		private System.Collections.Generic.Dictionary<string, long> _offer_defs;
+		public string user_id
+		{
+			get
+			{
+				return this._user_id;
+			}
+			set
+			{
+				this._user_id = value;
+			}
+		}
+
+		public long client_timestamp
+		{
+			get
+			{
+				return this._client_timestamp;
+			}
+			set
+			{
+				this._client_timestamp = value;
+			}
+		}
+
+		public int keep_level
+		{
+			get
+			{
+				return this._keep_level;
+			}
+			set
+			{
+				this._keep_level = value;
+			}
+		}
+
+		public int lord_level
+		{
+			get
+			{
+				return this._lord_level;
+			}
+			set
+			{
+				this._lord_level = value;
+			}
+		}
+
+		public long player_power
+		{
+			get
+			{
+				return this._player_power;
+			}
+			set
+			{
+				this._player_power = value;
+			}
+		}
+
+		public int player_vip_level
+		{
+			get
+			{
+				return this._player_vip_level;
+			}
+			set
+			{
+				this._player_vip_level = value;
+			}
+		}
+
+		public bool vip_active
+		{
+			get
+			{
+				return this._vip_active;
+			}
+			set
+			{
+				this._vip_active = value;
+			}
+		}
+
+		public int loc_x
+		{
+			get
+			{
+				return this._loc_x;
+			}
+			set
+			{
+				this._loc_x = value;
+			}
+		}
+
+		public int loc_y
+		{
+			get
+			{
+				return this._loc_y;
+			}
+			set
+			{
+				this._loc_y = value;
+			}
+		}
+
+		public long loc_k
+		{
+			get
+			{
+				return this._loc_k;
+			}
+			set
+			{
+				this._loc_k = value;
+			}
+		}
+
+		/// <summary>
+		/// Schema type is a union with null first, so null is a valid value here and is written as
+		/// the null branch.
+		/// </summary>
+		public string leige_id
+		{
+			get
+			{
+				return this._leige_id;
+			}
+			set
+			{
+				this._leige_id = value;
+			}
+		}
+
+		public string allegiance_id
+		{
+			get
+			{
+				return this._allegiance_id;
+			}
+			set
+			{
+				this._allegiance_id = value;
+			}
+		}
+
+		public int dedupe_index
+		{
+			get
+			{
+				return this._dedupe_index;
+			}
+			set
+			{
+				this._dedupe_index = value;
+			}
+		}
+
+		public string sop_name
+		{
+			get
+			{
+				return this._sop_name;
+			}
+			set
+			{
+				this._sop_name = value;
+			}
+		}
+
+		public string data_version
+		{
+			get
+			{
+				return this._data_version;
+			}
+			set
+			{
+				this._data_version = value;
+			}
+		}
+
+		public string build_version
+		{
+			get
+			{
+				return this._build_version;
+			}
+			set
+			{
+				this._build_version = value;
+			}
+		}
+
+		public string EventName
+		{
+			get
+			{
+				return this._EventName;
+			}
+			set
+			{
+				this._EventName = value;
+			}
+		}
+
+		public string platform
+		{
+			get
+			{
+				return this._platform;
+			}
+			set
+			{
+				this._platform = value;
+			}
+		}
+
+		/// <summary>
+		/// Schema union lists string before null, unlike leige_id and allegiance_id, but null is
+		/// still accepted.
+		/// </summary>
+		public string ui_funnel_id
+		{
+			get
+			{
+				return this._ui_funnel_id;
+			}
+			set
+			{
+				this._ui_funnel_id = value;
+			}
+		}
+
+		/// <summary>
+		/// Null is allowed by the schema; ToString prints an empty body for it rather than failing.
+		/// </summary>
+		public System.Collections.Generic.Dictionary<string, long> offer_defs
+		{
+			get
+			{
+				return this._offer_defs;
+			}
+			set
+			{
+				this._offer_defs = value;
+			}
+		}
+
+		/// <summary>
+		/// Position numbers follow the schema field order; an index outside 0 to 19 throws
+		/// AvroRuntimeException.
+		/// </summary>
+		public virtual object Get(int fieldPos)
+		{
+			switch (fieldPos)
+			{
+			case 0: return this.user_id;
+			case 1: return this.client_timestamp;
+			case 2: return this.keep_level;
+			case 3: return this.lord_level;
+			case 4: return this.player_power;
+			case 5: return this.player_vip_level;
+			case 6: return this.vip_active;
+			case 7: return this.loc_x;
+			case 8: return this.loc_y;
+			case 9: return this.loc_k;
+			case 10: return this.leige_id;
+			case 11: return this.allegiance_id;
+			case 12: return this.dedupe_index;
+			case 13: return this.sop_name;
+			case 14: return this.data_version;
+			case 15: return this.build_version;
+			case 16: return this.EventName;
+			case 17: return this.platform;
+			case 18: return this.ui_funnel_id;
+			case 19: return this.offer_defs;
+			default: throw new AvroRuntimeException("Bad index " + fieldPos + " in Get()");
+			};
+		}
+		
+		/// <summary>
+		/// Casts assume the reader supplies the exact CLR type for each position; a value of
+		/// another type throws InvalidCastException, and null throws for the value-type fields such
+		/// as client_timestamp.
+		/// </summary>
+		public virtual void Put(int fieldPos, object fieldValue)
+		{
+			switch (fieldPos)
+			{
+			case 0: this.user_id = (System.String)fieldValue; break;
+			case 1: this.client_timestamp = (System.Int64)fieldValue; break;
+			case 2: this.keep_level = (System.Int32)fieldValue; break;
+			case 3: this.lord_level = (System.Int32)fieldValue; break;
+			case 4: this.player_power = (System.Int64)fieldValue; break;
+			case 5: this.player_vip_level = (System.Int32)fieldValue; break;
+			case 6: this.vip_active = (System.Boolean)fieldValue; break;
+			case 7: this.loc_x = (System.Int32)fieldValue; break;
+			case 8: this.loc_y = (System.Int32)fieldValue; break;
+			case 9: this.loc_k = (System.Int64)fieldValue; break;
+			case 10: this.leige_id = (System.String)fieldValue; break;
+			case 11: this.allegiance_id = (System.String)fieldValue; break;
+			case 12: this.dedupe_index = (System.Int32)fieldValue; break;
+			case 13: this.sop_name = (System.String)fieldValue; break;
+			case 14: this.data_version = (System.String)fieldValue; break;
+			case 15: this.build_version = (System.String)fieldValue; break;
+			case 16: this.EventName = (System.String)fieldValue; break;
+			case 17: this.platform = (System.String)fieldValue; break;
+			case 18: this.ui_funnel_id = (System.String)fieldValue; break;
+			// The cast needs a Dictionary of string to long; another map type fails the cast.
+			case 19: this.offer_defs = (System.Collections.Generic.Dictionary<System.String, System.Int64>)fieldValue; break;
+			default: throw new AvroRuntimeException("Bad index " + fieldPos + " in Put()");
+			};
+		}
+
+		/// <summary>
+		/// Common profile text comes from the shared helper, then only the fields this event adds
+		/// are appended.
+		/// </summary>
+		public override string ToString()
+		{
+		    StringBuilder buffer = new StringBuilder();
+
+            buffer.Append(AnalyticEventUtils.CommonDataToString(this));
+		    
+		    // AppendLine after a format ending in a newline leaves a blank line after each entry.
+		    buffer.AppendLine(string.Format("platform=[{0}]\n", platform));
+            buffer.AppendLine(string.Format("ui_funnel_id=[{0}]\n", ui_funnel_id));
+            buffer.AppendLine(string.Format("offer_defs\n{0}\n", offer_defs == null ? string.Empty : offer_defs.Stringify()));
+
+		    return buffer.ToString();
+		}
+	}
+}

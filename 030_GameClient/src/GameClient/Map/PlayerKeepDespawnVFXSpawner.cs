@@ -1,0 +1,18 @@
+using GameClient;
+using GameShared.Map;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace GameClient.Map
+{
+    /// <summary>
+    /// Plays the keep VFX where player keeps are removed from the layer.
+    /// </summary>
+    public class PlayerKeepDespawnVFXSpawner : PlayerKeepVFXSpawner
+    {
+		protected override IEnumerable<IMapObject> GetRelevantObjects(MapObjectsUpdatedEventArgs changedObjects)
+		{
+			return changedObjects.Removed;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace GameClient.MapGeneration
+{
+    /// <summary>
+    /// Empty component with no behaviour of its own.
+    /// </summary>
+    public class AvailableAreaTextureComponent : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Gives access to the controlled game.
+/// </summary>
+public interface IGameController
+{
+    IGame getGame();
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Backed by int; Default is zero.
+/// </summary>
+public enum UIUserNotificationActionContext : int
+{
+    UIUserNotificationActionContextDefault,
+    UIUserNotificationActionContextMinimal
+}

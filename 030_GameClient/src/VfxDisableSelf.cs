@@ -1,0 +1,31 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+using Turbine.Contracts;
+using Turbine;
+using GameShared;
+using GameSharedV2;
+using GameSharedV2.Network;
+using Turbine.Logging;
+using Turbine.Diagnostics;
+using GameClient;
+
+/// <summary>
+/// Deactivates the object once its particles, children included, have finished.
+/// </summary>
+public class VfxDisableSelf : MonoBehaviour
+{
+	private ParticleSystem ps;
+
+	void Awake()
+	{
+		ps = GetComponent<ParticleSystem>();
+	}
+
+	void Update()
+	{
+		if (!ps.IsAlive()) {
+			gameObject.SetActive(false);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Region is zero, Territory one.
+/// </summary>
+public enum eLandBlockType
+{
+    Region,
+    Territory
+}
