@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Turbine;
 using System.Collections.Generic;
-using Turbine.Collections.Linq;
 
 namespace GameShared
 {

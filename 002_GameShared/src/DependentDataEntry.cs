@@ -1,7 +1,6 @@
 using Turbine;
 using System.Collections.Generic;
 using Turbine.Logging;
-using Turbine.GameStateManagement;
 
 namespace GameShared
 {

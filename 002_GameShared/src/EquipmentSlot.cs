@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using AssetBundles;
 
 namespace GameShared
 {

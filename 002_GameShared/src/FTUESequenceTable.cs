@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using Turbine;
 using Newtonsoft.Json;
-using AssetBundles;
 
 namespace GameShared
 {

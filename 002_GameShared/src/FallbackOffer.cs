@@ -1,6 +1,4 @@
 using System;
-using Turbine.TSE;
-using Turbine.TSE.ContentPipeline;
 using Newtonsoft.Json;
 
 namespace GameShared

@@ -1,7 +1,6 @@
 using System;
 
 using Newtonsoft.Json;
-using AssetBundles;
 
 namespace GameShared
 {

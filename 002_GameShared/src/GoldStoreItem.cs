@@ -1,5 +1,4 @@
 using System;
-using Turbine.AssetBundling;
 using Newtonsoft.Json;
 
 namespace GameShared

@@ -4,7 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Turbine;
 using Turbine.Collections;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Logging;
 using Turbine.Mgp.Accounts;
 using Turbine.Threading.Deferrable;

@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using GameShared;
-using AssetBundles;
 using Turbine;
 
 namespace GameShared

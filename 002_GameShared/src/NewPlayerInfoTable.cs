@@ -1,5 +1,3 @@
-using Turbine.TSE;
-using Turbine.TSE.ContentPipeline;
 using Newtonsoft.Json;
 
 namespace GameShared

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Turbine.TSE;
-using Turbine.TSE.ContentPipeline;
 using Newtonsoft.Json;
 
 namespace GameShared

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Turbine.TSE.ContentPipeline;
 
 namespace GameShared
 {

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Turbine;
 using Turbine.Resources;
 using Turbine.StaticResources;
-using Turbine.AssetBundling;
 
 namespace GameShared
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Newtonsoft.Json;
 
-using Turbine.AssetBundling;
 
 namespace GameShared
 {

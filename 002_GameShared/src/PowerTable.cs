@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Turbine.TSE;
-using Turbine.TSE.ContentPipeline;
 using Newtonsoft.Json;
 
 namespace GameShared

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Turbine;
-using Turbine.Collections.Linq;
 using System.Collections.Generic;
 
 namespace GameShared

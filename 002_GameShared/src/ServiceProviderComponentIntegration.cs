@@ -1,10 +1,8 @@
 using Turbine;
 using Turbine.DependencyInjection;
 using Turbine.Logging;
-using Turbine.AssetBundling;
 using Turbine.Diagnostics;
 using Turbine.Resources;
-using Turbine.MapResources;
 using Turbine.IO;
 using Turbine.StaticResources;
 

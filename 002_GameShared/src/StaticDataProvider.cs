@@ -1,14 +1,10 @@
 using System;
 using Turbine;
-using Turbine.AssetBundling;
 using Turbine.Resources;
-using Turbine.Core.ResourceQueues;
 using Turbine.IO;
-using Turbine.MapResources;
 using Turbine.StaticResources;
 using Turbine.Logging;
 using Turbine.Game;
-using Turbine.Resources.Processing;
 using Turbine.Threading.Deferrable;
 
 namespace GameShared

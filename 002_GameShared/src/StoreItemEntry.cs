@@ -1,5 +1,4 @@
 using System;
-using Turbine.AssetBundling;
 using Turbine;
 using Newtonsoft.Json;
 

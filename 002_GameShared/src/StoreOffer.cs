@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Turbine.TSE;
-using Turbine.TSE.ContentPipeline;
 
 namespace GameShared
 {

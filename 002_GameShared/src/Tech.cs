@@ -1,11 +1,6 @@
 using System.Collections.Generic;
-using Database;
-using GameShared.Loca;
 using Newtonsoft.Json;
-using StaticDataReplication;
-using StaticResources;
 using GameShared.Combat;
-using GameShared.Conditions;
 
 namespace GameShared
 {

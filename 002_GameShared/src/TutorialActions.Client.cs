@@ -3,13 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Turbine;
 using GameShared.ClientLogic;
-using Turbine.WidgetUtilities;
-using Turbine.ComponentModel.Binding;
-using Turbine.Helpers;
 using Turbine.Logging;
-using Turbine.EntitySystem;
-using Turbine.EntitySystem.Gfx;
-using GameShared.GUI;
 
 namespace GameShared
 {

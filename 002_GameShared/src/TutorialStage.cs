@@ -1,7 +1,6 @@
 using System.Linq;
 using Turbine;
 using GameShared.ClientLogic;
-using Turbine.WidgetUtilities;
 using Turbine.Logging;
 
 namespace GameShared

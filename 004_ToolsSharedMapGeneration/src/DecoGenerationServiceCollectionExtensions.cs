@@ -1,4 +1,3 @@
-using GameShared.DebugServices;
 using Turbine;
 using Turbine.DependencyInjection;
 

@@ -1,7 +1,5 @@
 using System;
-using GameShared.DebugServices;
 using GameShared.Map;
-using GameShared.Util;
 using Turbine;
 using Turbine.Threading.Deferrable;
 

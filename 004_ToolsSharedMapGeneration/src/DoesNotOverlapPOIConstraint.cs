@@ -1,5 +1,4 @@
 using GameShared;
-using GameShared.Collections;
 using GameShared.Map;
 using GameShared.MapGeneration;
 using System.Collections.Generic;

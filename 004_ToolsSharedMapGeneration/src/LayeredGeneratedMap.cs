@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using GameShared.DebugServices;
 using GameShared.Map;
 using GameShared.MapGeneration;
 using Turbine;
 using Turbine.Threading;
-using Turbine.Util;
 
 namespace ToolsShared.MapGeneration
 {

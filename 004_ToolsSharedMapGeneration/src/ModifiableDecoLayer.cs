@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using GameShared;
-using GameShared.DebugServices;
 using GameShared.Map;
 using GameShared.MapGeneration;
 using Turbine;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
-using Turbine.Util;
 
 namespace ToolsShared.MapGeneration
 {

@@ -1,4 +1,3 @@
-using GameShared.DebugServices;
 using GameShared.MapGeneration;
 
 namespace ToolsShared.MapGeneration

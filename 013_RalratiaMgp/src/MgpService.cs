@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp
+namespace Turbine.Mgp
 {
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
@@ -10,11 +10,11 @@ namespace Ralratia.Mgp
     using System.Net;
     using System.Text;
     using System.Threading;
-    using Ralratia.ComponentModel;
-    using Ralratia.Json;
-    using Ralratia.Logging;
-    using Ralratia.Net;
-    using Ralratia.Threading.Deferrable;
+    using Turbine.ComponentModel;
+    using Turbine.Json;
+    using Turbine.Logging;
+    using Turbine.Net;
+    using Turbine.Threading.Deferrable;
 
     /// <summary>
     /// Base for service clients: holds options, a logger for the concrete type, the request factory

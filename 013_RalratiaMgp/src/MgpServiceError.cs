@@ -1,8 +1,8 @@
-namespace Ralratia.Mgp
+namespace Turbine.Mgp
 {
     using Newtonsoft.Json;
     using System.Net;
-    using Ralratia.Net;
+    using Turbine.Net;
 
     /// <summary>
     /// Only members marked JsonProperty are read from or written to JSON.

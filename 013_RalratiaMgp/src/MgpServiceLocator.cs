@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp
+namespace Turbine.Mgp
 {
     using System;
     using System.Collections.Generic;

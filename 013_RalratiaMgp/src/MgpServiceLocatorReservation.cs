@@ -1,8 +1,8 @@
-namespace Ralratia.Mgp
+namespace Turbine.Mgp
 {
     /// <summary>
     /// This exists as a placeholder service populated by default when called via
-    /// <see cref="Ralratia.DependencyInjection.MgpServiceCollectionExtensions.AddMgpServiceLocatorReservation(Ralratia.DependencyInjection.IServiceCollection, string, string)"/>.
+    /// <see cref="Turbine.DependencyInjection.MgpServiceCollectionExtensions.AddMgpServiceLocatorReservation(Turbine.DependencyInjection.IServiceCollection, string, string)"/>.
     /// This can be used to flag to other services that should the service locator be configured by the
     /// consumer with metadata describing a service, it would then call this method to supply the settings
     /// needed to lookup that service.

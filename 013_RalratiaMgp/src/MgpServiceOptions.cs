@@ -1,8 +1,8 @@
-namespace Ralratia.Mgp
+namespace Turbine.Mgp
 {
     using System;
-    using Ralratia.ComponentModel;
-    using Ralratia.Threading.Deferrable;
+    using Turbine.ComponentModel;
+    using Turbine.Threading.Deferrable;
 
     /// <summary>
     /// The setters go through SetProperty, which presumably raises change notification and enforces

@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp
+namespace Turbine.Mgp
 {
     /// <summary>
     /// Service names used as keys into the locator.

@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp
+namespace Turbine.Mgp
 {
     /// <summary>
     /// The order of the members fixes their integer values, so reordering them changes any stored

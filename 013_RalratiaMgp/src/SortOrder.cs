@@ -1,7 +1,7 @@
-namespace Ralratia.Mgp
+namespace Turbine.Mgp
 {
     using Newtonsoft.Json;
-    using Ralratia.Mgp.Converters;
+    using Turbine.Mgp.Converters;
 
     /// <summary>
     /// The converter turns these values into "ASC" and "DESC" and reads them back ignoring case.

@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp.Feeds
+namespace Turbine.Mgp.Feeds
 {
     using System;
     using ComponentModel;
@@ -43,7 +43,7 @@ namespace Ralratia.Mgp.Feeds
         /// <param name="copy"></param>
         protected CreateFeedRequest(CreateFeedRequest copy)
         {
-            Ralratia.Guard.Argument.IsNotNull(copy, nameof(copy));
+            Turbine.Guard.Argument.IsNotNull(copy, nameof(copy));
 
             // Copying goes through the public setters, so the copy takes the same path as any
             // other assignment.

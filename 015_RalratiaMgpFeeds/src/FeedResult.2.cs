@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp.Feeds
+namespace Turbine.Mgp.Feeds
 {
     using System;
     using System.Collections.Generic;

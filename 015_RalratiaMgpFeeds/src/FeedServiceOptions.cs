@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp.Feeds
+namespace Turbine.Mgp.Feeds
 {
     /// <summary>
     /// This exists as its own type so the feed service can be configured separately through the

@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp.Feeds
+namespace Turbine.Mgp.Feeds
 {
     using System;
     using ComponentModel;
@@ -33,7 +33,7 @@ namespace Ralratia.Mgp.Feeds
         protected GetFeedByNameRequest(GetFeedByNameRequest copy)
         {
             // A null source throws at once instead of producing a blank copy.
-            Ralratia.Guard.Argument.IsNotNull(copy, nameof(copy));
+            Turbine.Guard.Argument.IsNotNull(copy, nameof(copy));
 
             this.Name = copy.Name;
         }

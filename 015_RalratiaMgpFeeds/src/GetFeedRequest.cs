@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp.Feeds
+namespace Turbine.Mgp.Feeds
 {
     using System;
     using ComponentModel;
@@ -83,7 +83,7 @@ namespace Ralratia.Mgp.Feeds
         /// <param name="copy"></param>
         protected GetFeedRequest(GetFeedRequest copy)
         {
-            Ralratia.Guard.Argument.IsNotNull(copy, nameof(copy));
+            Turbine.Guard.Argument.IsNotNull(copy, nameof(copy));
 
             // The Uri reference is shared between the copies rather than duplicated.
             this.Endpoint = copy.Endpoint;

@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp.Feeds
+namespace Turbine.Mgp.Feeds
 {
     using Newtonsoft.Json.Linq;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Turbine.DependencyInjection;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.IO;
 using Turbine.Xml;
 

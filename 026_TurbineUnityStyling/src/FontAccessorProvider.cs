@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Reflection;
 using UnityEngine;
 

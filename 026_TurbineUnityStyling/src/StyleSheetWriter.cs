@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Turbine.Guard;
-
+using static Turbine.Guard;
 namespace Turbine.Unity.Styling
 {
     /// <summary>Provides methods for serializing a <see cref="IStyleSheet"/> to string.</summary>

@@ -1,6 +1,6 @@
 using System;
 using Turbine.Diagnostics;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Reflection;
 using Turbine.Unity.Styling.Accessors;
 

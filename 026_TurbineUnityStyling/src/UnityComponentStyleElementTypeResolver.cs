@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Turbine.Guard;
 using Turbine.Logging;
 using UnityEngine;
 

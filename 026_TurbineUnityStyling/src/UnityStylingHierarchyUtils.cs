@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Turbine.Guard;
 using UnityEngine;
 
 namespace Turbine.Unity.Styling

@@ -1,16 +1,12 @@
 using Turbine.Unity;
 using Turbine.Resources.Json;
-using Turbine.Unieventing;
 using UnityEngine;
 using Turbine;
-using Turbine.UI;
 using Turbine.ComponentModel;
 using Turbine.Resources;
 using GameShared;
 using Turbine.Bindings;
 using GameClient;
-using Turbine.Extensions;
-using Assets.Scripts.UI.FormationPanel;
 
 /// <summary>
 /// Exposes whether the selected building allows this button's action, for UI bindings.

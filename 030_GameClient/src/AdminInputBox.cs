@@ -8,7 +8,6 @@ using Assets.Scripts.Admin;
 using GameClient;
 using Turbine;
 using Turbine.Bindings;
-using Turbine.Chat;
 using Turbine.Mgp.Accounts;
 using Turbine.Threading.Deferrable;
 using Turbine.Unity;

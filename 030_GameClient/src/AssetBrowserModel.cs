@@ -6,8 +6,6 @@ using Turbine.ComponentModel;
 using System.Collections;
 using Turbine.Bindings;
 using UnityEngine;
-using GameClient.AssetLoading;
-using GameShared.DevTool;
 using Turbine.Logging;
 
 public class AssetBrowserEntry

@@ -1,5 +1,4 @@
 using Turbine.Assets;
-using Turbine.Contracts;
 using Turbine.Diagnostics;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;

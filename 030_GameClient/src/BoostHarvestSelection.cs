@@ -5,7 +5,6 @@ using Turbine;
 using Turbine.Collections;
 using Turbine.ComponentModel;
 using Turbine.Threading.Deferrable;
-using Turbine.Threading.ExtensionMethods;
 
 /// <summary>
 /// View model for choosing which owned building receives a harvest boost; built from

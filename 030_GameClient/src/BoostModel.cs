@@ -1,14 +1,14 @@
 using GameShared;
-using Ralratia;
+using Turbine;
 using System;
-using Ralratia.ComponentModel;
+using Turbine.ComponentModel;
 using System.Collections;
 using System.Collections.Generic;
-using Ralratia.Logging;
-using Ralratia.Threading.Tasks;
+using Turbine.Logging;
+using Turbine.Threading.Tasks;
 using GameClient.PushNotifications;
 
-[Ralratia.ComponentModel.ServiceAttribute]
+[Turbine.ComponentModel.ServiceAttribute]
 public class BoostModel : NotificationObject, IInitializeService
 {
 

@@ -1,7 +1,7 @@
 using System;
 using GameShared;
 
-using Ralratia.ComponentModel;
+using Turbine.ComponentModel;
 
 public class BoostModelEntry : NotificationObject
 {

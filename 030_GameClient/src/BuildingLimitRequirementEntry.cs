@@ -1,7 +1,6 @@
 using GameShared;
 using Turbine;
 
-using Turbine.Localization;
 
 public class BuildingLimitRequirementEntry : BuildingRequirementEntry
 {

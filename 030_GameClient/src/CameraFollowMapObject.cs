@@ -8,7 +8,6 @@ using GameShared.Map;
 using Turbine.Logging;
 using Turbine.Unity;
 using Turbine.Unity.Bindings;
-using Turbine.Unity.Bindings.UI;
 
 // Add to map objects that can be focused by the camera (e.g. Player, Bosses)
 //

@@ -4,7 +4,6 @@ using System.Linq;
 using Turbine;
 using Turbine.Bindings;
 using Turbine.ComponentModel;
-using Turbine.Localization;
 using Turbine.Reflection;
 using Turbine.Threading;
 using Turbine.Threading.Deferrable;

@@ -2,21 +2,16 @@ using Turbine;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Turbine.Media;
 using Turbine.Unity.UI;
 using GameClient;
 using Turbine.Unity.Bindings;
-using GameClient.StatefulLoadingModel;
-using Semantics;
 using Turbine.Unity;
 using System.Security.Cryptography;
 using Turbine.ComponentModel;
 using Assets.Scripts.Services.City;
-using GameClient.ScreenManagement;
 using GameShared;
 using Turbine.Json;
 using Turbine.Logging;
-using Turbine.Unity.UGUI;
 using UnityEngine;
 
 /// <summary>

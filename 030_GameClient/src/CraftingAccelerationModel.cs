@@ -5,7 +5,6 @@ using GameClient;
 using GameClient.PushNotifications;
 using GameShared;
 using ServiceClients;
-using GameClient.Polyfill;
 using Turbine;
 using Turbine.Bindings;
 using Turbine.Collections;
@@ -13,8 +12,6 @@ using Turbine.ComponentModel;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
-using Security;
-using TurbineUnity;
 using CraftingServiceClient;
 
 /// <summary>

@@ -15,7 +15,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 
 using Assets.Scripts.UI.Activities;
-using Assets.Components.HUDButtons;
 
 using GameShared;
 using GameClient;

@@ -1,4 +1,3 @@
-using Assets.Src.Lib;
 using GameShared.Map;
 using Newtonsoft.Json.Linq;
 using Turbine.Threading.Deferrable;

@@ -4,13 +4,11 @@ using Turbine.ComponentModel;
 using Turbine.Unity;
 using GameShared.StaticData;
 using ServiceClients;
-using Stores;
 using System;
 using System.Collections.Generic;
 using Turbine.Collections;
 using Turbine.Threading.Deferrable;
 using Turbine;
-using UnityCommon;
 using UnityEngine;
 using Turbine.Logging;
 

@@ -1,7 +1,6 @@
 using GameClient;
 using GameShared;
 using Turbine;
-using Turbine.Scripting;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using GameShared;
 using Turbine;
 using Turbine.Collections;
-using Turbine.Scripting;
 using GameClient;
 
 /// <summary>

@@ -2,7 +2,6 @@ using GameClient;
 using GameShared;
 using System.ComponentModel;
 using Turbine;
-using Turbine.Scripting;
 using Turbine.Unity;
 
 /// <summary>

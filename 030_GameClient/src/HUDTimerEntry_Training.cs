@@ -1,7 +1,6 @@
 using GameClient;
 using GameShared;
 using Turbine;
-using Turbine.Scripting;
 
 /// <summary>
 /// Tile for one troop-training building, chosen by TrainType in the inspector. Collect takes

@@ -4,7 +4,6 @@ using System.Diagnostics.Contracts;
 using GameClient;
 using GameShared;
 using HealingServiceClient;
-using GameClient.Polyfill;
 using Turbine;
 using Turbine.Bindings;
 using Turbine.Collections;
@@ -12,8 +11,6 @@ using Turbine.ComponentModel;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
-using Security;
-using TurbineUnity;
 
 /// <summary>
 /// Acceleration screen for troop healing. Healing is not tied to a single target, so the speed-up

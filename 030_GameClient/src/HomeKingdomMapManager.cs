@@ -1,5 +1,4 @@
 using System;
-using SiegeServiceClient;
 using Turbine;
 using UnityEngine;
 using GameShared.Map;

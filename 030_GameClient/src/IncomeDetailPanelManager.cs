@@ -2,7 +2,6 @@ using UnityEngine;
 using Turbine;
 using Turbine.Collections;
 using Turbine.ComponentModel;
-using Turbine.Layout;
 using Turbine.Unity;
 using Turbine.Unity.Bindings;
 using GameShared;

@@ -1,5 +1,4 @@
 using GameClient;
-using GameClient.Widgets;
 using System;
 using AllegianceServiceClient;
 using GameClient.Allegiance;

@@ -1,6 +1,5 @@
 using GameClient;
 using GameClient.Allegiance;
-using GameClient.Widgets;
 using Turbine.ComponentModel;
 using Turbine.Unity;
 using UnityEngine.UI;

@@ -2,8 +2,6 @@ using GameClient;
 using GameClient.Allegiance;
 using System;
 using System.Collections.Generic;
-using Turbine.Clients.UI;
-using Turbine.Cuing;
 using Turbine.Unity;
 using Turbine.ComponentModel;
 using Turbine.Collections;

@@ -1,5 +1,4 @@
 using GameClient;
-using GameClient.AssetLoading;
 using GameShared;
 using Turbine.Collections;
 using UnityEngine;

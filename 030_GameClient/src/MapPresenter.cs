@@ -8,17 +8,7 @@ using Turbine.Logging;
 using GameClient;
 using Turbine;
 using Turbine.Threading.Tasks;
-using Turbine.Utilities;
-using Turbine.GameShared.ComponentModel;
 using Turbine.ComponentModel;
-using GameShared.Map.DTOs;
-using Turbine.Maybe;
-using GameShared.Map.DTOs.Camp;
-using GameClient.Events;
-using Turbine.GameShared;
-using Turbine.GameShared.Events;
-using Turbine.Telemetry;
-using Turbine.Utilities.Diagnostics.Telemetry;
 
 using System;
 using System.Diagnostics;

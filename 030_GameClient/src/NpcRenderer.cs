@@ -9,7 +9,6 @@ using Turbine.Logging.Unity;
 using Turbine.Threading;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
-using Turbine.Unity.Logging;
 using GameShared.Map;
 using GameShared.Combat;
 

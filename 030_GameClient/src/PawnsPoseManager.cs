@@ -1,5 +1,4 @@
 using GameClient;
-using GameClient.Battles;
 using GameShared;
 using Turbine.Logging;
 using UnityEngine;

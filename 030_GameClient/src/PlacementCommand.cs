@@ -1,4 +1,3 @@
-using Assets.Src.Lib;
 using GameShared;
 using GameShared.MapGeneration;
 using GameShared.Map;

@@ -5,7 +5,6 @@ using Turbine.Mgp.Accounts;
 using Turbine.Mgp.SupportTickets;
 using UnityEngine;
 using GameClient;
-using PlayerFeedServiceClient;
 
 public class PlayerFeed : Feed
 {

@@ -10,7 +10,6 @@ using Turbine;
 using Turbine.Logging;
 using Turbine.Logging.Unity;
 using Turbine.Threading.Deferrable;
-using Turbine.Unity.Logging;
 
 /// <summary>
 /// Renders player strongholds; the keep level is read once per object before rendering and cached

@@ -8,7 +8,6 @@ using UnityEngine.EventSystems;
 using GameClient;
 using Action = GameClient.Action;
 using Turbine.Unity;
-using TurbineAvro;
 using UnityEngine;
 
 public class ProceduralNameButton : NotificationMonoBehaviour

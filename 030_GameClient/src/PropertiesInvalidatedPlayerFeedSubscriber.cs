@@ -8,7 +8,6 @@ using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 
 using PropertyCacheServiceClient;
-using UsersServiceClient;
 
 using GameClient;
 

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using Turbine.Collections;
 using GameShared.Map;
-using GameClient.Chat;
-using FeedGeneratedServiceClient;
 
 public class PvPNotificationModel : GameClient.NotificationModel, IPowerNotificationModel, IRewardNotificationModel
 {

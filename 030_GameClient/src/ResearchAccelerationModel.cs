@@ -5,7 +5,6 @@ using GameClient.PushNotifications;
 using GameShared;
 using ResearchServiceClient;
 using ServiceClients;
-using GameClient.Polyfill;
 using Turbine;
 using Turbine.Bindings;
 using Turbine.Collections;
@@ -13,7 +12,6 @@ using Turbine.ComponentModel;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
-using TurbineUnity;
 
 /// <summary>
 /// Acceleration screen for an active research. arg must be a ResearchModelEntry that has research

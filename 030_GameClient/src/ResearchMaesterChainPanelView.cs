@@ -1,17 +1,14 @@
 using UnityEngine.UI;
 
-using AssetLib;
-using Ralratia.Unity.Styling;
+using Turbine.Unity.Styling;
 
-using Ralratia;
+using Turbine;
 using GameClient;
-using Ralratia.ComponentModel;
-using Ralratia.Bindings;
-using Ralratia.Collections;
+using Turbine.ComponentModel;
+using Turbine.Bindings;
+using Turbine.Collections;
 
-using LocalData;
 
-using Luna.Api.Error;
 using ItemServiceClient;
 
 /// <summary>

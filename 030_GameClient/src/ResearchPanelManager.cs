@@ -5,7 +5,6 @@ using Turbine.Collections;
 using Turbine;
 using Turbine.Unity;
 using Turbine.Unity.Styling;
-using Turbine.Messaging;
 using GameShared;
 using Turbine.Unity.Bindings;
 using GameClient;

@@ -4,8 +4,6 @@ using Turbine;
 using GameClient;
 using Turbine.Threading.Deferrable;
 using Turbine.Logging;
-using Turbine.UI;
-using Turbine.Analytics;
 
 using GameShared;
 

@@ -7,7 +7,6 @@ using GameShared;
 using GameShared.Map;
 using Turbine;
 using Turbine.Logging;
-using Turbine.Unity.Utilities;
 using UnityEngine;
 using UnityEngine.Assertions;
 

@@ -1,6 +1,5 @@
 using System;
 using Turbine;
-using TurbineAvro.GuildService;
 using GamePlayerInfoServiceClient;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;

@@ -1,12 +1,10 @@
 using Newtonsoft.Json;
-using AssetBundles;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using GameClient;
 using GameShared;
 using Turbine.ComponentModel;
-using Turbine.Configuration;
 using Turbine;
 using Turbine.Bindings;
 using Turbine.Logging;

@@ -1,5 +1,4 @@
 using Turbine.ComponentModel;
-using Turbine.UI;
 using GameClient;
 using GameShared;
 using Turbine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using GameClient;
-using GameClient.GameModeMachine;
 using Turbine.Unity.Styling;
 using Turbine.Unity;
 /// <summary>

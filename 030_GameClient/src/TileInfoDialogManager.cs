@@ -9,7 +9,6 @@ using Turbine.Threading.Tasks;
 using Turbine.Threading.Deferrable;
 using GameClient.Map;
 using GameShared.Map;
-using SeatServiceClient;
 using Turbine.Logging;
 
 /// <summary>

@@ -9,10 +9,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
-using TargetsModelClient;
-using GameClient.MasterDataLoading;
 using System;
-using GameClient.AssetLoading;
 
 /// <summary>
 /// Draws the selection frame on the terrain under the selected tile or rect and moves the combat

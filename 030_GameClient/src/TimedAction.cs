@@ -5,7 +5,6 @@ using GameClient;
 
 using System.Collections;
 
-using GameClient.GameModeMachine;
 using GameShared;
 using Turbine.Unity;
 /// <summary>

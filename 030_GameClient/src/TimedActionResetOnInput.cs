@@ -1,5 +1,4 @@
 using GameClient;
-using Turbine.Unity.Logging;
 using UnityEngine;
 
 /// <summary>

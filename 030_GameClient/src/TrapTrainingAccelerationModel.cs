@@ -8,7 +8,6 @@ using Turbine.Resources.Json;
 using TroopServiceClient;
 using System.Collections.Generic;
 using Turbine.Threading.Tasks;
-using Turbine.Unieventing;
 using Turbine.Threading.Deferrable;
 using Turbine.Bindings;
 using GameClient.PushNotifications;

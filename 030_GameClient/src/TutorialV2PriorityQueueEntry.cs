@@ -5,15 +5,10 @@ using GameShared;
 using Turbine;
 using UnityEngine;
 using System.Collections.Generic;
-using FiefServiceClient;
-using Turbine.Telemetry;
 using Turbine.Mgp.Accounts;
-using ProfileServiceClient;
 using Turbine.WebUtils;
-using TurbineAvro;
 using HealingServiceClient;
 using GameClient;
-using StoreServiceClient;
 
 public class TutorialV2PriorityQueueEntry : ActionPriorityQueueEntry
 {

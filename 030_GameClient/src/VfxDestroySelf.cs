@@ -1,11 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using Turbine.Contracts;
 using Turbine;
 using GameShared;
-using GameSharedV2;
-using GameSharedV2.Network;
 using Turbine.Logging;
 using Turbine.Diagnostics;
 using GameClient;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Turbine;
-using Turbine.Maths;
 using Newtonsoft.Json;
-using GameAssets;
 
 namespace GameShared.Combat
 {

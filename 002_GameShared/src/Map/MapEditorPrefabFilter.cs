@@ -1,5 +1,4 @@
 using Turbine;
-using GameAssets;
 
 namespace GameShared.Map
 {

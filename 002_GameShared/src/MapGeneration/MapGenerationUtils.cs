@@ -1,7 +1,6 @@
 using GameShared.Map;
 using System;
 using System.Collections.Generic;
-using Turbine.AssetPipeline;
 using Turbine.Threading.Deferrable;
 
 namespace GameShared.MapGeneration

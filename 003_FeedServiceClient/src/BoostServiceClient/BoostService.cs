@@ -9,7 +9,6 @@ using Turbine.Threading;
 using Turbine.Threading.Tasks;
 using System.Net;
 using ServiceClients;
-using Turbine.Tracing;
 
 namespace BoostServiceClient
 {

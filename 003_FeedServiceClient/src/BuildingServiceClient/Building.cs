@@ -8,7 +8,6 @@ using GameShared;
 using Turbine.Threading.Deferrable;
 using Turbine;
 using Turbine.Threading;
-using Turbine.Tracing;
 
 namespace BuildingServiceClient
 {

@@ -3,7 +3,6 @@ using Turbine.ComponentModel;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Deferrable.Collections;
 using Turbine.Mgp.Accounts;
-using Turbine.Mgp.Character;
 using Turbine.Net.WebSockets;
 using Turbine.WebUtils;
 using GameShared;

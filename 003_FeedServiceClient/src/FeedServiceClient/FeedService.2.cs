@@ -1,12 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Turbine.Exceptions;
 using Turbine.ComponentModel;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Deferrable.Collections;
 using Turbine.Mgp.Accounts;
-using Turbine.Mgp.Character;
-using Turbine.Mgp.Location;
 using Turbine.Net.WebSockets;
 using Turbine.WebUtils;
 using GameShared.Map;

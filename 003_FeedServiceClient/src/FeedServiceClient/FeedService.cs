@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Turbine;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Json;
 using Turbine.Logging;
 using Turbine.Mgp;

@@ -4,13 +4,11 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Turbine.ComponentModel;
 using Turbine.Json;
-using Turbine.Mgp.Character;
 using Turbine.Mgp.Accounts;
 using Turbine.Net.WebSockets;
 using Turbine.Threading.Deferrable;
 using GameShared;
 using GameShared.Map;
-using Turbine.Exceptions;
 using Turbine;
 
 namespace FeedServiceClient

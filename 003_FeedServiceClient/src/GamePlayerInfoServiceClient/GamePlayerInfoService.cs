@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Turbine;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Collections;
 using Turbine.ComponentModel;
 using Turbine.Logging;

@@ -3,7 +3,7 @@ using ServiceClients;
 using MarchServiceClient;
 using Newtonsoft.Json;
 using Turbine;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Logging;
 using Turbine.Mgp;
 using Turbine.Mgp.Accounts;

@@ -5,7 +5,6 @@ using FulfillServiceClient;
 using Newtonsoft.Json;
 using StaminaServiceClient;
 using Turbine.Json;
-using Turbine.Guard;
 
 namespace ItemServiceClient
 {

@@ -2,7 +2,7 @@ using ServiceClients;
 using GameShared;
 using Newtonsoft.Json;
 using Turbine;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Json;
 using Turbine.Logging;
 using Turbine.WebUtils;

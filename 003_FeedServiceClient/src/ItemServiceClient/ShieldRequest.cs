@@ -3,7 +3,6 @@ namespace ItemServiceClient
 	using Newtonsoft.Json;
 	using GameShared;
 	using System;
-	using Turbine.Utils;
 	using Turbine.Mgp;
 	using Turbine.Mgp.Accounts;
 

@@ -4,7 +4,6 @@ using Turbine.WebUtils;
 using Turbine.Threading.Deferrable;
 using GameShared;
 using Newtonsoft.Json;
-using Turbine.WebUtils.Json;
 using GameShared.Map;
 
 namespace MapServiceClient

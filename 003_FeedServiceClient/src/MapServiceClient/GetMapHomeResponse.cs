@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using Turbine.WebUtils.Json;
 using GameShared;
 using GameShared.Map;
 

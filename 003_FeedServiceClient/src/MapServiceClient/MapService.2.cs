@@ -1,12 +1,10 @@
 using Turbine.Logging;
 using Turbine.ComponentModel;
 using Turbine.WebUtils;
-using Turbine.WebUtils.Json;
 using Turbine.Threading.Tasks;
 using Turbine.Threading.Deferrable;
 using Turbine.Mgp.Accounts;
 using GameShared;
-using Turbine.WebUtils.Crypto;
 using Turbine;
 using Newtonsoft.Json;
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using Turbine.WebUtils.Json;
 using System.Collections.Generic;
 using GameShared;
 using GameShared.Map;

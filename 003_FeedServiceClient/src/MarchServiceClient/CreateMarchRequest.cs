@@ -1,8 +1,6 @@
 using Turbine.Threading.Deferrable;
-using Turbine.Server;
 using Turbine.Net;
 using Turbine.Net.WebSockets;
-using Turbine.Unity.Serialization;
 using Turbine.Unity;
 using Turbine.WebUtils;
 using Turbine.Mgp;

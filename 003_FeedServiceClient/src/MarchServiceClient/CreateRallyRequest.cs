@@ -6,9 +6,7 @@ using Turbine;
 using Turbine.Mgp;
 using Turbine.Net;
 using Turbine.Net.WebSockets;
-using Turbine.Server;
 using Turbine.Threading.Deferrable;
-using Turbine.Unity.Serialization;
 using Turbine.Unity;
 using Turbine.WebUtils;
 

@@ -1,8 +1,6 @@
 using Turbine.Threading.Deferrable;
-using Turbine.Server;
 using Turbine.Net;
 using Turbine.Net.WebSockets;
-using Turbine.Unity.Serialization;
 using Turbine.Unity;
 using Turbine.WebUtils;
 using Turbine.Mgp;
@@ -11,7 +9,6 @@ using Turbine.Collections;
 using Turbine.ComponentModel;
 using GameShared;
 using Newtonsoft.Json;
-using Markers;
 using System;
 using System.Collections.Generic;
 using GameShared.Map;

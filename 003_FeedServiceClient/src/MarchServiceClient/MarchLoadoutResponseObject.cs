@@ -1,8 +1,6 @@
 using Turbine.Threading.Deferrable;
-using Turbine.Server;
 using Turbine.Net;
 using Turbine.Net.WebSockets;
-using Turbine.Unity.Serialization;
 using Turbine.Unity;
 using Turbine.WebUtils;
 using Turbine.Mgp;
@@ -10,9 +8,6 @@ using Turbine;
 using GameShared;
 using Newtonsoft.Json;
 using Turbine.ComponentModel;
-using Troops;
-using Server;
-using GameShared.Blueprints;
 using GameShared.Combat;
 
 namespace MarchServiceClient

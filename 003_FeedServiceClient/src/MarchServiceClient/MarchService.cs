@@ -10,19 +10,15 @@ using Turbine.Mgp;
 using Turbine.Mgp.Accounts;
 using Turbine.Net;
 using Turbine.Net.WebSockets;
-using Turbine.Server;
 using Turbine.Threading;
 using Turbine.Threading.Deferrable;
-using Turbine.Threading.Pipelines;
 using Turbine.Threading.Tasks;
-using Turbine.Unity.Serialization;
 using Turbine.Unity;
 using Turbine.WebUtils;
 
 using GameShared;
 using GameShared.Combat;
 using GameShared.Map;
-using Markers;
 using StaminaServiceClient;
 
 namespace MarchServiceClient

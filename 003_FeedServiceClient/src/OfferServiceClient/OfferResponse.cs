@@ -3,8 +3,6 @@ using Newtonsoft.Json;
 using JsonObject = Newtonsoft.Json.JsonObjectAttribute;
 using JsonProperty = Newtonsoft.Json.JsonPropertyAttribute;
 using MemberSerialization = Newtonsoft.Json.MemberSerialization;
-using ServiceClients.Notification.Parse;
-using FulfillServiceClient.FulfillResponse;
 
 namespace OfferServiceClient
 {

@@ -2,7 +2,7 @@ using System;
 using Turbine;
 using Turbine.Mgp.Accounts;
 using Turbine.WebUtils;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Logging;
 using Newtonsoft.Json;
 using Turbine.Threading.Deferrable;

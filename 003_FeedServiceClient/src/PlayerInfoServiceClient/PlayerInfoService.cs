@@ -1,10 +1,9 @@
 using Turbine;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Logging;
 using Turbine.Mgp.Accounts;
 using Turbine.WebUtils;
 using ServiceClients;
-using ServiceClients.Player;
 using ServiceClients.Shared;
 using System;
 using System.Collections.Generic;

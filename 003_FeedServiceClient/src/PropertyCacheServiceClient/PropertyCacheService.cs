@@ -1,5 +1,5 @@
 using Turbine;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Logging;
 using Turbine.Mgp.Accounts;
 using Turbine.Threading;

@@ -1,16 +1,14 @@
 using Turbine;
 using Turbine.Logging;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.WebUtils;
 using Turbine.Mgp.Accounts;
-using Turbine.Marshal;
 using Turbine.Threading;
 using Turbine.Threading.Deferrable;
 using System;
 using System.Linq;
 using ServiceClients;
 using ServiceClients.PlayerInfo.Response;
-using ServiceClients.PlayerInfo.Request;
 using Newtonsoft.Json;
 
 namespace PushNotificationServiceClient

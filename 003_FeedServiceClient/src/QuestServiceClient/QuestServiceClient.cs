@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using Turbine;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Logging;
 using Turbine.Mgp.Accounts;
 using Turbine.Threading.Deferrable;

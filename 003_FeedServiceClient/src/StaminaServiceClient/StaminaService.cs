@@ -2,7 +2,7 @@ using System;
 using GameShared;
 using Newtonsoft.Json;
 using ServiceClients;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Json;
 using Turbine.Logging;
 using Turbine.Mgp.Accounts;

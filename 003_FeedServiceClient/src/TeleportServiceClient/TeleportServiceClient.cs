@@ -4,7 +4,7 @@ using Turbine.Mgp.Accounts;
 using Turbine.Threading.Deferrable;
 using Turbine.WebUtils;
 using Turbine.Logging;
-using Turbine.Guard;
+using static Turbine.Guard;
 using GameShared;
 using GameShared.Map;
 

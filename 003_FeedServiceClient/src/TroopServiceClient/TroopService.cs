@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Turbine.Mgp.Accounts;
 using Turbine.Threading.Deferrable;
 using Turbine.WebUtils;
-using Turbine.Guard;
+using static Turbine.Guard;
 using ServiceClients;
 using GameShared;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Turbine.Collections.ObjectModel;
 
 namespace Turbine.Collections
 {

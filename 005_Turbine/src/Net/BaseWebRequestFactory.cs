@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Turbine.Caching;
 using Turbine.Logging;
 
 namespace Turbine.Net {

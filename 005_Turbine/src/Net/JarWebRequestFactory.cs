@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using Ionic.Zip;
-using Turbine.Caching;
 using Turbine.Diagnostics;
 using Turbine.IO.Compression;
 using Turbine.Logging;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Turbine.Abstractions.Reflection;
 using Turbine.Collections;
 
 namespace Turbine.Reflection

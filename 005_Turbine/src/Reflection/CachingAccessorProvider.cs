@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Turbine.Abstractions.Reflection;
 
 namespace Turbine.Reflection
 {

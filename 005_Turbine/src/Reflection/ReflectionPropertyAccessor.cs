@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 using Turbine.Reflection;
-using Turbine.Conversion;
 using Turbine.ComponentModel;
 
 namespace Turbine.Reflection {

@@ -1,7 +1,6 @@
 using System.IO;
 using Turbine.IO;
 using Turbine.Resources;
-using Turbine.Utilities;
 
 namespace Turbine.Assets
 {

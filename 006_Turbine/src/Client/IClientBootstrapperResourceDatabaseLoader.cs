@@ -1,5 +1,4 @@
 using System;
-using Turbine.PropertyModel;
 using Turbine.Resources;
 using Turbine.Threading.Deferrable;
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Turbine.AreaPartitioning;
 
 namespace Turbine.Client
 {

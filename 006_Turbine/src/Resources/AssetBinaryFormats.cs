@@ -4,7 +4,6 @@ using System.IO;
 using Turbine.Assets.BinaryFormats;
 using Turbine.DependencyInjection;
 using Turbine.IO;
-using Turbine.ValueOwners;
 
 namespace Turbine.Resources
 {

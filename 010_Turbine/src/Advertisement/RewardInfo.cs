@@ -1,5 +1,4 @@
-using Guard;
-
+using static Turbine.Guard;
 namespace Turbine.Advertisement
 {
     /// <summary>

@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp.Converters
+namespace Turbine.Mgp.Converters
 {
     using Newtonsoft.Json;
     using System;

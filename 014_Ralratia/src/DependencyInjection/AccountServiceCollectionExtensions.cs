@@ -1,8 +1,8 @@
 using System;
-using Ralratia;
-using Ralratia.Mgp.Accounts;
+using Turbine;
+using Turbine.Mgp.Accounts;
 
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
     /// <summary>
     /// <see cref="IAccountService"/> registering class.

@@ -1,7 +1,7 @@
-using Ralratia.Mgp.Accounts;
-using Ralratia.Mgp.Accounts.Anonymous;
+using Turbine.Mgp.Accounts;
+using Turbine.Mgp.Accounts.Anonymous;
 
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
     /// <summary>
     /// <see cref="AnonymousAccountProvider"/> registering class. This type cannot be inherited.

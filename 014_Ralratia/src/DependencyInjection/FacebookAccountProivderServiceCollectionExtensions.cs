@@ -1,7 +1,7 @@
-using Ralratia.Mgp.Accounts;
-using Ralratia.Mgp.Accounts.Facebook;
+using Turbine.Mgp.Accounts;
+using Turbine.Mgp.Accounts.Facebook;
 
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
     /// <summary>
     /// <see cref="FacebookAccountProvider"/> registering class.

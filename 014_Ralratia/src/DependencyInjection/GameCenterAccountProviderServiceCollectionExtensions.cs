@@ -1,7 +1,7 @@
-using Ralratia.Mgp.Accounts;
-using Ralratia.Mgp.Accounts.GameCenter;
+using Turbine.Mgp.Accounts;
+using Turbine.Mgp.Accounts.GameCenter;
 
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
     /// <summary>
     /// <see cref="GameCenterAccountProvider"/> registering class.

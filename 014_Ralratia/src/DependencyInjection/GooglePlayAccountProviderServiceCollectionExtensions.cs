@@ -1,7 +1,7 @@
-using Ralratia.Mgp.Accounts;
-using Ralratia.Mgp.Accounts.GooglePlay;
+using Turbine.Mgp.Accounts;
+using Turbine.Mgp.Accounts.GooglePlay;
 
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
     /// <summary>
     /// <see cref="GooglePlayAccountProvider"/> registering class.

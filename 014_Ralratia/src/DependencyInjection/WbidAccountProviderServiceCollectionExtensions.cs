@@ -1,7 +1,7 @@
-using Ralratia.Mgp.Accounts;
-using Ralratia.Mgp.Accounts.Wbid;
+using Turbine.Mgp.Accounts;
+using Turbine.Mgp.Accounts.Wbid;
 
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
     /// <summary>
     /// <see cref="WbidAccountProvider"/> registering class.

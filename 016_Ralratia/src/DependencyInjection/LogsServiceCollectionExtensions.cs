@@ -1,8 +1,8 @@
 using System;
-using Ralratia.Guard;
-using Ralratia.Mgp.Logs;
+using static Turbine.Guard;
+using Turbine.Mgp.Logs;
 
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
   /// <summary>
   /// Extends the service collection to provide added functionality.

@@ -1,11 +1,11 @@
 using System;
-using Ralratia;
-using Ralratia.Guard;
-using Ralratia.Mgp.LogUpload;
+using Turbine;
+using static Turbine.Guard;
+using Turbine.Mgp.LogUpload;
 
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
-	/// <summary>Contains extension methods for <see cref="IServiceCollection"/> related to the <see cref="Ralratia.Mgp.LogUpload.ILogUploadService"/>.</summary>
+	/// <summary>Contains extension methods for <see cref="IServiceCollection"/> related to the <see cref="Turbine.Mgp.LogUpload.ILogUploadService"/>.</summary>
 	public static class LogUploadServiceCollectionExtensions
 	{
 		/// <summary>Adds the MGP log upload service to the service collection.</summary>

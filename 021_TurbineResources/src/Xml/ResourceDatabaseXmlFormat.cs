@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Xml;
 using Turbine.DependencyInjection;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.IO;
 using Turbine.Xml;
 using Turbine.ComponentModel;

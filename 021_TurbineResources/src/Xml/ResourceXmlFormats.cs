@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Xml;
-using Turbine.Guard;
 using Turbine.IO;
 using Turbine.Xml;
 

@@ -1,6 +1,6 @@
 using System;
 
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Logging.Unity;
 
 using UnityEngine;

@@ -1,5 +1,4 @@
-using Turbine.Guard;
-
+using static Turbine.Guard;
 using IWebRequestFactory = Turbine.Net.IWebRequestFactory;
 using WwwWebRequestFactory = Turbine.Net.WWWRequestFactory;
 

@@ -1,4 +1,4 @@
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Unity;
 
 namespace Turbine.DependencyInjection

@@ -4,7 +4,6 @@ namespace Turbine.Unity.Bindings
     using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Linq;
-    using Turbine.Guard;
     using Turbine.Bindings;
     /// <summary>
     /// Implementation of <see cref="IComponentBindingTargetProvider"/> that uses .NET reflection to determine component accessors.

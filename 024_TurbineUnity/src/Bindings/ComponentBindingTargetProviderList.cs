@@ -3,7 +3,7 @@ namespace Turbine.Unity.Bindings
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using Turbine.Guard;
+    using static Turbine.Guard;
     using Turbine.Bindings;
     using Turbine.Unity.UI;
     /// <summary>

@@ -4,7 +4,6 @@ namespace Turbine.Unity.Bindings
     using System.ComponentModel;
     using System.Reflection;
     using Turbine.ComponentModel;
-    using Turbine.Guard;
     using Turbine.Bindings;
     using Turbine.Logging;
     using Turbine.Reflection;

@@ -6,7 +6,6 @@ namespace Turbine.Unity.Bindings
     using UnityEngine;
     using Turbine;
     using Turbine.Bindings;
-    using Turbine.Guard;
     using Turbine.Logging;
     using Turbine.Unity.TypeConverters;
 

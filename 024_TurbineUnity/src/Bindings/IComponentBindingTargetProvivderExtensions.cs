@@ -3,8 +3,7 @@ namespace Turbine.Unity.Bindings
     using System.Collections.Generic;
     using System.ComponentModel;
     using Turbine.Bindings;
-    using Turbine.Guard;
-
+    using static Turbine.Guard;
     /// <summary>
     /// Extension methods for <see cref="IComponentBindingTargetProvider"/>.
     /// </summary>

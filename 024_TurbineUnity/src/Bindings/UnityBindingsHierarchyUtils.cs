@@ -3,8 +3,7 @@ namespace Turbine.Unity.Bindings
     using Turbine.Diagnostics;
     using Turbine.Bindings;
     using UnityEngine;
-    using Turbine.Guard;
-
+    using static Turbine.Guard;
     /// <summary>
     /// Utilities for dealing with the GameObject binding hierarchy.
     /// </summary>

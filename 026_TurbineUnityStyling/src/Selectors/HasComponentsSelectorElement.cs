@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Turbine.Guard;
 using UnityEngine;
 
 namespace Turbine.Unity.Styling.Selectors

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Turbine.Guard;
+using static Turbine.Guard;
 using UnityEngine;
 
 namespace Turbine.Unity.Styling.Selectors

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Xml;
 
 namespace Turbine.DependencyInjection

@@ -2,7 +2,7 @@ using System.Xml;
 
 using Turbine.ComponentModel;
 using Turbine.DependencyInjection;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.IO;
 
 namespace Turbine.Xml

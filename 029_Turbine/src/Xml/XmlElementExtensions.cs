@@ -1,8 +1,7 @@
 using System;
 using System.Xml;
 
-using Turbine.Guard;
-
+using static Turbine.Guard;
 namespace Turbine.Xml
 {
 	public static class XmlElementExtensions

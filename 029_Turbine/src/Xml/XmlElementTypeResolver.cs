@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-using Turbine.Guard;
-
+using static Turbine.Guard;
 namespace Turbine.Xml
 {
 	public class XmlElementTypeResolver : IXmlElementTypeResolver

@@ -3,7 +3,7 @@ using System.IO;
 using System.Xml;
 
 using Turbine.DependencyInjection;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.IO;
 
 namespace Turbine.Xml

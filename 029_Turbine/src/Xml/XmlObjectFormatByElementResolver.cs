@@ -1,7 +1,6 @@
 using System.Xml;
 
-using Turbine.Guard;
-
+using static Turbine.Guard;
 namespace Turbine.Xml
 {
 	/// <summary>

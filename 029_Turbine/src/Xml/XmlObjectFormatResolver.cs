@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Turbine.Guard;
-
+using static Turbine.Guard;
 namespace Turbine.Xml
 {
 	/// <summary>

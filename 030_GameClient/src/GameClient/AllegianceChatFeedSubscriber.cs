@@ -9,7 +9,6 @@ using FeedServiceClient;
 using Newtonsoft.Json.Linq;
 using Turbine;
 using Turbine.Threading.Tasks;
-using FeedServiceClient.Net;
 using GameClient.Allegiance;
 using GameShared;
 using AllegianceServiceClient;

@@ -8,7 +8,6 @@ using Turbine;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
-using TurbineAvro;
 		
 namespace GameClient
 {

@@ -11,8 +11,6 @@ using Turbine.Threading.Tasks;
 using UnityEngine;
 using GameShared.Error;
 using GameShared;
-using GameClient.Test;
-using BH.GameClient;
 
 namespace GameClient
 {

@@ -1,5 +1,4 @@
-using Turbine.Guard;
-
+using static Turbine.Guard;
 namespace GameClient
 {
 	/// <summary>

@@ -1,7 +1,6 @@
 using Avro.Specific;
 using System;
-using Turbine.Guard;
-
+using static Turbine.Guard;
 namespace GameClient
 {
 	/// <summary>

@@ -1,19 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Assets.Scripts.Audio;
 using GameClient.Map;
 using GameShared;
 using GameShared.Combat;
 using GameShared.Map;
-using GameShared.Tasks;
 using MarchServiceClient;
 using Turbine;
 using Turbine.Collections;
 using Turbine.ComponentModel;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
-using UI.Gameplay.Armies;
 using UnityEngine;
 using UnityEngine.UI;
 

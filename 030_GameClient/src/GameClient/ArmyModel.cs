@@ -8,7 +8,7 @@ using System.ComponentModel;
 using GameShared;
 using GameShared.Combat;
 
-using Ralratia.IO.Compression;
+using Turbine.IO.Compression;
 
 using ArmyEntry = System.Collections.Generic.KeyValuePair<GameShared.DataID, int>;
 using InventoryItem = GameShared.InventoryItem;
@@ -17,15 +17,15 @@ using TroopInventoryUpdatedEventHandler = System.EventHandler<GameShared.Invento
 
 using PropertyChangedEventHandler = System.ComponentModel.PropertyChangedEventHandler;
 
-using Ralratia.Bindings;
-using Ralratia.ComponentModel;
+using Turbine.Bindings;
+using Turbine.ComponentModel;
 
 using ArmyCacheUpdated = System.Collections.Generic.KeyValuePair<GameShared.DataID, GameShared.InventoryItem>;
 
-using Ralratia.Json;
+using Turbine.Json;
 
-using Ralratia.Threading.Deferrable;
-using Ralratia.Threading.Tasks;
+using Turbine.Threading.Deferrable;
+using Turbine.Threading.Tasks;
 using Newtonsoft.Json;
 using GameClient;
 
@@ -34,7 +34,7 @@ namespace GameClient
 /// <summary>
 /// Model of a gamer's Army, Wounded Troops, and Traps tied togther as an inventory cache.
 /// </summary>
-[Ralratia.ComponentModel.ServiceAttribute]
+[Turbine.ComponentModel.ServiceAttribute]
 [Newtonsoft.Json.JsonObject(MemberSerialization.OptIn)]
 public class ArmyModel : NotificationObject, IInitializeService
 {
@@ -155,7 +155,7 @@ public class ArmyModel : NotificationObject, IInitializeService
 
 	private void UpdateArmiesFromCache(ArmyGroup armyGroup, IList<InventoryItem> inventoryItems)
 	{
-		Ralratia.Guard.Argument.IsTrue(IsValidArmyGroup(armyGroup), "armyGroup", "Invalid ArmyGroup {0}", armyGroup);
+		Turbine.Guard.Argument.IsTrue(IsValidArmyGroup(armyGroup), "armyGroup", "Invalid ArmyGroup {0}", armyGroup);
 
 		m_armyEntries[(int)armyGroup].UpdateFromCache(inventoryItems, didService);
 
@@ -180,7 +180,7 @@ public class ArmyModel : NotificationObject, IInitializeService
 
 	public int GetTroopCount(ArmyGroup armyGroup, DataID troop)
 	{
-		Ralratia.Guard.Argument.IsTrue(IsValidArmyGroup(armyGroup), "armyGroup", "Invalid ArmyGroup {0}", armyGroup);
+		Turbine.Guard.Argument.IsTrue(IsValidArmyGroup(armyGroup), "armyGroup", "Invalid ArmyGroup {0}", armyGroup);
 
 		return m_armyEntries[(int)armyGroup].GetTroopCount(troop);
 	}

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using GameShared;
 using GameShared.Combat;
 
-using Ralratia.ComponentModel;
+using Turbine.ComponentModel;
 
 namespace GameClient
 {

@@ -9,7 +9,6 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using Turbine.Unity;
 using Turbine.Unity.Bindings;
-using Turbine.Unity.Extensions;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using Turbine.Logging;
 using GameShared;
-using Turbine.Unity.Extensions;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 using Turbine.Unity.Bindings;

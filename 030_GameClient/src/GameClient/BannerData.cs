@@ -3,7 +3,6 @@ using Turbine.ComponentModel;
 using UnityEngine;
 using GameClient;
 using GameShared;
-using GameShared.BannerMaker;
 using Newtonsoft.Json;
 using Turbine.Bindings;
 using Turbine.Logging;

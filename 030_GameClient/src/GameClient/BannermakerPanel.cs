@@ -10,7 +10,6 @@ using Turbine.Bindings;
 using Turbine.ComponentModel;
 using Turbine.Threading.Tasks;
 using UnityEngine;
-using GameShared.BannerMaker;
 using Turbine.Logging;
 using GamePlayerInfoServiceClient;
 using Turbine.Threading.Deferrable;

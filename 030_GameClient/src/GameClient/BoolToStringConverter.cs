@@ -3,7 +3,6 @@ using Turbine.Bindings;
 using UnityEngine;
 using GameShared;
 using System.Globalization;
-using TurbineAvro.Data;
 using Turbine.Logging;
 using UnityEngine.Purchasing;
 using Turbine.Unity.Bindings;
@@ -11,7 +10,6 @@ using Turbine.Unity;
 using UnityEngine.UI;
 using Assets.Scripts.Services.City;
 using GameClient;
-using ContentPatches;
 
 /// <summary>
 /// When given a bool will return trueString or falseString.

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using GameShared;
 
-using Turbine.Localization;
 
 namespace GameClient
 {

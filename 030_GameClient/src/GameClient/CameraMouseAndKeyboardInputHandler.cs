@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Turbine.Bindings;
-using Turbine.Timing;
 
 namespace GameClient {
 	/// <summary>

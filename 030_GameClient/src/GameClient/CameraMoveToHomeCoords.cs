@@ -2,7 +2,6 @@ using System;
 using GameShared.Map;
 using Turbine;
 using Turbine.Logging;
-using Turbine.MutableProxies;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Services.Supersonic;
 using Turbine;
 using Turbine.Logging;
 using Turbine.Unity;
@@ -11,11 +10,8 @@ using System.ComponentModel;
 using Turbine.Threading.Deferrable;
 using GameClient;
 using Turbine.ComponentModel;
-using GameClient.StatefulLoadingModel;
-using Assets.Scripts.Services.TextChecker;
 using UnityEngine;
 using System.Security.Cryptography;
-using GameClient.ScreenManagement;
 using Turbine.Unity.UI;
 
 namespace GameClient

@@ -3,7 +3,6 @@ using Turbine.Collections;
 using UnityEngine;
 using Turbine.Unity;
 using Turbine;
-using MessageServiceClient;
 
 namespace GameClient
 {

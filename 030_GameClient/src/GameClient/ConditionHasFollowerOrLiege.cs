@@ -1,5 +1,4 @@
 using System;
-using Logic;
 using GameShared.ClientLogic;
 using GameClient.Allegiance;
 

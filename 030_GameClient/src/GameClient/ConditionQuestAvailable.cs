@@ -1,5 +1,4 @@
 using System.Linq;
-using Logic;
 using GameShared.ClientLogic;
 using GameShared;
 

@@ -13,7 +13,6 @@ using GameShared.Map;
 using MapServiceClient;
 using MarchServiceClient;
 using UnityEngine;
-using GameClient.Utils;
 using GameShared.Error;
 using MarchService = MarchServiceClient.MarchService;
 

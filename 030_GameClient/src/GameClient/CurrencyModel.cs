@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Turbine.Guard;
 using Turbine.Logging;
-using Turbine.StaticResources.Providers;
 using UnityEngine;
 using Turbine;
 using Turbine.DependencyInjection;

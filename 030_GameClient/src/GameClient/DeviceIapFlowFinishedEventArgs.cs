@@ -1,14 +1,12 @@
 using UnityEngine;
 using System;
 
-using Turbine.Telemetry;
 
 using Turbine;
 using Turbine.Logging;
 using Turbine.WebUtils;
 using Turbine.Mgp;
 using Turbine.Mgp.Accounts;
-using Turbine.Core.Platform;
 using Turbine.Unity;
 
 using GameShared;

@@ -3,7 +3,6 @@ using Turbine.Bindings;
 using UnityEngine;
 using GameShared;
 using System.Globalization;
-using TurbineAvro.Data;
 using Turbine.Logging;
 using UnityEngine.Purchasing;
 using Turbine.Unity.Bindings;

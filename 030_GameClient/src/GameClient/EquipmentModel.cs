@@ -5,11 +5,7 @@ using Newtonsoft.Json;
 using Turbine;
 using Turbine.Collections;
 using Turbine.ComponentModel;
-using Turbine.Guard;
 using Turbine.Logging;
-using Turbine.Mgp.Comm;
-using Turbine.Mgp.Game.Items;
-using Turbine.StaticResources.Providers;
 using GameShared;
 using GameClient;
 

@@ -3,7 +3,6 @@ using Turbine;
 using Turbine.Logging;
 using Turbine.Mgp.Accounts;
 using Turbine.Mgp.Accounts.GameCenter;
-using Turbine.ServiceClients;
 using Turbine.Threading.Deferrable;
 using UnityEngine;
 

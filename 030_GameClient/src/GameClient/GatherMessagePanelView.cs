@@ -2,7 +2,6 @@ using System;
 using GameShared;
 using Turbine.Collections;
 using Turbine;
-using MessageServiceClient;
 using System.Collections.Generic;
 using Turbine.ComponentModel;
 

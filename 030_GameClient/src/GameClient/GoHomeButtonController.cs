@@ -7,9 +7,6 @@ using Turbine.Threading.Deferrable;
 using GameShared.Map;
 using GameShared.Player;
 using GameShared.Combat;
-using GameClient.Combat;
-using GameClient.Backstab;
-using GameClient.Assault;
 using GameClient.Map;
 
 namespace GameClient

@@ -3,9 +3,7 @@ using Turbine;
 using Newtonsoft.Json;
 using UnityEngine;
 using GameShared;
-using Turbine.TableData.Metadata;
 using GameShared.Player;
-using GameShared.Entity;
 using GameShared.Map;
 
 namespace GameClient

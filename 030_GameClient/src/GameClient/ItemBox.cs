@@ -2,7 +2,6 @@ using GameShared;
 using GameShared.ClientLogic;
 using System;
 using Turbine;
-using Turbine.ServiceModel;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;

@@ -7,7 +7,7 @@ using Turbine.Game;
 using Turbine.Logging;
 using Turbine.Threading.Tasks;
 using Turbine.Collections;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.Threading.Deferrable;
 using Turbine.Unity;
 

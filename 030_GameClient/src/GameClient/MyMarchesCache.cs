@@ -12,7 +12,6 @@ using GameShared.Combat;
 using GameShared.Map;
 using ServiceClients;
 using MarchServiceClient;
-using GameClient.Messages;
 using FeedServiceClient;
 
 namespace GameClient

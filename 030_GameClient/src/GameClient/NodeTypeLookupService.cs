@@ -1,6 +1,5 @@
 using System;
 using GameClient.Allegiance;
-using GameClient.Battles;
 using GameClient.SeatsOfPower;
 using GameShared;
 using GameShared.Map;

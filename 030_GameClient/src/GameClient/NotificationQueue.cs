@@ -1,9 +1,7 @@
-using FeedGeneratedServiceClient;
 using FeedServiceClient;
 using GameShared;
 using GameShared.Combat;
 using GameShared.Player;
-using SeatsOfPower.GameServerShared.Transactions.Types;
 using System;
 using System.Collections.Generic;
 using Turbine;

@@ -1,6 +1,5 @@
 using GameClient;
 using GameClient.Allegiance;
-using GameClient.Widgets;
 using System;
 using Turbine;
 using Turbine.ComponentModel;

@@ -2,7 +2,6 @@ using System;
 using GameShared;
 using Turbine;
 using Turbine.Logging;
-using Turbine.Messaging;
 using Turbine.Threading.Deferrable;
 using Turbine.Unity;
 using Turbine.Unity.Bindings;

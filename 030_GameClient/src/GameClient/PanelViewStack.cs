@@ -1,19 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GameshowMobile;
 using GameShared;
 using Turbine;
-using Turbine.Application.Lifecycle;
 using Turbine.ComponentModel;
-using Turbine.ServiceLocator;
 using Turbine.Unity.Styling;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading;
 using Turbine.Logging;
 using Turbine.Unity;
 using UnityEngine;
-using UITools.Components;
 
 namespace GameClient
 {

@@ -2,11 +2,7 @@ using System;
 using Turbine;
 using Turbine.Unity;
 using Turbine.Unity.Bindings;
-using Turbine.Application.Lifecycle;
-using UITools.Components;
-using Turbine.ServiceLocator;
 using UnityEngine;
-using GameshowMobile;
 
 namespace GameClient
 {

@@ -1,4 +1,3 @@
-using Turbine.ServiceLocator;
 using Turbine.Threading.Deferrable;
 using UnityEngine;
 

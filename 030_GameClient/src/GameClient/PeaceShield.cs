@@ -5,7 +5,6 @@ using ItemServiceClient;
 using Turbine;
 using Turbine.Collections;
 using Turbine.Logging;
-using Turbine.ScheduledTasks;
 using UnityEngine;
 
 namespace GameClient

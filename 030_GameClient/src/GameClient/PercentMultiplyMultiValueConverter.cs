@@ -6,7 +6,6 @@ using System.Globalization;
 using Turbine.Bindings;
 using Turbine.Logging;
 using Turbine.Unity.Bindings;
-using TurbineAvro.Data;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,14 +2,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using Turbine.Logging;
 using GameShared;
-using Turbine.Resources.Deferred;
 using Turbine.Assets;
 using Turbine;
 using Turbine.Resources;
 using Turbine.Threading.Deferrable;
 using Turbine.Diagnostics;
-using Turbine.Contracts;
-using GameSharedV2;
 using GameClient;
 using UnityEngine.SceneManagement;
 

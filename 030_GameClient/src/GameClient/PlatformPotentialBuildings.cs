@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Turbine;
-using Turbine.UI;
 using Turbine.Unity;
-using Turbine.Localization;
 using Turbine.Bindings;
 using Turbine.Logging;
 using Turbine.Threading.Tasks;
@@ -17,7 +15,6 @@ using Assets.Scripts.UI;
 using Turbine.Threading.Deferrable;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.City;
-using StaticDataCommandLineTools;
 using UnityEngine.Events;
 
 public class DailyRewardDetailDialog : NotificationMonoBehaviour, IInitializable

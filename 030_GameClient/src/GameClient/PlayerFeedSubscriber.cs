@@ -1,6 +1,5 @@
 using System;
 using GameClient;
-using PlayerFeedServiceClient;
 using Turbine.Net.WebSockets;
 
 namespace GameClient

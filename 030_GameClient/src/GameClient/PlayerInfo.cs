@@ -5,7 +5,6 @@ using Turbine;
 using Turbine.Collections;
 using Turbine.ComponentModel;
 using Turbine.Bindings;
-using Turbine.Gui;
 using Turbine.Logging;
 using UnityEngine;
 using Avatar = GameShared.Avatar;

@@ -15,7 +15,6 @@ using GameShared;
 using PlayerInfoServiceClient;
 using Avro.IO;
 using Avro;
-using TokenServiceClient;
 
 namespace GameClient
 {

@@ -1,4 +1,3 @@
-using ABTesting;
 using GameShared;
 using GameShared.Map;
 using System;
@@ -6,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using Turbine;
-using Turbine.Hotfixes;
 using Turbine.Logging;
 using Turbine.Mgp.Accounts;
 using Turbine.Threading.Deferrable;

@@ -5,7 +5,6 @@ using PlayerInfoServiceClient;
 using FeedServiceClient;
 using GameShared.Map;
 using UnityEngine;
-using FeedServiceClient.Net;
 using ChatServiceClient;
 using MapServiceClient;
 using ItemServiceClient;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Turbine.Unity;
 using Turbine.Threading.Deferrable;
-using Turbine.Mgp.Service;
 using Turbine.ComponentModel;
 
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
 using GameShared;
-using GameShared.Entity;
 
 namespace GameClient
 {

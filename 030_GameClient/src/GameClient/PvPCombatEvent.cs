@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
 using GameShared;
-using GameShared.Entity;
 using GameShared.Map;
 
 namespace GameClient

@@ -1,12 +1,10 @@
 using GameShared;
 using GameShared.ClientLogic;
 using Turbine;
-using Turbine.ServiceModel;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using GameShared.Error;
-using Turbine.Common;
 using ItemServiceClient;
 using GameClient.SeatsOfPower;
 

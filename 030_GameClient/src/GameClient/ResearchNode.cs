@@ -1,14 +1,14 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Ralratia;
+using Turbine;
 using GameShared;
-using Ralratia.Collections;
-using Ralratia.ComponentModel;
-using Ralratia.Bindings;
-using Ralratia.Logging;
-using Ralratia.Unity;
-using Ralratia.Unity.Styling;
+using Turbine.Collections;
+using Turbine.ComponentModel;
+using Turbine.Bindings;
+using Turbine.Logging;
+using Turbine.Unity;
+using Turbine.Unity.Styling;
 
 namespace GameClient
 {

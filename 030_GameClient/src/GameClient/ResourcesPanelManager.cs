@@ -5,7 +5,6 @@ using UnityEngine;
 using Turbine;
 using Turbine.Collections;
 using Turbine.ComponentModel;
-using Turbine.Layout;
 using Turbine.Unity;
 using GameShared;
 using GameClient;

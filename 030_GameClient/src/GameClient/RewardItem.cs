@@ -1,8 +1,6 @@
 using ServiceClients.Shared;
 using GameShared;
 using Turbine;
-using Turbine.Analytics;
-using Turbine.PersistentData;
 
 namespace GameClient
 {

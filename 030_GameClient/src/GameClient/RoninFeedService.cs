@@ -11,10 +11,7 @@ namespace GameClient
     using Turbine;
     using Turbine.Json;
     using Newtonsoft.Json.Linq;
-    using Turbine.Json.Linq;
     using Turbine.Logging;
-    using Turbine.Resources.Bundling;
-    using Turbine.ServiceClients.Common.Persistence;
     using Turbine.Threading.Deferrable;
     using Turbine.Threading.Tasks;
 

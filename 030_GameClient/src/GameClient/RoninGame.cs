@@ -1,13 +1,8 @@
-using Assets.Scripts.App.Code.GameClient.Allegiance;
 using Assets.Scripts.UI.Activities;
 using FeedServiceClient;
 using GameClient.Allegiance;
-using GameClient.CommandBar.BackButton;
-using GameClient.CommandBar.BackButton.Handlers;
 using GameClient.Error;
-using GameClient.Login;
 using GameClient.Map;
-using GameClient.Marches;
 using GameClient.PushNotifications;
 using GameClient.Rallies;
 using GameClient.SeatsOfPower;

@@ -1,8 +1,6 @@
 using Turbine;
 using Turbine.Bindings;
-using Turbine.Messages;
 using Turbine.Threading.Deferrable;
-using Turbine.Threading.Promises;
 using GameShared;
 using GameShared.Player;
 using System;

@@ -1,7 +1,6 @@
 using GameShared;
 using Turbine.Bindings;
 using Turbine.Net;
-using Turbine.Threading.Promises;
 using Turbine.Unity;
 using UnityEngine;
 

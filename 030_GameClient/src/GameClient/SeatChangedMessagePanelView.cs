@@ -8,7 +8,6 @@ using Turbine.Collections;
 using Turbine.Net;
 using Turbine.Json;
 using Turbine.Threading.Deferrable;
-using Turbine.Threading.Promises;
 using Turbine.Logging;
 
 namespace GameClient

@@ -3,7 +3,6 @@ using System.Collections;
 using GameClient.SeatsOfPower;
 using GameShared;
 using GameShared.Map;
-using Security.ClientStrings;
 using Turbine;
 using Turbine.Collections;
 using Turbine.ComponentModel;

@@ -3,7 +3,6 @@ using BoostServiceClient;
 using GameShared;
 using GameShared.ClientLogic;
 using Turbine;
-using Turbine.ServiceModel;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;

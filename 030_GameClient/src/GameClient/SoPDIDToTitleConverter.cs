@@ -5,7 +5,6 @@ using UnityEngine;
 using GameShared;
 using Turbine.Unity.Bindings;
 using GameClient;
-using TurbineAvro.Data;
 
 
 namespace GameClient

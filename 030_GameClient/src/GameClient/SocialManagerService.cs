@@ -5,7 +5,6 @@ using Turbine.Logging;
 using Turbine.Mgp.Accounts;
 using Turbine.Mgp.Accounts.GameCenter;
 using Turbine.Mgp.Accounts.GooglePlay;
-using Turbine.Mgp.Accounts.Tencent;
 using Turbine.Threading.Deferrable;
 using UnityEngine;
 

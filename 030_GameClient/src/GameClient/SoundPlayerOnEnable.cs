@@ -3,7 +3,6 @@ using Turbine;
 using Turbine.Threading.Deferrable;
 using GameShared;
 using Turbine.Logging;
-using Turbine.Timing;
 
 namespace GameClient
 {

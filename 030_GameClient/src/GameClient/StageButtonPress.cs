@@ -2,8 +2,6 @@ using System;
 using GameShared;
 using GameShared.ClientLogic;
 using Turbine.Json;
-using Turbine.Json.Data;
-using Turbine.Media;
 using Turbine.Threading.Deferrable;
 using UnityEngine;
 using UnityEngine.Events;

@@ -5,8 +5,6 @@ using GameShared;
 using GameShared.ClientLogic;
 using Turbine;
 using Turbine.Json;
-using Turbine.Json.Data;
-using Turbine.Media;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;

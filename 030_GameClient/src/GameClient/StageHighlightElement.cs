@@ -3,15 +3,12 @@ using GameShared;
 using GameShared.ClientLogic;
 using Turbine;
 using Turbine.Json;
-using Turbine.Json.Data;
-using Turbine.Media;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Turbine.Logging;
-using ControlsDefinitions;
 
 namespace GameClient
 {

@@ -1,10 +1,8 @@
 using System;
 using GameShared;
 using GameShared.ClientLogic;
-using Turbine.Common;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
-using UI.StageScreen;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using GameShared.ClientLogic;
 using ItemServiceClient;
 using System;
 using Turbine;
-using Turbine.ServiceModel;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;

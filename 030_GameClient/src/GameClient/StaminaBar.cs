@@ -6,7 +6,6 @@ using GameClient;
 
 using GameShared;
 
-using Turbine.Game.Data;
 using Turbine.Threading.Deferrable;
 using Turbine.Unity;
 

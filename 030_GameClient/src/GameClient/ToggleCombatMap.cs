@@ -13,7 +13,6 @@ using GameShared;
 using GameShared.Map;
 using GameClient.Map;
 using GameClient.SeatsOfPower;
-using GameClient.Properties;
 
 namespace GameClient
 {

@@ -1,4 +1,3 @@
-using GameshowMobile;
 using Turbine.Logging;
 using UnityEngine;
 using UnityEngine.EventSystems;

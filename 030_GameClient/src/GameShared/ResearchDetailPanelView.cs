@@ -2,24 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
-using Ralratia;
-using Ralratia.Unity;
-using Ralratia.Unity.Styling;
-using Ralratia.Collections;
-using Ralratia.Bindings;
-using Ralratia.ComponentModel;
-using Ralratia.Threading.Deferrable;
-using Ralratia.Logging;
-using Ralratia.Threading.Tasks;
+using Turbine;
+using Turbine.Unity;
+using Turbine.Unity.Styling;
+using Turbine.Collections;
+using Turbine.Bindings;
+using Turbine.ComponentModel;
+using Turbine.Threading.Deferrable;
+using Turbine.Logging;
+using Turbine.Threading.Tasks;
 
 using GameClient;
 using GameShared;
 using GameShared.Error;
-using AssetLib;
 using ServiceClients;
-using ServiceClients.Api;
 using ItemServiceClient;
-using ItemServiceClient.Avro;
 using ResearchServiceClient;
 
 namespace GameShared

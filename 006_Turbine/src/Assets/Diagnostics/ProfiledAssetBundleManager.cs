@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Turbine;
-using Turbine.Collections.Generic;
 using Turbine.Diagnostics;
 using Turbine.Logging;
 using Turbine.Resources;

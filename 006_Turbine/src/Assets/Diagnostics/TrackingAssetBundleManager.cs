@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
-using Turbine.Collections.Generic;
 using Turbine.Logging;
 using Turbine.Resources;
 using Turbine.Threading.Deferrable;

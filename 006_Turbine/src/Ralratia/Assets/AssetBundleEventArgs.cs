@@ -1,7 +1,7 @@
 using System;
-using Ralratia.Assets;
+using Turbine.Assets;
 
-namespace Ralratia.Assets
+namespace Turbine.Assets
 {
     public class AssetBundleEventArgs : EventArgs
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ralratia.Assets
+namespace Turbine.Assets
 {
     public class AssetBundleLoadException : Exception
     {

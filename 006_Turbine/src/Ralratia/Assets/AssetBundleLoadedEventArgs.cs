@@ -1,7 +1,7 @@
 using UnityEngine;
-using Ralratia.Assets;
+using Turbine.Assets;
 
-namespace Ralratia.Assets
+namespace Turbine.Assets
 {
     public class AssetBundleLoadedEventArgs : AssetBundleEventArgs
     {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Ralratia.Logging;
-using Ralratia.Threading.Tasks;
-using Ralratia.Threading.Deferrable;
+using Turbine.Logging;
+using Turbine.Threading.Tasks;
+using Turbine.Threading.Deferrable;
 
-namespace Ralratia.Assets
+namespace Turbine.Assets
 {
     public class AssetBundleLoader : IAssetBundleLoader
     {

@@ -1,7 +1,7 @@
-using Ralratia.Assets;
-using Ralratia.Assets.Diagnostics;
+using Turbine.Assets;
+using Turbine.Assets.Diagnostics;
 
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
     /// <summary>
     /// Registers a tracker and wraps the four asset services so their calls pass through it.

@@ -1,8 +1,8 @@
 using System;
-using Ralratia.Client;
-using Ralratia.IO;
+using Turbine.Client;
+using Turbine.IO;
 
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
     public static class ClientBootstrapperServiceCollectionExtensions
     {

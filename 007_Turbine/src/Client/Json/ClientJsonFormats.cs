@@ -1,5 +1,4 @@
 namespace Turbine.Client.Json {
-	using Turbine.AssetBundling;
 	using Turbine.DependencyInjection;
 	using Turbine.IO;
 	using Turbine.Json;

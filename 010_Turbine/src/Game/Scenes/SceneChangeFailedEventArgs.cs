@@ -1,4 +1,4 @@
-using Guard;
+using static Turbine.Guard;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-using Guard;
+using static Turbine.Guard;
 using System.Collections;
 
 namespace Turbine.Game.Scenes

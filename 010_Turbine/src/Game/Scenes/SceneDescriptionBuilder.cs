@@ -1,4 +1,3 @@
-using Guard;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,8 +1,8 @@
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
     using System;
     using System.Collections.Generic;
-    using Ralratia.Mgp;
+    using Turbine.Mgp;
 
     public static class MgpServiceCollectionExtensions
     {

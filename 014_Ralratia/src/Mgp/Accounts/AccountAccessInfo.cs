@@ -1,9 +1,9 @@
 using Newtonsoft.Json;
 using System;
-using Ralratia;
-using Ralratia.ComponentModel;
+using Turbine;
+using Turbine.ComponentModel;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     /// <summary>
     /// Represents an abstract class of all the account access info types.

@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
-using Ralratia;
-using Ralratia.Json;
+using Turbine;
+using Turbine.Json;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     /// <summary>
     /// Represents an abstract class of all the account info types

@@ -1,9 +1,9 @@
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using Ralratia;
-using Ralratia.Collections;
+using Turbine;
+using Turbine.Collections;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     /// <summary>
     /// Represents an account providers metadata

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     /// <summary>
     /// Represents an exception that occurs when parsing json

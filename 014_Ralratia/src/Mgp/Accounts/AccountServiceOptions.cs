@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     public class AccountServiceOptions : MgpServiceOptions
     {

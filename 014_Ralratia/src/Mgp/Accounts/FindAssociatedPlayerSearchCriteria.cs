@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     /// <summary>
     /// Base class of provider-specific search criteria for associated player search.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     /// <summary>
     /// Represents an outgoing "Find Associated Accounts" request.

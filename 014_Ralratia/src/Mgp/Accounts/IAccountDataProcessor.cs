@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     /// <summary>
     /// Represents the processing unit of account data

@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     /// <summary>
     /// Handles the login and connection for a specific account provider.

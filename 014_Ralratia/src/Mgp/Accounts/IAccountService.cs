@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using Ralratia.Threading.Deferrable;
+using Turbine.Threading.Deferrable;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     /// <summary>
     /// Provides MGP authentication-related services.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
 	/// <summary>
 	/// Provides access to session token data.

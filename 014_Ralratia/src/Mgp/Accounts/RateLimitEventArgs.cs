@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
     /// <summary>
     /// <see cref="EventArgs"/> that carry the details of rate-limited requests.

@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 
-using Ralratia.Mgp.Accounts;
+using Turbine.Mgp.Accounts;
 using System.Text.RegularExpressions;
 
-namespace Ralratia.Mgp.Accounts
+namespace Turbine.Mgp.Accounts
 {
 	/// <summary>
 	/// Represents an authentication ticket.
@@ -53,8 +53,8 @@ namespace Ralratia.Mgp.Accounts
 			if (components == null || components.Length != 3) { throw new AccountException(MgpServiceError.Empty, String.Format("Unable to parse authentication token. {0}", rawToken)); }
 
 			// Only the header and claims are decoded; the signature part is never checked.
-			String jwtHeader = System.Text.Encoding.UTF8.GetString(Ralratia.StringUtils.FromBase64UrlString(components[0]));
-			String jwtClaims = System.Text.Encoding.UTF8.GetString(Ralratia.StringUtils.FromBase64UrlString(components[1]));
+			String jwtHeader = System.Text.Encoding.UTF8.GetString(Turbine.StringUtils.FromBase64UrlString(components[0]));
+			String jwtClaims = System.Text.Encoding.UTF8.GetString(Turbine.StringUtils.FromBase64UrlString(components[1]));
 
 			Newtonsoft.Json.Linq.JObject claims = Newtonsoft.Json.Linq.JObject.Parse(jwtClaims);
 			// A missing sub, exp, iat or app claim makes SelectToken return null, and the ToString

@@ -1,9 +1,9 @@
-namespace Ralratia.DependencyInjection
+namespace Turbine.DependencyInjection
 {
     using System;
 
-    using Ralratia;
-    using Ralratia.Mgp.Feeds;
+    using Turbine;
+    using Turbine.Mgp.Feeds;
 
     public static class FeedsServiceCollectionExtensions
     {

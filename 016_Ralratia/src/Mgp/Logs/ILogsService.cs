@@ -1,4 +1,4 @@
-namespace Ralratia.Mgp.Logs
+namespace Turbine.Mgp.Logs
 {
   /// <summary>
   /// Provides an interface for opting in to log uploads.

@@ -1,7 +1,7 @@
 using System;
-using Ralratia.Net;
+using Turbine.Net;
 
-namespace Ralratia.Mgp.Logs
+namespace Turbine.Mgp.Logs
 {
   /// <summary>
   /// Represents an error uploading logs.

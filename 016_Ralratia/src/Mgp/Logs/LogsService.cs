@@ -5,15 +5,15 @@ using System.Net;
 using System.Security.Cryptography;
 using Ionic.Zip;
 using Newtonsoft.Json.Linq;
-using Ralratia.Guard;
-using Ralratia.IO;
-using Ralratia.Json;
-using Ralratia.Logging;
-using Ralratia.Mgp.Accounts;
-using Ralratia.Net;
-using Ralratia.Threading.Deferrable;
+using static Turbine.Guard;
+using Turbine.IO;
+using Turbine.Json;
+using Turbine.Logging;
+using Turbine.Mgp.Accounts;
+using Turbine.Net;
+using Turbine.Threading.Deferrable;
 
-namespace Ralratia.Mgp.Logs
+namespace Turbine.Mgp.Logs
 {
   /// <summary>
   /// The concrete <see cref="ILogsService"/> implementation.

@@ -1,6 +1,6 @@
-using Ralratia.Net;
+using Turbine.Net;
 
-namespace Ralratia.Mgp.Logs
+namespace Turbine.Mgp.Logs
 {
   /// <summary>
   /// The <see cref="IMgpService"/> options for configuration.

@@ -1,8 +1,8 @@
 using System;
-using Ralratia.Guard;
-using Ralratia.Threading.Deferrable;
+using static Turbine.Guard;
+using Turbine.Threading.Deferrable;
 
-namespace Ralratia.Mgp.LogUpload
+namespace Turbine.Mgp.LogUpload
 {
 	/// <summary>
 	/// Convenience overloads over ILogUploadService that build the request on the caller's behalf.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ralratia.Mgp.LogUpload
+namespace Turbine.Mgp.LogUpload
 {
 	/// <summary>The exception that is thrown when an error occurred when uploading a log to the MGP log upload service.</summary>
 	public class LogUploadException : MgpServiceException

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Ralratia.ComponentModel;
-using Ralratia.Guard;
-
-namespace Ralratia.Mgp.LogUpload
+using Turbine.ComponentModel;
+using static Turbine.Guard;
+namespace Turbine.Mgp.LogUpload
 {
 	/// <summary>Contains a client request to the MGP log upload service.</summary>
 	[JsonObject(MemberSerialization.OptIn)]

@@ -2,13 +2,13 @@ using System;
 using System.IO;
 using System.Net;
 using Newtonsoft.Json.Linq;
-using Ralratia.Guard;
-using Ralratia.Json;
-using Ralratia.Logging;
-using Ralratia.Net;
-using Ralratia.Threading.Deferrable;
+using static Turbine.Guard;
+using Turbine.Json;
+using Turbine.Logging;
+using Turbine.Net;
+using Turbine.Threading.Deferrable;
 
-namespace Ralratia.Mgp.LogUpload
+namespace Turbine.Mgp.LogUpload
 {
 	/// <summary>Provides methods for creating requests to the MGP log upload service.</summary>
 	/// <seealso cref="ILogUploadService"/>.

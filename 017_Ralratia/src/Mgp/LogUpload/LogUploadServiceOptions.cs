@@ -1,7 +1,7 @@
-using Ralratia.Mgp;
-using Ralratia.Net;
+using Turbine.Mgp;
+using Turbine.Net;
 
-namespace Ralratia.Mgp.LogUpload
+namespace Turbine.Mgp.LogUpload
 {
 	/// <summary>Contains the options of the MGP log upload service.</summary>
 	public class LogUploadServiceOptions : MgpServiceOptions

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Guard;
 using Turbine.ComponentModel;
 
 namespace Turbine.Resources.ResourceProviders.Caching

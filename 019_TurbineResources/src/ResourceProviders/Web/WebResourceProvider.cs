@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
-using Guard;
+using static Turbine.Guard;
 using Turbine.IO;
 using Turbine.Logging;
 using Turbine.Net;

@@ -1,7 +1,5 @@
 using System;
 
-using Turbine.Guard;
-
 using UnityEngine;
 
 using Object = UnityEngine.Object;

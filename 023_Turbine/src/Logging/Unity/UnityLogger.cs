@@ -1,6 +1,5 @@
 using System;
-using Turbine.Guard;
-
+using static Turbine.Guard;
 namespace Turbine.Logging.Unity
 {
 	/// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.IO;
 using Turbine.Logging;
 using Turbine.Net;

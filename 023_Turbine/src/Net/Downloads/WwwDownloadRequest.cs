@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using Turbine.Guard;
-
+using static Turbine.Guard;
 namespace Turbine.Net.Downloads
 {
 	/// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 
 using Turbine.Devices;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.IO;
 using Turbine.Xml;
 

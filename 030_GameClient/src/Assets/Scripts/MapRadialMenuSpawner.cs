@@ -1,22 +1,17 @@
 using GameClient;
 using GameClient.Allegiance;
 using GameClient.Map;
-using GameClient.Player;
 using GameClient.SeatsOfPower;
 using GameShared;
 using GameShared.Error;
 using GameShared.Map;
-using GameShared.Systems;
-using SeatsOfPowerServiceClient;
 using System;
 using System.Collections.Generic;
 using Turbine;
 using Turbine.ComponentModel;
-using Turbine.PubSub;
 using Turbine.Resources;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
-using UI.Combat;
 using UnityEngine;
 
 namespace Assets.Scripts {

@@ -10,24 +10,10 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using GameShared;
 using GameShared.Player;
-using GameClient.Test;
 using JetBrains.Annotations;
 using GameShared.Error;
-using GameShared.Security;
-using GameShared.Prometheus;
-using Turbine.Messaging;
 using Turbine.Unity.Bindings;
-using GameClient.Friends;
-using GameShared.Chat;
-using Turbine.Utility;
-using GameShared.CombatSimulation;
-using GameShared.WardrobeService;
-using GameClient.Store;
-using Turbine.Mgp.Desku.Accounts;
-using ClientMessages;
 using NLog;
-using BH.GameClient;
-using GameShared.Utility;
 
 namespace GameClient.Allegiance
 {

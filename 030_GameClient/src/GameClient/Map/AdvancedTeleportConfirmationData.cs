@@ -10,10 +10,7 @@ namespace GameClient.Map
     using System.Diagnostics.CodeAnalysis;
     using Turbine;
     using Turbine.ComponentModel;
-    using Turbine.ComponentModel.ResultProviders;
     using Turbine.Logging;
-    using Turbine.Logging.Formatters;
-    using Turbine.Runtime;
     using Turbine.Threading.Deferrable;
     using Turbine.Threading.Tasks;
     using Turbine.Unity;

@@ -6,7 +6,6 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using System.Collections.Generic;
 using MapCoord = GameShared.Map.MapCoord;
-using Turbine.Stores;
 
 namespace GameClient.Map
 {

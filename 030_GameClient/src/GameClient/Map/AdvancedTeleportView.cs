@@ -6,7 +6,6 @@ using Turbine;
 using Turbine.Bindings;
 using Turbine.ComponentModel;
 using Turbine.Logging;
-using Turbine.ServiceAnnotations;
 using Turbine.Threading.Deferrable;
 using Turbine.Unity;
 using Turbine.Unity.Bindings;

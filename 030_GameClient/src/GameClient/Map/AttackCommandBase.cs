@@ -9,8 +9,6 @@ namespace GameClient.Map
     using Turbine;
     using Turbine.ComponentModel;
     using Turbine.Logging;
-    using Turbine.Logging.Formatters;
-    using Turbine.Runtime;
     using Turbine.Threading.Deferrable;
     using Turbine.Unity;
     using Turbine.Threading.Tasks;

@@ -3,7 +3,6 @@ namespace GameClient.Map
     using GameShared.Combat;
     using GameShared.Map;
     using Turbine;
-    using Turbine.Runtime;
     using Turbine.Threading.Deferrable;
 
     /// <summary>

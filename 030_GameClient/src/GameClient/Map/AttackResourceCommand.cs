@@ -6,7 +6,6 @@ namespace GameClient.Map
     using GameShared.Map;
     using Turbine;
     using Turbine.Logging;
-    using Turbine.Runtime;
 
     /// <summary>
     /// Gathering command. It adds a castle-level check for the resource item before the shared

@@ -1,6 +1,5 @@
 using System;
 using GameShared;
-using GameShared.General;
 using GameShared.Map;
 using Turbine;
 using Turbine.Logging;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using GameShared;
-using GameShared.Diagnostics;
 using GameShared.Map;
 using Turbine;
 using Turbine.Threading.Tasks;

@@ -9,7 +9,6 @@ using Turbine.Logging;
 using GameShared.Player;
 using GameShared.Map;
 using GameClient.SeatsOfPower;
-using GameClient.Map.Filtering;
 using GameClient.Allegiance;
 using UnityEngine.UI;
 

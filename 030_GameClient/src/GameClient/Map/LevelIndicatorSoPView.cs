@@ -10,7 +10,6 @@ using GameShared.Player;
 using GameShared.Map;
 using GameClient.SeatsOfPower;
 using System;
-using GameClient.Map.Filtering;
 using GameClient.Allegiance;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using GameShared.Map;
-using GameShared.TimeControllers;
 using System;
 using System.Collections.Generic;
 using Turbine;

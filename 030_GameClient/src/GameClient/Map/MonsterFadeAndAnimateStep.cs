@@ -3,7 +3,6 @@ using UnityEngine;
 using Turbine;
 using Turbine.Threading.Deferrable;
 using Turbine.Logging;
-using Turbine.Unity.Logging;
 using GameShared;
 using GameShared.Map;
 using GameClient;

@@ -1,13 +1,9 @@
-using GameClient.Player;
 using GameShared;
 using GameShared.Map;
-using GameShared.Systems;
 using Turbine;
 using Turbine.Bindings;
 using Turbine.ComponentModel;
-using Turbine.PubSub;
 using UnityEngine;
-using UI.Combat;
 using GameShared.Player;
 
 namespace GameClient.Map

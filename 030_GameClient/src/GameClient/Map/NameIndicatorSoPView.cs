@@ -1,6 +1,5 @@
 namespace GameClient.Map
 {
-    using Game.Map;
     using GameClient.Allegiance;
     using GameClient.SeatsOfPower;
 	using GameShared;

@@ -9,7 +9,6 @@ namespace GameClient.Map
 	using Turbine;
 	using Turbine.Bindings;
 	using UnityEngine;
-	using Game.Map;
 
 	/// <summary>
 	/// Name label over an owned map node, showing name, level, banners and alliance tag, and

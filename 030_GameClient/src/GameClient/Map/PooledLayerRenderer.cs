@@ -6,7 +6,6 @@ using Turbine.Logging;
 using Turbine.Threading;
 using Turbine.Threading.Deferrable;
 using Turbine.Diagnostics;
-using Turbine.Unity.Logging;
 
 using GameShared.Map;
 

@@ -1,7 +1,6 @@
 using Turbine.Unity;
 using UnityEngine;
 using GameShared;
-using GameShared.Allegiance;
 using GameShared.Map;
 using GameShared.Player;
 

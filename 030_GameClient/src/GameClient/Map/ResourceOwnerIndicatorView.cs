@@ -1,6 +1,5 @@
 using System;
 using GameShared;
-using GameShared.Allegiance;
 using GameShared.Map;
 using GameShared.Player;
 using GameClient.Allegiance;

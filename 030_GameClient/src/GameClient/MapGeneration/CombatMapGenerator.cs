@@ -5,7 +5,6 @@ using GameShared.Map;
 using Turbine;
 using Turbine.Threading.Deferrable;
 using GameShared.MapGeneration;
-using GameShared.Readers;
 using GameShared.Serialization;
 using Turbine.Threading.Tasks;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using ToolsShared.MapGeneration;
 using GameShared.MapGeneration;
-using TurbineAvro;
 using Turbine;
 using Turbine.Threading.Deferrable;
 using GameShared.Map;

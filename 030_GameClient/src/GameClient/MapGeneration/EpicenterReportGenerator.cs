@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GameShared;
 using GameShared.Map;
-using GameShared.Readers;
 using GameShared.Serialization;
 using ToolsShared.MapGeneration;
 using Turbine;

@@ -3,7 +3,6 @@ using UnityEngine;
 
 using GameShared;
 using GameShared.Map;
-using GameShared.MapGeneration.Components;
 using Turbine.Threading.Deferrable;
 
 namespace GameClient.MapGeneration

@@ -4,9 +4,7 @@ using System.Linq;
 using UnityEngine;
 
 using GameShared;
-using GameShared.Economy;
 using GameShared.Map;
-using GameShared.MapGeneration.Components;
 
 namespace GameClient.MapGeneration
 {

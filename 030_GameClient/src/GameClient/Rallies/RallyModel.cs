@@ -10,7 +10,6 @@ using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;
-using ServiceClient;
 
 namespace GameClient.Rallies
 {

@@ -9,7 +9,6 @@ using Turbine.Threading;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using Turbine.Unity;
-using Turbine.Utilities;
 using UnityEngine;
 using GameShared;
 using GameShared.Map;
@@ -17,7 +16,6 @@ using SeatOfPowerServiceClient;
 using GameClient.SeatsOfPower;
 using GameClient.SeatsOfPower.FeedEvents;
 using MapServiceClient;
-using ServiceClients.LiveUpdate;
 
 namespace GameClient.SeatsOfPower
 {

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 
 using GameShared;
-using GameClient.Properties;
 
 namespace GameClient.Tutorial
 {

@@ -5,7 +5,6 @@ using UnityEngine;
 using Turbine.Threading.Deferrable;
 
 using GameShared;
-using GameClient.Properties;
 
 namespace GameClient.Tutorial
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Services.City;
 using Assets.Scripts.Tutorial.Commands;
-using ClientResources.GameShared;
 using GameClient.Allegiance;
 using GameClient.Map;
 using GameShared;

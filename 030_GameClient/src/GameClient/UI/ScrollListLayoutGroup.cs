@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using GameClient.Extensions;
 using System.Reflection;
 
 namespace GameClient.UI

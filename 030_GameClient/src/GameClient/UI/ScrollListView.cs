@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameClient.Extensions;
 using Turbine.Logging;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,9 +1,9 @@
 using System;
 using Newtonsoft.Json;
 
-using Ralratia.Mgp.Accounts.Anonymous;
+using Turbine.Mgp.Accounts.Anonymous;
 
-namespace Ralratia.Mgp.Accounts.Anonymous
+namespace Turbine.Mgp.Accounts.Anonymous
 {
     /// <summary>
     /// Represents sets of information used to maintain accounts.

@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
 
-using Ralratia.Mgp.Accounts.Anonymous;
+using Turbine.Mgp.Accounts.Anonymous;
 
-namespace Ralratia.Mgp.Accounts.Anonymous
+namespace Turbine.Mgp.Accounts.Anonymous
 {
     /// <summary>
     /// Represents an Anonymous Account recovery information.

@@ -1,10 +1,10 @@
-using Ralratia.Mgp.Accounts;
-using Ralratia.Mgp.Accounts.Anonymous;
+using Turbine.Mgp.Accounts;
+using Turbine.Mgp.Accounts.Anonymous;
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace Ralratia.Mgp.Accounts.Anonymous
+namespace Turbine.Mgp.Accounts.Anonymous
 {
 
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace Ralratia.Mgp.Accounts.Facebook
+namespace Turbine.Mgp.Accounts.Facebook
 {
     /// <summary>
     /// Represents sets of information used to maintain accounts.

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 
-namespace Ralratia.Mgp.Accounts.Facebook
+namespace Turbine.Mgp.Accounts.Facebook
 {
     /// <summary>
     /// Represents a Facebook Account recovery information.

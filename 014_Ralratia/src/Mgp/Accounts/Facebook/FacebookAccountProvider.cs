@@ -1,11 +1,11 @@
-using Ralratia.Mgp.Accounts;
-using Ralratia.Mgp.Accounts.Facebook;
-using Ralratia.Json;
+using Turbine.Mgp.Accounts;
+using Turbine.Mgp.Accounts.Facebook;
+using Turbine.Json;
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace Ralratia.Mgp.Accounts.Facebook
+namespace Turbine.Mgp.Accounts.Facebook
 {
     /// <summary>
     /// Provides Facebook account recovery services.

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using Ralratia.Mgp.Accounts.Facebook;
+using Turbine.Mgp.Accounts.Facebook;
 
-namespace Ralratia.Mgp.Accounts.Facebook
+namespace Turbine.Mgp.Accounts.Facebook
 {
     /// <summary>
     /// Encapsulates Facebook associated account search criteria.

@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Ralratia.Collections;
-using Ralratia.Mgp.Accounts.Facebook;
+using Turbine.Collections;
+using Turbine.Mgp.Accounts.Facebook;
 
-namespace Ralratia.Mgp.Accounts.Facebook
+namespace Turbine.Mgp.Accounts.Facebook
 {
     /// <summary>
     /// Contains extension methods for the <see cref="FindAssociatedPlayersRequest"/> class.

@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Ralratia.Collections;
-using Ralratia.Mgp.Accounts.GameCenter;
+using Turbine.Collections;
+using Turbine.Mgp.Accounts.GameCenter;
 
-namespace Ralratia.Mgp.Accounts.GameCenter
+namespace Turbine.Mgp.Accounts.GameCenter
 {
     /// <summary>
     /// Contains extension methods for the <see cref="FindAssociatedPlayersRequest"/> class.

@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace Ralratia.Mgp.Accounts.GameCenter
+namespace Turbine.Mgp.Accounts.GameCenter
 {
     /// <summary>
     /// Represents sets of information used to maintain accounts.

@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
 using System;
-using Ralratia.Mgp.Accounts.GameCenter;
+using Turbine.Mgp.Accounts.GameCenter;
 
-namespace Ralratia.Mgp.Accounts.GameCenter
+namespace Turbine.Mgp.Accounts.GameCenter
 {
     /// <summary>
     /// Represents a GameCenter Account recovery information.

@@ -1,11 +1,11 @@
-using Ralratia.Mgp.Accounts;
-using Ralratia.Mgp.Accounts.GameCenter;
-using Ralratia.Json;
+using Turbine.Mgp.Accounts;
+using Turbine.Mgp.Accounts.GameCenter;
+using Turbine.Json;
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace Ralratia.Mgp.Accounts.GameCenter
+namespace Turbine.Mgp.Accounts.GameCenter
 {
 
     /// <summary>

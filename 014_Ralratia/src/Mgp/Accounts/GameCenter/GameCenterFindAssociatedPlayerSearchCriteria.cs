@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using Ralratia.Mgp.Accounts.GameCenter;
+using Turbine.Mgp.Accounts.GameCenter;
 
-namespace Ralratia.Mgp.Accounts.GameCenter
+namespace Turbine.Mgp.Accounts.GameCenter
 {
     /// <summary>
     /// Encapsulates GameCenter associated account search criteria.

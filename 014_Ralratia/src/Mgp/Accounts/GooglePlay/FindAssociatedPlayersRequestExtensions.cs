@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Ralratia.Collections;
-using Ralratia.Mgp.Accounts.GooglePlay;
+using Turbine.Collections;
+using Turbine.Mgp.Accounts.GooglePlay;
 
-namespace Ralratia.Mgp.Accounts.GooglePlay
+namespace Turbine.Mgp.Accounts.GooglePlay
 {
     /// <summary>
     /// Contains extension methods for the <see cref="FindAssociatedPlayersRequest"/> class.

@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace Ralratia.Mgp.Accounts.GooglePlay
+namespace Turbine.Mgp.Accounts.GooglePlay
 {
     /// <summary>
     /// Represents sets of information used to maintain accounts.

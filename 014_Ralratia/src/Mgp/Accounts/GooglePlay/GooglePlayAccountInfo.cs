@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
 using System;
-using Ralratia.Mgp.Accounts.GooglePlay;
+using Turbine.Mgp.Accounts.GooglePlay;
 
-namespace Ralratia.Mgp.Accounts.GooglePlay
+namespace Turbine.Mgp.Accounts.GooglePlay
 {
     /// <summary>
     /// Represents a GooglePlay Account recovery information.

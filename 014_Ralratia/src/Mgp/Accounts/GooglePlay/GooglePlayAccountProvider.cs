@@ -1,11 +1,11 @@
-using Ralratia.Mgp.Accounts;
-using Ralratia.Mgp.Accounts.GooglePlay;
-using Ralratia.Json;
+using Turbine.Mgp.Accounts;
+using Turbine.Mgp.Accounts.GooglePlay;
+using Turbine.Json;
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace Ralratia.Mgp.Accounts.GooglePlay
+namespace Turbine.Mgp.Accounts.GooglePlay
 {
 
     /// <summary>

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using Ralratia.Mgp.Accounts.GooglePlay;
+using Turbine.Mgp.Accounts.GooglePlay;
 
-namespace Ralratia.Mgp.Accounts.GooglePlay
+namespace Turbine.Mgp.Accounts.GooglePlay
 {
     /// <summary>
     /// Encapsulates Google Play associated account search criteria.

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ralratia.Collections;
-using Ralratia.Mgp.Accounts.Wbid;
+using Turbine.Collections;
+using Turbine.Mgp.Accounts.Wbid;
 
-namespace Ralratia.Mgp.Accounts.Wbid
+namespace Turbine.Mgp.Accounts.Wbid
 {
     /// <summary>
     /// Contains extension methods for the <see cref="FindAssociatedPlayersRequest"/> class.

@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace Ralratia.Mgp.Accounts.Wbid
+namespace Turbine.Mgp.Accounts.Wbid
 {
     /// <summary>
     /// Represents sets of information used to maintain accounts.

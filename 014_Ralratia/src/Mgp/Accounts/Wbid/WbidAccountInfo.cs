@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
 using System;
-using Ralratia.Mgp.Accounts.Wbid;
+using Turbine.Mgp.Accounts.Wbid;
 
-namespace Ralratia.Mgp.Accounts.Wbid
+namespace Turbine.Mgp.Accounts.Wbid
 {
     /// <summary>
     /// Represents a Wbid Account recovery information.

@@ -1,11 +1,11 @@
-using Ralratia.Mgp.Accounts;
-using Ralratia.Mgp.Accounts.Wbid;
-using Ralratia.Json;
+using Turbine.Mgp.Accounts;
+using Turbine.Mgp.Accounts.Wbid;
+using Turbine.Json;
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace Ralratia.Mgp.Accounts.Wbid
+namespace Turbine.Mgp.Accounts.Wbid
 {
 
     /// <summary>

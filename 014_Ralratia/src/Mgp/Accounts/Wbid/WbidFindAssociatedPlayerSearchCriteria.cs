@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using Ralratia.Mgp.Accounts.Wbid;
+using Turbine.Mgp.Accounts.Wbid;
 
-namespace Ralratia.Mgp.Accounts.Wbid
+namespace Turbine.Mgp.Accounts.Wbid
 {
     /// <summary>
     /// Encapsulates Wbid associated account search criteria.

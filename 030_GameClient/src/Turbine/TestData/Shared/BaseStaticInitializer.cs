@@ -21,7 +21,6 @@ using Turbine.Logging.NLog;
 using Turbine.Client.Json;
 using Turbine.Client.Xml;
 using Turbine.Threading.Tasks;
-using Turbine.StaticData;
 using Turbine.Assets;
 using ILogger = Turbine.Logging.ILogger;
 

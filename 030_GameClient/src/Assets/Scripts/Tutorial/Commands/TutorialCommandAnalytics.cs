@@ -1,7 +1,4 @@
-using Assets.Scripts.Analytics.Events.Player;
-using GameClient.Player;
 using GameShared;
-using Turbine.ResourceModel;
 using Turbine.Unity;
 using UnityEngine;
 

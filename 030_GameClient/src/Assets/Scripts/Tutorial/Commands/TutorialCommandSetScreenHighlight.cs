@@ -4,7 +4,6 @@ using Turbine.Threading.Deferrable;
 using UnityEngine;
 using Turbine.Unity;
 using Turbine.ComponentModel;
-using TurbineAvro;
 using GameShared;
 using ServiceClients;
 using XmlCommandService = TurbineAvro.XmlCommandService;

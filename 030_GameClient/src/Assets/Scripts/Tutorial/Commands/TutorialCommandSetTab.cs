@@ -6,8 +6,6 @@ using UnityEngine;
 using Logger = Turbine.Logging.LogManager;
 using System.Xml.Serialization;
 using ServiceClients;
-using Assets.Scripts.Util;
-using Assets.Scripts.Network;
 using Avro.IO;
 using Turbine.Json;
 using Turbine.WebUtils;

@@ -3,7 +3,6 @@ using Turbine.Threading.Deferrable;
 using UnityEngine;
 using Turbine.Unity;
 using Turbine.ComponentModel;
-using TurbineAvro;
 using GameShared;
 using ServiceClients;
 using XmlCommandService = TurbineAvro.XmlCommandService;

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using Turbine;
 using Turbine.Unity.Bindings;
 using Turbine.Threading.Deferrable;
-using GameClient.MasterDataLoading;
 using GameClient;
 
 namespace Assets.Scripts.UI.CombatTest

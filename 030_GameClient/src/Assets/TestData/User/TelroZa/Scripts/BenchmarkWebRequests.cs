@@ -7,7 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Turbine;
-using Turbine.Guard;
+using static Turbine.Guard;
 using Turbine.IO;
 using Turbine.Net;
 using Turbine.Threading.Deferrable;

@@ -5,7 +5,6 @@ using Turbine;
 using Turbine.DependencyInjection;
 using Turbine.Logging;
 using Turbine.Logging.NLog;
-using Turbine.Mgp.Assets;
 using Turbine.Net;
 using Turbine.Threading.Deferrable;
 using UnityEngine;

@@ -6,7 +6,6 @@ using Turbine.DependencyInjection;
 using Turbine.IO;
 using Turbine.Logging;
 using Turbine.Logging.NLog;
-using Turbine.Mgp.Assets;
 using Turbine.Net;
 using Turbine.Threading.Deferrable;
 using UnityEngine;
