@@ -37,8 +37,17 @@ namespace Turbine.DependencyInjection {
         /// Returns this collection so registrations can be chained.
         /// </summary>
         public IServiceCollection Add(ServiceDescriptor registration) {
-            registrations.Add(registration);
+            if (!IsSkipped(registration)) registrations.Add(registration);
             return this;
+        }
+
+        /// <summary>
+        /// An OnlyIfNoService registration is dropped when its type is already registered.
+        /// </summary>
+        private bool IsSkipped(ServiceDescriptor registration) {
+            return registration != null
+                && registration.ServiceOptions.HasFlag(ServiceOptions.OnlyIfNoService)
+                && this.IsRegistered(registration.TargetType);
         }
 
         public int IndexOf(ServiceDescriptor item) {
@@ -57,7 +66,7 @@ namespace Turbine.DependencyInjection {
         /// Explicit interface form with no return value; it adds exactly like the chaining Add.
         /// </summary>
         void ICollection<ServiceDescriptor>.Add(ServiceDescriptor item) {
-            registrations.Add(item);
+            Add(item);
         }
 
         public void Clear() {

@@ -9,6 +9,10 @@ namespace Turbine.DependencyInjection
 	public enum ServiceOptions
 	{
 		None = 0,
-		AutoResolve = 1
+		AutoResolve = 1,
+		/// <summary>
+		/// The registration is added only when the collection has none for its type yet.
+		/// </summary>
+		OnlyIfNoService = 2
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Generic.Extensions;
 using System.Reflection;
 
 namespace Turbine.Collections.NonGeneric

@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using Turbine.ComponentModel;
 
 namespace Turbine.Security.Cryptography
 {

@@ -6,6 +6,7 @@ namespace Turbine.Threading.Deferrable
 	using System.Threading;
 
 	using Collections;
+	using Turbine.Collections;
 	using Tasks;
 
 	public class Deferred : IDeferred

@@ -1,0 +1,6 @@
+namespace Turbine.IO
+{
+	public interface IBinaryObjectFormat : IObjectFormat, IBinaryObjectReader, IBinaryObjectWriter
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Turbine.IO
+{
+	public interface IObjectFormat : IObjectReader, IObjectWriter
+	{
+	}
+}
