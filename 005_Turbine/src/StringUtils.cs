@@ -12,6 +12,11 @@ namespace Turbine
 			return count == 1 ? string.Empty : "s";
 		}
 
+		public static string Pluralize(this long count)
+		{
+			return count == 1 ? string.Empty : "s";
+		}
+
 		/// <summary>
 		/// Decodes base64url text (RFC 4648 §5: '-' and '_' for '+' and '/', padding optional).
 		/// </summary>

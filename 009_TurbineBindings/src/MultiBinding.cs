@@ -23,7 +23,7 @@ namespace Turbine.Bindings
             set
             {
                 // Only a real change invalidates the cached value and notifies listeners.
-                if (SetProperty(ref converter, value))
+                if (SetProperty(ref converter, value, nameof(Converter)))
                 {
                     InvalidateCachedValue();
                     RaiseValueChanged();

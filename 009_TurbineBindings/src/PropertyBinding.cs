@@ -26,7 +26,7 @@ namespace Turbine.Bindings
         {
             get => propertyName;
             // Changing the name drops the accessor, so it is rebuilt on the next read.
-            set => SetProperty(ref propertyName, value, InvalidatePropertyAccessor);
+            set => SetProperty(ref propertyName, value, nameof(PropertyName), InvalidatePropertyAccessor);
         }
 
         public IPropertyAccessor PropertyAccessor

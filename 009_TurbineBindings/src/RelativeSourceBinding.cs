@@ -15,19 +15,19 @@ namespace Turbine.Bindings
         public int AncestorLevel
         {
             get => ancestorLevel;
-            set => SetProperty(ref ancestorLevel, value, InvalidateCachedValue);
+            set => SetProperty(ref ancestorLevel, value, nameof(AncestorLevel), InvalidateCachedValue);
         }
         
         public Type AncestorType
         {
             get => ancestorType;
-            set => SetProperty(ref ancestorType, value, InvalidateCachedValue);
+            set => SetProperty(ref ancestorType, value, nameof(AncestorType), InvalidateCachedValue);
         }
 
         public RelativeSourceMode Mode
         {
             get => mode;
-            set => SetProperty(ref mode, value, InvalidateCachedValue);
+            set => SetProperty(ref mode, value, nameof(Mode), InvalidateCachedValue);
         }
 
         /// <summary>

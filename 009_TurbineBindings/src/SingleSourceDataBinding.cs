@@ -11,7 +11,7 @@ namespace Turbine.Bindings
             set
             {
                 // Changes are propagated only when ShouldNotifyChanged is true.
-                if (SetProperty(ref converter, value) && ShouldNotifyChanged)
+                if (SetProperty(ref converter, value, nameof(Converter)) && ShouldNotifyChanged)
                 {
                     InvalidateCachedValue();
                     RaiseValueChanged();
@@ -22,7 +22,7 @@ namespace Turbine.Bindings
         public object Source
         {
             get => source;
-            set => SetProperty(ref source, value, OnSourceChanged);
+            set => SetProperty(ref source, value, nameof(Source), OnSourceChanged);
         }
 
         private IValueConverter converter;

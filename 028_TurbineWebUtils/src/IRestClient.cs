@@ -99,12 +99,13 @@ namespace Turbine.WebUtils
       }
 
       /// <summary>
-      /// DELETE with no body; resolves to the status only.
+      /// DELETE; requestData is sent as a JSON body only when non-null. Resolves to the status only.
       /// </summary>
       public static IPromise<IRestResponse> DeleteDeferred(
          this IRestClient restClient,
          string serviceName,
          string endpointPath,
+         object requestData = null,
          QueryParameterCollection query = null,
          string authToken = null,
          IRetryPolicy retryPolicyOverride = null)
@@ -117,7 +118,7 @@ namespace Turbine.WebUtils
             endpointPath,
             query,
             requestFinalizer,
-            null,
+            requestData,
             retryPolicyOverride);
 
          return restClient.ExecuteDeferred(requestParameters);
@@ -131,6 +132,7 @@ namespace Turbine.WebUtils
          this IRestClient restClient,
          string serviceName,
          string endpointPath,
+         object requestData = null,
          QueryParameterCollection query = null,
          string authToken = null,
          IRetryPolicy retryPolicyOverride = null)
@@ -143,7 +145,7 @@ namespace Turbine.WebUtils
             endpointPath,
             query,
             requestFinalizer,
-            null,
+            requestData,
             retryPolicyOverride);
 
          return restClient.ExecuteDeferred<_ResponseType>(requestParameters).GetInternalResult();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 
 
 namespace Turbine.ComponentModel
@@ -12,7 +13,7 @@ namespace Turbine.ComponentModel
 	/// </summary>
 	public class NotificationObject : INotifyPropertyChanged, INotifyPropertyChanging
 	{
-		protected virtual bool SetProperty<T>(ref T storage, T value, string propertyName, Action<T, T> onChange = null)
+		protected virtual bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null, Action<T, T> onChange = null)
 		{
 			// Equal values raise neither event and return false.
 			if (EqualityComparer<T>.Default.Equals(storage, value))

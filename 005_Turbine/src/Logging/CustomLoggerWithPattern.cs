@@ -49,8 +49,8 @@ namespace Turbine.Logging
 			builder.Replace("${exception}", logEvent.Exception != null ? Environment.NewLine + logEvent.Exception : string.Empty);
 			builder.Replace("${newline}", Environment.NewLine);
 			// The message goes in last, so placeholders inside the message text stay as written.
-			builder.Replace("${message}", (logEvent.Message ?? string.Empty).Replace("${", "\u0001{"));
-			return builder.ToString().Replace("\u0001{", "${");
+			builder.Replace("${message}", logEvent.Message ?? string.Empty);
+			return builder.ToString();
 		}
 	}
 }

@@ -71,19 +71,19 @@ namespace Turbine.Bindings.Converters
             // ToLower use the current culture, not the culture parameter.
             switch (this.StringCase)
             {
-                case StringCase.UpperCase:
+                case StringCase.Upper:
                     result = result.ToUpper();
                     break;
 
-                case StringCase.LowerCase:
+                case StringCase.Lower:
                     result = result.ToLower();
                     break;
 
-                case StringCase.TitleCase:
+                case StringCase.Title:
                     result = result.ToTitleCase();
                     break;
 
-                case StringCase.SentenceCase:
+                case StringCase.Sentence:
                     result = result.ToSentenceCase();
                     break;
             }

@@ -16,7 +16,7 @@ namespace Turbine.Bindings.Diagnostics
             get => valueGetter;
             set
             {
-                SetProperty(ref valueGetter, value);
+                SetProperty(ref valueGetter, value, nameof(ValueGetter));
                 RaiseValueChanged();
             }
         }
@@ -26,7 +26,7 @@ namespace Turbine.Bindings.Diagnostics
             get => valueSetter;
             set
             {
-                SetProperty(ref valueSetter, value);
+                SetProperty(ref valueSetter, value, nameof(ValueSetter));
                 RaiseValueChanged();
             }
         }

@@ -12,7 +12,7 @@ namespace Turbine.Bindings.Diagnostics
             set
             {
                 // ValueChanged is raised even when the value did not change.
-                SetProperty(ref this.value, value);
+                SetProperty(ref this.value, value, nameof(Value));
                 RaiseValueChanged();
             }
         }

@@ -1,0 +1,74 @@
+using Turbine.Bindings;
+using Turbine.ComponentModel;
+using Xunit;
+
+namespace Game.Tests.Turbine.Framework
+{
+    /// <summary>
+    /// 009_TurbineBindings: a binding made from a path on a source keeps its target property in step with
+    /// the source while it is set, and stops once it is cleared.
+    /// </summary>
+    public class PropertyBindingTests
+    {
+        public class Player : NotificationObject
+        {
+            private string name;
+            private Player mentor;
+
+            public string Name
+            {
+                get { return name; }
+                set { SetProperty(ref name, value, nameof(Name)); }
+            }
+
+            public Player Mentor
+            {
+                get { return mentor; }
+                set { SetProperty(ref mentor, value, nameof(Mentor)); }
+            }
+        }
+
+        public class Label
+        {
+            public string Text { get; set; }
+        }
+
+        private static readonly IBindingTarget TextProperty = PropertyBindingTarget.Register<Label>(nameof(Label.Text));
+
+        [Fact]
+        public void TargetFollowsTheSourcePropertyUntilTheBindingIsCleared()
+        {
+            var player = new Player { Name = "Ann" };
+            var label = new Label();
+            var bindings = new BindingsCollection(label);
+
+            bindings.SetBinding(TextProperty, Binding.Create(player, "Name"));
+            Assert.Equal("Ann", label.Text);
+
+            player.Name = "Bob";
+            Assert.Equal("Bob", label.Text);
+
+            bindings.SetBinding(TextProperty, null);
+            player.Name = "Cid";
+            Assert.Null(label.Text);
+        }
+
+        [Fact]
+        public void PathThroughAnotherObject_FollowsAReplacedIntermediateAndFormatsNullForStrings()
+        {
+            var player = new Player { Mentor = new Player { Name = "Ann" } };
+            var label = new Label();
+            var bindings = new BindingsCollection(label);
+
+            bindings.SetBinding(TextProperty, Binding.Create(player, "Mentor.Name"));
+            Assert.Equal("Ann", label.Text);
+
+            player.Mentor = new Player { Name = "Bob" };
+            Assert.Equal("Bob", label.Text);
+
+            // A string target gets "" rather than null when the bound value is null.
+            player.Mentor.Name = null;
+            Assert.Equal("", label.Text);
+        }
+    }
+}
