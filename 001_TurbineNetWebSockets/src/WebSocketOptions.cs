@@ -41,6 +41,6 @@ namespace Turbine.Net.WebSockets
         {
             get;
             set;
-        } = LogLevel.Disabled;
+        } = LogLevel.Off;
     }
 }

@@ -14,7 +14,7 @@ namespace Turbine.Net.WebSockets
         {
             switch ( logLevel )
             {
-                case Turbine.Logging.LogLevel.Disabled:
+                case Turbine.Logging.LogLevel.Off:
                     return WebSocketSharp.LogLevel.Fatal;
                 case Turbine.Logging.LogLevel.Trace:
                     return WebSocketSharp.LogLevel.Trace;
@@ -26,7 +26,7 @@ namespace Turbine.Net.WebSockets
                     return WebSocketSharp.LogLevel.Warn;
                 case Turbine.Logging.LogLevel.Error:
                     return WebSocketSharp.LogLevel.Error;
-                case Turbine.Logging.LogLevel.Critical:
+                case Turbine.Logging.LogLevel.Fatal:
                     return WebSocketSharp.LogLevel.Fatal;
                 default:
                     // Fails fast if a new Turbine level is added without a mapping here.
@@ -53,7 +53,7 @@ namespace Turbine.Net.WebSockets
                 case WebSocketSharp.LogLevel.Error:
                     return Turbine.Logging.LogLevel.Error;
                 case WebSocketSharp.LogLevel.Fatal:
-                    return Turbine.Logging.LogLevel.Critical;
+                    return Turbine.Logging.LogLevel.Fatal;
                 default:
                     throw new ArgumentException( "Unexpected WebSocketSharp.LogLevel " + logLevel );
             }

@@ -93,7 +93,7 @@ namespace Turbine.Net.WebSockets
             // level.
             _wssWebSocket.Log.Level = WebSocketSharpLogShim.ToWSSLogLevel(options.LogLevel);
 
-            if ( options.LogLevel != LogLevel.Disabled )
+            if ( options.LogLevel != LogLevel.Off )
             {
                 _wssWebSocket.Log.Output = (logData, logFile) => WebSocketSharpLogShim.Log(Log, logData, logFile);
             }
@@ -224,24 +224,24 @@ namespace Turbine.Net.WebSockets
         }
 
         /// <summary>
-        /// Runs the action on a thread-pool thread using delegate BeginInvoke. Any exception
-        /// becomes a WebSocketException on the promise.
+        /// Runs the action on a thread-pool thread (delegate BeginInvoke is not supported on .NET Core).
+        /// Any exception becomes a WebSocketException on the promise.
         /// </summary>
         private IPromise ExecDeferred(Action action)
         {
             Deferred deferred = new Deferred();
-            action.BeginInvoke(ar =>
+            System.Threading.ThreadPool.QueueUserWorkItem(state =>
             {
                 try
                 {
-                    action.EndInvoke(ar);
+                    action();
                     deferred.Succeed();
                 }
                 catch (Exception ex)
                 {
                     deferred.Fail(new WebSocketException(ex.Message, ex));
                 }
-            }, null);
+            });
             return deferred.Promise;
         }
         // -------------------------------------------------------------------
@@ -370,7 +370,7 @@ namespace Turbine.Net.WebSockets
                         _id, Uri, data.Length, data);
 
             // The promise settles in the library's callback, never on the calling thread.
-            _wssWebSocket.SendAsync(data, completed =>
+            SendAsync(() => _wssWebSocket.Send(data), completed =>
             {
                 if (completed)
                 {
@@ -393,7 +393,7 @@ namespace Turbine.Net.WebSockets
             Log.Debug("[{0}]({1}): Sending {2} bytes: \"{3}\"",
                         _id, Uri, data.Length, data);
 
-            _wssWebSocket.SendAsync(data, completed =>
+            SendAsync(() => _wssWebSocket.Send(data), completed =>
             {
                 if (completed)
                 {
@@ -423,7 +423,7 @@ namespace Turbine.Net.WebSockets
 
             // The cast is safe because of the range check above; the stream is read by the
             // library, not disposed here.
-            _wssWebSocket.SendAsync( stream, (int)length, completed =>
+            SendAsync(() => _wssWebSocket.Send( stream, (int)length ), completed =>
             {
                 if (completed)
                 {
@@ -436,6 +436,29 @@ namespace Turbine.Net.WebSockets
             });
 
             return deferred.Promise;
+        }
+
+        /// <summary>
+        /// Stands for the library's SendAsync, which uses delegate BeginInvoke (not supported on .NET Core): runs the
+        /// blocking send on a thread-pool thread, then reports whether the socket is still open.
+        /// </summary>
+        private void SendAsync(Action send, Action<bool> completed)
+        {
+            System.Threading.ThreadPool.QueueUserWorkItem(state =>
+            {
+                bool sent;
+                try
+                {
+                    send();
+                    sent = _wssWebSocket != null && _wssWebSocket.ReadyState == WebSocketSharp.WebSocketState.Open;
+                }
+                catch (Exception ex)
+                {
+                    Log.Debug("[{0}]({1}): Send failed: {2}", _id, Uri, ex.Message);
+                    sent = false;
+                }
+                completed(sent);
+            });
         }
 
         private EventHandler<SocketMessageEventArgs> _onPing;

@@ -15,6 +15,7 @@ namespace GameShared
 		War,
 		Buff,
 		Hot,
+		Featured,
     }
 
     #endregion

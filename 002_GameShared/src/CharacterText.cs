@@ -24,7 +24,7 @@ namespace GameShared
 		public string AddedAssetId { get; set; }
 
 
-		public override void Verify(Turbine.Logging.ErrorCollector ec)
+		public override void Verify(ErrorCollector ec)
 		{
 			base.Verify(ec);
 			// An invalid speaker also fails the table lookup below, so it reports two errors.

@@ -71,7 +71,7 @@ namespace GameShared
             if (cancelCommand == null)
                 return;
 
-            cancelCommand.Execute();
+            cancelCommand.Execute(null);
         }
 
     }

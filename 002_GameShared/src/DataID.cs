@@ -33,7 +33,7 @@ namespace GameShared
 		{
 			// Lower-casing first makes the ID case-insensitive, so "XP" and "xp" give the same
 			// 64-bit fingerprint; a null name throws here.
-			return Avro.SchemaNormalization.Fingerprint64(Encoding.UTF8.GetBytes(name.ToLowerInvariant()));
+			return System.Buffers.Binary.BinaryPrimitives.ReadInt64LittleEndian(Avro.SchemaNormalization.Fingerprint("CRC-64-AVRO", Encoding.UTF8.GetBytes(name.ToLowerInvariant())));
 		}
 
 		/// <summary>

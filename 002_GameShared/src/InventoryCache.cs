@@ -276,7 +276,7 @@ namespace GameShared
 		/// </summary>
 		/// <param name="invResponse">the inventory response from the last refresh</param>
 		/// <param name="updateType">the update type: full or delta</param>
-		public void UpdateInventory( InventoryResponse invResponse, InventoryUpdateType updateType )
+		public void UpdateInventory( InventoryResponse invResponse, InventoryUpdateType updateType = InventoryUpdateType.Partial )
 		{
 			ulong updateStamp;
 			Log.Trace( "Updating inventory ({0}) from inventory response: {1}", updateType, invResponse );

@@ -12,6 +12,23 @@ namespace GameShared
     {
 		Partial,
 		Full,
+		Absolute,
+		AutoInventory,
+		Cancelled,
+		DirectUpdate,
+		FULL,
+		Force,
+		FullBagOverwrite,
+		FullRefresh,
+		Healed,
+		LocalSimulation,
+		None,
+		OTHER,
+		Replace,
+		RewardBox,
+		ServerDidUpdate,
+		Set,
+		Used,
     }
 
     #endregion

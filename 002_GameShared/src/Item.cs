@@ -166,6 +166,14 @@ namespace GameShared
 		[WorksheetField("Recall Duration", true)]
 		public int RecallDuration { get; private set; }
 
+		[JsonProperty]
+		[WorksheetField("Duration", true)]
+		public int Duration { get; private set; }
+
+		[JsonProperty]
+		[WorksheetField("Shield Duration", true)]
+		public int ShieldDuration { get; private set; }
+
         [JsonProperty]
         [WorksheetField()]
         public int Weight { get; set; }

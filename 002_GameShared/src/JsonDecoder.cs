@@ -442,5 +442,10 @@ namespace GameShared
 		{
 			ReadString ();
 		}
+
+		public void SkipUnionIndex()
+		{
+			ReadUnionIndex ();
+		}
     }
 }

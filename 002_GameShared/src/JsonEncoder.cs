@@ -108,6 +108,13 @@ namespace GameShared
 			PostWrite ();
 		}
 
+		public void WriteBytes (byte[] value, int offset, int length)
+		{
+			PreWrite ();
+			m_writer.WriteValue (Convert.ToBase64String (value, offset, length));
+			PostWrite ();
+		}
+
 		public void WriteDouble(double value)
 		{
 			PreWrite ();

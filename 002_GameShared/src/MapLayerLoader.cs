@@ -18,7 +18,7 @@ namespace GameShared
                         layerMetadata: metadata,
                         inputLocator: new SingleFileInputLocator(folderPath, metadata.LayerFilepath, metadata.ChunkFilenameExtension),
                         deserializer: new CompactJsonDeserializer<RStarTree<IMapObject>>(),
-                        taskScheduler: ImmediateTaskScheduler.Instance);
+                        scheduler: ImmediateTaskScheduler.Instance);
                     loadPromise = layer.LoadDeferred(layer.Extents).Then(() => layer);
                     return true;
                 }

@@ -19,6 +19,12 @@ namespace GameShared
 		seatofpower,
 		talent,
 		vip,
+		Alliance,
+		Chat,
+		Equipment,
+		ItemAffix,
+		Research,
+		Skill,
     }
 
     #endregion

@@ -50,7 +50,7 @@ namespace GameShared
             if (comfirmCommand == null)
                 return;
 
-            comfirmCommand.Execute(DataIDService.Current.GetDataIDByID(item.item_def), quantity);
+            comfirmCommand.Execute(new object[] { DataIDService.Current.GetDataIDByID(item.item_def), quantity });
         }
     }
 }

@@ -40,7 +40,9 @@ namespace GameShared
         {
             Defer,
             Suppress,
-            NoSuppress
+            NoSuppress,
+            Always,
+            Never,
         }
 
         public override void Verify(ErrorCollector ec)

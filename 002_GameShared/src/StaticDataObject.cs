@@ -102,7 +102,7 @@ namespace GameShared
 		public virtual void ImportWorksheets(IWorksheetImportManager importManager, Dictionary<string, string[,]> i_worksheets, ErrorCollector ec)
 		{
 			var reader = WorksheetReader.Create<T>(i_worksheets);
-			ReadObjects(reader, ec, AddObject);
+			ReadObjects<T>(reader, ec, AddObject);
 			PostProc(ec);
 		}
 

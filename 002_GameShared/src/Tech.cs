@@ -150,8 +150,8 @@ namespace GameShared
 
 			List<ItemProgression> costs = new List<ItemProgression>();
 
-			List<string> costTypes = reader.GetCollection(COSTTYPE, isRequired: true);
-			List<string> costProgressions = reader.GetCollection(COSTPROG, isRequired: true);
+			List<string> costTypes = reader.GetCollection(COSTTYPE);
+			List<string> costProgressions = reader.GetCollection(COSTPROG);
 			// Pairs cost columns by index; more cost types than progressions will throw.
 			for (int i = 0; i < costTypes.Count; ++i)
 			{

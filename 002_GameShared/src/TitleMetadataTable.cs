@@ -15,7 +15,7 @@ namespace GameShared
 		
 		public override string ToString()
 		{
-			return JsonUtils.Serialize(this, prettify: true);
+			return JsonUtils.Serialize(this);
 		}
 
 		#region implemented abstract members of StaticDataObject

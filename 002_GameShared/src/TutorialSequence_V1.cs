@@ -51,7 +51,7 @@ namespace GameShared
 		[WorksheetField("{{Module \\d+}}")]
 		public List<DataID> Modules { get; set; }
 
-		public override void ReadFromExcelWorksheet(Turbine.Resources.WorksheetReader reader, Turbine.Logging.ErrorCollector ec)
+		public override void ReadFromExcelWorksheet(WorksheetReader reader, ErrorCollector ec)
 		{
 			base.ReadFromExcelWorksheet(reader, ec);
 
@@ -63,7 +63,7 @@ namespace GameShared
 				TriggeredOnType = (TutorialTriggeredOnType)Enum.Parse(typeof(TutorialTriggeredOnType), strVal);
 			}
 		}
-		public override void Verify(Turbine.Logging.ErrorCollector ec)
+		public override void Verify(ErrorCollector ec)
 		{
             base.Verify(ec);
             var moduleTable = StaticDataProvider.Get<TutorialModuleTable>();

@@ -52,7 +52,7 @@ namespace GameShared
 		[WorksheetField("Number")]
         public int Number { get; set; }
 
-		public override void ReadFromExcelWorksheet(Turbine.Resources.WorksheetReader reader, Turbine.Logging.ErrorCollector ec)
+		public override void ReadFromExcelWorksheet(WorksheetReader reader, ErrorCollector ec)
 		{
 			base.ReadFromExcelWorksheet(reader, ec);
 
@@ -69,7 +69,7 @@ namespace GameShared
 			}
 		}
 
-		public override void Verify(Turbine.Logging.ErrorCollector ec)
+		public override void Verify(ErrorCollector ec)
 		{
 			base.Verify(ec);
 			// Command types not listed here get no extra checks.

@@ -12,10 +12,10 @@ namespace GameShared
         /// <summary>
         /// Optional only takes effect when the caller collects optional headers.
         /// </summary>
-        public WorksheetField(string i_name = null, bool i_optional = false)
+        public WorksheetField(string i_name = null, bool i_optional = false, string regexPattern = null, bool isRequired = true)
         {
-            ColumnName = i_name;
-			Optional = i_optional;
+            ColumnName = i_name ?? regexPattern;
+			Optional = i_optional || !isRequired;
         }
 
         public string ColumnName { get; private set; }

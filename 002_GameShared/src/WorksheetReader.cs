@@ -258,7 +258,7 @@ namespace GameShared
 			return output;
 		}
 
-		public List<T> GetCollection<T>(string i_header, bool i_bStripNulls) where T : IConvertible
+		public List<T> GetCollection<T>(string i_header, bool i_bStripNulls = false) where T : IConvertible
 		{
 			var collection = GetCollection(i_header, i_bStripNulls);
 			var result = new List<T>(collection.Count);

@@ -1,5 +1,6 @@
 using GameShared;
 using GameShared.Map;
+using Turbine;
 using Turbine.Threading.Deferrable;
 
 namespace ToolsShared.MapGeneration

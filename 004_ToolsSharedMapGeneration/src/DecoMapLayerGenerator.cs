@@ -23,7 +23,7 @@ namespace ToolsShared.MapGeneration
 
         public MapLayerType GetMapLayerType()
         {
-            return MapLayerType.DECO;
+            return MapLayerType.Deco;
         }
 
         public IGeneratedMapLayer GenerateLayer(IMapGenerationInputs inputs)

@@ -16,6 +16,14 @@ namespace ToolsShared.MapGeneration
         protected EpicenterSubset mySubset;
 
         /// <summary>
+        /// The epicenter subset this modifier measures distances from.
+        /// </summary>
+        public EpicenterSubset Epicenters
+        {
+            get { return mySubset; }
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="DistanceFromEpicenterValueModifier" /> class.
         /// </summary>
         /// <param name="idOfSubset">Epicenter subset DID in GameStaticData.</param>

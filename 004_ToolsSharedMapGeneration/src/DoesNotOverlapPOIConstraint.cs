@@ -13,7 +13,7 @@ namespace ToolsShared.MapGeneration
 
             IMapLayer poiLayer;
             // Maps without a POI layer impose no POI cost or gradient.
-            if (!inputs.MapGenInputs.GeneratedMap.TryGetLayer(MapLayerType.POIs, out poiLayer))
+            if (!inputs.MapGenInputs.GeneratedMap.TryGetLayer(MapLayerType.Poi, out poiLayer))
             {
                 return totalCost;
             }
@@ -32,7 +32,7 @@ namespace ToolsShared.MapGeneration
             float totalCost = 0.0f;
 
             IMapLayer poiLayer;
-            if (!inputs.MapGenInputs.GeneratedMap.TryGetLayer(MapLayerType.POIs, out poiLayer))
+            if (!inputs.MapGenInputs.GeneratedMap.TryGetLayer(MapLayerType.Poi, out poiLayer))
             {
                 return totalCost;
             }
@@ -66,7 +66,7 @@ namespace ToolsShared.MapGeneration
             bool hasGradient = false;
 
             IMapLayer poiLayer;
-            if (!inputs.MapGenInputs.GeneratedMap.TryGetLayer(MapLayerType.POIs, out poiLayer))
+            if (!inputs.MapGenInputs.GeneratedMap.TryGetLayer(MapLayerType.Poi, out poiLayer))
             {
                 return hasGradient;
             }

@@ -42,7 +42,7 @@ namespace ToolsShared.MapGeneration
         /// <param name="arrayToFill">The array to have its values filled in.</param>
         /// <param name="value">The level of all cells in the grid.</param>
         /// <returns>The provided array filled in with the level info.</returns>
-        public static T[,] FillWithValue<T>(T[,] arrayToFill, T value)
+        public static T[,] FillWithValue<T>(this T[,] arrayToFill, T value)
         {
             int xSize = arrayToFill.GetLength(0);
             int ySize = arrayToFill.GetLength(1);

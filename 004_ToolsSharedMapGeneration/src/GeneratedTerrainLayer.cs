@@ -10,7 +10,7 @@ namespace ToolsShared.MapGeneration
     /// <summary>
     /// Holds the whole generated map in memory as chunks, so it needs no loading.
     /// </summary>
-    public class GeneratedTerrainLayer : DenseRectChunkable<GeneratedTerrainChunk>, IGeneratedMapLayer, IDeferredTerrain
+    public class GeneratedTerrainLayer : DenseRectChunkable<GeneratedTerrainChunk>, IGeneratedMapLayer, IDeferredTerrain, ITerrain
     {
         private GameShared.Map.ByteAtlasMapLayerMetadata m_metadata;
         private IStaticDataWriter<IChunkable<GeneratedTerrainChunk>> m_serializer;
@@ -112,7 +112,7 @@ namespace ToolsShared.MapGeneration
         public IPromise<IEnumerable<IMapObject>> GetObjectsAtDeferred(MapCoord coord, IList<IMapObject> listToFill = null)
         {
             TerrainChunk chunk = GetLoadedChunkAt(coord);
-            return Deferred.Start(() =>
+            return Deferred.Start<IEnumerable<IMapObject>>(() =>
             {
                 if (listToFill != null)
                 {

@@ -15,7 +15,7 @@ namespace ToolsShared.MapGeneration
     /// </summary>
     public class ModifiableDecoLayer : GeneratedRStarTreeLayer, IModifiableMapLayer
     {
-        protected override MapLayerType LayerType => MapLayerType.DECO;
+        protected override MapLayerType LayerType => MapLayerType.Deco;
 
         /// <summary>
         /// These values come only from the loaded metadata, and the setters throw.

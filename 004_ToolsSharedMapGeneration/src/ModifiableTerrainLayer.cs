@@ -52,8 +52,7 @@ namespace ToolsShared.MapGeneration
         {
             var origin = GetChunkOrigin(obj.Extents.Position);
             var chunk = GetOrCreateModifiableChunkAt(origin);
-            var tile = obj as SerializableTerrainTile;
-            if (tile != null)
+            if (obj is SerializableTerrainTile tile)
             {
                 chunk.ReplaceTerrain(tile);
             }

@@ -14,7 +14,7 @@ namespace ToolsShared.MapGeneration
             IMapLayer generatedLayer;
             // Without a points-of-interest layer, it returns null and the base class then leaves
             // density at 1.
-            if (!inputs.MapGenInputs.GeneratedMap.TryGetLayer(MapLayerType.PointsOfInterest, out generatedLayer))
+            if (!inputs.MapGenInputs.GeneratedMap.TryGetLayer(MapLayerType.Poi, out generatedLayer))
             {
                 return null;
             }

@@ -3,6 +3,7 @@ namespace ToolsShared.MapGeneration
     using System;
     using GameShared;
     using GameShared.Map;
+    using Turbine.Threading.Deferrable;
 
     /// <summary>
     /// Sets each cell of a rect to 1 or 0: cells covered by a point of interest get 0, all others
@@ -10,7 +11,7 @@ namespace ToolsShared.MapGeneration
     /// </summary>
     public class NotOnPOIsPostprocModifier : IPostProcessValueModifier
     {
-        private MapLayerType LayerType { get { return MapLayerType.Pois; } }
+        private MapLayerType LayerType { get { return MapLayerType.Poi; } }
 
         public Turbine.Threading.Deferrable.IPromise<float[,]> GetModifiersInAreaDeferred(MapRect rect, PostProcessorInputs inputs)
         {

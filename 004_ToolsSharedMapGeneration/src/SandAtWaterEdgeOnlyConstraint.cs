@@ -10,8 +10,8 @@ namespace ToolsShared.MapGeneration
         bool IsCostZero(ComputationInputs inputs, MapCoord currCoord, float terrainVal)
         {
             IBiomeMap biomeMap = inputs.mapGenInputs.GetBiomeMap();
-            BiomeType currBiome = biomeMap.GetBiome(currCoord);
-            if (currBiome != BiomeType.Beach)
+            Biome currBiome = biomeMap.GetBiome(currCoord);
+            if (currBiome != Biome.Beach)
                 return true;
 
             if (terrainVal >= 1)

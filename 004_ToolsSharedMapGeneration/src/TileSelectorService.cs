@@ -36,13 +36,13 @@ namespace ToolsShared.MapGeneration
             ITerrainDisplayTileSelector anywhereTileSelector = new TileSelectorByNeighbors(anywhereTerrainSelector, terrainTileSelectionTable.TileCornerInfo);
             // Dictionary.Add throws on a duplicate keyword, so each keyword can be registered
             // once.
-            m_tileSelectors.Add(TileSelectorKeyword.AnywhereTileSelector, anywhereTileSelector);
+            m_tileSelectors.Add(TileSelectorKeyword.BasicSelector, anywhereTileSelector);
 
 
             //Narrow Water Tiles
             ITerrainConsensusFinder narrowWaterTerrainSelector = new WaterBiomeNarrowRiverSelector();
             ITerrainDisplayTileSelector narrowWaterTileSelector = new TileSelectorByNeighbors(narrowWaterTerrainSelector, terrainTileSelectionTable.TileCornerInfo);
-            m_tileSelectors.Add(TileSelectorKeyword.NarrowWaterSelector, narrowWaterTileSelector);
+            m_tileSelectors.Add(TileSelectorKeyword.WaterBiomeNarrowRiverSelector, narrowWaterTileSelector);
         }
 
         /// <summary>

@@ -136,7 +136,7 @@ namespace Turbine.Mgp
             var sb = new StringBuilder();
 
             // The path and the query parts are encoded with different option sets.
-            sb.Append(WebUtility.UrlEncode(path, UrlEncodeOptions.EncodeUnreserved));
+            sb.Append(WebUtility.UrlEncode(path, UrlEncodeOptions.AllowPathCharacters));
 
             if (parameters != null)
             {
@@ -153,12 +153,12 @@ namespace Turbine.Mgp
                         sb.Append('&');
                     }
 
-                    sb.Append(WebUtility.UrlEncode(parameter.Key, UrlEncodeOptions.EncodeReserved));
+                    sb.Append(WebUtility.UrlEncode(parameter.Key, UrlEncodeOptions.None));
                     sb.Append('=');
 
                     string valueString = this.ConvertQueryValueToString(parameter.Value);
 
-                    sb.Append(WebUtility.UrlEncode(valueString, UrlEncodeOptions.EncodeReserved));
+                    sb.Append(WebUtility.UrlEncode(valueString, UrlEncodeOptions.None));
 
                     firstParameter = false;
                 }

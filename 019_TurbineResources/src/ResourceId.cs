@@ -64,6 +64,15 @@ namespace Turbine.Resources
 			return new ResourceId(idString);
 		}
 
+		/// <summary>
+		/// Gives the id for the string from <see cref="ResourceIdTable.Current"/>, so ids differing only in case
+		/// share the first spelling seen.
+		/// </summary>
+		public static ResourceId Create(string idString)
+		{
+			return ResourceIdTable.Current.GetOrCreate(idString);
+		}
+
 		public override string ToString()
 		{
 			// Only default(ResourceId) reaches the fallback, since the constructor never stores

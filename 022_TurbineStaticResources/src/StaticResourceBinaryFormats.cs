@@ -37,11 +37,11 @@ namespace Turbine.StaticResources
         {
             null,
             new ResourceDatabaseBinaryFormat<StaticResourceDatabase, StaticResourceDatabaseEntry>(
-                null,
+                DatabaseHeader, 1, null,
                 format => format.WithFormat<StaticResourceDatabaseEntry>(new StaticResourceDatabaseEntryBinaryFormatV1()),
                 (reader, entry) => reader),
             new ResourceDatabaseBinaryFormat<StaticResourceDatabase, StaticResourceDatabaseEntry>(
-                null,
+                DatabaseHeader, 2, null,
                 format => ConfigureV2(format.ServiceCollection),
                 (reader, entry) => reader)
         };

@@ -21,7 +21,7 @@ namespace Turbine.Unity.Styling
             if (value == null)
             {
                 //attempt restore default Font value
-                base.SetValue(source, Resources.GetBuiltinResource<Font>(DEFAULT_FONT));
+                base.SetValue(source, UnityEngine.Resources.GetBuiltinResource<Font>(DEFAULT_FONT));
                 return;
             }
 

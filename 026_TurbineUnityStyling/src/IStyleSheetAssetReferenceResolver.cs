@@ -9,6 +9,6 @@ namespace Turbine.Unity.Styling
     /// <summary>
     /// Loading is deferred, so the result arrives as a promise.
     /// </summary>
-    Deferrable.IPromise<UnityEngine.Object> ResolveAsset(string assetBundleId, string assetId, Type assetType);
+    Turbine.Threading.Deferrable.IPromise<UnityEngine.Object> ResolveAsset(string assetBundleId, string assetId, Type assetType);
   }
 }

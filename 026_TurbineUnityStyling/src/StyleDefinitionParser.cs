@@ -54,7 +54,7 @@ namespace Turbine.Unity.Styling
             try
             {
                 // Determine if the value type is an asset reference
-                var propertyType = propertyAccessor.GetValueType();
+                var propertyType = propertyAccessor.GetValueType(null);
                 // Properties of UnityEngine.Object subtypes are written as asset references, and
                 // their type is set below so that resolving loads the right kind of asset.
                 var converter = propertyType.IsSubclassOf(typeof(UnityEngine.Object)) ? AssetReferenceTypeConverter.Instance : UnityTypeConverters.GetConverter(propertyType);
@@ -86,7 +86,7 @@ namespace Turbine.Unity.Styling
 
             try
             {
-                var propertyType = propertyAccessor.GetValueType();
+                var propertyType = propertyAccessor.GetValueType(null);
                 var converter = propertyType.IsSubclassOf(typeof(UnityEngine.Object)) ? AssetReferenceTypeConverter.Instance : UnityTypeConverters.GetConverter(propertyType);
                 return converter.ConvertToString(value);
             }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using Turbine.ComponentModel;
 using Turbine.Logging;
+using Turbine.Reflection;
 using Turbine.Threading.Deferrable;
 using Turbine;
 using UnityEngine;
@@ -73,7 +74,7 @@ namespace Turbine.Unity.Styling
             get
             {
                 var propertyAccessor = StyleSystem.Current?.AccessorProvider?.GetPropertyAccessorByType(this.TargetType, this.PropertyName);
-                var type = propertyAccessor?.GetValueType();
+                var type = propertyAccessor?.GetValueType(null);
                 // Asset-typed properties report AssetReference as their type, and a missing
                 // accessor gives null.
                 if (typeof(UnityEngine.Object).IsAssignableFrom(type))

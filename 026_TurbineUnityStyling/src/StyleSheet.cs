@@ -33,7 +33,7 @@ namespace Turbine.Unity.Styling
 		public bool IsDirty
 		{
 			get { return this.isDirty; }
-			private set { this.SetProperty(ref this.isDirty, value); }
+			private set { this.SetProperty(ref this.isDirty, value, "IsDirty"); }
 		}
 
 		/// <summary>

@@ -12,6 +12,16 @@ namespace GameShared.Combat
 		UnknownError,
 		NoMarches,
 		TooFarAway,
-		UserCancelled
+		UserCancelled,
+		Bubbled,
+		Cancelled,
+		LimitReached,
+		MarchInvalid,
+		NoError,
+		NodeIsNull,
+		OutOfDistance,
+		OutOfMarches,
+		ServerError,
+		WaitTimeNotMet,
 	}
 }

@@ -19,6 +19,15 @@ namespace GameShared.Combat
 		Wall,
 		Trap,
 		Monster,
+		Archer,
+		Calvary,
+		INFANTRY,
+		MOUNTED,
+		RANGED,
+		SIEGE,
+		TRAP,
+		Invalid,
+		Defense,
     }
 
     #endregion

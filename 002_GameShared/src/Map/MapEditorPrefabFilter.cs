@@ -13,6 +13,9 @@ namespace GameShared.Map
         Player,
         NPC,
         Resource,
-        March
+        March,
+        Decoration,
+        DecorationAndTransitionPoint,
+        POI,
     }
 }

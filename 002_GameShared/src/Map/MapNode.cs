@@ -20,11 +20,6 @@ namespace GameShared.Map
 		public long InstanceID { get => instanceID; set => SetProperty(ref instanceID, value, "ID"); }
 	}
 
-	public interface ILeveledMapNode : IMapNode
-	{
-		int Level { get; set; }
-	}
-
 	public abstract class LeveledMapNode : MapNode, ILeveledMapNode
 	{
 		protected int level;

@@ -53,7 +53,7 @@ namespace GameShared.Map
                 {
                     // Leaves deserialize through the open generic type so the leaf converter picks
                     // the closed type from the stored "T" key.
-                    IRStarTreeData obj = (IRStarTreeData)serializer.Deserialize(child.CreateReader(), typeof(RStarLeafData<>));
+                    IRStarTreeData obj = (IRStarTreeData)new RStarLeafDataConverter().ReadJson(child.CreateReader(), typeof(RStarLeafData<>), null, serializer);
                     // Parent is set after deserialization because the leaf constructor only
                     // receives its payload.
                     obj.Parent = rStarNode;

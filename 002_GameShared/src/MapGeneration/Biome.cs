@@ -19,5 +19,7 @@ namespace GameShared.MapGeneration
         Dorne,
 
         Crownlands,
+
+        Beach,
     }
 }

@@ -45,7 +45,7 @@ namespace GameShared.MapGeneration
 
         private static readonly MapCoord ExtentsOffset = new MapCoord(1, 1);
 
-        public static int GetBiomeTerrainHeightOffset(IBiomeMap biomeMap, MapCoord loc)
+        public static int GetBiomeTerrainHeightOffset(this IBiomeMap biomeMap, MapCoord loc)
         {
             // Each biome has a block of MAX_TERRAIN_HEIGHT terrain values, so biome b starts at 4
             // * b.
@@ -104,7 +104,7 @@ namespace GameShared.MapGeneration
             return ret;
         }
 
-        public static bool TryGetTerrainTile(IMapGenerationInputs inputs, MapCoord coord, out SerializableTerrainTile tile)
+        public static bool TryGetTerrainTile(this IMapGenerationInputs inputs, MapCoord coord, out SerializableTerrainTile tile)
         {
             IMapLayer terrainLayer;
             if (!inputs.GeneratedMap.TryGetLayer(MapLayerType.Terrain, out terrainLayer))
@@ -131,7 +131,7 @@ namespace GameShared.MapGeneration
             return true;
         }
 
-        public static float CalculateRadiusOfRect(IMapObject mapObj)
+        public static float CalculateRadiusOfRect(this IMapObject mapObj)
         {
             float radius = 0f;
             MapCoord center = mapObj.Extents.Center;

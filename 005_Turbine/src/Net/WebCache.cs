@@ -47,16 +47,16 @@ namespace Turbine.Net
 		/// </summary>
 		static WebCache()
 		{
-			// WebHeaderCollection refuses restricted headers through its public indexer, so a
-			// non-public two-argument SetInternal or AddInternal is looked up once here; First
-			// throws if neither exists.
+			// WebHeaderCollection refuses restricted headers through its public indexer on older
+			// runtimes, so a non-public two-argument SetInternal or AddInternal is looked up once
+			// here; where neither exists, the public indexer takes them.
 			addInternalMethodInfo =
 				typeof (WebHeaderCollection)
 					.GetTypeInfo()
 					.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance)
 					.Where(methodInfo => (methodInfo.Name.Equals("SetInternal") || methodInfo.Name.Equals("AddInternal"))
 					                     && methodInfo.GetParameters().Length == 2)
-					.First();
+					.FirstOrDefault();
 		}
 
 		#endregion
@@ -170,13 +170,25 @@ namespace Turbine.Net
 				{
 					// Headers are only added when there is a stored value, since an empty
 					// validator would be sent as is.
-					addInternalMethodInfo.Invoke(webRequest.Headers, new object[] {IfNoneMatchHeader, etag});
+					SetCacheHeader(webRequest, IfNoneMatchHeader, etag);
 				}
 
 				if (!string.IsNullOrEmpty(lastModified))
 				{
-					addInternalMethodInfo.Invoke(webRequest.Headers, new object[] {IfModifiedSinceHeader, lastModified});
+					SetCacheHeader(webRequest, IfModifiedSinceHeader, lastModified);
 				}
+			}
+		}
+
+		private static void SetCacheHeader(IWebRequest webRequest, string name, string value)
+		{
+			if (addInternalMethodInfo != null)
+			{
+				addInternalMethodInfo.Invoke(webRequest.Headers, new object[] {name, value});
+			}
+			else
+			{
+				webRequest.Headers[name] = value;
 			}
 		}
 

@@ -33,7 +33,7 @@ namespace Turbine.Client
 
 		public BuildMapVersionFlags Flags { get; }
 
-		public BuildMapVersion(string id, string environment, string contentId, string description, bool isEnabled, BuildMapVersionFlags flags)
+		public BuildMapVersion(string id, string environment, string build, string description, bool enabled, BuildMapVersionFlags flags)
 		{
 			// Id and Environment must be non-empty, while ContentId and Description may be null.
 			Guard.Argument.IsNotNullOrEmpty(id, nameof(id));
@@ -41,9 +41,9 @@ namespace Turbine.Client
 
 			Id = id;
 			Environment = environment;
-			ContentId = contentId;
+			ContentId = build;
 			Description = description;
-			IsEnabled = isEnabled;
+			IsEnabled = enabled;
 			Flags = flags;
 		}
 	}

@@ -946,7 +946,7 @@ namespace Turbine.Client {
 				).
 				Deferred().
 				WhenAll().
-				Then(metadatas =>
+				Then<IList<Turbine.Resources.ResourceDatabaseMetadata>, IList<Turbine.Resources.ResourceDatabaseMetadata>>(metadatas =>
 					metadatas.
 					Where(v => v != null).
 					ToList()
@@ -1070,7 +1070,7 @@ namespace Turbine.Client {
 								// The filter serves only resources whose type and id exist in this
 								// local database, so local packs never answer for entries they do
 								// not contain.
-								var filteredResourceProvider = new FilteredResourceProvider(baseResourceProvider, resourceMetadata => resourceDatabase.GetEntry(resourceMetadata.GetType(), resourceMetadata.ResourceId) != null);
+								IResourceProvider filteredResourceProvider = new FilteredResourceProvider(baseResourceProvider, resourceMetadata => resourceDatabase.GetEntry(resourceMetadata.GetType(), resourceMetadata.ResourceId) != null);
 								localResourceDatabase?.Invoke(resourceDatabase);
 								this.Logger.Info("Using local resource path: {0}", resourcePath);
 								return filteredResourceProvider;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Turbine.Assets;
 using Turbine.Assets.BinaryFormats;
 using Turbine.DependencyInjection;
 using Turbine.IO;
@@ -10,7 +11,7 @@ namespace Turbine.Resources
 	/// <summary>
 	/// Helper methods for loading and saving asset management binary objects.
 	/// </summary>
-	public static class AssetBinaryFormats
+	public static partial class AssetBinaryFormats
 	{
 		#region Constants
 

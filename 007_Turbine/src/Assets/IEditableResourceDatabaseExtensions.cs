@@ -8,7 +8,7 @@ using Turbine.Resources;
 using Turbine.StaticResources;
 
 namespace Turbine.Assets {
-	public static class IEditableResourceDatabaseExtensions {
+	public static partial class IEditableResourceDatabaseExtensions {
 
 		public static void LoadStaticResourceManifest(this IEditableResourceDatabase editableResourceDatabase, string staticResourceManifest) {
 			Guard.Argument.IsNotNull(editableResourceDatabase, "editableResourceDatabase");

@@ -14,7 +14,7 @@ namespace Turbine.Assets
     /// Loads asset bundle manifests into an editable resource database; each file adds its bundle
     /// entry and then the bundle's asset entries.
     /// </summary>
-    public static class IEditableResourceDatabaseExtensions
+    public static partial class IEditableResourceDatabaseExtensions
     {
         public static void LoadAssetBundleManifests(
             this IEditableResourceDatabase editableResourceDatabase,

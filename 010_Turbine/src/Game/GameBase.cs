@@ -266,7 +266,7 @@ namespace Turbine.Game
                   initializationMethodAttribute = methodInfo.GetCustomAttributes(true).OfType<InitializationMethodAttribute>().FirstOrDefault()
                })
                .Where(e => e.initializationMethodAttribute != null && (!isEditor || e.initializationMethodAttribute.ExecuteInEditor))
-               .OrderBy(e => e.initializationMethodAttribute.Priority)
+               .OrderBy(e => e.initializationMethodAttribute.Order)
                .Select(e => e.methodInfo);
 
             var promises = new List<IPromise>();
@@ -288,7 +288,7 @@ namespace Turbine.Game
                .WhenAll(promises)
                .Then(() =>
                {
-                  OnInitialized(EventArgs.Empty);
+                  OnInitialized();
                   // The event is raised before the flag is set, so handlers still see
                   // IsInitialized as false.
                   IsInitialized = true;
@@ -327,9 +327,9 @@ namespace Turbine.Game
          add { initialized += value; }
          remove { initialized -= value; }
       }
-      protected virtual void OnInitialized(EventArgs e)
+      protected virtual void OnInitialized()
       {
-         initialized?.Invoke(this, e);
+         initialized?.Invoke(this, EventArgs.Empty);
       }
 
       private EventHandler<InitializationErrorEventArgs> initializationError;

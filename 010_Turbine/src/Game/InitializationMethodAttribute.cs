@@ -12,7 +12,7 @@ namespace Turbine.Game
       /// Gets or sets the method invocation priority.
       /// </summary>
       /// <remarks>Lower values are invoked first.</remarks>
-      public int Priority { get; set; }
+      public int Order { get; set; }
 
       ///<summary>
       /// Gets or sets a value indicating if the method should also be invoked when the application is run from an editor.

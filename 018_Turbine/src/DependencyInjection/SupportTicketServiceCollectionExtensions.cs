@@ -1,7 +1,5 @@
 namespace Turbine.DependencyInjection
 {
-	using Microsoft.Extensions.DependencyInjection;
-
 	using System;
 
 	using Turbine.Mgp.SupportTickets;

@@ -33,7 +33,7 @@ namespace Turbine.Diagnostics
 			private set;
 		}
 
-		protected Text ActionNameText {
+		protected UnityEngine.UI.Text ActionNameText {
 			get;
 			private set;
 		}
@@ -185,7 +185,7 @@ namespace Turbine.Diagnostics
 			// Create the Canvas
 			var canvasObj = new GameObject ();
 			canvasObj.name = "Canvas";
-			canvasObj.transform.SetParent (gameObject.transform);
+			canvasObj.transform.SetParent (this.gameObject.transform);
 			var canvas = canvasObj.AddComponent<Canvas> ();
 			canvas.renderMode = RenderMode.ScreenSpaceOverlay;
 			// 32767 is the largest sorting order, so the overlay draws above every other canvas.
@@ -246,7 +246,7 @@ namespace Turbine.Diagnostics
 			var nameTextObj = new GameObject ();
 			nameTextObj.name = "Debug Action Name";
 			nameTextObj.transform.SetParent (nameObj.transform);
-			ActionNameText = nameTextObj.AddComponent<Text> ();
+			ActionNameText = nameTextObj.AddComponent<UnityEngine.UI.Text> ();
 			ActionNameText.text = DebugActionName;
 			ActionNameText.fontStyle = FontStyle.Bold;
 			ActionNameText.color = Color.white;

@@ -19,7 +19,7 @@ namespace Turbine.Unity
 	{
 		Undefined,
 		Bottom,
-		Center,
+		Middle,
 		Top,
 		Stretch,
 	}

@@ -12,6 +12,7 @@ namespace Turbine.Unity.Bindings
     using UnityEngine;
 
     using Guard = Turbine.Guard;
+    using Component = UnityEngine.Component;
 
     /// <summary>
     /// Serializable description of one binding from a source to a property of a target component.

@@ -150,7 +150,7 @@ namespace Turbine.Unity.UI
             GameObject template = SelectTemplate(item);
             GameObject instance = template != null ? Instantiate(template) : new GameObject();
             if (template == null)
-                instance.AddComponent<Text>();
+                instance.AddComponent<UnityEngine.UI.Text>();
 
             // Each instance gets its own Bindings component whose DataContext is the item, so the
             // template's bindings resolve against that item.

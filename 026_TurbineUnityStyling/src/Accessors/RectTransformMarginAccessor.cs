@@ -55,7 +55,7 @@ namespace Turbine.Unity.Styling.Accessors
       Vector2 offsetMax = (Vector2)offsetMaxAccessor.GetValue(source);
       // offsetMax points outward, so it is negated: offsetMax (-10, -20) gives Right 10 and Top
       // 20.
-      return new Thickness(offsetMin.x, offsetMin.y, -offsetMax.x, -offsetMax.y);
+      return new Thickness(offsetMin.x, -offsetMax.y, -offsetMax.x, offsetMin.y);
     }
 
     public void SetValue(object source, object value)

@@ -9,6 +9,7 @@ using UnityEngine.UI;
 
 namespace Turbine.Unity.Styling.Accessors
 {
+  using Text = UnityEngine.UI.Text;
   /// <summary>
   /// Exposes a Shadow effect on a Text as TextShadowParameters.
   /// </summary>

@@ -8,6 +8,7 @@ using UnityEngine.UI;
 
 namespace Turbine.Unity.Styling.Accessors
 {
+  using Text = UnityEngine.UI.Text;
   /// <summary>
   /// Adds CSS-named properties such as "margin" and "text-shadow" on top of the base accessors.
   /// </summary>

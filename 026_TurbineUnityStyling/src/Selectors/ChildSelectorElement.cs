@@ -30,7 +30,7 @@ namespace Turbine.Unity.Styling.Selectors
         public override bool Match(IList<ISelectorElement> elements, int currentElement, Component current, object context)
         {
             Transform parent = current.gameObject.transform.parent;
-            return base.Match(elements, currentElement, parent, context);
+            return parent != null && base.Match(elements, currentElement, parent, context);
         }
 
         public static readonly ISelectorElement Instance = new ChildSelectorElement();

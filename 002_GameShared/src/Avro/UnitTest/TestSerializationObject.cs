@@ -221,6 +221,19 @@ namespace Avro.UnitTest {
             this.nestedTinyRecordTest = new NestedTinyRecord(); this.nestedTinyRecordTest.m_recordOneDeep.m_recordTwoDeep.m_value = 44444444;
         }     
         /// <summary>
+        /// Two keys, each with a list of nested objects holding a map of maps and an array of maps.
+        /// </summary>
+        void Init_complexNestedTypeCheck() {
+            this.complexNestedTypeCheck = new Dictionary<string, List<TestNestedObject>>();
+            for (int k = 1; k <= 2; k++) {
+                var list = new List<TestNestedObject>();
+                for (int n = 0; n < k + 1; n++) {
+                    var nested = new TestNestedObject();
+                    nested.nestedMap = new Dictionary<string, Dictionary<string, int>> { { "outer" + n, new Dictionary<string, int> { { "a", k * 10 + n }, { "b", -(k * 10 + n) } } } };
+                    nested.nestedArray = new List<Dictionary<string, bool>> { new Dictionary<string, bool> { { "even", n % 2 == 0 } }, new Dictionary<string, bool> { { "first", n == 0 }, { "key" + k, true } } };
+                    list.Add(nested); }
+                this.complexNestedTypeCheck.Add("nested " + k, list); } }
+        /// <summary>
         /// Lines appear in the same order as the field positions in Get, one per line, each as
         /// name[value]. Two printed records can then be diffed line by line.
         /// </summary>
@@ -336,5 +349,35 @@ namespace Avro.UnitTest {
         /// for a mismatch should call that overload directly.
         /// </summary>
         public override bool Equals(object obj) { var error = ""; return Equals(obj, out error); }
+
+        /// <summary>
+        /// Compares every schema field in order; error names the first field that differs and
+        /// shows both values.
+        /// </summary>
+        public bool Equals(object obj, out string error) {
+            TestSerializationObject other = obj as TestSerializationObject;
+            if (other == null) { error = "Other is null"; return false; }
+            var fields = ((RecordSchema)Schema).Fields;
+            for (int i = 0; i < fields.Count; i++) {
+                object mine = Get(fields[i].Pos); object theirs = other.Get(fields[i].Pos);
+                if (!FieldEquals(mine, theirs)) { error = String.Format("{0}[{1}] = other.{0}[{2}]", fields[i].Name, mine, theirs); return false; } }
+            error = "";
+            return true; }
+        /// <summary>
+        /// Maps and arrays are compared entry by entry, anything else by its own Equals.
+        /// </summary>
+        static bool FieldEquals(object a, object b) {
+            if (a == null || b == null) { return a == null && b == null; }
+            if (a is System.Collections.IDictionary && b is System.Collections.IDictionary) {
+                var da = (System.Collections.IDictionary)a; var db = (System.Collections.IDictionary)b;
+                if (da.Count != db.Count) { return false; }
+                foreach (System.Collections.DictionaryEntry entry in da) { if (!db.Contains(entry.Key) || !FieldEquals(entry.Value, db[entry.Key])) { return false; } }
+                return true; }
+            if (a is System.Collections.IList && b is System.Collections.IList) {
+                var la = (System.Collections.IList)a; var lb = (System.Collections.IList)b;
+                if (la.Count != lb.Count) { return false; }
+                for (int i = 0; i < la.Count; i++) { if (!FieldEquals(la[i], lb[i])) { return false; } }
+                return true; }
+            return a.Equals(b); }
     }
 }

@@ -111,10 +111,10 @@ namespace Turbine.Resources.ResourceProviders.Web
 			// end in '/', its last segment is replaced rather than appended to.
 			var resourceUri = new Uri(this.BaseUrl, resourcePath);
 			return new WebResourceInfo(
-				resourceProvider: this,
+				webResourceProvider: this,
 				resourceMetadata: resourceMetadata,
-				resourcePath: resourcePath,
-				resourceUri: resourceUri,
+				resourceRelativePath: resourcePath,
+				uri: resourceUri,
 				logManager: this.LogManager);
 		}
 	}

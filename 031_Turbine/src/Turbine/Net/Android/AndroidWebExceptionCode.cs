@@ -1,5 +1,4 @@
 using Turbine.Logging;
-using UnityEngine.Networking;
 
 namespace Turbine.Net.Android
 {

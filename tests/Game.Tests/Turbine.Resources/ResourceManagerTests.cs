@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Ionic.Zip;
+using Turbine.Net;
+using Turbine.Resources;
+using Turbine.Resources.ResourcePathFormatters;
+using Turbine.Resources.ResourceProviders.Jar;
+using Turbine.Resources.ResourceProviders.Physical;
+using Turbine.Resources.ResourceProviders.Web;
+using Turbine.StaticResources;
+using Turbine.Threading.Deferrable;
+using Xunit;
+
+namespace Game.Tests.Turbine.Resources
+{
+    /// <summary>
+    /// 019_TurbineResources: the resource manager and the residency manager making a resource of the
+    /// database resident through each provider the bootstrapper builds (loose files, a jar/apk, the web).
+    /// </summary>
+    public class ResourceManagerTests : IDisposable
+    {
+        private static readonly byte[] Content = Encoding.UTF8.GetBytes("{\"units\":[1,2,3]}");
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "resources-" + Guid.NewGuid().ToString("N"));
+        private readonly StaticResourceDatabaseEntry entry = new StaticResourceDatabaseEntry("units.json", "5A1C", "Data/units.json", Content.Length, 7);
+
+        public ResourceManagerTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        private static void Await(IPromiseBase promise)
+        {
+            Assert.True(SpinWait.SpinUntil(() => promise.IsCompleted, TimeSpan.FromSeconds(20)), "The promise did not complete in time.");
+        }
+
+        /// <summary>
+        /// Makes the entry resident through the residency manager and returns the resident path it reported.
+        /// </summary>
+        private IPromise MakeResident(IResourceProvider provider, IDictionary<ResourceId, string> residentPaths, out ResourceManager resourceManager)
+        {
+            var database = new ResourceDatabase();
+            database.AddEntry(entry);
+            resourceManager = new ResourceManager(database, provider);
+
+            using (var residencyManager = new ResourceResidencyManager(new ResourceResidencyManagerOptions(), resourceManager))
+            {
+                var request = new MakeResourcesResidentRequest
+                {
+                    ResourceMetadatas = new List<IResourceMetadata> { entry },
+                    ItemCompleted = (metadata, index, path, token) =>
+                    {
+                        lock (residentPaths) residentPaths[metadata.ResourceId] = path;
+                        return Promise.Success;
+                    }
+                };
+
+                var promise = residencyManager.MakeResourcesResidentDeferred(request);
+                Await(promise);
+                return promise;
+            }
+        }
+
+        [Fact]
+        public void AFileOnDiskIsResidentWhereItLies()
+        {
+            var file = Path.Combine(folder, "units.json.7");
+            File.WriteAllBytes(file, Content);
+            var paths = new Dictionary<ResourceId, string>();
+
+            var promise = MakeResident(new PhysicalResourceProvider(folder, FileVersionResourcePathFormatter.Default), paths, out var resourceManager);
+
+            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
+            Assert.Equal(file, paths["units.json"]);
+            Assert.True(resourceManager.IsResident((ResourceId)"units.json"));
+        }
+
+        [Fact]
+        public void AnEntryOfAJarIsResidentAsAJarPath()
+        {
+            var archive = Path.Combine(folder, "game.apk");
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("assets/units.json.7", Content);
+                zip.Save(archive);
+            }
+            var root = $"jar:{archive}!/assets/";
+            var paths = new Dictionary<ResourceId, string>();
+
+            var promise = MakeResident(new JarResourceProvider(root, FileVersionResourcePathFormatter.Default), paths, out var resourceManager);
+
+            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
+            Assert.Equal(root + "units.json.7", paths["units.json"]);
+            Assert.True(resourceManager.IsResident((ResourceId)"units.json"));
+        }
+
+        [Fact]
+        public void AResourceOnTheWebIsDownloadedIntoTheLocalFolder()
+        {
+            using (var server = new LoopbackHttpServer())
+            {
+                server.Files["/static/units.json.7"] = Content;
+                var local = Path.Combine(folder, "downloads");
+                var provider = new WebResourceProvider(new Uri(server.BaseUri, "static/"), new WebRequestFactory(), FileVersionResourcePathFormatter.Default, local);
+                var paths = new Dictionary<ResourceId, string>();
+
+                var promise = MakeResident(provider, paths, out var resourceManager);
+
+                Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
+                Assert.Equal(Path.Combine(local, "units.json.7"), paths["units.json"]);
+                Assert.Equal(Content, File.ReadAllBytes(paths["units.json"]));
+                Assert.False(resourceManager.IsResident((ResourceId)"units.json"));
+            }
+        }
+
+        [Fact]
+        public void AResourceNoProviderHasFailsTheRequest()
+        {
+            var paths = new Dictionary<ResourceId, string>();
+
+            var promise = MakeResident(new PhysicalResourceProvider(folder, FileVersionResourcePathFormatter.Default), paths, out _);
+
+            Assert.True(promise.IsFailed);
+            var exception = Assert.IsType<ResourceException>(promise.Exception);
+            Assert.Contains("units.json", exception.ToString());
+            Assert.Empty(paths);
+        }
+    }
+}
