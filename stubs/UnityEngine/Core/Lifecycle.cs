@@ -289,7 +289,7 @@ namespace UnityEngine
         {
             if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
-            return f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true);
+            return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
         }
 
         static IEnumerable<FieldInfo> Fields(Type type)

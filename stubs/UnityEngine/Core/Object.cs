@@ -375,7 +375,5 @@ namespace UnityEngine
     }
 
     public class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } public MissingReferenceException() { } }
-    public class MissingComponentException : Exception { public MissingComponentException(string message) : base(message) { } }
-    public class UnassignedReferenceException : Exception { public UnassignedReferenceException(string message) : base(message) { } }
     public class UnityException : Exception { public UnityException() { } public UnityException(string message) : base(message) { } public UnityException(string message, Exception inner) : base(message, inner) { } }
 }

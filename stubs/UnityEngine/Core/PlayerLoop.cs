@@ -366,7 +366,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     /// <summary>A yield instruction the coroutine polls each frame through keepWaiting.</summary>
     public abstract class CustomYieldInstruction : IEnumerator
@@ -377,22 +376,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_Until = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_Until < 0f) m_Until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_Until) return true;
-                m_Until = -1f;
-                return false;
-            }
-        }
-    }
 
     public sealed class WaitUntil : CustomYieldInstruction
     {
@@ -401,12 +384,6 @@ namespace UnityEngine
         public override bool keepWaiting { get { return !m_Predicate(); } }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return m_Predicate(); } }
-    }
 
     /// <summary>A background operation (scene load, asset load, web request): done when isDone.</summary>
     public class AsyncOperation : YieldInstruction

@@ -21,14 +21,7 @@ namespace UnityEngine.SceneManagement
     }
 
     public enum LoadSceneMode { Single = 0, Additive = 1 }
-    public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
 
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-        public LocalPhysicsMode localPhysicsMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-    }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -175,7 +168,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { LoadScene(EngineScenes.NameOf(sceneBuildIndex), mode); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return EngineScenes.Queue(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return EngineScenes.Queue(sceneName, mode); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) { return EngineScenes.Queue(sceneName, parameters.loadSceneMode); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { return LoadSceneAsync(EngineScenes.NameOf(sceneBuildIndex), mode); }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }

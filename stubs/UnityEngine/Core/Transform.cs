@@ -173,7 +173,6 @@ namespace UnityEngine
         [SerializeField] Vector2 m_SizeDelta = new Vector2(100f, 100f);
         [SerializeField] Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
 
         public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; Changed(); } }
         public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; Changed(); } }

@@ -1,4 +1,4 @@
-// Stands in for the Unity engine (UnityEngine.CoreModule): Mathf, Random, Color, Color32, Rect, RectInt, Bounds, Ray,
+// Stands in for the Unity engine (UnityEngine.CoreModule): Mathf, Random, Color, Color32, Rect, Bounds, Ray,
 // Plane, RectOffset, LayerMask, AnimationCurve/Keyframe.
 using System;
 using System.Collections.Generic;
@@ -297,18 +297,6 @@ namespace UnityEngine
         public override bool Equals(object other) { return other is Rect r && Equals(r); }
         public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
-    }
-
-    [Serializable]
-    public struct RectInt
-    {
-        public int x, y, width, height;
-        public RectInt(int x, int y, int width, int height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public int xMin { get { return Math.Min(x, x + width); } }
-        public int yMin { get { return Math.Min(y, y + height); } }
-        public int xMax { get { return Math.Max(x, x + width); } }
-        public int yMax { get { return Math.Max(y, y + height); } }
-        public bool Contains(Vector2Int p) { return p.x >= xMin && p.y >= yMin && p.x < xMax && p.y < yMax; }
     }
 
     [Serializable]

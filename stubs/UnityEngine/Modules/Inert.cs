@@ -169,7 +169,6 @@ namespace UnityEngine
 
     // ---- input ------------------------------------------------------------------------------------------------------
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-    public enum TouchType { Direct, Indirect, Stylus }
     public struct Touch
     {
         public int fingerId { get; set; }
@@ -178,7 +177,6 @@ namespace UnityEngine
         public float deltaTime { get; set; }
         public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public TouchType type { get; set; }
     }
     public enum KeyCode
     {
@@ -264,14 +262,6 @@ namespace UnityEngine
     }
     public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
     public class Collider2D : Behaviour { public bool isTrigger { get; set; } public bool OverlapPoint(Vector2 point) { return false; } }
-    public static class Physics2D
-    {
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return default(RaycastHit2D); }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return default(RaycastHit2D); }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) { return default(RaycastHit2D); }
-        public static Collider2D OverlapPoint(Vector2 point) { return null; }
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask) { return null; }
-    }
 
     // ---- audio ------------------------------------------------------------------------------------------------------
     public sealed class AudioClip : Object
@@ -329,14 +319,6 @@ namespace UnityEngine
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
     public class AnimatorControllerParameter { public string name { get; set; } public AnimatorControllerParameterType type { get; set; } public int nameHash { get { return Animator.StringToHash(name); } } }
     public class RuntimeAnimatorController : Object { public AnimationClip[] animationClips { get; set; } = new AnimationClip[0]; }
-    public class AnimatorOverrideController : RuntimeAnimatorController
-    {
-        public AnimatorOverrideController() { }
-        public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public AnimationClip this[string name] { get { return null; } set { } }
-        public AnimationClip this[AnimationClip clip] { get { return clip; } set { } }
-    }
 
     public struct AnimatorStateInfo
     {
@@ -416,12 +398,7 @@ namespace UnityEngine
         public float length { get; set; }
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
-        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
         public void SampleAnimation(GameObject go, float time) { }
-    }
-    public sealed class AnimationEvent
-    {
-        public float time { get; set; }
     }
     public sealed class AnimationState
     {

@@ -96,12 +96,10 @@ namespace UnityEngine.Purchasing
         void RestoreTransactions(Action<bool> callback);
         void SetApplicationUsername(string applicationUsername);
     }
-    public interface IGooglePlayStoreExtensions : IStoreExtension { void RestoreTransactions(Action<bool> callback); }
 
     public interface IPurchasingModule { }
-    public abstract class AbstractPurchasingModule : IPurchasingModule { }
 
-    public class StandardPurchasingModule : AbstractPurchasingModule
+    public class StandardPurchasingModule : IPurchasingModule
     {
         static readonly StandardPurchasingModule s_Instance = new StandardPurchasingModule();
         public static StandardPurchasingModule Instance() { return s_Instance; }
@@ -141,7 +139,7 @@ namespace UnityEngine.Purchasing
             UnityPlayerLoop.Post(() => listener.OnInitialized(controller, controller));
         }
 
-        sealed class Store : IStoreController, IExtensionProvider, IAppleExtensions, IGooglePlayStoreExtensions
+        sealed class Store : IStoreController, IExtensionProvider, IAppleExtensions
         {
             readonly IStoreListener m_Listener;
             internal readonly ProductCollection m_Products = new ProductCollection();

@@ -14,7 +14,6 @@ namespace UnityEngine
     public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
     public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
     public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
-    [Flags] public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
@@ -616,7 +615,6 @@ namespace UnityEngine.UI
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class EndEditEvent : UnityEvent<string> { }
 
         [SerializeField] protected Text m_TextComponent;
         [SerializeField] protected Graphic m_Placeholder;
@@ -1006,14 +1004,6 @@ namespace UnityEngine.UI
         public override void SetLayoutVertical() { SetChildrenAlongAxis(1, false); }
     }
 
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        protected VerticalLayoutGroup() { }
-        public override void CalculateLayoutInputHorizontal() { base.CalculateLayoutInputHorizontal(); CalcAlongAxis(0, true); }
-        public override void CalculateLayoutInputVertical() { CalcAlongAxis(1, true); }
-        public override void SetLayoutHorizontal() { SetChildrenAlongAxis(0, true); }
-        public override void SetLayoutVertical() { SetChildrenAlongAxis(1, true); }
-    }
 
     public class GridLayoutGroup : LayoutGroup
     {
@@ -1100,24 +1090,6 @@ namespace UnityEngine.UI
     }
 
 
-    public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
-    {
-        [SerializeField] bool m_IgnoreLayout;
-        [SerializeField] float m_MinWidth = -1f, m_MinHeight = -1f, m_PreferredWidth = -1f, m_PreferredHeight = -1f, m_FlexibleWidth = -1f, m_FlexibleHeight = -1f;
-        [SerializeField] int m_LayoutPriority = 1;
-        protected LayoutElement() { }
-        public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; SetDirty(); } }
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; SetDirty(); } }
-        public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; SetDirty(); } }
-        public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; SetDirty(); } }
-        public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; SetDirty(); } }
-        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; SetDirty(); } }
-        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; SetDirty(); } }
-        public virtual int layoutPriority { get { return m_LayoutPriority; } set { m_LayoutPriority = value; SetDirty(); } }
-        protected void SetDirty() { if (IsActive() && transform.parent is RectTransform p) LayoutRebuilder.MarkLayoutForRebuild(p); }
-    }
 
     // ---- effects, masks, canvas helpers ------------------------------------------------------------------------------
 
@@ -1142,7 +1114,6 @@ namespace UnityEngine.UI
         public override void ModifyMesh(VertexHelper vh) { }
     }
     public class Outline : Shadow { protected Outline() { } public override void ModifyMesh(VertexHelper vh) { } }
-    public class PositionAsUV1 : BaseMeshEffect { protected PositionAsUV1() { } public override void ModifyMesh(VertexHelper vh) { } }
 
 
 
