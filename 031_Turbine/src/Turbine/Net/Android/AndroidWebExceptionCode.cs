@@ -1,4 +1,5 @@
 using Turbine.Logging;
+using UnityEngine.Networking;
 
 namespace Turbine.Net.Android
 {
