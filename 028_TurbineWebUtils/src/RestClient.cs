@@ -69,6 +69,7 @@ namespace Turbine.WebUtils
          Guard.State.IsNotNull(serviceUri, "No endpoint registered for '{0}'", serviceName);
 
          var slash = serviceUri.AbsolutePath.EndsWith("/") || endpointPath.StartsWith("/") ? "" : "/";
+         if (serviceUri.AbsolutePath.EndsWith("/") && endpointPath.StartsWith("/")) endpointPath = endpointPath.Substring(1);
 
          var absolutePath = $"{serviceUri}{slash}{endpointPath}";
 

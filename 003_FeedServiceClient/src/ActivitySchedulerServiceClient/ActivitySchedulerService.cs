@@ -5,6 +5,7 @@ using OfferServiceClient;
 using System;
 using Turbine.Mgp.Accounts;
 using Turbine.WebUtils;
+using Turbine.Threading.Deferrable;
 
 namespace ActivitySchedulerServiceClient
 {

@@ -144,7 +144,7 @@ namespace AllegianceServiceClient {
 				Guard.Argument.IsNotNull(token, "token");
 
 				var endpoint = string.Format(CreateOfferEndpoint, vassalID, liegeID);
-				return this.RestClient.PostDeferred(ServiceId, endpoint, request, token: token.RawToken).Then<IRestResponse, CreateOfferStatus>((IRestResponse response) =>
+				return this.RestClient.PostDeferred(ServiceId, endpoint, request, authToken: token.RawToken).Then<IRestResponse, CreateOfferStatus>((IRestResponse response) =>
 				{
 					switch (response.StatusCode)
 					{
@@ -237,11 +237,11 @@ namespace AllegianceServiceClient {
 
 				var endpoint = string.Format(GetOfferEndpoint, playerId);
 				return this.RestClient.GetDeferred<OfferCollectionResponse>(
-					serviceId: ServiceId,
-					endpoint: endpoint,
-					queryStringParams: queryParams,
-					token: token.RawToken,
-					retryPolicy: null);
+					serviceName: ServiceId,
+					endpointPath: endpoint,
+					query: queryParams,
+					authToken: token.RawToken,
+					retryPolicyOverride: null);
 			})
 			.Catch<OfferCollectionResponse>((Exception ex) =>
 			{
@@ -430,7 +430,7 @@ namespace AllegianceServiceClient {
 			{
 				Guard.Argument.IsNotNull(token, "token");
 				var endpoint = string.Format(GetTagEndpoint, token.PlayerId);
-				return this.RestClient.GetDeferred<GetTagResponse>(ServiceId, endpoint, token: token.RawToken);
+				return this.RestClient.GetDeferred<GetTagResponse>(ServiceId, endpoint, authToken: token.RawToken);
 			})
 			.Catch<GetTagResponse>((Exception ex) =>
 			{
@@ -458,10 +458,10 @@ namespace AllegianceServiceClient {
 				queryParams.Add("metadata", metadata.ToString());
 
 				return this.RestClient.GetDeferred<GetPlayerResponse>(
-					serviceId: ServiceId,
-					endpoint: endpoint,
-					queryStringParams: queryParams,
-					token: token.RawToken);
+					serviceName: ServiceId,
+					endpointPath: endpoint,
+					query: queryParams,
+					authToken: token.RawToken);
 			})
 			.Catch<GetPlayerResponse>((Exception ex) =>
 			{
@@ -507,7 +507,7 @@ namespace AllegianceServiceClient {
 
 					// This path has no leading slash, unlike the endpoint constants, and the
 					// player id comes from the token rather than an argument.
-					return this.RestClient.PutDeferred(ServiceId, "v1/chat/player/" + sessionToken.PlayerId, request, token: sessionToken.RawToken);
+					return this.RestClient.PutDeferred(ServiceId, "v1/chat/player/" + sessionToken.PlayerId, request, authToken: sessionToken.RawToken);
 				})
 				.CatchCommonErrorsDefault()
 				.ToTypeless();
@@ -548,10 +548,10 @@ namespace AllegianceServiceClient {
 					queryParams.Add("map_id", mapId.ToString());
 
 					return this.RestClient.GetDeferred<LiegeSearchCollectionResponse>(
-						serviceId: ServiceId,
-						endpoint: SearchForLiegeEndpoint,
-						queryStringParams: queryParams,
-						token: sessionToken.RawToken);
+						serviceName: ServiceId,
+						endpointPath: SearchForLiegeEndpoint,
+						query: queryParams,
+						authToken: sessionToken.RawToken);
 				})
 				.CatchCommonErrorsDefault();
 		}
@@ -568,7 +568,7 @@ namespace AllegianceServiceClient {
 					Guard.Argument.IsNotNull(sessionToken, "sessionToken");
 
 					FeedSubscriptionRequest request = new FeedSubscriptionRequest(commandID, categories, null);
-					return this.RestClient.PutDeferred(ServiceId, "v1/player/" + sessionToken.PlayerId + "/subscription/global", request, token: sessionToken.RawToken);
+					return this.RestClient.PutDeferred(ServiceId, "v1/player/" + sessionToken.PlayerId + "/subscription/global", request, authToken: sessionToken.RawToken);
 				})
 				.CatchCommonErrorsDefault()
 				.ToTypeless();
@@ -582,7 +582,7 @@ namespace AllegianceServiceClient {
 					Guard.Argument.IsNotNull(sessionToken, "sessionToken");
 
 					FeedSubscriptionRequest request = new FeedSubscriptionRequest(commandID, categories, null);
-					return this.RestClient.PutDeferred(ServiceId, "v1/player/" + sessionToken.PlayerId + "/subscription/liege", request, token: sessionToken.RawToken);
+					return this.RestClient.PutDeferred(ServiceId, "v1/player/" + sessionToken.PlayerId + "/subscription/liege", request, authToken: sessionToken.RawToken);
 				})
 				.CatchCommonErrorsDefault()
 				.ToTypeless();
@@ -596,7 +596,7 @@ namespace AllegianceServiceClient {
 					Guard.Argument.IsNotNull(sessionToken, "sessionToken");
 
 					FeedSubscriptionRequest request = new FeedSubscriptionRequest(commandID, categories, null);
-					return this.RestClient.PutDeferred(ServiceId, "v1/player/" + sessionToken.PlayerId + "/subscription/vassal", request, token: sessionToken.RawToken);
+					return this.RestClient.PutDeferred(ServiceId, "v1/player/" + sessionToken.PlayerId + "/subscription/vassal", request, authToken: sessionToken.RawToken);
 				})
 				.CatchCommonErrorsDefault()
 				.ToTypeless();

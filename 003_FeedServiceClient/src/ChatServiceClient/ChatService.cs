@@ -50,10 +50,10 @@ namespace ChatServiceClient
 				parameters.Add ("command_id", commandID.ToString());
 
 				return RestClient.PutDeferred(
-					serviceId: ServiceId,
-					apiPath: string.Format("v1/player/{0}/kingdom", sessionToken.PlayerId),
-					requestBody: null,
-					queryParams: parameters,
+					serviceName: ServiceId,
+					endpointPath: string.Format("v1/player/{0}/kingdom", sessionToken.PlayerId),
+					requestData: null,
+					query: parameters,
 					authToken: sessionToken.RawToken);
 			}).CatchCommonErrorsDefault().ToTypeless();
  		}
@@ -71,10 +71,10 @@ namespace ChatServiceClient
 						parameters.Add ("command_id", commandID.ToString());
 			
 						return RestClient.DeleteDeferred(
-							serviceId: ServiceId,
-							apiPath: string.Format("v1/player/{0}/kingdom", sessionToken.PlayerId),
-							requestBody: null,
-						 queryParams: parameters,
+							serviceName: ServiceId,
+							endpointPath: string.Format("v1/player/{0}/kingdom", sessionToken.PlayerId),
+							requestData: null,
+						 query: parameters,
 							authToken: sessionToken.RawToken);
 					}).CatchCommonErrorsDefault();
  		}
@@ -90,9 +90,9 @@ namespace ChatServiceClient
 					Guard.Argument.IsNotNull( sessionToken, "sessionToken" );
 					ChatMessageObject chatMessageObj = new ChatMessageObject( chatMessage );
 					return RestClient.PostDeferred(
-						serviceId: ServiceId,
-						apiPath: "v1/kingdom",
-						requestBody: chatMessageObj,
+						serviceName: ServiceId,
+						endpointPath: "v1/kingdom",
+						requestData: chatMessageObj,
 						authToken: sessionToken.RawToken);
                 }).CatchCommonErrorsDefault();
 		}
@@ -107,9 +107,9 @@ namespace ChatServiceClient
 				Guard.Argument.IsNotNull( sessionToken, "sessionToken" );
 				ChatMessageObject chatMessageObj = new ChatMessageObject( chatMessage );
 				return RestClient.PostDeferred(
-					serviceId: ServiceId,
-					apiPath: string.Format( "v1/liege/{0}", targetID ),
-					requestBody: chatMessageObj,
+					serviceName: ServiceId,
+					endpointPath: string.Format( "v1/liege/{0}", targetID ),
+					requestData: chatMessageObj,
 					authToken: sessionToken.RawToken);
 			}).CatchCommonErrorsDefault();
 		}
@@ -140,9 +140,9 @@ namespace ChatServiceClient
 				FeedSubscriptionRequest requestBody = new FeedSubscriptionRequest(commandID, categories, null);
 				
 				return RestClient.PutDeferred(
-					serviceId: ServiceId,
-					apiPath: string.Format("v1/player/{0}/allegiance", sessionToken.PlayerId),
-					requestBody: requestBody,
+					serviceName: ServiceId,
+					endpointPath: string.Format("v1/player/{0}/allegiance", sessionToken.PlayerId),
+					requestData: requestBody,
 					authToken: sessionToken.RawToken);
 			}).CatchCommonErrorsDefault().ToTypeless();
 		}
@@ -165,9 +165,9 @@ namespace ChatServiceClient
 				FeedSubscriptionRequest requestBody = new FeedSubscriptionRequest(commandID, categories, null);
 
 				return RestClient.DeleteDeferred(
-					serviceId: ServiceId,
-					apiPath: string.Format("v1/player/{0}/allegiance", sessionToken.PlayerId),
-					requestBody: requestBody,
+					serviceName: ServiceId,
+					endpointPath: string.Format("v1/player/{0}/allegiance", sessionToken.PlayerId),
+					requestData: requestBody,
 					authToken: sessionToken.RawToken);
 			}).CatchCommonErrorsDefault().ToTypeless();
 		}
@@ -188,9 +188,9 @@ namespace ChatServiceClient
 				Guard.Argument.IsNotNull(sessionToken, "sessionToken");
 				ChatMessageObject chatMessageObj = new ChatMessageObject(chatMessage);
 				return RestClient.PostDeferred(
-					serviceId: ServiceId,
-					apiPath: string.Format("v1/player/{0}/allegiance", sessionToken.PlayerId),
-					requestBody: chatMessageObj,
+					serviceName: ServiceId,
+					endpointPath: string.Format("v1/player/{0}/allegiance", sessionToken.PlayerId),
+					requestData: chatMessageObj,
 					authToken: sessionToken.RawToken);
 			}).CatchCommonErrorsDefault().ToTypeless();
 		}

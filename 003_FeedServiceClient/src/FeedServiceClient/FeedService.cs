@@ -156,7 +156,7 @@ namespace FeedServiceClient
             if (eventData == null)
             {
                 Log.Error("Requested long data for null FeedEventData object");
-                return Promise.FromException(new ArgumentNullException("eventData"));
+                return Promise.FromException(new System.ArgumentNullException("eventData"));
             }
 
             if (eventData.LongDataReceived)

@@ -52,7 +52,7 @@ namespace InGameStoreServiceClient
                 return this.RestClient.PostDeferred<InventoryResponse>(ServiceId,
                     PurchaseRequest.GetPath(sessionToken.PlayerId),
                     request,
-                    bearerToken: sessionToken.RawToken);
+                    authToken: sessionToken.RawToken);
             })
             .CatchCommonErrorsDefault();
         }

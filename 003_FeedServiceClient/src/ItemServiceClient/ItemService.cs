@@ -55,7 +55,7 @@ namespace ItemServiceClient
                 return this.RestClient.PostDeferred<InventoryResponse>(ServiceId,
                     AdminModifyItemRequest.GetPath(sessionToken.PlayerId),
                     itemRequest,
-                    bearerToken: sessionToken.RawToken);
+                    authToken: sessionToken.RawToken);
             })
             .CatchCommonErrorsDefault();
         }
@@ -77,7 +77,7 @@ namespace ItemServiceClient
                 return this.RestClient.PatchDeferred<InventoryResponse>(ServiceId,
                     UseItemRequest.GetPath(sessionToken.PlayerId, itemID),
                     itemRequest,
-                    bearerToken: sessionToken.RawToken);
+                    authToken: sessionToken.RawToken);
             })
             .CatchCommonErrorsDefault();
         }
@@ -99,7 +99,7 @@ namespace ItemServiceClient
                 return this.RestClient.PatchDeferred<ItemRewardResponse>(ServiceId,
                     RewardItemRequest.GetPath(sessionToken.PlayerId, boxID),
                     itemRequest,
-                    bearerToken: sessionToken.RawToken);
+                    authToken: sessionToken.RawToken);
             })
             .CatchCommonErrorsDefault();
         }
@@ -121,7 +121,7 @@ namespace ItemServiceClient
                 return this.RestClient.PatchDeferred<ItemStaminaResponse>(ServiceId,
                     itemRequest.Path,
                     itemRequest,
-                    bearerToken: sessionToken.RawToken);
+                    authToken: sessionToken.RawToken);
             })
             .CatchCommonErrorsDefault();
         }
@@ -142,7 +142,29 @@ namespace ItemServiceClient
                 return this.RestClient.PostDeferred<InventoryResponse>(ServiceId,
                     itemRequest.Path,
                     itemRequest,
-                    bearerToken: sessionToken.RawToken);
+                    authToken: sessionToken.RawToken);
+            })
+            .CatchCommonErrorsDefault();
+        }
+
+        /// <summary>
+        /// Posts a shield request (item def and a fresh transaction ID) to the player's shield
+        /// endpoint, so one peace shield item is spent.
+        /// </summary>
+        public IPromise<InventoryResponse> PeaceShieldItemDeferred(GameShared.DataID shieldItemDef)
+        {
+            return
+                this.GetSessionTokenDeferred()
+                .ThenWaitFor((sessionToken) =>
+            {
+                Argument.IsNotNull(sessionToken, "sessionToken");
+
+                ShieldRequest shieldRequest = new ShieldRequest(shieldItemDef);
+
+                return this.RestClient.PostDeferred<InventoryResponse>(ServiceId,
+                    string.Format("v1/player/{0}/shield", sessionToken.PlayerId),
+                    shieldRequest,
+                    authToken: sessionToken.RawToken);
             })
             .CatchCommonErrorsDefault();
         }
@@ -160,7 +182,7 @@ namespace ItemServiceClient
                 
                 return this.RestClient.GetDeferred<InventoryResponse>(ServiceId,
                     path,
-                    bearerToken: sessionToken.RawToken);
+                    authToken: sessionToken.RawToken);
             })
             .CatchCommonErrorsDefault();
         }
@@ -177,7 +199,7 @@ namespace ItemServiceClient
                 
                 return this.RestClient.GetDeferred<InventoryResponse>(ServiceId,
                     path,
-                    bearerToken: sessionToken.RawToken);
+                    authToken: sessionToken.RawToken);
             })
             .CatchCommonErrorsDefault();
         }
@@ -201,7 +223,7 @@ namespace ItemServiceClient
                 return this.RestClient.PatchDeferred<ItemTeleportResponse>(ServiceId,
                     teleportRequest.Path,
                     teleportRequest,
-                    bearerToken: sessionToken.RawToken);
+                    authToken: sessionToken.RawToken);
             })
             .CatchCommonErrorsDefault()
             .Catch((ex) =>
@@ -286,7 +308,7 @@ namespace ItemServiceClient
                 return this.RestClient.PostDeferred<ItemRecallResponse>(ServiceId,
                     recallRequest.Path,
                     recallRequest,
-                    bearerToken: sessionToken.RawToken);
+                    authToken: sessionToken.RawToken);
             })
             .CatchCommonErrorsDefault();
         }

@@ -5,6 +5,7 @@ using Turbine.Threading.Deferrable;
 using GameShared;
 using Newtonsoft.Json;
 using GameShared.Map;
+using ServiceClients;
 
 namespace MapServiceClient
 {

@@ -9,6 +9,7 @@ using GameShared;
 using Turbine;
 using Newtonsoft.Json;
 using GameShared.Map;
+using ServiceClients;
 
 namespace MapServiceClient
 {

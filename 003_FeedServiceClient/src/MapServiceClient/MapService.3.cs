@@ -4,6 +4,8 @@ using Turbine.Threading.Deferrable;
 using Turbine.WebUtils;
 using System;
 using System.Linq;
+using ServiceClients;
+using Turbine;
 
 namespace MapServiceClient
 {

@@ -10,6 +10,7 @@ using Turbine;
 using System.Net;
 using Newtonsoft.Json;
 using GameShared.Map;
+using ServiceClients;
 
 namespace MapServiceClient
 {

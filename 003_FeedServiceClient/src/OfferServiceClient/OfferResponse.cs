@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
-using JsonObject = Newtonsoft.Json.JsonObjectAttribute;
-using JsonProperty = Newtonsoft.Json.JsonPropertyAttribute;
+using static FulfillServiceClient.FulfillResponse;
 using MemberSerialization = Newtonsoft.Json.MemberSerialization;
 
 namespace OfferServiceClient

@@ -40,7 +40,7 @@ namespace QuestServiceClient
     public class QuestRewardObject
     {
         [JsonProperty("items")]
-        public List<Item> Items { get; set; } = new List<Item>();
+        public List<ServiceClients.Shared.Item> Items { get; set; } = new List<ServiceClients.Shared.Item>();
         [JsonProperty("xp")]
         public List<Experience> XP { get; set; } = new List<Experience>();
     }

@@ -7,6 +7,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.WebUtils;
 using ServiceClients;
 using GameShared;
+using Turbine;
 
 namespace ReferralServiceClient
 {

@@ -366,7 +366,7 @@ namespace SeatOfPowerServiceClient
 
 					// Delete sends no body; the title and seat travel in the path or query of the
 					// request.
-					return RestClient.DeleteDeferred(ServiceId, request.Path, request.GetParams(), null, sessionToken.RawToken).Then((response) =>
+					return RestClient.DeleteDeferred(ServiceId, request.Path, null, request.GetParams(), sessionToken.RawToken).Then((response) =>
 						{
 							switch (response.StatusCode)
 							{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Turbine;
+using System.Reflection;
 
 namespace ServiceClients
 {
