@@ -1,0 +1,225 @@
+// Stands in for the game's servers: the bootstrap and content servers. Serves the buildmap and the environment
+// (naming this server's own address for every service the game locates), the asset resource database (empty: no
+// asset bundles exist here) and the static data database with its files: one empty table of each static data type
+// the game declares (the game constants hold only the feed history sizes), the localisation text and the
+// environment logging configuration from Data/. The databases are written with the game's own formats
+// (AssetBinaryFormats / StaticResourceBinaryFormats).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using GameShared;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Turbine.Resources;
+using Turbine.StaticResources;
+
+namespace StandIns
+{
+    internal sealed class Bootstrap
+    {
+        public const string BootstrapPath = "bootstrap/";
+        public const string EnvironmentName = "qa";
+        public const string StaticDataVersion = "1";
+        private const string DeviceDirectory = "default";
+
+        /// <summary>Environment property key -> service path under /svc/ (the keys the game's reservations name).</summary>
+        public static readonly string[] ServiceKeys =
+        {
+            "auth", "idmap", "logupload", "supportticket", "event", "ripcord", "game-player-info", "playerinfo",
+            "property-cache", "quest", "map", "march", "march-validation", "scouting", "healing", "stamina", "allegiance",
+            "offer", "chat", "item", "troop", "building", "boost", "crafting", "research", "harvest", "rally",
+            "seats-of-power", "teleport", "daily-reward", "referral", "activity-scheduler", "ingamestore", "push", "combat",
+        };
+
+        private readonly Uri baseUri;
+        private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
+        private readonly Dictionary<string, byte[]> staticFiles = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+
+        public Bootstrap(Uri baseUri)
+        {
+            this.baseUri = baseUri;
+            this.files["/" + BootstrapPath + "buildmap.json"] = Encoding.UTF8.GetBytes(this.BuildMap().ToString());
+            this.files["/env/environment.json"] = Encoding.UTF8.GetBytes(Environment().ToString());
+
+            // Content is not versioned here: the environment names no directory and the versions no content id.
+            string content = $"/content/{DeviceDirectory}/";
+            var assets = new ResourceDatabase();
+            this.files[content + "AssetBundles.dat.metadata.json"] = Encoding.UTF8.GetBytes(
+                new JObject { ["createdOn"] = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToString("s") }.ToString());
+            this.files[content + "AssetBundles-v2.dat"] = Write(assets, Turbine.Resources.AssetBinaryFormats.ResourceDatabaseVersions[2]);
+            this.files[content + "AssetBundles.dat"] = Write(assets, Turbine.Resources.AssetBinaryFormats.ResourceDatabaseVersions[1]);
+
+            StaticResourceDatabase staticData = this.StaticData();
+            string statics = $"/static/{StaticDataVersion}/";
+            this.files[statics + "StaticData-v2.dat"] = Write(staticData, StaticResourceBinaryFormats.ResourceDatabaseVersions[2]);
+            foreach (KeyValuePair<string, byte[]> file in this.staticFiles)
+            {
+                this.files[statics + file.Key] = file.Value;
+            }
+        }
+
+        public Reply TryServe(string path)
+        {
+            byte[] bytes;
+            if (!this.files.TryGetValue(path, out bytes))
+            {
+                return null;
+            }
+            string extension = Path.GetExtension(path);
+            return Reply.Bytes(bytes, extension == ".json" ? "application/json" : extension == ".txt" || extension == ".config" ? "text/plain" : "application/octet-stream");
+        }
+
+        private string Url(string scheme, string path) =>
+            new UriBuilder(this.baseUri) { Scheme = scheme, Path = path }.Uri.ToString();
+
+        private JObject BuildMap()
+        {
+            return new JObject
+            {
+                ["versions"] = new JArray
+                {
+                    new JObject { ["id"] = "*", ["environment"] = EnvironmentName, ["description"] = "Every client version", ["enabled"] = true },
+                },
+                ["environments"] = new JArray
+                {
+                    this.EnvironmentEntry(EnvironmentName, (scheme, path) => this.Url(scheme, path)),
+                    // The game's own hook for a private server stack: persistentDataPath/mgp-in-a-box.txt holds the
+                    // host (and port) that replaces the placeholder.
+                    this.EnvironmentEntry("mgp-in-a-box", (scheme, path) => $"{scheme}://{{{{.HOST_MACHINE_NAME}}}}/{path}"),
+                },
+            };
+        }
+
+        private JObject EnvironmentEntry(string id, Func<string, string, string> url)
+        {
+            var properties = new JObject { ["UseCache"] = "true" };
+            foreach (string key in ServiceKeys)
+            {
+                properties[key] = url("http", $"svc/{key}/");
+            }
+            properties["feed"] = url("ws", "feed/");
+            return new JObject
+            {
+                ["id"] = id,
+                ["content"] = url("http", "content/"),
+                ["envconfig"] = url("http", "env/"),
+                ["staticData"] = url("http", "static/{StaticDataVersion}/"),
+                ["properties"] = properties,
+            };
+        }
+
+        private static JObject Environment()
+        {
+            var mappings = new JArray();
+            foreach (string platform in new[] { "Android", "iOS", "Windows" })
+            {
+                mappings.Add(new JObject { ["platform"] = platform, ["directory"] = DeviceDirectory, ["devices"] = new JArray("Default") });
+            }
+            return new JObject { ["environment"] = EnvironmentName, ["deviceMappings"] = mappings };
+        }
+
+        private StaticResourceDatabase StaticData()
+        {
+            var database = new StaticResourceDatabase();
+
+            // One empty table of every static data type the game declares, as the game's serializer writes it.
+            Type tableInterface = typeof(IStaticDataTable);
+            IEnumerable<Type> tableTypes = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetName().Name == "Game" || a == tableInterface.Assembly)
+                .Distinct()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .Where(t => tableInterface.IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null
+                    && (typeof(ISimpleStaticDataTable).IsAssignableFrom(t) || typeof(IMultiFileStaticDataTable).IsAssignableFrom(t)));
+            foreach (Type type in tableTypes.OrderBy(t => t.FullName))
+            {
+                string json;
+                try
+                {
+                    object table = Activator.CreateInstance(type);
+                    if (table is GameConstantTable constants)
+                    {
+                        AddFeedHistorySizes(constants);
+                    }
+                    using (var writer = new StringWriter())
+                    {
+                        JsonUtils.IncludeDefaultsSerializer.Serialize(writer, table);
+                        json = writer.ToString();
+                    }
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+                string file = type.Name + ".json";
+                this.AddFile(database, file, Encoding.UTF8.GetBytes(json));
+                database.AddEntry(new StaticResourceDatabaseGroupEntry(type.FullName, type, new[] { file }));
+            }
+
+            // Localisation text (<locale>.txt, LDC) and the environment logging configurations, from Data/.
+            string data = Path.Combine(AppContext.BaseDirectory, "Data");
+            if (Directory.Exists(data))
+            {
+                foreach (string path in Directory.GetFiles(data, "*.txt"))
+                {
+                    this.AddFile(database, Path.GetFileName(path), File.ReadAllBytes(path));
+                }
+                string logging = Path.Combine(data, "NLog-Environment.config");
+                if (File.Exists(logging))
+                {
+                    foreach (string group in new[] { "logging", "logging_dev", "logging_prod" })
+                    {
+                        string file = group + ".config";
+                        this.AddFile(database, file, File.ReadAllBytes(logging));
+                        database.AddEntry(new StaticResourceDatabaseGroupEntry(group, null, new[] { file }));
+                    }
+                }
+            }
+            return database;
+        }
+
+        /// <summary>
+        /// The game constants the feeds read: how many past events a subscriber asks for (the feed keeps 200).
+        /// </summary>
+        private static void AddFeedHistorySizes(GameConstantTable table)
+        {
+            string[] names =
+            {
+                "Feed_KingdomChatHistoryAmount", "Feed_AllegianceChatHistoryAmount", "Feed_LiegeChatHistoryAmount",
+                "Feed_VassalChatHistoryAmount", "Feed_RallyHistoryAmount", "Feed_MapServiceSopHistoryAmount",
+                "Feed_MapServiceSystemHistoryAmount", "Feed_PlayerInfoCombatHistoryAmount", "Feed_PlayerInfoGatheringHistoryAmount",
+                "Feed_PlayerInfoScoutingHistoryAmount", "Feed_PlayerInfoSopHistoryAmount", "Feed_PlayerInfoSystemHistoryAmount",
+            };
+            var objects = (IDictionary<long, GameConstant>)typeof(GameConstantTable).GetProperty("Objects", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(table);
+            foreach (string name in names)
+            {
+                var constant = new GameConstant { DID = DataID.GetOrCreate(name) };
+                typeof(GameConstant).GetProperty(nameof(GameConstant.Value)).SetValue(constant, 50f);
+                objects[constant.DID.ID] = constant;
+            }
+        }
+
+        private void AddFile(StaticResourceDatabase database, string file, byte[] bytes)
+        {
+            string sha1;
+            using (SHA1 hash = SHA1.Create())
+            {
+                sha1 = string.Concat(hash.ComputeHash(bytes).Select(b => b.ToString("x2")));
+            }
+            this.staticFiles[file] = bytes;
+            database.AddEntry(new StaticResourceDatabaseEntry(file, sha1, "StaticData/" + file, bytes.Length, 1));
+        }
+
+        private static byte[] Write(IResourceDatabase database, Turbine.IO.IObjectFormat<IResourceDatabase> format)
+        {
+            using (var stream = new MemoryStream())
+            {
+                database.ToStream(stream, format);
+                return stream.ToArray();
+            }
+        }
+    }
+}

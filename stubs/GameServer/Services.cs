@@ -1,0 +1,284 @@
+// Stands in for the game's servers: the REST services under /svc/{environment key}/ (the keys the buildmap names).
+// Every call but login needs a session token (Authorization: <JWT>). Answers come from what the server stored per
+// player in memory: the player's game record is made at instantiation (POST auth v1/player/instantiate) and read by
+// game-player-info, whose PUTs (name, avatar, banner, tag, language) change it, with its map home (map v1/home/{id},
+// moved by teleport /v1/owner/{id}/home: POST a new home, PUT to a location); chat messages posted are published
+// to the chat feeds and come back in the next feed read; subscriptions (command_id and categories in the body or
+// the query) are acknowledged over the feed websocket; any other PUT/POST body is kept under its path (with the
+// player the path names, else the caller) and returned by the next GET of that path, a DELETE removes it. A GET of
+// something never stored answers the empty record of its kind.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace StandIns
+{
+    internal sealed class Services
+    {
+        private const string KingdomChatFeed = "chat:kingdom";
+        private static readonly HashSet<string> InventoryServices = new HashSet<string> { "troop", "boost", "building", "item", "crafting", "research" };
+        private static readonly Dictionary<string, string> PlayerInfoFields = new Dictionary<string, string>
+        {
+            ["name"] = "name", ["avatar"] = "avatar", ["tag"] = "allegiance_tag", ["language"] = "lang",
+        };
+
+        private const long MapId = 1;
+        private readonly Accounts accounts;
+        private readonly Feed feed;
+        private int homes;
+
+        public Services(Accounts accounts, Feed feed)
+        {
+            this.accounts = accounts;
+            this.feed = feed;
+        }
+
+        public Reply Serve(string method, string absolutePath, System.Collections.Specialized.NameValueCollection query, string authorization, string body)
+        {
+            string[] segments = absolutePath.TrimStart('/').Split(new[] { '/' }, 3);
+            if (segments.Length < 2 || segments[0] != "svc" || !Bootstrap.ServiceKeys.Contains(segments[1]))
+            {
+                return null;
+            }
+            string service = segments[1];
+            // The clients join the service address and their path as text, so "/v1/..." paths arrive as ".../svc/x//v1/...".
+            string path = segments.Length > 2 ? string.Join("/", segments[2].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)) : "";
+            JToken json = null;
+            if (!string.IsNullOrWhiteSpace(body))
+            {
+                try { json = JToken.Parse(body); } catch (JsonException) { json = null; }
+            }
+
+            if (service == "auth" || service == "idmap")
+            {
+                Reply reply = this.accounts.Serve(service, method, path, authorization, json);
+                if (reply != null && reply.Status == 200 && path == "v1/player/instantiate")
+                {
+                    this.CreateGameRecord(this.accounts.Authenticate(authorization));
+                }
+                return reply;
+            }
+
+            Player player = this.accounts.Authenticate(authorization);
+            if (player == null)
+            {
+                return Reply.Problem(401, "Unauthorized", "A valid session token is required.", "ERROR_TOKEN");
+            }
+
+            // Feed subscriptions made through a service (command_id and categories in the body or the query):
+            // acknowledged over the player's feed socket. Chat subscriptions that name no category are to "chat".
+            string commandId = (string)(json as JObject)?["command_id"] ?? query?["command_id"];
+            Guid command;
+            if (commandId != null && Guid.TryParse(commandId, out command) && (method == "PUT" || method == "POST" || method == "DELETE"))
+            {
+                JToken categories = (json as JObject)?["categories"] ?? (JToken)query?["categories"];
+                List<string> names = categories is JArray array ? array.Select(c => (string)c).ToList()
+                    : ((string)categories ?? "").Split(',').Where(c => c.Length > 0).ToList();
+                if (names.Count == 0 && (service == "chat" || path.StartsWith("v1/chat/")))
+                {
+                    names.Add("chat");
+                }
+                this.feed.Subscribe(player, FeedName(service, path, player), names, command, method != "DELETE");
+                return Reply.Json(new JObject());
+            }
+
+            switch (service)
+            {
+                case "event":
+                    return Reply.Json(new JObject());
+                case "chat":
+                    if (method == "POST")
+                    {
+                        return this.PostChat(player, path, json);
+                    }
+                    break;
+                case "game-player-info":
+                    return this.PlayerInfo(player, method, path, json);
+                case "teleport":
+                    if ((method == "POST" || method == "PUT") && path == $"v1/owner/{player.Id}/home")
+                    {
+                        JObject coord = (json as JObject)?["location"] as JObject;
+                        this.MoveHome(player, coord == null ? ((int?)null, (int?)null) : ((int?)coord["x"], (int?)coord["y"]));
+                        return Reply.Json(new JObject());
+                    }
+                    break;
+            }
+
+            // A path naming a known player is that player's record; any other is the caller's.
+            string key = service + ":" + path;
+            Player owner = path.Split('/').Select(p => { Guid id; Player known; return Guid.TryParse(p, out id) && this.accounts.Players.TryGetValue(id, out known) ? known : null; })
+                .FirstOrDefault(p => p != null) ?? player;
+            switch (method)
+            {
+                case "GET":
+                    JToken stored;
+                    if (owner.Documents.TryGetValue(key, out stored))
+                    {
+                        lock (owner.Lock) return Reply.Json(stored.DeepClone());
+                    }
+                    if (service == "map" && path.StartsWith("v1/home/"))
+                    {
+                        return Reply.Problem(404, "Not Found", "The player has no home on the map.", "ERROR_OWNER_MAP_NOT_FOUND");
+                    }
+                    return Reply.Json(EmptyRecord(service, path, owner));
+                case "DELETE":
+                    owner.Documents.TryRemove(key, out _);
+                    return Reply.Json(new JObject());
+                default:
+                    if (json != null) owner.Documents[key] = json;
+                    return Reply.Json(json ?? new JObject());
+            }
+        }
+
+        /// <summary>The game record a player gets when it is instantiated.</summary>
+        private void CreateGameRecord(Player player)
+        {
+            if (player == null)
+            {
+                return;
+            }
+            player.Documents.TryAdd("game-player-info:info", new JObject
+            {
+                ["name"] = "Player" + player.Id.ToString("N").Substring(0, 8),
+                ["levels"] = new JObject(),
+                ["pending_name"] = null,
+                ["rename_tokens"] = 1,
+                ["banner"] = null,
+                ["avatar"] = null,
+                ["portrait"] = null,
+                ["lang"] = "en-US",
+                ["power"] = 0,
+                ["paperdoll_bag"] = new JArray(),
+                ["allegiance_tag"] = null,
+            });
+            this.MoveHome(player, (null, null));
+        }
+
+        /// <summary>Gives the player a home on the map: at the requested tile, or the next free one.</summary>
+        private void MoveHome(Player player, (int? X, int? Y) at)
+        {
+            int n = System.Threading.Interlocked.Increment(ref this.homes);
+            int x = at.X ?? 10 + 4 * (n % 50), y = at.Y ?? 10 + 4 * (n / 50);
+            lock (player.Lock)
+            {
+                player.Documents[$"map:v1/home/{player.Id}"] = new JObject
+                {
+                    ["map_id"] = MapId,
+                    ["home"] = new JObject
+                    {
+                        ["node_id"] = n,
+                        ["node_def"] = "0",
+                        ["owner_id"] = player.Id,
+                        ["level"] = 1,
+                        ["location"] = new JObject { ["x"] = x, ["y"] = y, ["w"] = 2, ["h"] = 2 },
+                    },
+                };
+            }
+        }
+
+        private Reply PlayerInfo(Player caller, string method, string path, JToken json)
+        {
+            // v1/player/{player id}/{info|name|avatar|banner|tag|language}
+            string[] parts = path.Split('/');
+            Guid id;
+            Player target;
+            if (parts.Length != 4 || parts[0] != "v1" || parts[1] != "player" || !Guid.TryParse(parts[2], out id)
+                || !this.accounts.Players.TryGetValue(id, out target))
+            {
+                return Reply.Problem(404, "Not Found", $"No player at {path}.", "ERROR_PLAYER_NOT_FOUND");
+            }
+            JToken stored;
+            if (!target.Documents.TryGetValue("game-player-info:info", out stored))
+            {
+                return Reply.Problem(404, "Not Found", "The player has not been instantiated.", "ERROR_PLAYER_NOT_INSTANTIATED");
+            }
+            var info = (JObject)stored;
+            if (method == "GET" && parts[3] == "info")
+            {
+                lock (target.Lock) return Reply.Json(info.DeepClone());
+            }
+            if (method == "PUT" && target == caller && json is JObject change)
+            {
+                lock (target.Lock)
+                {
+                    string field;
+                    if (parts[3] == "banner")
+                    {
+                        // Kept as the game reads it back (BannerDesc): the five values, comma-separated, in this order.
+                        info["banner"] = string.Join(",", new[] { "background", "sigil", "color_primary", "color_secondary", "color_sigil" }.Select(k => (string)change[k] ?? "0"));
+                    }
+                    else if (PlayerInfoFields.TryGetValue(parts[3], out field))
+                    {
+                        info[field] = (string)change[field];
+                    }
+                    else
+                    {
+                        return Reply.Problem(404, "Not Found", $"Nothing is served at {path}.");
+                    }
+                }
+                return Reply.Json(new JObject { ["owners"] = new JObject() });
+            }
+            return Reply.Problem(405, "Method Not Allowed", $"{method} {path} is not allowed.");
+        }
+
+        private Reply PostChat(Player player, string path, JToken json)
+        {
+            string text = (string)json?["message"];
+            if (text == null)
+            {
+                return Reply.Problem(400, "Bad Request", "A chat message needs a message.", "ERROR_MESSAGE");
+            }
+            string feedName;
+            string[] parts = path.Split('/');
+            if (path == "v1/kingdom") feedName = KingdomChatFeed;
+            else if (parts.Length == 3 && parts[1] == "liege") feedName = "chat:liege:" + parts[2];
+            else if (parts.Length == 4 && parts[1] == "player" && parts[3] == "allegiance") feedName = "chat:allegiance:" + parts[2];
+            else return Reply.Problem(404, "Not Found", $"Nothing is served at {path}.");
+
+            string language;
+            JToken info;
+            lock (player.Lock)
+            {
+                language = player.Documents.TryGetValue("game-player-info:info", out info) ? (string)info["lang"] ?? "en-US" : "en-US";
+            }
+            JObject feedEvent = this.feed.Publish(feedName, "chat", new JObject
+            {
+                ["type"] = "chat",
+                ["sender"] = player.Id,
+                ["lang"] = language,
+                ["message"] = new JObject { [language] = new JObject { ["raw"] = text, ["clean"] = text } },
+            });
+            return Reply.Json(new JObject { ["event_id"] = feedEvent["event_id"] });
+        }
+
+        /// <summary>The feed a subscription path stands for (the kingdom chat is one feed for everybody).</summary>
+        private static string FeedName(string service, string path, Player player)
+        {
+            string[] parts = path.Split('/');
+            if (service == "chat" && path.EndsWith("/kingdom")) return KingdomChatFeed;
+            if (service == "chat" && path.EndsWith("/allegiance") && parts.Length == 4) return "chat:allegiance:" + parts[2];
+            return service + ":" + path;
+        }
+
+        /// <summary>What a GET of something never stored answers: the empty record of its kind.</summary>
+        private static JToken EmptyRecord(string service, string path, Player player)
+        {
+            switch (service)
+            {
+                case "ripcord":
+                    return new JObject { ["overrides"] = new JObject() };
+                case "property-cache":
+                    return new JObject { ["properties"] = new JObject(), ["expires"] = DateTime.UtcNow.AddHours(1) };
+                case "quest":
+                    return new JObject { ["version"] = 0, ["quests"] = new JArray() };
+            }
+            if (InventoryServices.Contains(service))
+            {
+                return new JObject { ["owners"] = new JObject { [player.Id.ToString()] = new JObject() } };
+            }
+            return new JObject();
+        }
+    }
+}
