@@ -54,7 +54,10 @@ namespace Turbine.Security.Cryptography
             KeyParameters = keyParameters;
             // The key lives in the named CSP key container, and keys with the same KeyName open
             // the same container.
-            RSACryptoServiceProvider = new RSACryptoServiceProvider(keyParameters.KeySize, new CspParameters { KeyContainerName = keyParameters.KeyName });
+            // Where the platform has no CSP key containers, the key store keeps the named key.
+            RSACryptoServiceProvider = OperatingSystem.IsWindows()
+                ? new RSACryptoServiceProvider(keyParameters.KeySize, new CspParameters { KeyContainerName = keyParameters.KeyName })
+                : RsaKeyStore.Open(keyParameters.KeyName, keyParameters.KeySize);
         }
 
         /// <summary>
@@ -181,6 +184,12 @@ namespace Turbine.Security.Cryptography
         /// <param name="keyName">Name of the key.</param>
         public void DeleteKey(string keyName)
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                RsaKeyStore.Delete(keyName);
+                return;
+            }
+
             // Opening the container by name loads its key, or creates one if none exists.
             var cryptoService = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = keyName });
             // Must be set before Clear, so that Clear removes the key from the container instead
