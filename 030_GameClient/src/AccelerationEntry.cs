@@ -43,7 +43,7 @@ public class AccelerationEntry : NotificationObject, IListViewItem
 
             // A new one-way binding to the model's SelectedEntry is made on every assignment,
             // which drives IsSelected.
-            Binding b = Binding.Create(AccelerationModel, "SelectedEntry", BindingMode.OneWay);
+            BindingBase b = Binding.Create(AccelerationModel, "SelectedEntry", BindingMode.OneWay);
             bindingsCollection.SetBinding(SelectedEntryProperty, b);
         }
     }
@@ -77,7 +77,7 @@ public class AccelerationEntry : NotificationObject, IListViewItem
     {
         get 
         { 
-            string message = LocalizationService.Current.Get("SPEED_UP_TIME", useDefaultLanguage: true);
+            string message = LocalizationService.Current.Get("SPEED_UP_TIME", true);
             return String.Format(message, TimeUtils.GetTimeString(TotalTime));
         }
 

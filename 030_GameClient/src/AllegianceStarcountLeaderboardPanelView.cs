@@ -197,7 +197,7 @@ public class AllegianceStarcountLeaderboardPanelView : GameClient.PanelView
 		}
 		set
 		{
-			this.SetProperty<NotifyList<AllegianceStarcountLeaderboardEntry>>(ref this.sortedEntries, value, "SortedEntries", null);
+			this.SetProperty<NotifyList<AllegianceStarcountLeaderboardEntry>>(ref this.sortedEntries, value, "SortedEntries");
 		}
 	}
 }

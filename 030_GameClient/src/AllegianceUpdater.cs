@@ -1,7 +1,6 @@
 using GameClient.Allegiance;
 using Turbine;
 using Turbine.Unity;
-using Environment = Turbine.Environment;
 using System;
 
 //*************************************************************************

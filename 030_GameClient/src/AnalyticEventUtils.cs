@@ -1144,7 +1144,7 @@ public static class AnalyticEventUtils
         }
     }
 
-    public static void MapTeleport(ItemTeleportResponse response, bool isAdvancedTeleport)
+    public static void MapTeleport(ItemTeleportResponse response, bool isAdvancedTeleport = false)
     {
         try
         {
@@ -1548,7 +1548,7 @@ public static class AnalyticEventUtils
             createOffer.vassal_id = vassal.ToString();
             createOffer.offer_type = type;
             // A public slot is only recorded for PETITION offers.
-            createOffer.is_public_slot = type == "PETITION" && status == AllegianceService.CreateOfferStatus.createdInPublicSlot;
+            createOffer.is_public_slot = type == "PETITION" && status == AllegianceService.CreateOfferStatus.Accepted;
             bool symmetric = false;
             // An existing offer with the same liege and vassal pair marks this offer as symmetric.
             for(int i = 0; i < offers.Count; i++)
@@ -2778,8 +2778,8 @@ public static class AnalyticEventUtils
                 samples = samples,
                 total_time = (long) totalTime.TotalMilliseconds,
                 max_time = (long) maxTime.TotalMilliseconds,
-                connection_type = networkReachability,
-                launch_type = launchType
+                connection_type = (ConnectionType)networkReachability,
+                launch_type = (GameClient.LaunchType)launchType
             };
 
             SendEvent(profSample);
@@ -2880,8 +2880,8 @@ public static class AnalyticEventUtils
                 user_id = user_id,
                 client_timestamp = ConvertToMillisSinceEpoch(client_timestamp.HasValue ? client_timestamp.Value : DateTime.UtcNow),
                 session_start_time = sessionStartTime,
-                connection_type = networkReachability,
-                launch_type = launchType,
+                connection_type = (ConnectionType)networkReachability,
+                launch_type = (GameClient.LaunchType)launchType,
                 type = type,
                 entries = profileSamples.Select(ps => new ProfilerReportEntry
                 {
@@ -2907,5 +2907,219 @@ public static class AnalyticEventUtils
         // the event name.
         Log.Error("Failed to send Analytic Event: {0}\n{1}", eventName, ex);
     }
+
+    #region Speedups, quests, avatar, store
+
+    /// <summary>
+    /// A speedup used on a timer (building, research, training, crafting): the target, the item
+    /// and how much it moved the target's finish time, read from the target's inventory item
+    /// before the request and from the response.
+    /// </summary>
+    public static void Speedup(long speedupTargetID, DataID speedupTargetDID, DataID itemDID, long quantity, InventoryResponse inventoryResponse, InventoryItem preRequestItem)
+    {
+        try
+        {
+            InventoryItem postRequestItem = inventoryResponse != null ? inventoryResponse.GetInventoryItem(speedupTargetID) : null;
+            InProgress before = preRequestItem != null ? preRequestItem.in_progress : null;
+            InProgress after = postRequestItem != null ? postRequestItem.in_progress : null;
+
+            SpeedUpUsed speedUp = new SpeedUpUsed
+            {
+                speedup_target_iid = speedupTargetID,
+                speedup_target_defname = speedupTargetDID.Name,
+                speedup_item_defname = itemDID.Name,
+                speedup_type = speedupTargetDID.Name,
+                quantity_used = quantity,
+                target_start_time = before != null ? ConvertToMillisSinceEpoch(before.start_time) : 0,
+                new_finish_time = after != null ? ConvertToMillisSinceEpoch(after.finish_time) : 0,
+                net_time_accelerated = (before != null && after != null) ? (long)(before.finish_time - after.finish_time).TotalSeconds : 0
+            };
+
+            SendEvent(speedUp);
+        }
+        catch (Exception ex)
+        {
+            LogAnalyticsError("Speedup", ex);
+        }
+    }
+
+    /// <summary>
+    /// A speedup used on the healing of troops; the target is the healing transaction.
+    /// </summary>
+    public static void SpeedupHealing(Guid healingTransactionID, DataID itemDID, long quantity, HealingResponse healingResponse)
+    {
+        try
+        {
+            SpeedUpUsed speedUp = new SpeedUpUsed
+            {
+                speedup_target_iid = 0,
+                speedup_target_defname = healingTransactionID.ToString(),
+                speedup_item_defname = itemDID.Name,
+                speedup_type = "healing",
+                quantity_used = quantity,
+                target_start_time = ConvertToMillisSinceEpoch(healingResponse.StartTime),
+                new_finish_time = ConvertToMillisSinceEpoch(healingResponse.FinishTime),
+                net_time_accelerated = 0
+            };
+
+            SendEvent(speedUp);
+        }
+        catch (Exception ex)
+        {
+            LogAnalyticsError("SpeedupHealing", ex);
+        }
+    }
+
+    /// <summary>
+    /// A quest's reward claimed, with the rewards it gave and where the player claimed it.
+    /// </summary>
+    public static void ClaimQuest(QuestModelEntry entry, string claimLocation, bool recommended)
+    {
+        try
+        {
+            CollectQuest collectQuest = new CollectQuest
+            {
+                quest_id = entry.QuestDID.Name,
+                quest_name = entry.QuestData != null ? entry.QuestData.Name : string.Empty,
+                quest_type = entry.QuestData != null ? entry.QuestData.Category.Name : string.Empty,
+                recommended = recommended,
+                claim_location = claimLocation,
+                reward_xp = new Dictionary<string, long>(),
+                reward_currency = new Dictionary<string, long>(),
+                reward_item = new Dictionary<string, long>()
+            };
+            foreach (RewardXP xp in entry.QuestRewardXPs)
+            {
+                collectQuest.reward_xp[xp.ExperienceStaticData.DID.Name] = xp.Quantity;
+            }
+            foreach (RewardCurrency currency in entry.QuestRewardCurrencies)
+            {
+                collectQuest.reward_currency[currency.ItemStaticData.DID.Name] = currency.Quantity;
+            }
+            foreach (RewardItem item in entry.QuestRewardItems)
+            {
+                collectQuest.reward_item[item.ItemStaticData.DID.Name] = item.Quantity;
+            }
+
+            SendEvent(collectQuest);
+        }
+        catch (Exception ex)
+        {
+            LogAnalyticsError("ClaimQuest", ex);
+        }
+    }
+
+    /// <summary>
+    /// The player's avatar changed, paid with items or, when getAndUse, with gold.
+    /// </summary>
+    public static void AvatarChanged(Avatar oldAvatar, Avatar newAvatar, bool getAndUse, List<DataID> costItems, List<DataID> paidItems, long goldCost, long goldPaid)
+    {
+        try
+        {
+            global::GameClient.AvatarChanged avatarChanged = new global::GameClient.AvatarChanged
+            {
+                old_avatar = oldAvatar != null ? oldAvatar.DID.Name : string.Empty,
+                new_avatar = newAvatar != null ? newAvatar.DID.Name : string.Empty,
+                get_and_use = getAndUse,
+                cost_items = costItems.ToDictionary(did => did.Name, did => 1),
+                paid_items = paidItems.ToDictionary(did => did.Name, did => 1),
+                cost_curr_gold = (int)goldCost,
+                paid_curr_gold = (int)goldPaid
+            };
+
+            SendEvent(avatarChanged);
+        }
+        catch (Exception ex)
+        {
+            LogAnalyticsError("AvatarChanged", ex);
+        }
+    }
+
+    /// <summary>
+    /// An item bought in the in-game store, put in the inventory or used at once.
+    /// </summary>
+    public static void BuyItem(StoreItemEntry item, long quantity, bool autoConsume, BuyItemType buyItemType)
+    {
+        try
+        {
+            BuyStoreItem buyStoreItem = new BuyStoreItem(
+                item_iid: 0,
+                item_defname: item.Item.Name,
+                tab_type: buyItemType.ToString(),
+                count_of_item: quantity,
+                cost_curr_gold: item.GoldCost * quantity,
+                get_and_use: autoConsume);
+            buyStoreItem.currency_items_gained = new Dictionary<string, long>();
+
+            SendEvent(buyStoreItem);
+        }
+        catch (Exception ex)
+        {
+            LogAnalyticsError("BuyItem", ex);
+        }
+    }
+
+    /// <summary>
+    /// A step of the FTUE funnel reached, within the FTUE sequence the player runs.
+    /// </summary>
+    public static void FTUEAnalyticStage(string key)
+    {
+        try
+        {
+            FTUESequence sequence = global::FTUEModel.Current.CurrentSequence;
+            GenericFunnelEvent funnelEvent = new GenericFunnelEvent
+            {
+                ftue_script_id = sequence != null ? sequence.DID.Name : string.Empty,
+                funnel_step = key
+            };
+
+            SendEvent(funnelEvent);
+        }
+        catch (Exception ex)
+        {
+            LogAnalyticsError("FTUEAnalyticStage", ex);
+        }
+    }
+
+    /// <summary>
+    /// Builds the event of troops (or traps) put into training, with the building, the unit, the
+    /// count against the building's capacity, the training boosts and the costs; the matching
+    /// Finalize call adds the times from the response. Returns null on failure.
+    /// </summary>
+    public static TroopTrapTrainingStart PrepareTroopTrapTrainingEvent(BuildingModelEntry building, ICombatUnit unit, int count, int capacity, List<ItemQuantity> costs, long paidGold = 0)
+    {
+        try
+        {
+            bool isTrap = unit.CombatClass == CombatClass.Trap;
+            TroopTrapTrainingStart trainingEvent = new TroopTrapTrainingStart
+            {
+                building_iid = building.IID,
+                building_def = building.BuildingDID.Name,
+                building_level = building.Level,
+                trained_defname = unit.DID.Name,
+                trained_type = isTrap ? TrainedType.traps : TrainedType.troops,
+                trained_level = unit.Tier,
+                trained_total = count,
+                total_training_capacity = capacity,
+                held_trooptraps = new Dictionary<string, int>()
+            };
+
+            Dictionary<string, float> boosts = new Dictionary<string, float>();
+            AddBoosts(isTrap ? ReservedDataID.Driven_TrapSpeed : ReservedDataID.Driven_TrainingSpeed, boosts);
+            float boost;
+            trainingEvent.buff_training_time = boosts.TryGetValue((isTrap ? ReservedDataID.Driven_TrapSpeed : ReservedDataID.Driven_TrainingSpeed).Name, out boost) ? boost : 0f;
+
+            FindCosts(trainingEvent, costs, count, paidGold);
+
+            return trainingEvent;
+        }
+        catch (Exception ex)
+        {
+            LogAnalyticsError("PrepareTroopTrapTrainingEvent", ex);
+            return null;
+        }
+    }
+
+    #endregion
 
 }

@@ -38,7 +38,7 @@ public class AssetPreviewItemsList : MonoBehaviour
 		switch(m_typeToRender)
         {
 			case "terrain":
-				m_relevantIDs = StaticDataProvider.Get<TerrainTileMetadataTable>().GetIDs();
+				m_relevantIDs = new List<DataID>(StaticDataProvider.Get<TerrainTileMetadataTable>().GetIDs());
 				break;
 
 			case "deco":

@@ -95,7 +95,7 @@ public class BoostEntryItem : DisposableNotificationObject, IListViewItem
 		return PurchaseUtils.PurchaseItemDeferred(StoreItem,1).Then(() => {
 			
 			//Refresh the UI - Assume that we should have gained the boost we just bought... because we should...
-			ServiceProviderExtensions.GetRequiredService<BoostModel>(Turbine.ServiceProvider.Current).Update(this);
+			ServiceProviderExtensions.GetRequiredService<BoostModel>(Turbine.ServiceProvider.Current).Update(this, EventArgs.Empty);
 			
 			//close Buy Panel
 			PanelViewService.Current.PanelViewStack.PopPanel();
@@ -161,7 +161,7 @@ public class BoostEntryItem : DisposableNotificationObject, IListViewItem
 				
 				// On failure, refreshes BoostModel so the category shows the server's current
 				// state.
-				boostModel.Update(this);
+				boostModel.Update(this, EventArgs.Empty);
 			});
 	}
 	

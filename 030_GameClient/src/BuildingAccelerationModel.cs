@@ -53,7 +53,7 @@ public class BuildingAccelerationModel : BaseAccelerationModel
     {
         // Seconds at the end of an upgrade that can be finished for free, read from the constant
         // table.
-        long finishTime = StaticDataProvider
+        long finishTime = (long)StaticDataProvider
             .Get<GameConstantTable>()
             .Get(DataID.GetOrCreate("FinishFreeSeconds"))
             .Value;
@@ -112,7 +112,7 @@ public class BuildingAccelerationModel : BaseAccelerationModel
         for (int i = 0; i < items.Count; i++)
         {
             if (items[i].ItemStaticData.SpeedupType.Equals(ReservedDataID.SpeedupType_Building))
-                this.AddAccelerationEntry(items[i].ItemStaticData as SpeedupItemStaticData, this.Accelerators as List<AccelerationEntry>);
+                this.AddAccelerationEntry(items[i].ItemStaticData, this.Accelerators as List<AccelerationEntry>);
         }
 
         // Sorted ascending by speed-up amount, so the smallest item is listed first.
@@ -213,7 +213,7 @@ public class BuildingAccelerationModel : BaseAccelerationModel
             if (this.CanFreeFinish)
             {
                 var panelStack = ServiceProvider.Current.GetRequiredService<PanelViewService>().PanelViewStack;
-                if (panelStack.CurrentPanelType != ModelPanelType.EMPTY)
+                if (panelStack.CurrentPanelType != PanelType.Empty)
                 {
                     panelStack.PopPanel();
                 }

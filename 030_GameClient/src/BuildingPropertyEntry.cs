@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using GameShared.Combat;
 using Turbine.Collections;
 using Turbine.ComponentModel;
-using Util = GameShared.UsefulStuff;
 using GameClient;
 using GameClient.UI;
 

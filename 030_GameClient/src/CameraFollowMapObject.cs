@@ -8,6 +8,7 @@ using GameShared.Map;
 using Turbine.Logging;
 using Turbine.Unity;
 using Turbine.Unity.Bindings;
+using Turbine;
 
 // Add to map objects that can be focused by the camera (e.g. Player, Bosses)
 //

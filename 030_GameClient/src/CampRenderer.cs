@@ -68,15 +68,15 @@ public class CampRenderer : InterruptibleMultiStepRenderer
 
     private static readonly InterruptiblePooledRenderer.Settings campSettings =
         new InterruptiblePooledRenderer.Settings(
-            minBatchSize: 1,
-            poolGrowthFactor: 1.25f,
-            maxInflightRequests: 50,
-            minQueueCapacity: 50,
-            shrinkTimer: 2.0f,
-            metadataBatchSize: 4000,
-            preLoadMetadataBatchSize: 150,
-            preloadBundleTimeoutSeconds: 1f,
-            preLoadMetadataMaxBatchSize: 300,
-            objectTypeSuffix: "camp");
+            1,
+            1.25f,
+            50,
+            50,
+            2.0f,
+            4000,
+            150,
+            1f,
+            300,
+            "camp");
 
 }

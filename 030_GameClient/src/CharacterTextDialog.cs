@@ -7,6 +7,7 @@ using GameClient;
 using GameShared;
 using Turbine.ComponentModel;
 using Turbine.Logging;
+using Turbine.Threading.Deferrable;
 
 public class CharacterTextDialog : PanelViewMenuBase, IInitializable
 {

@@ -17,7 +17,7 @@ using MapServiceClient;
 /// A GameClient service for managing the state of the city defense model
 /// </summary>
 [Service]
-public class CityDefenseModel : DisposableNotificationObject, Turbine.ComponentModel.IInitializeService
+public class CityDefenseModel : DisposableNotificationObject, IInitializeService
 {
     #region Logger
     private readonly Turbine.Logging.ILogger Log = Turbine.Logging.LogManager.GetLogger<CityDefenseModel>();

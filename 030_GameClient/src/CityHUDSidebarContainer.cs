@@ -46,7 +46,7 @@ public class CityHUDSidebarContainer : GameClient.HUDSidebarContainer
     public CityHUDSidebarContainer(GameClient.HUDSidebarManager statusManager, Transform timerContainer) :
         base(statusManager)
     {
-        Title = GameClient.LocalizationService.Current.Get("HUD_TIMER_CITY", addPunctuation: true);
+        Title = GameClient.LocalizationService.Current.Get("HUD_TIMER_CITY", true);
         // Every child of the container must carry a HUDTimerEntry; each one is subscribed and held
         // for sorting.
         foreach (Transform child in timerContainer)
@@ -115,7 +115,7 @@ public class CityHUDSidebarContainer : GameClient.HUDSidebarContainer
         }
 
         // Shows the busy count against the total; idle forges are left out of both.
-        Title = string.Format(GameClient.LocalizationService.Current.Get("TIMERS_CITY", addPunctuation: true),
+        Title = string.Format(GameClient.LocalizationService.Current.Get("TIMERS_CITY", true),
             NonIdleCount, NonIdleCount + IdleCount);
     }
 

@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using Turbine;
 using Turbine.Client;
 
-using FileSystem = Turbine.IO.FileSystem;
 
 /// <summary>
 /// This utility class contains release checks based on the client version, and utilities for the client to parse its own version.

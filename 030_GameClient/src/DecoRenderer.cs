@@ -22,16 +22,16 @@ public class DecoRenderer : InterruptibleMultiStepRenderer
     /// Preload batch sizes are far larger than the camp settings, sized for many small decorations.
     /// </summary>
     private static readonly InterruptiblePooledRenderer.Settings decoSettings = new InterruptiblePooledRenderer.Settings(
-        minBatchSize: 1,
-        poolGrowthFactor: 1.25f,
-        maxInflightRequests: 600,
-        minQueueCapacity: 150,
-        shrinkTimer: 2.0f,
-        metadataBatchSize: 1000,
-        preLoadMetadataBatchSize: 7400,
-        preloadBundleTimeoutSeconds: 1f,
-        preLoadMetadataMaxBatchSize: 17500,
-        objectTypeSuffix: "Deco");
+        1,
+        1.25f,
+        600,
+        150,
+        2.0f,
+        1000,
+        7400,
+        1f,
+        17500,
+        "Deco");
 
     private HashSet<IMapObject> objectsToRender = new HashSet<IMapObject>();
 

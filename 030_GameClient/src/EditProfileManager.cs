@@ -679,7 +679,7 @@ public class EditProfileManager : NotificationMonoBehaviour {
 		HttpProblemException problemException = CastExceptionType(exc);
 
 		if(problemException == null) {
-			new GameException<CommonError>( CommonError.Internal ).AsGenericNotificationError().Handle();
+			new GameException<CommonError>( CommonError.Unhandled ).AsGenericNotificationError().Handle();
 			return;
 		}
 
@@ -697,48 +697,48 @@ public class EditProfileManager : NotificationMonoBehaviour {
 				.Current
 				.GetLogger<EditProfileManager>()
 				.Error("Unhandled error type: {0}", problemException.HttpProblem.ErrorCode);
-			new GameException<CommonError>( CommonError.Unknown, parseException ).AsGenericNotificationError().Handle();
+			new GameException<CommonError>( CommonError.Unhandled, parseException ).AsGenericNotificationError().Handle();
 			return;
 		}
 
 		switch(profileError) {
 			//For rename
-			case ProfileError.NAME_VALIDATION_FAILED:
+			case ProfileError.ERROR_INVALID_INPUT:
 				ShowKnownError(RENAME_INVALID_INPUT_TITLE, RENAME_INVALID_INPUT_DESC);
 				break;
-			case ProfileError.INSUFFICIENT_RENAME_TOKENS:
+			case ProfileError.ERROR_NO_RENAME_TOKENS:
 				ShowKnownError(RENAME_NO_TOKENS_TITLE, RENAME_NO_TOKENS_DESC);
 				break;
-			case ProfileError.PENDING_RENAMES:
+			case ProfileError.ERROR_PENDING_NAME_ALREADY_SET:
 				ShowKnownError(RENAME_PENDING_TITLE, RENAME_PENDING_DESC);
 				break;
-			case ProfileError.NAME_EXISTING:
+			case ProfileError.ERROR_PENDING_NAME_CANNOT_MATCH_CURRENT_NAME:
 				ShowKnownError(RENAME_SAME_NAME_TITLE, RENAME_SAME_NAME_DESC);
 				break;
-			case ProfileError.INVALID_CHARS:
+			case ProfileError.ERROR_INVALID_CHARACTERS:
 				ShowKnownError(RENAME_INVALID_CHAR_TITLE, RENAME_INVALID_CHAR_DESC);
 				break;
-			case ProfileError.NAME_NOT_AVAILABLE:
+			case ProfileError.ERROR_NAME_TAKEN:
 				ShowKnownError(RENAME_NAME_TAKEN_TITLE, RENAME_NAME_TAKEN_DESC);
 				break;
 			//For allegiance retag
-			case ProfileError.ALLEGIANCE_RETAG_BAD_REQUEST:
+			case ProfileError.ERROR_CLIENT_BAD_REQUEST:
 				ShowKnownError(ALLEGIANCERETAG_ERROR_BAD_REQUEST_TITLE, ALLEGIANCERETAG_ERROR_BAD_REQUEST_DESC);
 				break;
-			case ProfileError.ALLEGIANCE_RETAG_INVALID_ALLEGIANCE_TAG:
+			case ProfileError.ERROR_INVALID_TAG:
 				ShowKnownError(ALLEGIANCERETAG_ERROR_INVALID_TAG_TITLE, ALLEGIANCERETAG_ERROR_INVALID_TAG_DESC);
 				break;
-			case ProfileError.ALLEGIANCE_RETAG_INSUFFICIENT_RETAG_TOKENS:
+			case ProfileError.ERROR_INSUFFICIENT_RETAG_TOKENS:
 				ShowKnownError(ALLEGIANCERETAG_ERROR_INSUFFICIENT_RETAG_TOKENS_TITLE, ALLEGIANCERETAG_ERROR_INSUFFICIENT_RETAG_TOKENS_DESC);
 				break;
-			case ProfileError.ALLEGIANCE_RETAG_ALLEGIANCE_TAG_TAKEN:
+			case ProfileError.ERROR_TAG_TAKEN:
 				ShowKnownError(ALLEGIANCERETAG_ERROR_TAG_TAKEN_TITLE, ALLEGIANCERETAG_ERROR_TAG_TAKEN_DESC);
 				break;
-			case ProfileError.ALLEGIANCE_RETAG_ALLEGIANCE_TAG_CONFLICT:
+			case ProfileError.ERROR_TAG_CONFLICT:
 				ShowKnownError(ALLEGIANCERETAG_ERROR_TAG_CONFLICT_TITLE, ALLEGIANCERETAG_ERROR_TAG_CONFLICT_DESC);
 				break;
 			default:
-				new GameException<CommonError>( CommonError.Unknown, exc ).AsGenericNotificationError().Handle();
+				new GameException<CommonError>( CommonError.Unhandled, exc ).AsGenericNotificationError().Handle();
 				break;
 		}
 	}

@@ -4,26 +4,6 @@ using Turbine;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 
-public enum FeedbackPriority
-{
-    /// <summary>
-    /// Lower values run first, because the queue orders entries by ascending priority.
-    /// </summary>
-    A = 1,
-    City = 2,
-    FTUE = 3,
-    B = 4,
-    LevelUp = 5,
-    PostCombat = 6,
-    /// <summary>
-    /// Values jump from 6 to 10; only the relative order matters to the queue.
-    /// </summary>
-    Notification = 10,
-    InGame = 11,
-    PVP = 12,
-    ObjectiveCollection = 13,
-}
-
 public class FeedbackPriorityQueue: GamePriorityQueue, IResyncable
 {
     public static FeedbackPriorityQueue Current

@@ -17,20 +17,21 @@ using CraftingServiceClient;
     public partial class ForgeCraftingManager
     {
         #region Forge
-        private Promise<bool> Forge(bool isInstant)
+        private IPromise Forge(bool isInstant)
         {
             // returnPromise is never resolved here, so the pending branch below always runs.
-            Promise<bool> returnPromise = new Promise<bool>();
+            Deferred returnPromise = new Deferred();
             CraftingService craftingService = ServiceProvider.Current.GetRequiredService<CraftingService>();
             IUnityTaskScheduler unityTaskScheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
-            Promise<InventoryResponse> forgePromise = new Promise<InventoryResponse>();
+            Deferred<InventoryResponse> forgePromise = new Deferred<InventoryResponse>();
 
             
             // Built before the submit so analytics can pair the start and finish of this craft.
-            CraftGearStart craftingStartEvent = new CraftGearStart(RecipeEntry.RecipeData, ItemData);
-            long forgeBuildingID = CraftingManager.Instance.FindCrafterDID((int)RecipeEntry.RecipeData.CraftingType);
+            long forgeBuildingID = ForgingHelper.ForgeBuildingID();
+            CraftGearStart craftingStartEvent = AnalyticEventUtils.PrepareCraftGearEvent(RecipeEntry.RecipeData, RecipeEntry, forgeBuildingID, EquipmentSlot,
+                ForgingHelper.MaterialQualities(MaterialSlots), ForgingHelper.MaterialQuantities(MaterialSlots), SteelNeeded, isInstant ? (int)InstantCost : 0);
                 
-            forgePromise.Then(unityTaskScheduler, inventoryResponse =>
+            forgePromise.Promise.Then(unityTaskScheduler, inventoryResponse =>
             {
                 InventoryCache inventoryCache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
                 inventoryCache.UpdateInventory(inventoryResponse);
@@ -71,7 +72,7 @@ using CraftingServiceClient;
                         })
                         .Catch(ex =>
                         {
-                            DialogUtils.OpenHTTPError(ex);
+                            CommonErrorHandler.Handle(ex);
                         });
                 }
                 else
@@ -120,12 +121,12 @@ using CraftingServiceClient;
             // the equipment empties the slot.
             equipmentSlot.IsSlotted = ForgingHelper.ForgeGearClientSubmit(FocusRecipeData, MaterialSlots, EquipmentSlot.EquipmentEntry, forgePromise);
             
-            if (returnPromise.State == State.Pending)
+            if (returnPromise.Promise.State == PromiseState.Pending)
             {
                 ForgingHelper.ForgeGearSync();
             }
             
-            return returnPromise;
+            return returnPromise.Promise;
         }
         #endregion
     }

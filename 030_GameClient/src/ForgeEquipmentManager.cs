@@ -25,7 +25,7 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 		set
 		{
-			this.SetProperty<NotifyList<ForgeEquipmentEntry>>(ref this.equipmentSlotList, value, "EquipmentSlotList", null);
+			this.SetProperty<NotifyList<ForgeEquipmentEntry>>(ref this.equipmentSlotList, value, "EquipmentSlotList");
 		}
 	}
 
@@ -68,7 +68,7 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		{
 			// Setting the same slot again still refreshes the selection and rebuilds the recipes,
 			// since the return value of SetProperty is ignored.
-			this.SetProperty<EquipmentSlot>(ref this.focusEquipmentSlot, value, "FocusEquipmentSlot", null);
+			this.SetProperty<EquipmentSlot>(ref this.focusEquipmentSlot, value, "FocusEquipmentSlot");
 			foreach (ForgeEquipmentEntry forgeEquipmentEntry in this.EquipmentSlotList)
 			{
 				forgeEquipmentEntry.UpdateSelectedState();
@@ -88,7 +88,7 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 		set
 		{
-			this.SetProperty<NotifyList<ForgeRecipeEntry>>(ref this.recipeList, value, "RecipeList", null);
+			this.SetProperty<NotifyList<ForgeRecipeEntry>>(ref this.recipeList, value, "RecipeList");
 		}
 	}
 
@@ -173,7 +173,7 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		set
 		{
 			// Entries are refiltered only when the filter value actually changes.
-			if (this.SetProperty<ForgeEquipmentManager.FilterType>(ref this.filterMethod, value, "FilterMethod", null))
+			if (this.SetProperty<ForgeEquipmentManager.FilterType>(ref this.filterMethod, value, "FilterMethod"))
 			{
 				for (int i = 0; i < this.RecipeList.Count; i++)
 				{
@@ -194,7 +194,7 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 		set
 		{
-			this.SetProperty<BuildingModelEntry>(ref this.forgeBuilding, value, "ForgeBuilding", null);
+			this.SetProperty<BuildingModelEntry>(ref this.forgeBuilding, value, "ForgeBuilding");
 		}
 	}
 
@@ -209,7 +209,7 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 		set
 		{
-			this.SetProperty<BuildingCraftingModel>(ref this.craftingModel, value, "CraftingModel", null);
+			this.SetProperty<BuildingCraftingModel>(ref this.craftingModel, value, "CraftingModel");
 		}
 	}
 
@@ -224,14 +224,14 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 		set
 		{
-			if (this.SetProperty<InventoryItem>(ref this.inventoryItemInProgress, value, "InventoryItemInProgress", null))
+			if (this.SetProperty<InventoryItem>(ref this.inventoryItemInProgress, value, "InventoryItemInProgress"))
 			{
 				InventoryItem inventoryItem = this.inventoryItemInProgress;
 				if (inventoryItem != null)
 				{
 					ItemTable itemTable = StaticDataProvider.Get<ItemTable>();
 					DataIDService current = DataIDService.Current;
-					string item_def = this.InventoryItemInProgress.item_def;
+					long item_def = this.InventoryItemInProgress.item_def;
 					// The item ID is a string, mapped to a DataID before the item lookup.
 					this.ItemInProgress = itemTable.Get((long)current.GetDataIDByID(item_def));
 				}
@@ -257,7 +257,7 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 		set
 		{
-			this.SetProperty<Item>(ref this.itemInProgress, value, "ItemInProgress", null);
+			this.SetProperty<Item>(ref this.itemInProgress, value, "ItemInProgress");
 		}
 	}
 
@@ -282,7 +282,7 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 		set
 		{
-			if (this.SetProperty<int>(ref this.secondsRemaining, value, "SecondsRemaining", null))
+			if (this.SetProperty<int>(ref this.secondsRemaining, value, "SecondsRemaining"))
 			{
 				// The gold cost is recomputed only when the whole-second value changes, so once
 				// per second while counting.
@@ -302,7 +302,7 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 		set
 		{
-			this.SetProperty<int>(ref this.instantCost, value, "InstantCost", null);
+			this.SetProperty<int>(ref this.instantCost, value, "InstantCost");
 		}
 	}
 
@@ -377,7 +377,7 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 		set
 		{
-			this.SetProperty<int>(ref this.selectedFilterIndex, value, "SelectedFilterIndex", null);
+			this.SetProperty<int>(ref this.selectedFilterIndex, value, "SelectedFilterIndex");
 			// The list index is zero based and skips Invalid: index 0 is ShowAvailable and index 1
 			// is ShowCraftable.
 			this.FilterMethod = (ForgeEquipmentManager.FilterType)(value + 1);

@@ -54,7 +54,7 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 		set
 		{
-			this.SetProperty<ForgeRecipeEntry>(ref this.recipeEntry, value, "RecipeEntry", null);
+			this.SetProperty<ForgeRecipeEntry>(ref this.recipeEntry, value, "RecipeEntry");
 		}
 	}
 
@@ -69,7 +69,7 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 		set
 		{
-			this.SetProperty<EquipmentModelEntry>(ref this.targetEquipment, value, "TargetEquipment", null);
+			this.SetProperty<EquipmentModelEntry>(ref this.targetEquipment, value, "TargetEquipment");
 			// The upgrade target is one quality above the current level. For example, level 2 aims
 			// at quality 3, and the ring shows 1.
 			this.TargetQuality = this.TargetEquipment.Level + 1;
@@ -94,7 +94,7 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 		set
 		{
-			this.SetProperty<NotifyList<string>>(ref this.formattedPropertyValuesAfterUpgrade, value, "FormattedPropertyValuesAfterUpgrade", null);
+			this.SetProperty<NotifyList<string>>(ref this.formattedPropertyValuesAfterUpgrade, value, "FormattedPropertyValuesAfterUpgrade");
 		}
 	}
 
@@ -136,7 +136,7 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 		set
 		{
-			this.SetProperty<int>(ref this.targetQuality, value, "TargetQuality", null);
+			this.SetProperty<int>(ref this.targetQuality, value, "TargetQuality");
 		}
 	}
 
@@ -151,7 +151,7 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 		set
 		{
-			this.SetProperty<int>(ref this.currentLevelForQualityRing, value, "CurrentLevelForQualityRing", null);
+			this.SetProperty<int>(ref this.currentLevelForQualityRing, value, "CurrentLevelForQualityRing");
 		}
 	}
 
@@ -166,7 +166,7 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 		set
 		{
-			this.SetProperty<NotifyList<ForgeEquipmentUpgradeSlot>>(ref this.slottedEquipmentEntries, value, "SlottedEquipmentEntries", null);
+			this.SetProperty<NotifyList<ForgeEquipmentUpgradeSlot>>(ref this.slottedEquipmentEntries, value, "SlottedEquipmentEntries");
 		}
 	}
 
@@ -181,7 +181,7 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 		set
 		{
-			this.SetProperty<NotifyList<bool>>(ref this.equipmentSlotted, value, "EquipmentSlotted", null);
+			this.SetProperty<NotifyList<bool>>(ref this.equipmentSlotted, value, "EquipmentSlotted");
 		}
 	}
 
@@ -196,7 +196,7 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 		set
 		{
-			this.SetProperty<NotifyList<ForgeEquipmentUpgradeIngredientEntry>>(ref this.ingredients, value, "Ingredients", null);
+			this.SetProperty<NotifyList<ForgeEquipmentUpgradeIngredientEntry>>(ref this.ingredients, value, "Ingredients");
 		}
 	}
 
@@ -221,7 +221,7 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 		set
 		{
-			this.SetProperty<int>(ref this.currentSlot, value, "CurrentSlot", null);
+			this.SetProperty<int>(ref this.currentSlot, value, "CurrentSlot");
 			this.SelectSlotCommand.SafeUpdate();
 			base.RaisePropertyChanged("EquipmentSlotted");
 		}
@@ -238,7 +238,7 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 		set
 		{
-			this.SetProperty<bool>(ref this.showIngredients, value, "ShowIngredients", null);
+			this.SetProperty<bool>(ref this.showIngredients, value, "ShowIngredients");
 		}
 	}
 

@@ -121,7 +121,7 @@ public partial class ForgeRecipeEntry : NotificationObject
 
                 // The range pairs the lowest quality (index 0) with the highest (qualityCount -
                 // 1), so the format string gets two arguments in that order.
-                FormattedPropertyValues.Add(string.Format(LocalizationService.Current.Get("EQUIPMENT_FORGE_STATRANGE", addPunctuation: true),
+                FormattedPropertyValues.Add(string.Format(LocalizationService.Current.Get("EQUIPMENT_FORGE_STATRANGE", true),
                     FormattedPropertyValuesPerQuality[0][i], FormattedPropertyValuesPerQuality[qualityCount - 1][i]));
 
             }
@@ -133,6 +133,18 @@ public partial class ForgeRecipeEntry : NotificationObject
             }
             UpdateLocalizedName();
         }
+    }
+
+    /// <summary>
+    /// The item's localized name; empty until the item is known.
+    /// </summary>
+    private void UpdateLocalizedName()
+    {
+        if (ItemData == null)
+        {
+            return;
+        }
+        LocalizedName = LocalizationService.Current.Get(ItemData.Name, true);
     }
 
     public string LocalizedName
@@ -264,11 +276,11 @@ public partial class ForgeRecipeEntry : NotificationObject
             // otherwise.
             if (value == true)
             {
-                ButtonText = LocalizationService.Current.Get("EQUIPMENT_FORGE_BUTTON", addPunctuation: true);
+                ButtonText = LocalizationService.Current.Get("EQUIPMENT_FORGE_BUTTON", true);
             }
             else
             {
-                ButtonText = LocalizationService.Current.Get("EQUIPMENT_FORGE_VIEW", addPunctuation: true);
+                ButtonText = LocalizationService.Current.Get("EQUIPMENT_FORGE_VIEW", true);
             }
         }
     }

@@ -15,8 +15,8 @@ public class GetQuestRewardAmount : NotificationMonoBehaviour
     [SerializeField]
     private string reward;
 
-    private GameShared.DataID questDID = null;
-    private GameShared.DataID rewardDID = null;
+    private GameShared.DataID questDID = GameShared.DataID.Invalid;
+    private GameShared.DataID rewardDID = GameShared.DataID.Invalid;
     private QuestModelEntry questEntry = null;
     private Turbine.Logging.ILogger log;
 

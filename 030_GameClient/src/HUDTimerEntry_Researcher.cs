@@ -3,6 +3,7 @@ using GameShared;
 using System.ComponentModel;
 using Turbine;
 using Turbine.Unity;
+using Turbine.Threading.Tasks;
 
 /// <summary>
 /// Tile for one researcher slot, chosen by ResearcherIndex. It covers the tower upgrade, unowned,

@@ -2,6 +2,7 @@ using Assets.Scripts.Services.City;
 using GameClient;
 using GameShared;
 using UnityEngine;
+using Combat = GameShared.Combat;
 
 /// <summary>
 /// Shows a highlight on the action button when a quest of the configured category gets focus. For
@@ -62,7 +63,7 @@ public class HighlightActionButtonForQuest : MonoBehaviour
         }
 
         bool show = true;
-        Combat.CombatClass classType = Combat.CombatClass.SPECIAL;
+        Combat.CombatClass classType = Combat.CombatClass.Invalid;
         int level;
         // For troop training the highlight is shown only when the building for that troop class
         // exists and is not training. If the stat cannot be parsed, or the class has no building,
@@ -72,13 +73,13 @@ public class HighlightActionButtonForQuest : MonoBehaviour
             if (!entry.QuestData.ParseStatForTrainingTroopType(out classType, out level))
             {
                 show = false;
-                classType = Combat.CombatClass.SPECIAL;
+                classType = Combat.CombatClass.Invalid;
             }
 
             BuildingModelEntry buildingEntry = null;
             switch (classType)
             {
-                case Combat.CombatClass.MELEE:
+                case Combat.CombatClass.INFANTRY:
                     buildingEntry = BuildingModel.Current.GetHighestLevelModelEntryForBuildingDID(ReservedDataID.Barracks);
                     break;
                 case Combat.CombatClass.MOUNTED:

@@ -2,6 +2,8 @@ using System;
 using Turbine;
 using UnityEngine;
 using GameShared.Map;
+using GameShared;
+using Turbine.Threading.Deferrable;
 
 /// <summary>
 /// Holds Combat-Map to Canvas information

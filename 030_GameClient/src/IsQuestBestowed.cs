@@ -12,7 +12,7 @@ public class IsQuestBestowed : NotificationMonoBehaviour
 {
     [SerializeField]
     private string quest;
-    private DataID questDID = null;
+    private DataID questDID = DataID.Invalid;
     private QuestModel questModel = null;
     private Turbine.Logging.ILogger log;
 

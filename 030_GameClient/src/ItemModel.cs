@@ -210,7 +210,7 @@ public class ItemModelEntry : NotificationObject, IComparable<ItemModelEntry>
                     ItemStaticData = StaticDataProvider.Get<ItemTable>().Get((long)DID);
                     if (null != ItemStaticData)
                     {
-                        UsableFromInventory = null == ItemStaticData.GetItemType<UsableItem>() ? false : true;
+                        UsableFromInventory = null == ItemStaticData.GetItemType<ItemType>() as UsableItem ? false : true;
                     }
                     SetMagnitude();
                 }
@@ -385,10 +385,10 @@ public class ItemModelEntry : NotificationObject, IComparable<ItemModelEntry>
             return deferred.Promise;
         }
 
-        var usableItem = itemStaticData.GetItemType<UsableItem>();
+        var usableItem = itemStaticData.GetItemType<ItemType>() as UsableItem;
         if (null != usableItem)
         {
-            return usableItem.UseItemDeferred((StaticDataObject)itemStaticData, ID, quantity).Then(() =>
+            return usableItem.UseItemDeferred(itemStaticData.DID, ID, quantity).Then(() =>
                 {
                     // Queue up an informational notification box with information about what
                     // item was consumed and how many

@@ -17,7 +17,7 @@ public class ItemUseDialog : NotificationObject, IInitializable
     public string BodyText
     {
         get { return this.bodyText; }
-        set { SetProperty(ref this.bodyText, value, () => BodyText); }
+        set { SetProperty(ref this.bodyText, value, "BodyText"); }
     }
 
     public ItemModelEntry Item
@@ -27,7 +27,7 @@ public class ItemUseDialog : NotificationObject, IInitializable
         {
             // The body and header are read from Item right after it is set, so setting it to null
             // throws here.
-            SetProperty(ref item, value, () => Item);
+            SetProperty(ref item, value, "Item");
             UpdateBodyText();
             this.HeaderText = this.Item.ItemStaticData.Name;
         }
@@ -36,13 +36,13 @@ public class ItemUseDialog : NotificationObject, IInitializable
     public int MinValue
     {
         get { return minValue; }
-        set { SetProperty(ref minValue, value, () => MinValue); }
+        set { SetProperty(ref minValue, value, "MinValue"); }
     }
 
     public string HeaderText
     {
         get { return headerText; }
-        set { SetProperty(ref headerText, value, () => HeaderText); }
+        set { SetProperty(ref headerText, value, "HeaderText"); }
     }
 
     private void UpdateBodyText()
@@ -70,7 +70,7 @@ public class ItemUseDialog : NotificationObject, IInitializable
         get { return quantity; }
         set
         {
-            SetProperty(ref quantity, value, () => Quantity);
+            SetProperty(ref quantity, value, "Quantity");
             UpdateBodyText();
         }
     }
@@ -78,7 +78,7 @@ public class ItemUseDialog : NotificationObject, IInitializable
     public string ConfirmText
     {
         get { return confirmText; }
-        set { SetProperty(ref confirmText, value, () => ConfirmText); }
+        set { SetProperty(ref confirmText, value, "ConfirmText"); }
     }
 
     public void Initialize(object arg, object panelType)

@@ -49,6 +49,14 @@ public abstract class LevelUpPanelView : GameClient.PanelView, IInitializable
         }
     }
 
+    /// <summary>
+    /// The panel is opened with the quest whose reward it shows; subclasses fill in the rest.
+    /// </summary>
+    public virtual void Initialize(object arg, object panelType)
+    {
+        this.Quest = arg as GameClient.QuestModelEntry;
+    }
+
     private void Collect()
     {
         // Closes this panel from the feedback stack before the rating prompt runs.

@@ -2,6 +2,7 @@ using UnityEngine;
 using Turbine;
 using Turbine.ComponentModel;
 using Turbine.Logging;
+using GameShared;
 
 /// <summary>
 /// Reward screen for the lord's level-up, taking its level from the quest's stat goal.

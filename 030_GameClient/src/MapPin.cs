@@ -92,6 +92,10 @@ public partial class MapPin : PanelView, IDragHandler, IPointerDownHandler, IPoi
 		SelectPin();
 	}
 
+	public bool IsSelected {
+		get { return MapPinRadialUIManager.Current != null && MapPinRadialUIManager.Current.CurrentPin == this; }
+	}
+
 	public void SelectPin() {
 		// SelectPin returns false when this pin can't become the selection; that case is handled
 		// as a deselect.

@@ -151,6 +151,36 @@ public class MapPinRadialUIManager : MonoBehaviour {
 	}
 
 	/// <summary>
+	/// Makes the pin the selection and opens a radial menu on it.
+	/// </summary>
+	/// <returns>False if the pin is already the selection or no menu is free.</returns>
+	public bool SelectPin(MapPin pin) {
+		if (CurrentPin == pin) {
+			return false;
+		}
+		DeselectCurrentPin();
+
+		MapPinRadialUI menu = GetHiddenRadialMenu();
+		if (menu == null) {
+			return false;
+		}
+		currentMenu = menu;
+		// The pin is current before the menu opens, since the menu reads it.
+		CurrentPin = pin;
+		currentMenu.OpenAt(pin.transform.position);
+		return true;
+	}
+
+	/// <summary>
+	/// Deselects the given pin if it is the selection, otherwise whatever pin or seat is selected.
+	/// </summary>
+	public void DeselectPinOrSeat(MapPin pin) {
+		if (!DeselectPin(pin)) {
+			DeselectCurrentPin();
+		}
+	}
+
+	/// <summary>
 	/// If a pin is selected, deselects the current pin.
 	/// </summary>
 	public void DeselectCurrentPin() {

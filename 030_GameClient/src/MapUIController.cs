@@ -65,6 +65,27 @@ public partial class MapUIController : MonoBehaviour
         mapSelectionModel.ClearSelection();
     }
 
+    /// <summary>
+    /// A selected map node opens the panel its node type names, after the delay; clearing the
+    /// selection drops a panel that is still waiting.
+    /// </summary>
+    void MapSelectionChanged()
+    {
+        var mapSelectionModel = ServiceProvider.Current.GetRequiredService<MapSelectionModel>();
+        GameShared.Map.NodeTypeMetadata nodeType = mapSelectionModel.SelectedNodeType;
+
+        GameShared.PanelConfig panelConfig;
+        if (nodeType == null || !GameShared.StaticDataProvider.Get<GameShared.PanelConfigTable>().TryGet(nodeType.Panel, out panelConfig))
+        {
+            currentPanel = null;
+            return;
+        }
+
+        currentPanel = new PanelOptions();
+        currentPanel.panelType = (PanelType)System.Enum.Parse(typeof(PanelType), panelConfig.PanelType);
+        DisplayUIPanel(uiPanelDelay);
+    }
+
     void KillDisplayUIPanelCoroutine()
     {
         if (panelCoroutine != null)

@@ -7,6 +7,7 @@ using GameShared.Map;
 
 using MapCoordinate = GameShared.Map.MapCoord;
 using GameClient.Map;
+using GameShared;
 /// <summary>
 /// Shows one march's progress and allows recall while it is marching. The march is looked up again
 /// by id whenever the cache refreshes.

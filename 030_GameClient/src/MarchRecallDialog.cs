@@ -160,7 +160,7 @@ public class MarchRecallDialog : NotificationMonoBehaviour, IInitializable
 
         var itemService = ServiceProvider.Current.GetRequiredService<ItemServiceClient.ItemService>();
 
-        itemService.RecallDeferred(MarchObject.id, IsRallyRecall, useGold: false)
+        itemService.RecallDeferred(MarchObject.id, IsRallyRecall, forGold: false)
             .Then(response => UpdateCaches(response))
             .Catch(exception => CommonErrorHandler.Handle(exception));
     }
@@ -177,7 +177,7 @@ public class MarchRecallDialog : NotificationMonoBehaviour, IInitializable
 
         var itemService = ServiceProvider.Current.GetRequiredService<ItemServiceClient.ItemService>();
 
-        itemService.RecallDeferred(MarchObject.id, IsRallyRecall, useGold: true)
+        itemService.RecallDeferred(MarchObject.id, IsRallyRecall, forGold: true)
             .Then(response => UpdateCaches(response))
             .Catch(exception => CommonErrorHandler.Handle(exception));
     }

@@ -7,6 +7,7 @@ using Turbine.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Turbine.Unity;
+using Turbine.Threading.Deferrable;
 
 /// <summary>
 /// Scene singleton that draws the selection rectangle over map tiles and clears the selection when

@@ -19,16 +19,16 @@ using GameShared.Combat;
 public class NpcRenderer : InterruptibleMultiStepRenderer {
     private static readonly InterruptiblePooledRenderer.Settings npcSettings =
         new InterruptiblePooledRenderer.Settings(
-            updatePriority: 1,
-            renderThreshold: 1.25f,
-            poolInitialSize: 800,
-            poolGrowthAllowance: 150,
-            poolGrowthFactor: 2f,
-            poolTimeout: 3000,
-            poolTimeoutFrequency: 7501,
-            updateTimeMin: 1f,
-            maxRenderTime: 18500,
-            logPrefix: "npc");
+            1,
+            1.25f,
+            800,
+            150,
+            2f,
+            3000,
+            7501,
+            1f,
+            18500,
+            "npc");
 
     private MonstersTable monsterTable;
     /// <summary>

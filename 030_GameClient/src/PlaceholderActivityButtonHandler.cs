@@ -45,7 +45,7 @@ public class PlaceholderActivityButtonHandler : NotificationMonoBehaviour
     {
         // The fetch coroutine hides the button straight away, so a swap never shows the previous
         // activity's icon under the new activity.
-        taskScheduler.StartCoroutine(FetchButtonIconCoroutine());
+        taskScheduler.StartCoroutine(FetchButtonIconCoroutine);
 
         TimeRemaining = 0;
         // Starting the timer only on a false-to-true change keeps a single UpdateTime coroutine
@@ -86,7 +86,7 @@ public class PlaceholderActivityButtonHandler : NotificationMonoBehaviour
 
         // The indexer assumes the model always holds a list for the ActivityPanel tag; OnDestroy
         // uses TryGetValue because the entry may be gone by then.
-        var activitiesNotifyList = activitiesModel.VisibilityTagsToActivities[ActivitySchedulerServiceClient.ScheduledActivity.KnownDisplayTags.ActivityPanel];
+        var activitiesNotifyList = activitiesModel.VisibilityTagsToActivities[ActivitySchedulerServiceClient.ScheduledActivity.KnownDisplayTags.activityPanel];
         activitiesNotifyList.CollectionChanged += ActivityPanelActivities_CollectionChanged;
         if (activitiesNotifyList.Count > 0)
         {
@@ -109,7 +109,7 @@ public class PlaceholderActivityButtonHandler : NotificationMonoBehaviour
         if (activitiesModel != null)
         {
             Turbine.Collections.NotifyList<ActivitySchedulerServiceClient.ScheduledActivity> list;
-            var activitiesListFound = activitiesModel.VisibilityTagsToActivities.TryGetValue(ActivitySchedulerServiceClient.ScheduledActivity.KnownDisplayTags.ActivityPanel, out list);
+            var activitiesListFound = activitiesModel.VisibilityTagsToActivities.TryGetValue(ActivitySchedulerServiceClient.ScheduledActivity.KnownDisplayTags.activityPanel, out list);
             if (activitiesListFound)
             {
                 list.CollectionChanged -= ActivityPanelActivities_CollectionChanged;
@@ -133,7 +133,7 @@ public class PlaceholderActivityButtonHandler : NotificationMonoBehaviour
         }
     }
 
-    private IEnumerable FetchButtonIconCoroutine()
+    private IEnumerator FetchButtonIconCoroutine()
     {
         // We never want to see a placeholder.
         gameObject.SetActive(false);
@@ -221,5 +221,5 @@ public class PlaceholderActivityButtonHandler : NotificationMonoBehaviour
     }
 
     private const ActivitySchedulerServiceClient.ScheduledActivity.KnownDisplayTags RelevantTag =
-        ActivitySchedulerServiceClient.ScheduledActivity.KnownDisplayTags.ActivityPanel;
+        ActivitySchedulerServiceClient.ScheduledActivity.KnownDisplayTags.activityPanel;
 }

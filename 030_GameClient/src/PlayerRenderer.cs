@@ -18,16 +18,16 @@ using Turbine.Threading.Deferrable;
 public class PlayerRenderer : InterruptibleMultiStepRenderer {
     private static readonly InterruptiblePooledRenderer.Settings playerSettings =
         new InterruptiblePooledRenderer.Settings(
-            updatePriority: 1,
-            renderThreshold: 1.25f,
-            poolInitialSize: 850,
-            poolGrowthAllowance: 150,
-            poolGrowthFactor: 2f,
-            poolTimeout: 4000,
-            poolTimeoutFrequency: 7600,
-            updateTimeMin: 1f,
-            maxRenderTime: 19000,
-            logPrefix: "player");
+            1,
+            1.25f,
+            850,
+            150,
+            2f,
+            4000,
+            7600,
+            1f,
+            19000,
+            "player");
 
     private MapObjectMetadataCache metadataCache;
     private PlayerKeepTable keepTable;

@@ -5,6 +5,7 @@ using UnityEngine;
 using Turbine.Logging.Unity;
 using GameShared.Map;
 using GameClient.Map;
+using Turbine;
 
 /// <summary>
 /// Renders points of interest; seats of power with table data also get name, fire and allegiance
@@ -13,16 +14,16 @@ using GameClient.Map;
 public class PoiRenderer : InterruptibleMultiStepRenderer {
     private static readonly InterruptiblePooledRenderer.Settings poiSettings =
         new InterruptiblePooledRenderer.Settings(
-            updatePriority: 1,
-            renderThreshold: 1.1f,
-            poolInitialSize: 100,
-            poolGrowthAllowance: 100,
-            poolGrowthFactor: 2f,
-            poolTimeout: 5000,
-            poolTimeoutFrequency: 500,
-            updateTimeMin: 1f,
-            maxRenderTime: 1000,
-            logPrefix: "poi");
+            1,
+            1.1f,
+            100,
+            100,
+            2f,
+            5000,
+            500,
+            1f,
+            1000,
+            "poi");
 
     private SeatOfPowerTable sopTable;
 

@@ -6,7 +6,6 @@ using Turbine.Logging;
 using GameShared;
 using UnityEngine.EventSystems;
 using GameClient;
-using Action = GameClient.Action;
 using Turbine.Unity;
 using UnityEngine;
 

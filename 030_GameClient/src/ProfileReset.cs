@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using ServiceProvider = Turbine.ServiceProvider;
 using ServiceProviderExtensions = Turbine.ServiceProviderExtensions;
 using IRsaKeyProvider = Turbine.Security.Cryptography.IRsaKeyProvider;
-using Logger = Turbine.Logging.Logger;
 
 public class ProfileReset : MonoBehaviour {
 

@@ -111,7 +111,7 @@ public class PurchaseUtils
                 //Analytic Event alert
                 try
                 {
-                    BuyItemType buyItemType = autoConsume ? BuyItemType.AUTO_CONSUME : BuyItemType.ADD_TO_INVENTORY;
+                    BuyItemType buyItemType = autoConsume ? BuyItemType.immediate : BuyItemType.inventory;
                     AnalyticEventUtils.BuyItem(item, quantity, autoConsume, buyItemType);
                 }
                 catch (Exception ex)

@@ -7,6 +7,7 @@ using MarchServiceClient;
 using GameShared.Player;
 using GameClient;
 using GameClient.Map;
+using Turbine;
 
 /// <summary>
 /// One member's march within a rally, with its troops sorted by healing priority, its summed count

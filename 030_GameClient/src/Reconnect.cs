@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using GameClient;
+using Turbine.Game;
 
 public class Reconnect : NotificationMonoBehaviour 
 {

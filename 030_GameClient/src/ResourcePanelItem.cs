@@ -150,7 +150,7 @@ public class ResourcePanelItem : NotificationObject, IListViewItem, IDisposable
 	/// </summary>
 	public IPromise GetAndUseItem()
 	{
-		return PurchaseUtils.PurchaseItemDeferred(StoreItem);
+		return PurchaseUtils.PurchaseItemDeferred(StoreItem, 1);
 	}
 	#endregion
 

@@ -74,15 +74,15 @@ public class ResourceRenderer : InterruptibleMultiStepRenderer
     /// </summary>
     private static readonly InterruptiblePooledRenderer.Settings resourceSettings = new InterruptiblePooledRenderer.Settings
     (
-        poolInitialSize: 1,
-        poolGrowthFactor: 1.25f,
-        showFramesPerItemBigPerfomace: 750,
-        showBigPerfomanceItemThreshold: 150,
-        showPerformancePeriodSeconds: 2.0f,
-        showFramesPerItemOkPerfomace: 3001,
-        showOkPerfomanceItemThreshold: 7500,
-        removeExpiredFramesPerItem: 1f,
-        removeExpiredFramesTotal: 18000,
-        profilingKey: "resource"
+        1,
+        1.25f,
+        750,
+        150,
+        2.0f,
+        3001,
+        7500,
+        1f,
+        18000,
+        "resource"
     );
 }

@@ -282,6 +282,13 @@ public partial class SceneTransitionVisualManager : MonoBehaviour
         translationControl.MoveTo(targetMapLocation);
     }
 
+    private IPromise FinishTransitionDeferred(eGameMode nextMode)
+    {
+        Deferred sceneTransitionDeferred = new Deferred();
+        StartCoroutine(DoFinishTransition(nextMode, sceneTransitionDeferred));
+        return sceneTransitionDeferred.Promise;
+    }
+
     /// <summary>
     /// Plays the end animation for the target mode, waits for it to reset, then hides the cover,
     /// fades back in and unblocks UI.

@@ -300,7 +300,7 @@ public class SeatOfPowerDetailManager : NotificationObject, IInitializable
         }
         else
         {
-            SceneTransitionVisualManager.Instance.TransitionScenesDeferred(GameModeManager.Current.CurrentMode, eGameMode.CombatMap, soPMapRect);
+            SceneTransitionVisualManager.Instance.TransitionScenesDeferred(eGameMode.CombatMap, soPMapRect);
         }
     }
     #endregion

@@ -85,6 +85,35 @@ public partial class SeatOfPowerEntryManager : NotificationObject, IComparable<S
         }
     }
 
+    /// <summary>
+    /// Closes the panels and shows the seat on the battle map: the camera pans there when the
+    /// battle map is up, otherwise the area is preloaded and the scene changes to it.
+    /// </summary>
+    private void GoToLocation()
+    {
+        GameShared.Map.MapRect seatRect;
+        if (!StaticDataProvider.Get<SeatOfPowerTranslatedDataTable>().TryGetRect((long)this.SoPData.DID.ID, out seatRect))
+        {
+            return;
+        }
+
+        ServiceProvider.Current.GetRequiredService<PanelViewService>().PanelViewStack.ClearPanels();
+
+        if (GameModeManager.Current.CurrentMode == eGameMode.CombatMap)
+        {
+            CameraCollectionService.Current.GetActiveCamera<GameCameraDirector>().TranslationControl.MoveTo(seatRect);
+        }
+        else
+        {
+            GameShared.Map.MapRect location = new GameShared.Map.MapRect(seatRect.Center.x - 1f, seatRect.Center.y - 1f, 2.0f, 2.0f);
+            location.ExpandCentered(this.viewWidth, this.viewHeight);
+
+            this.presenter = ServiceProvider.Current.GetRequiredService<IValueOwner<MapPresenter>>();
+            // Runs on the host object, so it keeps going after the panels close.
+            Turbine.Unity.MonoBehaviourHost.Instance.StartCoroutine(this.InitializeMapPresenter(location));
+        }
+    }
+
     private readonly int viewWidth = 10;
     private readonly int viewHeight = 18;
 

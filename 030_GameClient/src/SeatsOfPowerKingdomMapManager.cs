@@ -307,6 +307,23 @@ public partial class SeatsOfPowerKingdomMapManager : PanelView
         }
     }
 
+    /// <summary>
+    /// Lists the seat and keeps its position on this canvas, from the seat's place on the combat
+    /// map; a seat with no place on the map is not listed.
+    /// </summary>
+    private void AddSeat(SeatOfPowerMetadata seat)
+    {
+        MapRect seatRect;
+        if (!StaticDataProvider.Get<SeatOfPowerTranslatedDataTable>().TryGetRect((long)seat.DID.ID, out seatRect))
+        {
+            return;
+        }
+
+        MapCoord location = GetTranslatedLocation(seatRect.Center);
+        seatList.Add(seat);
+        seatLocations[seat.DID] = new Vector3(location.x, location.y, 0f);
+    }
+
     private MapCoord GetTranslatedLocation(MapCoord coords)
     {
         // normalize coordinates, then translate to canvas positions
@@ -511,7 +528,7 @@ public partial class SeatsOfPowerKingdomMapManager : PanelView
             seatPins.Remove(seat.DID);
             unusedPins.Enqueue(removePin);
 
-            removePin.Hide(false);
+            removePin.Hide(false, null);
 
             return true;
         }

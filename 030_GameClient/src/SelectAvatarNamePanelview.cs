@@ -120,7 +120,7 @@ using Turbine.ComponentModel;
             var gamePlayerInfoService = ServiceProvider.Current.GetRequiredService<GamePlayerInfoService>();
             var unityTaskScheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
 
-            return gamePlayerInfoService.SetNameDeferred(PlayerName, true)
+            return gamePlayerInfoService.SetNameDeferred(PlayerName, true, false)
                 .Then(unityTaskScheduler, () => {
                     AnalyticEventUtils.Rename(PlayerName, true);
                     // must set player name locally because the network message does not go through right away.

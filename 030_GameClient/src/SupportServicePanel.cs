@@ -13,6 +13,7 @@ using GameClient;
 using GamePlayerInfoServiceClient;
 using System.Text.RegularExpressions;
 using System;
+using Turbine.Threading.Deferrable;
 /// <summary>
 /// Support form view model: collects email, issue type and description, enriches them with player,
 /// device, region and language data, files a ticket and queues a confirmation dialog.

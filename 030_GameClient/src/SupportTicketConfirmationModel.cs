@@ -3,6 +3,7 @@ using UnityEngine;
 using GameShared;
 using Turbine.Logging;
 using Turbine;
+using GameClient;
 
 /// <summary>
 /// Dialog model for the ticket result; a null or empty code selects the error text, anything else

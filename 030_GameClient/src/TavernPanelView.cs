@@ -20,7 +20,7 @@ public class TavernPanelView : PanelView
 		// the value is unchanged.
 		set
 		{
-			SetProperty(ref currentDailyReward, value, "CurrentDailyReward", null);
+			SetProperty(ref currentDailyReward, value, "CurrentDailyReward");
 			currentDailyRewardViewBinding.DataContext = currentDailyReward;
 		}
 	}

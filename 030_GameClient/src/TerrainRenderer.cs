@@ -50,16 +50,16 @@ public class TerrainRenderer : InterruptibleMultiStepRenderer
     /// </summary>
     private static readonly InterruptiblePooledRenderer.Settings terrainSettings = new InterruptiblePooledRenderer.Settings
     (
-        poolInitialSize: 1,
-        poolGrowthFactor: 1.5f,
-        showFramesPerItemBigPerfomace: 900,
-        showBigPerfomanceItemThreshold: 300,
-        showPerformancePeriodSeconds: 2.0f,
-        showFramesPerItemOkPerfomace: 100000,
-        showOkPerfomanceItemThreshold: 15000,
-        removeExpiredFramesPerItem: 2f,
-        removeExpiredFramesTotal: 20000,
-        profilingKey: "terrain"
+        1,
+        1.5f,
+        900,
+        300,
+        2.0f,
+        100000,
+        15000,
+        2f,
+        20000,
+        "terrain"
     );
 
     private TerrainRenderer() : base(terrainSettings, MapObjectEqualityComparer.Instance)

@@ -1,4 +1,3 @@
-using MapEditor.Commands;
 using Turbine.Threading.Deferrable;
 using UnityEngine;
 using GameShared;

@@ -12,6 +12,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.Bindings;
 using GameClient.PushNotifications;
 using Turbine.Unity;
+using Turbine.Collections;
 
 /// <summary>
 /// Acceleration panel for troop training in the selected building; speed-ups use troop-type items,
@@ -45,12 +46,12 @@ public class TrainingAccelerationModel : BaseAccelerationModel
 		bindingsCollection = new BindingsCollection (this);
 		
 		var remainingTimeBinding = Turbine.Bindings.Binding.Create( 
-			GameClient.ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding,
+			ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding,
 			"TrainingModel.SecondsRemaining" );
 		bindingsCollection.SetBinding(BaseAccelerationModel.TimeRemainingProperty, remainingTimeBinding);
 		
 		var costBinding = Turbine.Bindings.Binding.Create( 
-			GameClient.ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding,
+			ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding,
 			"FinishNowCost" );
 		bindingsCollection.SetBinding(FinishNowCostProperty, costBinding);
 		
@@ -74,7 +75,7 @@ public class TrainingAccelerationModel : BaseAccelerationModel
 			accelerators.Clear();
 		}
 		
-		TotalTime = GameClient.ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding.TrainingModel.TotalDuration;
+		TotalTime = ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding.TrainingModel.TotalDuration;
 		NotifyList<ItemModelEntry> list = ItemModel.Current.SortedItemEntries;
 		
 		for (int i = 0; i < list.Count; i++)
@@ -103,7 +104,7 @@ public class TrainingAccelerationModel : BaseAccelerationModel
 		base.UseAccelerator(itemDID, quantity, accEntry);
 		
 		var troopService = ServiceProvider.Current.GetRequiredService<TroopService>();
-		BuildingSelectionService selectionService = GameClient.ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>();
+		BuildingSelectionService selectionService = ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>();
 		var scheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
 		var speedupTargetID = selectionService.SelectedBuilding.TrainingModel.ProductionTarget;
 		// Captured before the request so the notification update targets the building that was
@@ -122,7 +123,7 @@ public class TrainingAccelerationModel : BaseAccelerationModel
 
 				AnalyticEventUtils.Speedup(speedupTargetID, selectionService.SelectedBuilding.TrainingModel.UnitTraining.DID, itemDID, quantity, inventoryResponse, preRequestItem);
 				
-				var inv = GameClient.ServiceProvider.Current.GetRequiredService<InventoryCache>();
+				var inv = ServiceProvider.Current.GetRequiredService<InventoryCache>();
 				// Applies the server's inventory reply before the notification update.
 				inv.UpdateInventory(inventoryResponse, GameShared.InventoryUpdateType.OTHER);
 

@@ -12,6 +12,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.Bindings;
 using GameClient.PushNotifications;
 using Turbine.Unity;
+using Turbine.Collections;
 
 /// <summary>
 /// Acceleration panel for trap training; same flow as the troop panel but offers trap speed-up
@@ -45,12 +46,12 @@ public class TrapTrainingAccelerationModel : BaseAccelerationModel
 		// Bindings read from the building selected at this moment, not from the model passed in
 		// arg.
 		var remainingTimeBinding = Turbine.Bindings.Binding.Create( 
-			GameClient.ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding,
+			ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding,
 			"TrainingModel.SecondsRemaining" );
 		bindingsCollection.SetBinding(BaseAccelerationModel.TimeRemainingProperty, remainingTimeBinding);
 		
 		var costBinding = Turbine.Bindings.Binding.Create( 
-			GameClient.ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding,
+			ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding,
 			"FinishNowCost" );
 		bindingsCollection.SetBinding(FinishNowCostProperty, costBinding);
 		
@@ -72,7 +73,7 @@ public class TrapTrainingAccelerationModel : BaseAccelerationModel
 			accelerators.Clear();
 		}
 		
-		TotalTime = GameClient.ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding.TrainingModel.TotalDuration;
+		TotalTime = ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>().SelectedBuilding.TrainingModel.TotalDuration;
 		NotifyList<ItemModelEntry> list = ItemModel.Current.SortedItemEntries;
 		
 		for (int i = 0; i < list.Count; i++)
@@ -99,7 +100,7 @@ public class TrapTrainingAccelerationModel : BaseAccelerationModel
 		base.UseAccelerator(itemDID, quantity, accEntry);
 		
 		var troopService = ServiceProvider.Current.GetRequiredService<TroopService>();
-		BuildingSelectionService selectionService = GameClient.ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>();
+		BuildingSelectionService selectionService = ServiceProvider.Current.GetRequiredService<GameClient.BuildingSelectionService>();
 		var speedupTargetID = selectionService.SelectedBuilding.TrainingModel.ProductionTarget;
 		var scheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
 		// Captured before the request so the notification update goes to the building that was
@@ -116,7 +117,7 @@ public class TrapTrainingAccelerationModel : BaseAccelerationModel
 			{
 				AnalyticEventUtils.Speedup(selectionService.SelectedBuilding.TrainingModel.ProductionTarget, selectionService.SelectedBuilding.TrainingModel.UnitTraining.DID, itemDID, quantity, inventoryResponse, preRequestItem);
 
-				var inv = GameClient.ServiceProvider.Current.GetRequiredService<InventoryCache>();
+				var inv = ServiceProvider.Current.GetRequiredService<InventoryCache>();
 				inv.UpdateInventory(inventoryResponse, GameShared.InventoryUpdateType.OTHER);
 				
 				UpdateNotification(buildingIID);

@@ -48,11 +48,11 @@ public class TroopDetailManager : NotificationMonoBehaviour
         // throws here.
         if (newValue.CombatClass == CombatClass.Trap)
         {
-            this.FocusTroopEntry = Turbine.ServiceProviderExtensions.GetRequiredService<ArmyModel>(Turbine.ServiceProvider.Current).TrapBag.GetOrCreateTroopEntry(newValue.DID);
+            this.FocusTroopEntry = Turbine.ServiceProviderExtensions.GetRequiredService<ArmyModel>(Turbine.ServiceProvider.Current).TrapBag.GetOrCreateTroopEntry(newValue.DID, 0);
         }
         else
         {
-            this.FocusTroopEntry = Turbine.ServiceProviderExtensions.GetRequiredService<ArmyModel>(Turbine.ServiceProvider.Current).ArmyBag.GetOrCreateTroopEntry(newValue.DID);
+            this.FocusTroopEntry = Turbine.ServiceProviderExtensions.GetRequiredService<ArmyModel>(Turbine.ServiceProvider.Current).ArmyBag.GetOrCreateTroopEntry(newValue.DID, 0);
         }
 
         // Traits are rebuilt for each unit; only troop definitions have traits.

@@ -8,8 +8,8 @@ using UnityEngine;
 using GameShared.Combat;
 using ServiceProvider = Turbine.ServiceProvider;
 
- using StaticResources = GameClient.StaticResources;
  using PanelViewService = GameClient.PanelViewService;
+using Combat = GameShared.Combat;
  
  /// <summary>
  /// Confirmation dialog for dismissing a number of one troop or trap type. Initialize must run
@@ -28,7 +28,7 @@ using ServiceProvider = Turbine.ServiceProvider;
             public int quantity
                 {
                  get {return quant;}
-                set { SetProperty(ref quant, value, () => quantity); }
+                set { SetProperty(ref quant, value, "quantity"); }
                 }
         } 
 
@@ -51,20 +51,20 @@ using ServiceProvider = Turbine.ServiceProvider;
        public TroopDimissQuantity Item
             {
                 get {return item;}
-                 set { SetProperty(ref item, value, () => Item); }    
+                 set { SetProperty(ref item, value, "Item"); }    
 
             }
 
         public string BodyText
 		{
 			get { return bodyText; }
-			set { SetProperty(ref bodyText, value, () => BodyText); }
+			set { SetProperty(ref bodyText, value, "BodyText"); }
 		}
 
         public string HeaderText
         {
             get { return headerText; }
-            set { SetProperty(ref headerText, value, () => HeaderText); }
+            set { SetProperty(ref headerText, value, "HeaderText"); }
         }
 
        
@@ -74,7 +74,7 @@ using ServiceProvider = Turbine.ServiceProvider;
                  get { return troop; }
                  set
                  {
-                     SetProperty(ref troop, value, () => Troop);
+                     SetProperty(ref troop, value, "Troop");
                      // Uses the troop field just assigned by SetProperty. Traps are counted in the
                      // TRAP group and everything else in BASE, so a trap is never looked up among
                      // base troops.
@@ -117,11 +117,11 @@ using ServiceProvider = Turbine.ServiceProvider;
 			set { 
 				// The first SetProperty stores the raw value. The second one replaces it with the
 				// clamped value, so bindings can see both changes.
-				SetProperty(ref quantity, value, () => Quantity);
+				SetProperty(ref quantity, value, "Quantity");
                 // Mathf.Clamp takes (value, min, max). Here MinValue is passed as the value and
                 // Quantity as the minimum, so a Quantity of 5 with MinValue 1 and Count 10 stores
                 // 5.
-                SetProperty(ref quantity, Mathf.Clamp(MinValue, Quantity, troopDetailManager.FocusTroopEntry.Count), () => Quantity);
+                SetProperty(ref quantity, Mathf.Clamp(MinValue, Quantity, troopDetailManager.FocusTroopEntry.Count), "Quantity");
                 UpdateBodyText();
 			}
 		}
@@ -129,13 +129,13 @@ using ServiceProvider = Turbine.ServiceProvider;
 		public int MinValue
 		{
 			get { return minValue; }
-			set { SetProperty(ref minValue, value, () => MinValue); }
+			set { SetProperty(ref minValue, value, "MinValue"); }
 		}
 
         public string ConfirmText
              {
                  get {return confirmText;}
-                   set { SetProperty(ref confirmText, value, () => ConfirmText); }
+                   set { SetProperty(ref confirmText, value, "ConfirmText"); }
              }
 
         /// <summary>
@@ -169,8 +169,8 @@ using ServiceProvider = Turbine.ServiceProvider;
         static ArmyModel.ArmyGroup GetArmyGroup(global::GameShared.Combat.ICombatUnit combatUnit)
         {
             return combatUnit.CombatClass == Combat.CombatClass.Trap
-                ? ArmyModel.ArmyGroup.TRAP
-                : ArmyModel.ArmyGroup.BASE;
+                ? ArmyModel.ArmyGroup.Trap
+                : ArmyModel.ArmyGroup.Army;
         }
 
         private void DismissTroop()

@@ -9,9 +9,9 @@ using Turbine;
 using Turbine.Unity;
 using UnityEngine;
 using Turbine.Threading.Deferrable;
-using PromiseDefer = Turbine.Threading.Deferrable.Defer;
 using Turbine.ComponentModel;
 using Turbine.Logging;
+using Combat = GameShared.Combat;
 
 /// <summary>
 /// Drives the healing panel. It keeps one entry per wounded troop type, adds up the buffed resource

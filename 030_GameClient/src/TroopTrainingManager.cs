@@ -100,7 +100,7 @@ public class TroopTrainingManager : NotificationMonoBehaviour, IInitializable
     public ICombatUnit FocusTroop
     {
         get { return focusTroop; }
-        set { SetProperty(ref focusTroop, value, OnFocusTroopChanged); }
+        set { SetProperty(ref focusTroop, value, "FocusTroop", OnFocusTroopChanged); }
     }
 
     private void OnFocusTroopChanged(ICombatUnit oldValue, ICombatUnit newValue)
@@ -119,7 +119,7 @@ public class TroopTrainingManager : NotificationMonoBehaviour, IInitializable
         ArmyModel armyModel = ServiceProvider.Current.GetRequiredService<ArmyModel>();
 
         UpdateFocusTroopCount();
-        FocusTroopEntry = armyModel.ArmyBag.GetOrCreateTroopEntry(newValue.DID);
+        FocusTroopEntry = armyModel.ArmyBag.GetOrCreateTroopEntry(newValue.DID, 0);
         InstantCost = GoldConversionUtils.CalculateInstantCost(Costs, RealTrainingTime, TrainingCount);
         TrainCommand.SafeUpdate();
         TrainNowCommand.SafeUpdate();

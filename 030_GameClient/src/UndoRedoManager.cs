@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MapEditor.Commands;
 using UnityEngine;
 using GameShared.Map;
 

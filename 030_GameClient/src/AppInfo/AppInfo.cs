@@ -63,12 +63,12 @@ namespace AppInfo
     {
         public static string PreferredLanguage
         {
-            get { return Turbine.Android.AppInfo.AndroidAppInfoProvider.Instance.PreferredLanguage; }
+            get { return Turbine.ServiceProviderExtensions.GetRequiredService<Turbine.Android.AppInfo.AndroidAppInfoProvider>(Turbine.ServiceProvider.Current).PreferredLanguage; }
         }
 
         public static string PreferredLocale
         {
-            get { return Turbine.Android.AppInfo.AndroidAppInfoProvider.Instance.PreferredLocale; }
+            get { return Turbine.ServiceProviderExtensions.GetRequiredService<Turbine.Android.AppInfo.AndroidAppInfoProvider>(Turbine.ServiceProvider.Current).PreferredLocale; }
         }
     }
 
@@ -91,12 +91,12 @@ namespace AppInfo
 
         public static float GetDeviceVolume()
         {
-            return Turbine.Android.AppInfo.AndroidAppInfoProvider.Instance.DeviceVolume;
+            return Turbine.ServiceProviderExtensions.GetRequiredService<Turbine.Android.AppInfo.AndroidAppInfoProvider>(Turbine.ServiceProvider.Current).DeviceVolume;
         }
 
         public static float GetDeviceBattery()
         {
-            return Turbine.Android.AppInfo.AndroidAppInfoProvider.Instance.DeviceBattery;
+            return Turbine.ServiceProviderExtensions.GetRequiredService<Turbine.Android.AppInfo.AndroidAppInfoProvider>(Turbine.ServiceProvider.Current).DeviceBattery;
         }
 
         public static string DeviceName

@@ -11,7 +11,6 @@ using Turbine.Threading;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;
-using Environment = Turbine.Environment;
 using ITaskScheduler = Turbine.Threading.Tasks.ITaskScheduler;
 
 namespace GameClient

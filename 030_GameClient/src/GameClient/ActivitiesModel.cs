@@ -68,9 +68,9 @@ namespace GameClient
         }
         public NotifyDictionary<ActivityEvent.KnownDisplayTags, ActivityEventList> VisibilityTagsToActivities { get => visibilityTagsToActivities; }
 
-        public ActivityEventList ActivityPanelActivities { get => VisibilityTagsToActivities[ActivityEvent.KnownDisplayTags.FullList]; }
+        public ActivityEventList ActivityPanelActivities { get => VisibilityTagsToActivities[ActivityEvent.KnownDisplayTags.activityPanel]; }
 
-        public ReadOnlyCollection<ActivityEvent> ActiveCachedActivities { get => activeCachedActivities; private set => SetProperty(ref activeCachedActivities, value); }
+        public ReadOnlyCollection<ActivityEvent> ActiveCachedActivities { get => activeCachedActivities; private set => SetProperty(ref activeCachedActivities, value, "ActiveCachedActivities"); }
         /// <summary>
         /// Reading this property can trigger a network refresh as a side effect; it returns null
         /// once disposal has begun.
@@ -84,7 +84,7 @@ namespace GameClient
                 AttemptRefresh();
                 return cachedActivities;
             }
-            private set => SetProperty(ref cachedActivities, value);
+            private set => SetProperty(ref cachedActivities, value, "CachedActivities");
         }
 
         public static ActivitiesModel Current => ServiceProvider.Current.GetRequiredService<ActivitiesModel>();
@@ -169,7 +169,7 @@ namespace GameClient
 
         public static bool CheckIfActivityIsAnOffer(ActivityEvent scheduledActivity)
         {
-            return scheduledActivity.DisplayTags.Contains(ActivityEvent.KnownDisplayTags.Offer);
+            return scheduledActivity.DisplayTags.Contains(ActivityEvent.KnownDisplayTags.offerPanel);
         }
 
         /// <summary>

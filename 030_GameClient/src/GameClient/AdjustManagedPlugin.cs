@@ -41,7 +41,7 @@ namespace GameClient
 				}
 			}
 		}
-		protected override void OnInitialized(ClientBootstrapper clientBootstrapper)
+		protected internal override void OnInitialized(ClientBootstrapper clientBootstrapper)
 		{
 			// Re-initialisation disposes the previous target first, so its native component is
 			// destroyed before a new one is created.

@@ -3,6 +3,7 @@ using UnityEngine;
 using GameClient.Allegiance;
 using GameShared;
 using System;
+using Turbine.Threading.Deferrable;
 
 namespace GameClient
 {

@@ -8,6 +8,7 @@ using Turbine;
 using Turbine.ComponentModel;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
+using GameShared.Error;
 
 namespace GameClient
 {

@@ -32,7 +32,7 @@ namespace GameClient
                         }
 
                         return
-                            gamePlayerInfoService.SetAllegianceTagDeferred(newTag, isGift: false, useBoost: true)
+                            gamePlayerInfoService.SetAllegianceTagDeferred(newTag, false, true)
                                 .Then(unityTaskScheduler, (inventoryResponse) =>
                                 {
                                     UpdateInventory(inventoryResponse);
@@ -72,7 +72,7 @@ namespace GameClient
                 if (confirmUseCommand == null)
                 {
                     confirmUseCommand = new PromiseCommand(arg =>
-                        gamePlayerInfoService.SetAllegianceTagDeferred(newTag, isGift: false, useBoost: false)
+                        gamePlayerInfoService.SetAllegianceTagDeferred(newTag, false, false)
                             .Then(unityTaskScheduler, (inventoryResponse) =>
                             {
                                 UpdateInventory(inventoryResponse);

@@ -918,6 +918,14 @@ namespace GameClient
         }
 
         /// <summary>
+        /// Puts the chosen troops into the march request.
+        /// </summary>
+        private void UpdateMarchRequest()
+        {
+            marchRequest.loadout = CreateMarchLoadout();
+        }
+
+        /// <summary>
         /// Converts all troops in scroll view to a version that can be transmitted over network
         /// </summary>
         /// <returns>A list of marching troop data</returns>

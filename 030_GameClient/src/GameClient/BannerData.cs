@@ -24,7 +24,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<DataID>(ref this.sigil, value, "Sigil", null);
+                this.SetProperty<DataID>(ref this.sigil, value, "Sigil");
                 // The record lookup is skipped when no service provider exists, so the ID can be
                 // set without static data loaded. The matching Data property then keeps its old
                 // value.
@@ -43,7 +43,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<BannerSigil>(ref this.sigilData, value, "SigilData", null);
+                this.SetProperty<BannerSigil>(ref this.sigilData, value, "SigilData");
             }
         }
 
@@ -55,7 +55,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<DataID>(ref this.sigilColor, value, "SigilColor", null);
+                this.SetProperty<DataID>(ref this.sigilColor, value, "SigilColor");
                 if (ServiceProvider.Current != null)
                 {
                     SigilColorData = StaticDataProvider.Get<BannerColorTable>().Get(SigilColor);
@@ -71,7 +71,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<BannerColor>(ref this.sigilColorData, value, "SigilColorData", null);
+                this.SetProperty<BannerColor>(ref this.sigilColorData, value, "SigilColorData");
             }
         }
 
@@ -84,7 +84,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<DataID>(ref this.background, value, "Background", null);
+                this.SetProperty<DataID>(ref this.background, value, "Background");
                 if (ServiceProvider.Current != null)
                 {
                     BackgroundData = StaticDataProvider.Get<BannerBackgroundTable>().Get(Background);
@@ -100,7 +100,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<BannerBackground>(ref this.backgroundData, value, "BackgroundData", null);
+                this.SetProperty<BannerBackground>(ref this.backgroundData, value, "BackgroundData");
             }
         }
 
@@ -112,7 +112,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<DataID>(ref this.primaryColor, value, "PrimaryColor", null);
+                this.SetProperty<DataID>(ref this.primaryColor, value, "PrimaryColor");
                 if (ServiceProvider.Current != null)
                 {
                     PrimaryColorData = StaticDataProvider.Get<BannerColorTable>().Get(PrimaryColor);
@@ -128,7 +128,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<BannerColor>(ref this.primaryColorData, value, "PrimaryColorData", null);
+                this.SetProperty<BannerColor>(ref this.primaryColorData, value, "PrimaryColorData");
             }
         }
 
@@ -140,7 +140,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<DataID>(ref this.secondaryColor, value, "SecondaryColor", null);
+                this.SetProperty<DataID>(ref this.secondaryColor, value, "SecondaryColor");
                 if (ServiceProvider.Current != null)
                 {
                     SecondaryColorData = StaticDataProvider.Get<BannerColorTable>().Get(SecondaryColor);
@@ -156,7 +156,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<BannerColor>(ref this.secondaryColorData, value, "SecondaryColorData", null);
+                this.SetProperty<BannerColor>(ref this.secondaryColorData, value, "SecondaryColorData");
             }
         }
 
@@ -180,7 +180,7 @@ namespace GameClient
             }
             set
             { 
-                this.SetProperty<DataID>(ref this.bannerDID, value, "BannerDID", null);
+                this.SetProperty<DataID>(ref this.bannerDID, value, "BannerDID");
                 // DataID.Invalid clears the ID without touching the parts. Any other ID copies
                 // that house banner's design into them.
                 if (this.bannerDID != DataID.Invalid)
@@ -199,7 +199,7 @@ namespace GameClient
             }
             set
             {
-                this.SetProperty<BannerDesc>(ref this.bannerDescription, value, "BannerDescription", null);
+                this.SetProperty<BannerDesc>(ref this.bannerDescription, value, "BannerDescription");
                 // Assigning null only clears the stored description and leaves the current parts
                 // in place.
                 if (bannerDescription != null)

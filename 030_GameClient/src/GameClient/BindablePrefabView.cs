@@ -1,6 +1,7 @@
 using Turbine.Unity;
 using UnityEngine;
 using Turbine.Logging;
+using Turbine.Threading.Deferrable;
 
 namespace GameClient
 {

@@ -6,6 +6,7 @@ using Turbine;
 using Turbine.Collections;
 using Turbine.Logging;
 using UnityEngine;
+using Turbine.Threading.Tasks;
 
 namespace GameClient
 {

@@ -10,6 +10,7 @@ using Turbine.Bindings;
 using Turbine.ComponentModel;
 using Turbine.Logging;
 using Turbine.Threading.Tasks;
+using Turbine.Threading.Deferrable;
 
 namespace GameClient
 {

@@ -7,6 +7,7 @@ using Turbine.ComponentModel;
 using GameShared;
 using Turbine.Logging;
 using Turbine.Threading.Tasks;
+using Turbine.Threading.Deferrable;
 
 namespace GameClient
 {
@@ -256,7 +257,7 @@ namespace GameClient
 					// Troops are reloaded and overwrite the cached inventory. GetService may
 					// return null here, unlike GetRequiredService.
 					ServiceProvider.Current.GetService<TroopServiceClient.TroopService>()
-						.GetTroopsDeferred().Then( taskScheduler, invResponse => { inventoryCache.UpdateInventory( invResponse, InventoryUpdateType.Overwrite ); } );
+						.GetTroopsDeferred().Then( taskScheduler, invResponse => { inventoryCache.UpdateInventory( invResponse, InventoryUpdateType.FullBagOverwrite ); } );
 					
 					// HealingModel is refreshed with null. Panels and selection are always cleared
 					// here, whatever panel is open.

@@ -560,7 +560,7 @@ namespace GameClient
         public int CurrentCastleLevel
         {
             get { return currentCastleLevel; }
-            set { SetProperty(ref currentCastleLevel, value); }
+            set { SetProperty(ref currentCastleLevel, value, "CurrentCastleLevel"); }
         }
         private int currentCastleLevel;
 

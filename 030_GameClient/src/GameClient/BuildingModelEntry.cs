@@ -99,7 +99,7 @@ namespace GameClient {
                 }
                 // Static data is resolved before the change is raised, so listeners reacting to
                 // BuildingDID already see the matching BuildingStaticData.
-                SetProperty(ref m_buildingDID, value, () => BuildingDID);
+                SetProperty(ref m_buildingDID, value, "BuildingDID");
             }
         }
 
@@ -107,7 +107,7 @@ namespace GameClient {
         {
             get { return m_level; }
             private set { 
-                if(SetProperty(ref m_level, value, () => Level)) {
+                if(SetProperty(ref m_level, value, "Level")) {
                     try {
                         var plaqueProg = StaticDataProvider.Get<ProgressionTable>().Get<string>(DataID.GetOrCreate(plaqueSpriteProgName));
                         // Progression values are indexed from zero while levels start at one, so
@@ -141,7 +141,7 @@ namespace GameClient {
 
         public string PlaqueSprite {
             get { return plaqueSprite; }
-            set { SetProperty(ref plaqueSprite, value, () => PlaqueSprite); }
+            set { SetProperty(ref plaqueSprite, value, "PlaqueSprite"); }
         }
 
         [JsonProperty]
@@ -149,22 +149,22 @@ namespace GameClient {
 
         public long Slot { 
             get { return slot; }
-            set { SetProperty(ref slot, value, () => Slot); }
+            set { SetProperty(ref slot, value, "Slot"); }
         }
 
         public DateTime LastUse {
             get { return lastUse; }
-            set { SetProperty(ref lastUse, value, () => LastUse); }
+            set { SetProperty(ref lastUse, value, "LastUse"); }
         }
 
         public GameObject BuildingPrefab {
             get { return buildingPrefab; }
-            private set { SetProperty( ref buildingPrefab, value, () => BuildingPrefab); }
+            private set { SetProperty( ref buildingPrefab, value, "BuildingPrefab"); }
         }
 
         public GameObject NextLevelBuildingPrefab {
             get { return nextLevelBuildingPrefab; }
-            private set { SetProperty( ref nextLevelBuildingPrefab, value, () => NextLevelBuildingPrefab); }
+            private set { SetProperty( ref nextLevelBuildingPrefab, value, "NextLevelBuildingPrefab"); }
         }
 
         public GameObject GameObject {
@@ -178,7 +178,7 @@ namespace GameClient {
             get { return m_productionModel; }
             // The change callback detaches the old production model and attaches the new one;
             // IsUpgrading then follows from whether a model is present.
-            private set { if(SetProperty( ref m_productionModel, value, () => ProductionModel, OnBuildingProductionModelChange )){
+            private set { if(SetProperty( ref m_productionModel, value, "ProductionModel", OnBuildingProductionModelChange )){
                     IsUpgrading = null != ProductionModel;
                 }
             }
@@ -194,7 +194,7 @@ namespace GameClient {
 
         public bool IsDestroyable {
             get { return isDestroyable; }
-            set { SetProperty(ref isDestroyable, value, () => IsDestroyable); }
+            set { SetProperty(ref isDestroyable, value, "IsDestroyable"); }
         }
 
         public IPromise GatheringPromise {
@@ -293,7 +293,7 @@ namespace GameClient {
 		public BuildingTrainingModel TrainingModel { 
 			get{ return trainingModel; } 
 			set{
-				if(SetProperty (ref trainingModel, value, () => TrainingModel)){
+				if(SetProperty (ref trainingModel, value, "TrainingModel")){
 					IsTraining = null != TrainingModel;
 				}			
 			}
@@ -303,7 +303,7 @@ namespace GameClient {
         public BuildingCraftingModel CraftingModel {
             get { return craftingModel; }
             set {
-                if (SetProperty(ref craftingModel, value, () => CraftingModel)) {
+                if (SetProperty(ref craftingModel, value, "CraftingModel")) {
                     IsCrafting = null != CraftingModel;
                 }
             }
@@ -313,7 +313,7 @@ namespace GameClient {
         public BuildingHealingModel HealingModel {
             get { return healingModel; }
             set {
-                SetProperty(ref healingModel, value, () => HealingModel);
+                SetProperty(ref healingModel, value, "HealingModel");
             }
         }
 
@@ -321,7 +321,7 @@ namespace GameClient {
         public BuildingResearchingModel ResearchingModel {
             get { return researchingModel; }
             set {
-                SetProperty(ref researchingModel, value, () => ResearchingModel);
+                SetProperty(ref researchingModel, value, "ResearchingModel");
             }
         }
 
@@ -329,7 +329,7 @@ namespace GameClient {
         public bool IsHealing {
             get { return isHealing; }
             set {
-                if (SetProperty(ref isHealing, value, () => IsHealing)) {
+                if (SetProperty(ref isHealing, value, "IsHealing")) {
                     UpdateCanUpgrade();
                 }
             }
@@ -339,7 +339,7 @@ namespace GameClient {
         public bool IsTraining {
             get { return isTraining; }
             set {
-                if (SetProperty(ref isTraining, value, () => IsTraining)) {
+                if (SetProperty(ref isTraining, value, "IsTraining")) {
                     UpdateCanUpgrade();
                     // When training ends while this building is selected, its panels close and the
                     // selection is cleared, so no training view stays open on an idle building.
@@ -355,7 +355,7 @@ namespace GameClient {
         public bool IsCrafting {
             get { return isCrafting; }
             set {
-                if (SetProperty(ref isCrafting, value, () => IsCrafting)) {
+                if (SetProperty(ref isCrafting, value, "IsCrafting")) {
                     UpdateCanUpgrade();
                 }
             }
@@ -365,7 +365,7 @@ namespace GameClient {
         public bool IsResearching {
             get { return isResearching; }
             set {
-                if (SetProperty(ref isResearching, value, () => IsResearching)) {
+                if (SetProperty(ref isResearching, value, "IsResearching")) {
                     UpdateCanUpgrade();
                 }
             }
@@ -375,7 +375,7 @@ namespace GameClient {
         public bool IsUpgrading {
             get { return isUpgrading; }
             set {
-                if (SetProperty(ref isUpgrading, value, () => IsUpgrading)) {
+                if (SetProperty(ref isUpgrading, value, "IsUpgrading")) {
                     UpdateCanUpgrade();
                     UpdateIsDestroyable();
                     SetUpgradeRequirementsMet();
@@ -385,7 +385,7 @@ namespace GameClient {
 
         public bool CanUpgrade {
             get { return canUpgrade; }
-            set { SetProperty(ref canUpgrade, value, () => CanUpgrade); }
+            set { SetProperty(ref canUpgrade, value, "CanUpgrade"); }
         }
 
         private int maxBuildingLevel;
@@ -409,7 +409,7 @@ namespace GameClient {
         private BuildingHarvestingModel m_harvestingModel;
         public BuildingHarvestingModel HarvestingModel {
             get { return m_harvestingModel; }
-            private set { SetProperty( ref m_harvestingModel, value, () => HarvestingModel); }
+            private set { SetProperty( ref m_harvestingModel, value, "HarvestingModel"); }
         }
 
         public const string HarvestingModelPropertyName = "HarvestingModel";
@@ -601,11 +601,11 @@ namespace GameClient {
             get { return !IsEmpty; }
         }
 
-        public bool UpgradeSoftMet { get { return upgradeSoftMet; } set { SetProperty(ref upgradeSoftMet, value, () => UpgradeSoftMet); } }
+        public bool UpgradeSoftMet { get { return upgradeSoftMet; } set { SetProperty(ref upgradeSoftMet, value, "UpgradeSoftMet"); } }
         
         private bool upgradeSoftMet = false;
 
-        public bool UpgradeHardMet { get { return upgradeHardMet; } set { SetProperty(ref upgradeHardMet, value, () => UpgradeHardMet); } }
+        public bool UpgradeHardMet { get { return upgradeHardMet; } set { SetProperty(ref upgradeHardMet, value, "UpgradeHardMet"); } }
         
         private bool upgradeHardMet = false;
         
@@ -706,7 +706,7 @@ namespace GameClient {
         private long finishNowCost = 10;
         public long FinishNowCost {
             get { return finishNowCost; }
-            set { SetProperty(ref finishNowCost, value, () => FinishNowCost); }
+            set { SetProperty(ref finishNowCost, value, "FinishNowCost"); }
         }
         
         /// <summary>

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Turbine.Bindings;
 using GameClient.Map;
+using Turbine;
 
 namespace GameClient {
 	/// <summary>

@@ -8,6 +8,7 @@ using FeedServiceClient;
 using ChatServiceClient;
 using GameShared;
 using GameClient.Allegiance;
+using Turbine;
 
 namespace GameClient
 {

@@ -207,7 +207,7 @@ namespace GameClient
         public IPromise InitializeDeferred()
         {
             return ChatFeed.Current.InitializeDeferred()
-                .Then(() => Initialized = true)
+                .Then(() => { Initialized = true; })
                 .Catch(ex =>
                 {
                     Initialized = false;

@@ -24,7 +24,7 @@ namespace GameClient
 			var gex = ex as GameException<CommonError>;
 			if (gex == null)
 			{
-				gex = new GameException<CommonError>(CommonError.Unknown, ex);
+				gex = new GameException<CommonError>(CommonError.Unhandled, ex);
 			}
 				
 			gex.Handle();
@@ -44,7 +44,7 @@ namespace GameClient
 			{
 				switch (error.status)
 				{
-					case CommonError.PlayerGridPositionInUse:
+					case CommonError.IncorrectState:
 						ResyncService.Current.RequestResync(error, ResyncReason.OutOfSync);
 						break;
 				}

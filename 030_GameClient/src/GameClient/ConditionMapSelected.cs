@@ -1,4 +1,6 @@
 using GameShared.ClientLogic;
+using GameClient.Map;
+using Turbine;
 
 namespace GameClient
 {
@@ -7,7 +9,13 @@ namespace GameClient
     /// </summary>
     internal class ConditionMapSelected : IClientConditionLogic
     {
-
-
+        /// <summary>
+        /// Met while a location on the map is selected.
+        /// </summary>
+        public bool MeetsCondition(string[] parameters)
+        {
+            var mapSelectionModel = ServiceProviderExtensions.GetRequiredService<MapSelectionModel>(ServiceProvider.Current);
+            return mapSelectionModel.SelectedMapCoord.HasValue;
+        }
     }
 }

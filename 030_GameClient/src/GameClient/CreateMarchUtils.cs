@@ -15,6 +15,7 @@ using MarchServiceClient;
 using UnityEngine;
 using GameShared.Error;
 using MarchService = MarchServiceClient.MarchService;
+using Turbine;
 
 namespace GameClient
 {

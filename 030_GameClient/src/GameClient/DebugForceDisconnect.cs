@@ -33,7 +33,7 @@ namespace GameClient
 
             Log.Info("Forcing disconnect.");
             // A null or empty reason falls back to "Feed requested.".
-            game.Disconnect(allowReconnect: false, reason: (string.IsNullOrEmpty(eventData.Reason) ? "Feed requested." : eventData.Reason));
+            game.Disconnect(reason: (string.IsNullOrEmpty(eventData.Reason) ? "Feed requested." : eventData.Reason));
         }
     }
 }

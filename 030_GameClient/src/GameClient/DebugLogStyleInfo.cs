@@ -48,7 +48,7 @@ namespace GameClient
             var w = new StringWriter();
             // Selectors are written into the same StringWriter, so they appear inline with the
             // surrounding text.
-            var writer = new StyleSheetWriter(w, isStandardFormat: false);
+            var writer = new StyleSheetWriter(w, disposeBaseWriter: false);
 
             foreach (RaycastResult result in raycastResults)
             {

@@ -379,7 +379,7 @@ namespace GameClient
         /// Toasts go on the notification queue, not the panel queue, so they do not wait behind
         /// dialogs. An empty sprite name keeps the model's default sprite.
         /// </summary>
-        public static void CreateCookie(string title, string message, CookieType type, string spriteName = "")
+        public static void CreateCookie(string title, string message, CookieType type = CookieType.SLOW, string spriteName = "")
         {
             NotificationModel model = new NotificationModel()
             {

@@ -84,8 +84,8 @@ namespace GameClient
 			// The dialog sends the language code to SetLocalePrefsCommand only when the user
 			// confirms.
 			DialogUtils.ConfirmDialog(text, proceedController, proceedCommand, 
-				cancelButtonText: cancelButtonText,
-				proceedArgument:proceedArgument);
+				cancelText: cancelButtonText,
+				confirmCommandParameter:proceedArgument);
 		}
 		
 		public ListView ParentListView { get; set; }

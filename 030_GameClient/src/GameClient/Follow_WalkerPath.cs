@@ -339,7 +339,7 @@ namespace GameClient
 					else if (currentWaypoint.WayPointType == WalkerWayPoint.eWayPointType.DespawnPoint) {
 						Despawn();
 					}
-					else if (currentWaypoint.WayPointType == WalkerWayPoint.eWayPointType.Waypoint) {
+					else if (currentWaypoint.WayPointType == WalkerWayPoint.eWayPointType.PassPoint) {
 						NextWaypoint();
 					}
 				}

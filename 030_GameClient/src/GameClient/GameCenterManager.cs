@@ -142,7 +142,7 @@ namespace GameClient
 					// rejects the promise, when it is not.
 					accountAccessInfo.Timestamp = long.Parse(data.timestamp);
 					accountAccessInfo.BundleId = AppInfo.Version.BundleIdentifier;
-					return accountAccessInfo;
+					return (AccountAccessInfo)accountAccessInfo;
 				});
 			});
         }

@@ -390,7 +390,7 @@ namespace GameClient
                 var assetLoadingTracker = Turbine.ServiceProvider.Current.GetService<IAssetLoadingTracker>();
                 // This switches asset tracking to the primary scene's group before that scene
                 // becomes active.
-                assetLoadingTracker.SetActiveGroup(gameModeConfig.PrimaryScene);
+                assetLoadingTracker.ActiveGroupName = gameModeConfig.PrimaryScene;
 
                 var setActiveSceneRegionID = ProfileRegionId.Create<GameModeManager>(string.Format("SetActiveScene.{0}.SetActiveScene", gameModeConfig.PrimaryScene));
                 using (profiler.Capture(setActiveSceneRegionID))

@@ -41,7 +41,7 @@ namespace GameClient
         {
             get
             {
-                return GatherEvent.EventType;
+                return EventType;
             }
         }
     }

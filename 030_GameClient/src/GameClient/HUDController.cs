@@ -165,7 +165,7 @@ namespace GameClient
       var buildingSelectionService = ServiceProvider.Current.GetService<BuildingSelectionService>();
       // A tap shows the HUD only when no building is selected and no panel or feedback panel is
       // open.
-      if (buildingSelectionService.SelectedPlatform == null && PanelViewService.Current.PanelViewStack.CurrentPanelType == eUIPanelType.None && PanelViewService.Current.FeedbackStack.CurrentPanelType == eUIPanelType.None)
+      if (buildingSelectionService.SelectedPlatform == null && PanelViewService.Current.PanelViewStack.CurrentPanelType == PanelType.None && PanelViewService.Current.FeedbackStack.CurrentPanelType == PanelType.None)
       {
         Animate(true);
       }

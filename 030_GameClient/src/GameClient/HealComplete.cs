@@ -2,6 +2,7 @@ using FeedServiceClient;
 using GameShared;
 using Newtonsoft.Json;
 using Turbine;
+using Turbine.Logging;
 
 namespace GameClient
 {

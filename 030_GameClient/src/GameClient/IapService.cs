@@ -142,7 +142,7 @@ namespace GameClient
             {
                 case RuntimePlatform.IPhonePlayer:
                 case RuntimePlatform.OSXPlayer:
-                    StorePlatform = OfferService.KnownStorePlatform.Apple;
+                    StorePlatform = OfferService.KnownStorePlatform.apple;
                     break;
 
                 case RuntimePlatform.Android:
@@ -153,13 +153,13 @@ namespace GameClient
                             throw new UnityEngine.Purchasing.Security.StoreNotSupportedException($"We currently have no support for the {StandardPurchasingModule.Instance().androidStore} store on android.");
                         }
                     })).GetResult();
-                    StorePlatform = OfferService.KnownStorePlatform.Google;
+                    StorePlatform = OfferService.KnownStorePlatform.google;
                     break;
 
                 default:
                     if (unityEnvironment.IsEditor)
                     {
-                        StorePlatform = OfferService.KnownStorePlatform.Debug;
+                        StorePlatform = OfferService.KnownStorePlatform.testing;
                     }
                     else
                     {

@@ -1,3 +1,4 @@
+using Turbine;
 namespace GameClient
 {
     using GameShared;

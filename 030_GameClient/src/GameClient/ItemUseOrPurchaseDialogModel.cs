@@ -30,7 +30,7 @@ namespace GameClient
             get { return itemStaticData; }
             set
             {
-                SetProperty(ref itemStaticData, value, () => ItemStaticData);
+                SetProperty(ref itemStaticData, value, "ItemStaticData");
                 UpdateItemModel();
             }
         }
@@ -38,19 +38,19 @@ namespace GameClient
         public global::ItemModelEntry PlayerItem
         {
             get { return playerItemModelEntry; }
-            set { SetProperty(ref playerItemModelEntry, value, () => PlayerItem); }
+            set { SetProperty(ref playerItemModelEntry, value, "PlayerItem"); }
         }
 
         public long TotalCost
         {
             get { return totalCost; }
-            set { SetProperty(ref  totalCost, value, () => TotalCost); }
+            set { SetProperty(ref  totalCost, value, "TotalCost"); }
         }
 
         public GameShared.StoreItemEntry StoreItem
         {
             get { return storeItem; }
-            set { SetProperty(ref storeItem, value, () => StoreItem); }
+            set { SetProperty(ref storeItem, value, "StoreItem"); }
         }
 
         public bool BuyOnly
@@ -58,7 +58,7 @@ namespace GameClient
             get { return buyOnly; }
             set
             {
-                SetProperty(ref buyOnly, value, () => BuyOnly);
+                SetProperty(ref buyOnly, value, "BuyOnly");
                 UpdateItemModel();
             }
         }
@@ -70,31 +70,31 @@ namespace GameClient
         public bool HasUsableItem
         {
             get { return this.hasUsableItem; }
-            protected set { SetProperty(ref this.hasUsableItem, value, () => HasUsableItem); }
+            protected set { SetProperty(ref this.hasUsableItem, value, "HasUsableItem"); }
         }
 
         public virtual string BodyText
         {
             get { return this.bodyText; }
-            set { SetProperty(ref this.bodyText, value, () => BodyText); }
+            set { SetProperty(ref this.bodyText, value, "BodyText"); }
         }
 
         public virtual string LocalizablePurchaseText
         {
             get { return this.localizablePurchaseText; }
-            set { SetProperty(ref this.localizablePurchaseText, value, () => LocalizablePurchaseText); }
+            set { SetProperty(ref this.localizablePurchaseText, value, "LocalizablePurchaseText"); }
         }
 
         public virtual string LocalizableUseText
         {
             get { return this.localizableUseText; }
-            set { SetProperty(ref this.localizableUseText, value, () => LocalizableUseText); }
+            set { SetProperty(ref this.localizableUseText, value, "LocalizableUseText"); }
         }
 
         public virtual string HeaderText
         {
             get { return this.headerText; }
-            set { SetProperty(ref this.headerText, value, () => HeaderText); }
+            set { SetProperty(ref this.headerText, value, "HeaderText"); }
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace GameClient
                     if (item.BoostGranted != DataID.Invalid)
                     {
                         var boostService = ServiceProvider.Current.GetService<BoostService>();
-                        return boostService.BoostDeferred(StoreItem.Item).Then(response =>
+                        return boostService.BoostDeferred(StoreItem.Item, true).Then(response =>
                         {
                             InventoryCache.UpdateInventoryCache(response,
                                 InventoryUpdateType.AutoInventory);

@@ -112,7 +112,7 @@ namespace GameClient
             // Each step runs on the Unity scheduler so the admin box is updated from the main
             // thread.
             webRequest.GetRequestStreamDeferred()
-                .ThenWaitFor<Stream, IWebResponse>((requestStream) =>
+                .ThenWaitFor<Stream, IWebResponse>(scheduler, (requestStream) =>
                     {
                         adminBox.AddOutputText("Sending request");
 
@@ -122,14 +122,14 @@ namespace GameClient
                         requestStream.Close();
 
                         return webRequest.GetResponseDeferred();
-                    }, scheduler)
-                .ThenWaitFor<IWebResponse, Stream>((response) =>
+                    })
+                .ThenWaitFor<IWebResponse, Stream>(scheduler, (response) =>
                     {
                         adminBox.AddOutputText("Getting response");
 
                         return response.GetResponseStreamDeferred();
-                    }, scheduler)
-                .Then((responseStream) =>
+                    })
+                .Then(scheduler, (responseStream) =>
                     {
                         XmlDocument xmlDocument = new XmlDocument();
                         // A null resolver stops the response XML from fetching external entities
@@ -149,13 +149,13 @@ namespace GameClient
                             adminBox.AddOutputText(message.InnerText);
                         }
 
-                    }, scheduler)
-                .Catch((Exception ex) =>
+                    })
+                .Catch(scheduler, (Exception ex) =>
                     {
                         // Any failure along the chain, from network to XML parsing, is shown as
                         // the full exception text.
                         adminBox.AddOutputText(ex.ToString());
-                    }, scheduler);
+                    });
 
             return true;
         }
@@ -251,10 +251,10 @@ namespace GameClient
                             adminBox.AddOutputText(string.Format("Loaded new strings for locale {0}", languageCode));
                         });
                     })
-                .Catch((Exception ex) =>
+                .Catch(scheduler, (Exception ex) =>
                     {
                         adminBox.AddOutputText(ex.ToString());
-                    }, scheduler);
+                    });
 
             return true;
         }

@@ -1,5 +1,6 @@
 using GameClient.Map;
 using Turbine;
+using Turbine.Logging;
 
 namespace GameClient
 {

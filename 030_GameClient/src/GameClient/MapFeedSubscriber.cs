@@ -5,6 +5,7 @@ using Turbine;
 using FeedServiceClient;
 using GameShared.Map;
 using MapServiceClient;
+using Turbine.Threading.Deferrable;
 
 namespace GameClient
 {

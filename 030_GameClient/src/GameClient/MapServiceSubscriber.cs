@@ -7,6 +7,7 @@ using Turbine.Threading.Tasks;
 using System;
 using System.Collections.Generic;
 using GameClient.SeatsOfPower.FeedEvents;
+using Turbine;
 
 namespace GameClient
 {

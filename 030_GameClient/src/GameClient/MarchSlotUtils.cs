@@ -65,7 +65,7 @@ namespace GameClient
             }
 
             // A march counts as gathering when its marchDef equals the gathering constant.
-            if (MyMarchesCache.Current.MyActiveMarches.Any(x => x.marchDef == GameShared.MarchServiceClient.Constants.GATHERING_MARCH_DEF_NAME))
+            if (MyMarchesCache.Current.MyActiveMarches.Any(x => x.marchDef == MarchServiceClient.Constants.GATHERING_MARCH_DEF_NAME))
             {
                 availability = MarchOwnership.CurrentlyGathering;
                 return true;

@@ -65,7 +65,7 @@ namespace GameClient
             get { return unread; }
             // The callback receives the old and new values. It runs only when SetProperty reports
             // that the value changed.
-            set { SetProperty(ref unread, value, ReadStatusChanged); }
+            set { SetProperty(ref unread, value, "Unread", ReadStatusChanged); }
         }
 
         public FeedEventData FeedEventData

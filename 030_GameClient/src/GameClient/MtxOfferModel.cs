@@ -17,6 +17,7 @@ using Turbine.Threading.Tasks;
 using Turbine.Unity.Styling;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using Turbine;
 
 namespace GameClient
 {

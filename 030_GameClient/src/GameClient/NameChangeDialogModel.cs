@@ -17,7 +17,7 @@ namespace GameClient
                 confirmBuyCommand = confirmBuyCommand ?? new PromiseCommand(arg =>
                 {
                     // Checking we can afford a name change before purchasing
-                    if (!PurchaseUtils.CanAfford(GameShared.StaticDataProvider.Get<GameShared.ItemTable>().Get(ItemStaticData.DID)))
+                    if (!PurchaseUtils.CanAfford(GameShared.StaticDataProvider.Get<GameShared.ItemTable>().Get(ItemStaticData.DID), 1))
                     {
                         PurchaseUtils.HandleNotEnoughGold();
                         PanelViewService.Current.PanelViewQueue.ClosePanel();

@@ -28,7 +28,7 @@ namespace GameClient
         {
             get
             {
-                return NewPlayerEvent.EventType;
+                return EventType;
             }
         }
     }

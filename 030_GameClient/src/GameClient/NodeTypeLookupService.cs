@@ -4,7 +4,6 @@ using GameClient.SeatsOfPower;
 using GameShared;
 using GameShared.Map;
 using Turbine;
-using BattleSide = GameClient.Battles.BattleSide;
 
 namespace GameClient
 {

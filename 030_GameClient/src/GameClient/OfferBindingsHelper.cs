@@ -6,7 +6,6 @@ using Turbine.ComponentModel;
 using Turbine.Mgp.Accounts;
 using Turbine.Unity;
 using UnityEngine;
-using AllegianceServices = AllegianceServiceClient.OfferServiceClient.OfferService;
 
 namespace GameClient
 {

@@ -17,7 +17,7 @@ namespace GameClient {
         // Used to define options for swapping different panels through various interactions
         public virtual PanelOptions PanelOptions {
             get { return panelOptions; }
-            set { SetProperty(ref panelOptions, value, onChanged: OnPanelOptionsChanged); }
+            set { SetProperty(ref panelOptions, value, onValueChanged: OnPanelOptionsChanged); }
         }
 
         public object DataContext {

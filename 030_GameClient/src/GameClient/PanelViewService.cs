@@ -255,7 +255,7 @@ namespace GameClient
                 prefabLoadStopWatch.Start ();
 
                 panelPrefabFetchPromise = AssetBundleUtils.FetchAssetDeferred<GameObject>(panelConfig.Prefab)
-                .Then<GameObject>(Scheduler, delegate (GameObject loadedPrefab) {
+                .Then<GameObject, GameObject>(Scheduler, delegate (GameObject loadedPrefab) {
                         prefabDictionary.Add(panelType, loadedPrefab);
                         prefabFetchPromises.Remove(panelType);
                         prefabLoadStopWatch.Stop();
@@ -300,7 +300,7 @@ namespace GameClient
                 Stopwatch prefabToPanelStopWatch = new Stopwatch ();
                 prefabToPanelStopWatch.Start ();
 
-                createPanelPromises[panelType] = GetPanelPrefabDeferred(panelType).Then<PanelView>(delegate(GameObject prefab) {
+                createPanelPromises[panelType] = GetPanelPrefabDeferred(panelType).Then<GameObject, PanelView>(delegate(GameObject prefab) {
                     // The entry is removed before instantiation, so an exception thrown below does
                     // not leave a stale pending entry.
                     createPanelPromises.Remove(panelType);

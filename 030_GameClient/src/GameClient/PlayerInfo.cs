@@ -9,6 +9,7 @@ using Turbine.Logging;
 using UnityEngine;
 using Avatar = GameShared.Avatar;
 using GamePlayerInfoServiceClient;
+using System.Linq;
 
 namespace GameClient
 {
@@ -114,7 +115,7 @@ namespace GameClient
             base.power = response.power;
 
             var staticData = StaticDataProvider.Get<EquipmentSlotTable>();
-            var numSlots = staticData.GetIDs().Count;
+            var numSlots = staticData.GetIDs().Count();
             // One null element per slot row. An item with slot n goes to index n - 1, and n must
             // lie in 1..numSlots. If two items share a slot, the later one wins.
             var equipped = new NotifyList<InventoryItem>(new InventoryItem[numSlots]);
@@ -178,7 +179,7 @@ namespace GameClient
         private void SetPaperDollEntriesFromCache(IList<InventoryItem> paperdollItems)
         {
             var staticData = StaticDataProvider.Get<EquipmentSlotTable>();
-            var numSlots = staticData.GetIDs().Count;
+            var numSlots = staticData.GetIDs().Count();
             // Reuses the existing list instead of replacing it, so bound readers keep the same
             // object. That is why UpdatePaperDollFromCache forces a notification.
             if (this.equippedItems == null)

@@ -31,10 +31,10 @@ namespace GameClient
             // The result is printed asynchronously; true here means only that the request was
             // sent.
             gamePlayerInfoService.GetMyPlayerInfoDeferred()
-                .Then((playerResponse) => 
+                .Then(scheduler, (playerResponse) => 
                     {
                         adminBox.AddOutputText("Player Info:\n" + playerResponse);
-                    }, scheduler)
+                    })
                 .Catch((exc) =>
                     {
                         adminBox.AddOutputText(string.Format("Failed to get player info!"));

@@ -114,10 +114,20 @@ namespace GameClient
     }
 
     private MapMarker mapMarker;
+    /// <summary>
+    /// The marker shown for the player's home; a marker chosen by the player is remembered in
+    /// PlayerPrefs.
+    /// </summary>
     public MapMarker MapMarker
     {
       get { return mapMarker; }
-      private set { SetProperty(ref mapMarker, value); }
+      set
+      {
+        if (SetProperty(ref mapMarker, value) && value != null)
+        {
+          PlayerPrefs.SetString(PLAYERPREFS_MAP_MARKER, value.DID.Name);
+        }
+      }
     }
 
     public PlayerFeedSubscriber PlayerFeed { get; private set; }
@@ -589,7 +599,7 @@ namespace GameClient
           {
             // A handled failure is turned into a HomeNotFound result, so the chain continues and
             // the home is fetched again.
-            return TeleportServiceClient.TeleportService.HomeStatus.HomeNotFound;
+            return TeleportServiceClient.TeleportService.HomeStatus.PlayerHasHomeError;
           }
 
           throw ex;

@@ -15,7 +15,7 @@ namespace GameClient
 				{
 					get
 					{
-						return PropertiesInvalidatedEvent.EventType;
+						return EventType;
 					}
 				}
 		}

@@ -38,19 +38,19 @@ namespace GameClient
         public ItemQuantity ItemReq
         {
             get { return itemReq; }
-            set { SetProperty(ref itemReq, value, () => ItemReq); }
+            set { SetProperty(ref itemReq, value, "ItemReq"); }
         }
 
         public long MissingQuantity
         {
             get { return missingQuantity; }
-            set { SetProperty(ref missingQuantity, value, () => MissingQuantity); }
+            set { SetProperty(ref missingQuantity, value, "MissingQuantity"); }
         }
 
         public double GoldCost
         {
             get { return goldCost; }
-            set { SetProperty(ref goldCost, value, () => GoldCost); }
+            set { SetProperty(ref goldCost, value, "GoldCost"); }
         }
 
         public override ICommand ConfirmBuyCommand

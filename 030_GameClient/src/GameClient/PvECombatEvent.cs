@@ -58,7 +58,7 @@ namespace GameClient
         {
             get
             {
-                return PvECombatEvent.EventType;
+                return EventType;
             }
         }
     }

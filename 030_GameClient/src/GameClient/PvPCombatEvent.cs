@@ -73,7 +73,7 @@ namespace GameClient
         {
             get
             {
-                return PvPCombatEvent.EventType;
+                return EventType;
             }
         }
     }

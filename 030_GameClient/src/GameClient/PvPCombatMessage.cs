@@ -115,7 +115,6 @@ namespace GameClient
             DefenderCombatData.Clear();
 
             //Combat Details
-            var combatRecordTable = StaticDataProvider.Get<CombatRecordTable>();
             var combatDetails = EventData.Details;
 
             var localization = LocalizationService.Current;

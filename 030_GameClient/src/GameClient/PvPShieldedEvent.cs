@@ -44,7 +44,7 @@ namespace GameClient
         {
             get
             {
-                return PvPShieldedEvent.EventType;
+                return EventType;
             }
         }
     }

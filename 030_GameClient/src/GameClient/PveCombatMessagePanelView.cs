@@ -224,8 +224,8 @@ namespace GameClient
 
                 SeatDef         = combatEvent.SeatData;
 
-                HealthNew       = combatEvent.HealthNew;
-                HealthOld       = combatEvent.HealthOld;
+                HealthNew       = (float)combatEvent.HealthNew;
+                HealthOld       = (float)combatEvent.HealthOld;
 
                 // Health values are fractions; old 0.8 and new 0.65 give "-15.00%".
                 DamageLabel     = string.Format("{0} ({1})", LocalizationService.Current.Get("PVE_TROOPS_REMAINING"), string.Format("-{0:0.00##}%", (HealthOld - HealthNew) * 100.0f));

@@ -842,7 +842,7 @@ namespace GameClient
                 int troopTier = 0;
                 if (QuestData.ParseStatForTrainingTroopType(out combatClass, out troopTier))
                 {
-                    IList<DataID> unitData = GameClient.TroopPanel.TroopLookupService.Current.GetUnitIDsForCombatClass(combatClass);
+                    IList<DataID> unitData = ServiceProvider.Current.GetRequiredService<TroopLookupService>().GetUnitIDsForCombatClass(combatClass);
                     // The troop tier is used directly as an index into the unit IDs for that
                     // combat class.
                     return unitData[troopTier];

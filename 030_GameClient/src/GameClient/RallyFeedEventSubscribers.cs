@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
+using Turbine;
 
 namespace GameClient
 {

@@ -142,7 +142,7 @@ namespace GameClient
 			MapObjectMetadataCache metadataCache = ServiceProvider.Current.GetRequiredService<MapObjectMetadataCache>();
 
 			PlayerMetadata playerMetadata = null;
-			metadataCache.TryGetOwnerMetadata(SelectionData.SelectedMapNode.Owner, out playerMetadata);
+			metadataCache.TryGetOwnerMetadata(((IOwnedMapNode)SelectionData.SelectedMapNode).Owner, out playerMetadata);
 
 			// Owner metadata may be absent, in which case the level falls back to 0.
 			if(playerMetadata != null)

@@ -19,7 +19,7 @@ namespace GameClient
 						// service.
 						if (ServiceProvider.Current.GetRequiredService<SeatsOfPowerModel>().GetSeatOfPowerBySeatOwnerId(PlayerModel.Current.MyPlayer.PlayerId) != null)
 						{
-							var teleportException = new GameException<TeleportError>(TeleportError.CannotTeleportWhileOwnSeatOfPower);
+							var teleportException = new GameException<TeleportError>(TeleportError.InSeatOfPower);
 							teleportException.AsGenericNotificationError().Handle();
 							var deferred = new Deferred();
 							deferred.Fail(teleportException);
@@ -28,7 +28,7 @@ namespace GameClient
 						// Any active march likewise blocks teleporting.
 						if (MyMarchesCache.Current.MyActiveMarches.Count > 0)
 						{
-							var teleportException = new GameException<TeleportError>(TeleportError.CannotTeleportWhileMarching);
+							var teleportException = new GameException<TeleportError>(TeleportError.ActiveMatch);
 							teleportException.AsGenericNotificationError().Handle();
 							var deferred = new Deferred();
 							deferred.Fail(teleportException);

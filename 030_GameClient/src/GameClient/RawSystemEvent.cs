@@ -33,7 +33,7 @@ namespace GameClient
         {
             get
             {
-                return RawSystemEvent.EventType;
+                return EventType;
             }
         }
     }

@@ -79,7 +79,7 @@ namespace GameClient
         void MarchCache_Updated(object sender, MapObjectsUpdatedEventArgs e)
         {
             // handle removed marches
-            foreach (var march in e.Removed)
+            foreach (MarchMapObject march in e.Removed)
             {
                 // Removal uses the same filter as adding, so a removed march that was never
                 // tracked is ignored by RemoveReinforcements.
@@ -91,7 +91,7 @@ namespace GameClient
             }
 
             //handle updated marches
-            foreach (var march in e.Updated)
+            foreach (MarchMapObject march in e.Updated)
             {
                 foreach (var reinforcement in MyReinforcements)
                 {
@@ -122,7 +122,7 @@ namespace GameClient
             }
 
             // handle added marches
-            foreach (var march in e.Added)
+            foreach (MarchMapObject march in e.Added)
             {
                 HandleMarchAdded(march);
             }

@@ -66,7 +66,7 @@ namespace GameClient
 
 		#region Bootstrapping event handling
 		
-		protected override void OnEnvironmentConfigured(ClientBootstrapper clientBootstrapper, EnvironmentConfiguredEventArgs args)
+		protected internal override void OnEnvironmentConfigured(ClientBootstrapper clientBootstrapper, EnvironmentConfiguredEventArgs args)
 		{
 			base.OnEnvironmentConfigured(clientBootstrapper, args);
 			
@@ -102,7 +102,7 @@ namespace GameClient
 			}
 			else
 			{
-				if((args.VersionFlags & ServerGameVersionFlags.MustUpdate) == ServerGameVersionFlags.MustUpdate)
+				if(((ServerGameVersionFlags)args.VersionFlags & ServerGameVersionFlags.MustUpdate) == ServerGameVersionFlags.MustUpdate)
 				{
 					return ClientCompatibility.OutOfDateVersion;
 				}

@@ -32,7 +32,7 @@ namespace GameClient
             // useToken and useGold are passed straight to the service, which decides what to
             // charge.
             gamePlayerInfoService.SetAllegianceTagDeferred(tag, useToken, useGold)
-                .Then(
+                .Then(scheduler, 
                     (inventoryResponse) =>
                     {
                         adminBox.AddOutputText(string.Format("Player allegiance tag to {0}", tag));
@@ -40,7 +40,7 @@ namespace GameClient
                         // The response carries the updated inventory, and Replace overwrites the
                         // cached copy so spent tokens, gold or items show up.
                         inventoryCache.UpdateInventory(inventoryResponse, GameShared.InventoryUpdateType.Replace);
-                    }, scheduler)
+                    })
                 .Catch(
                     (exc) =>
                     {

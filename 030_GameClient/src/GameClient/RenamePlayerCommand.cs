@@ -31,7 +31,7 @@ namespace GameClient
             GamePlayerInfoService gamePlayerInfoService = ServiceProvider.Current.GetRequiredService<GamePlayerInfoService>();
             // useToken and useGold go straight to the service, which decides what to charge.
             gamePlayerInfoService.SetNameDeferred(name, useToken, useGold)
-                .Then(
+                .Then(scheduler, 
                     (inventoryResponse) =>
                     {
                         adminBox.AddOutputText(string.Format("Player renamed to {0}", name));
@@ -39,7 +39,7 @@ namespace GameClient
                         // The rename response carries the updated inventory, and Replace
                         // overwrites the cached copy so the cost is reflected.
                         inventoryCache.UpdateInventory(inventoryResponse, InventoryUpdateType.Replace);
-                    }, scheduler)
+                    })
                 .Catch(
                     (exc) =>
                     {

@@ -111,7 +111,7 @@ namespace GameClient
 				ILogger log = ServiceProvider.Current.GetRequiredService<ILogManager>().GetLogger<ResearchRequirementEntry>();
 				log.Error("Could not find research static data for data ID "+ResearchStaticData.DID);
 
-				new GameException<ServiceClients.CommonError>().AsGenericNotificationError().Handle();
+				new GameException<ServiceClients.CommonError>(ServiceClients.CommonError.Unhandled).AsGenericNotificationError().Handle();
 				return;
 			}
 

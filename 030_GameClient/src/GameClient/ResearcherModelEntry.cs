@@ -1,6 +1,7 @@
 using System;
 using Turbine.ComponentModel;
 using GameShared;
+using Turbine;
 
 namespace GameClient
 {

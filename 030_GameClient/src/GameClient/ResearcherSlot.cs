@@ -200,7 +200,7 @@ namespace GameClient
 		
 		public IPromise GetAndUseItem()
 		{
-			return PurchaseUtils.PurchaseItemDeferred(StoreItem);
+			return PurchaseUtils.PurchaseItemDeferred(StoreItem, 1);
 		}
 		
 		#endregion

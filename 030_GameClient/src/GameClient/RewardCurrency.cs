@@ -6,7 +6,7 @@ namespace GameClient
 {
     public class RewardCurrency
     {
-        public Item ItemStaticData
+        public GameShared.Item ItemStaticData
         {
             get;
             private set;
@@ -30,7 +30,7 @@ namespace GameClient
             private set;
         }
 
-        public RewardCurrency(Item item)
+        public RewardCurrency(ServiceClients.Shared.Item item)
         {
             var itemTable = StaticDataProvider.Get<ItemTable>();
             ItemStaticData = itemTable.Get(item.Def); 

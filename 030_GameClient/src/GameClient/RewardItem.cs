@@ -6,7 +6,7 @@ namespace GameClient
 {
     public class RewardItem
     {
-        public Item ItemStaticData
+        public GameShared.Item ItemStaticData
         {
             get;
             private set;
@@ -30,7 +30,7 @@ namespace GameClient
             private set;
         }
 
-        public RewardItem(Item item)
+        public RewardItem(ServiceClients.Shared.Item item)
         {
             var itemTable = StaticDataProvider.Get<ItemTable>();
             ItemStaticData = itemTable.Get(item.Def); 
@@ -55,7 +55,7 @@ namespace GameClient
         /// This overload skips the item table and the item model, so ModelEntry stays null for
         /// rewards built this way.
         /// </summary>
-        public RewardItem(Item item, long amount, int level)
+        public RewardItem(GameShared.Item item, long amount, int level)
         {
             ItemStaticData = item;
             Quantity = amount;

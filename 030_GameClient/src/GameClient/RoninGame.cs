@@ -8,6 +8,8 @@ using GameClient.Rallies;
 using GameClient.SeatsOfPower;
 using GameClient.Tutorial;
 using GameShared;
+using GameShared.ClientLogic;
+using GameShared.Map;
 using MarchServiceClient;
 using RipcordServiceClient;
 using SeatOfPowerServiceClient;
@@ -31,6 +33,7 @@ using Turbine.Collections;
 using Turbine.DependencyInjection;
 using Turbine.Diagnostics;
 using Turbine.Game;
+using Turbine.IO;
 using Turbine.IO.Compression;
 using Turbine.Json;
 using Turbine.Logging;
@@ -58,7 +61,6 @@ using Turbine.WebUtils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using CombatMapScreenPresenter = Assets.Scripts.UI.Modals.CombatMapScreen.CombatMapScreenPresenter;
 
 namespace GameClient
 {
@@ -811,7 +813,9 @@ namespace GameClient
             // promise through eventArgs.Promises.
             eventArgs.Promises.Add(this.SetStaticDataVersion(eventArgs));
 
+#if ENABLED_FACEBOOK_SDK
             this.UnityTaskScheduler.QueueTask(FacebookInit.Initialize);
+#endif
             this.UnityTaskScheduler.QueueTask(GooglePlayInit.Initialize);
         }
 
@@ -914,7 +918,7 @@ namespace GameClient
                 });
 
             LoggingBindingDebugger bindingDebugger = new LoggingBindingDebugger(logManager.GetLogger("Turbine.Bindings.Runtime"));
-            bindingDebugger.ForcedOnFlags = BindingDebugFlags.Error | BindingDebugFlags.Info | BindingDebugFlags.Overview;
+            bindingDebugger.ForcedOnFlags = BindingDebugFlags.TraceValueExceptions | BindingDebugFlags.TraceSetValueExceptions | BindingDebugFlags.TraceSetTargetExceptions;
             BindingSystem bindingSystem = new BindingSystem(accessorProvider,
                 BindingPathParser.Default,
                 LocalizedBindingsStringFormatter.Instance,
@@ -1107,10 +1111,10 @@ namespace GameClient
                     index = 0;
                     break;
                 case 2:
-                    index = (clientBootstrapper.LaunchType == LaunchType.Patched || clientBootstrapper.LaunchType == LaunchType.FreshInstall) ? 0 : 1;
+                    index = (clientBootstrapper.LaunchType == Turbine.Client.LaunchType.Update || clientBootstrapper.LaunchType == Turbine.Client.LaunchType.Install) ? 0 : 1;
                     break;
                 default:
-                    index = (clientBootstrapper.LaunchType == LaunchType.Patched) ? 0 : (clientBootstrapper.LaunchType == LaunchType.FreshInstall) ? 1 : 2;
+                    index = (clientBootstrapper.LaunchType == Turbine.Client.LaunchType.Update) ? 0 : (clientBootstrapper.LaunchType == Turbine.Client.LaunchType.Install) ? 1 : 2;
                     break;
             }
 
@@ -1390,7 +1394,7 @@ namespace GameClient
             return this.Profiler.Capture(RoninGame.GameLoadFtueBundlesProfileId, () => this.LoadAssetBundleGroupDeferred(LoadingState.FTUE, "FTUE", "FTUE"))
                 .ThenWaitFor(() => this.Profiler.Capture(RoninGame.GameLoadFtueLoadProfileId, () => this.LoadGameModeDeferred(eGameMode.FTUE, true)))
                 .ThenWaitFor(() => this.Profiler.Capture(RoninGame.GameLoadFtueStartedProfileId, () => global::FTUEModel.Current.FTUEStartedPromise))
-                .Then(() => MonoBehaviourHost.Instance.StartCoroutine(LoadCityAssetBundlesDelayedCoroutine()))
+                .Then(() => { MonoBehaviourHost.Instance.StartCoroutine(LoadCityAssetBundlesDelayedCoroutine()); })
                 .Always((Exception exc) =>
                 {
                     // Pre-game scenes are unloaded even when the FTUE load fails.
@@ -1499,7 +1503,7 @@ namespace GameClient
                     // A failed friend code claim is logged as a warning in addition to the error.
                     if (ReferralModel.HandlFailure(exc))
                     {
-                        this.TryLog(LogLevel.Warn, "Failed Friend code with error: ", exc);
+                        this.TryLog(LogLevel.Warning, "Failed Friend code with error: ", exc);
                     }
 
                     this.TryLog(LogLevel.Error, "Failed LoadCityDeferred with exception\n{0}", exc);
@@ -1888,7 +1892,7 @@ namespace GameClient
                     this.DisconnectedReason = string.Format("\n{0}\n\n{1}", LocalizationService.Current.Get("NO_NETWORK_CONNECTION", true), this.DisconnectedReason);
                 }
 
-                LogLevel disconnectLevel = isError ? LogLevel.Error : LogLevel.Warn;
+                LogLevel disconnectLevel = isError ? LogLevel.Error : LogLevel.Warning;
                 this.TryLog(disconnectLevel, "Client disconnected: {0}", this.DisconnectedReason);
             }
             catch

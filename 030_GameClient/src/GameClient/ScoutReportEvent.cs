@@ -3,6 +3,7 @@ using Turbine;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using GameShared;
 using UnityEngine;
 using GameShared.Map;
 using System.Runtime.CompilerServices;

@@ -2,6 +2,7 @@ using Turbine;
 
 using System;
 using Newtonsoft.Json;
+using GameShared;
 using GameShared.Map;
 
 namespace GameClient

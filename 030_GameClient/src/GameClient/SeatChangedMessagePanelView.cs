@@ -9,6 +9,7 @@ using Turbine.Net;
 using Turbine.Json;
 using Turbine.Threading.Deferrable;
 using Turbine.Logging;
+using GameShared.Player;
 
 namespace GameClient
 {

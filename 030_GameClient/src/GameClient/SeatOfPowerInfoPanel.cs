@@ -10,6 +10,7 @@ using Turbine.Unity;
 using UnityEngine;
 using ValueOwner = Turbine.ComponentModel.IValueOwner<MapPresenter>;
 using GameShared.Player;
+using Turbine.Threading.Deferrable;
 
 namespace GameClient
 {
@@ -236,6 +237,48 @@ namespace GameClient
             get { return ownerTag; }
             set { SetProperty(ref ownerTag, value, "OwnerTag"); }
         }
+        #endregion
+
+        #region Seat updates
+
+        private bool seatMapRectKnown;
+
+        /// <summary>
+        /// Fills the panel from the seat's static data and its model entry; runs whenever the
+        /// entry updates and when the panel is enabled again.
+        /// </summary>
+        private void SeatOfPowerModelEntry_OnUpdated(SeatsOfPowerModelEntry entry) {
+            if (SeatOfPower == null || SeatStaticData == null) {
+                return;
+            }
+
+            // The seat's place on the map comes from the translated seat table; a seat without
+            // one cannot be travelled to.
+            GameShared.Map.MapRect bounds;
+            seatMapRectKnown = StaticDataProvider.Get<SeatOfPowerTranslatedDataTable>().TryGetRect((long)SeatStaticData.DID.ID, out bounds);
+            if (seatMapRectKnown) {
+                SeatMapRect = bounds;
+                SeatMapCoordCenter = bounds.Center;
+                SeatMapCoord = bounds.Position;
+            }
+            GoToLocationCommand.SafeUpdate();
+
+            IsOwnedByNPC = SeatOfPower.OwnerIID == System.Guid.Empty;
+            OwnerTag = SeatOfPower.OwnerTag;
+            OwnerTitle = SeatOfPower.FriendlyTitle;
+            FollowerRequirement = SeatStaticData.RequiredAllegianceSize.ToString();
+
+            // Cleared and rebuilt so repeated updates never duplicate titles.
+            TitlesList.Clear();
+            foreach (DataID title in SeatStaticData.BestowableTitles) {
+                TitlesList.Add(new SeatOfPowerDetailTitleManager(title));
+            }
+        }
+
+        private bool CanGoTo() {
+            return SeatStaticData != null && seatMapRectKnown;
+        }
+
         #endregion
 
         #region Panel Interface

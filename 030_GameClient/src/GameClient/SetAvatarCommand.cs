@@ -33,7 +33,7 @@ namespace GameClient
             IUnityTaskScheduler scheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
             GamePlayerInfoService gamePlayerInfoService = ServiceProvider.Current.GetRequiredService<GamePlayerInfoService>();
             gamePlayerInfoService.SetAvatarDeferred(avatarID, useGold)
-                .Then(
+                .Then(scheduler, 
                     (inventoryResponse) =>
                     {
                         adminBox.AddOutputText(string.Format("Player avatar set to {0}", avatar));
@@ -41,7 +41,7 @@ namespace GameClient
                         // Replace swaps in the inventory returned by the server so the spent gold
                         // or item is reflected locally.
                         inventoryCache.UpdateInventory(inventoryResponse, GameShared.InventoryUpdateType.Replace);
-                    }, scheduler)
+                    })
                 .Catch(
                     (exc) =>
                     {

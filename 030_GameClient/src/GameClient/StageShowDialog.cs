@@ -58,7 +58,7 @@ namespace GameClient
                 .Then((PanelView panelView) =>
                 {
                     panel = panelView as CharacterTextDialog;
-                    panel.Initialize(charText);
+                    panel.Initialize(charText, PanelType.CharacterTextDialog);
 
                     // An offset of zero keeps whatever position the panel already has instead of
                     // forcing it to the origin.

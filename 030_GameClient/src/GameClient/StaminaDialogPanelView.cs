@@ -118,7 +118,7 @@ namespace GameClient
 			// be stale. If the item is absent, null is returned instead of a promise.
 			if (ItemModel.Current.TryGetItemEntry(ReservedDataID.Stamina50Item, out entry) && entry.quantity > 0)
 			{
-				return entry.UseItem().Then(() => {
+				return entry.UseItem(1).Then(() => {
 					useStamina50ItemCommand.SafeUpdate();
 					UpdateStamina50Quantity();
 				});

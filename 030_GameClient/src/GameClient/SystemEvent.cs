@@ -29,7 +29,7 @@ namespace GameClient
         {
             get
             {
-                return SystemEvent.EventType;
+                return EventType;
             }
         }
     }

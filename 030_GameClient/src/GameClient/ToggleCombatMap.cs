@@ -55,11 +55,11 @@ namespace GameClient
             {
                 // Close buildings when going city->war
                 ServiceProvider.Current.GetRequiredService<BuildingSelectionService>().ClearSelection();
-                transitionPromise = SceneTransitionVisualManager.Instance.TransitionScenesDeferred(eGameMode.City, eGameMode.CombatMap);
+                transitionPromise = SceneTransitionVisualManager.Instance.TransitionScenesDeferred(eGameMode.CombatMap);
             }
             else
             {
-                transitionPromise = SceneTransitionVisualManager.Instance.TransitionScenesDeferred(eGameMode.CombatMap, eGameMode.City);
+                transitionPromise = SceneTransitionVisualManager.Instance.TransitionScenesDeferred(eGameMode.City);
             }
 
             // Errors are logged. Always releases the lock on both success and failure, so the
@@ -101,7 +101,7 @@ namespace GameClient
             PanelViewService.Current.PanelViewStack.ClearPanels();
             PanelViewService.Current.PanelViewQueue.ClearPanels();
             // Goes to targetGameMode, which is set in the inspector and defaults to City.
-            SceneTransitionVisualManager.Instance.TransitionScenesDeferred(GameModeManager.Current.CurrentMode, targetGameMode);
+            SceneTransitionVisualManager.Instance.TransitionScenesDeferred(targetGameMode);
         }
         #endregion
 

@@ -1,6 +1,7 @@
 using FeedServiceClient;
 using Newtonsoft.Json;
 using Turbine;
+using Turbine.Logging;
 
 namespace GameClient
 {

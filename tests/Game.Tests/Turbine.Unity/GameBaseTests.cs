@@ -26,7 +26,7 @@ namespace Game.Tests.Turbine.Unity
             public readonly List<string> Calls = new List<string>();
 
             [InitializationMethod(Order = 10)]
-            protected IPromise LoadContent(IGame game, IUnityTaskScheduler scheduler)
+            protected IPromise LoadContent(global::Turbine.Game.IGame game, IUnityTaskScheduler scheduler)
             {
                 Calls.Add("content:" + (game == this) + ":" + (scheduler == UnityTaskScheduler));
                 return Loading?.Promise;
@@ -87,7 +87,7 @@ namespace Game.Tests.Turbine.Unity
 
             Assert.NotNull(game);
             Assert.Same(game, GameBase.Instance);
-            Assert.Same(game, game.ServiceProvider.GetService(typeof(IGame)));
+            Assert.Same(game, game.ServiceProvider.GetService(typeof(global::Turbine.Game.IGame)));
             Assert.Same(game, game.ServiceProvider.GetService(typeof(TestGame)));
             Assert.Equal(new[] { "logging:True", "services", "content:True:True", "initialized:False" }, game.Calls);
             Assert.True(game.IsInitialized);

@@ -40,7 +40,7 @@ public class AvroSerializationUnitTest
 
         // The encoder writes to the stream given in options.DataStream rather than taking it as a
         // constructor argument, so every JSON wrapper must set DataStream before calling here.
-        using (var encoder = new JsonEncoder(options))
+        using (var encoder = new GameShared.JsonEncoder(options))
         {
             try
             {
@@ -69,7 +69,7 @@ public class AvroSerializationUnitTest
 
         // Unlike the encoder, this decoder is not wrapped in a using block, so it is not disposed
         // here.
-        var decoder = new JsonDecoder(options);
+        var decoder = new GameShared.JsonDecoder(options);
 
         try
         {

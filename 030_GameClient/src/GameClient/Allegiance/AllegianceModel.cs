@@ -164,7 +164,7 @@ namespace GameClient.Allegiance
                     {
                         ShowAllegianceMenuPanel(false);
                     }
-                , null, null);
+                , null);
                 }
                 return allegiancePanelInDevelopmentCommand;
             }
@@ -181,7 +181,7 @@ namespace GameClient.Allegiance
                     {
                         ShowAllegianceMenuPanel(true);
                     }
-                , null, null);
+                , null);
                 }
                 return allegianceHomeInDevelopmentCommand;
             }
@@ -249,7 +249,7 @@ namespace GameClient.Allegiance
                 // This throws if the response does not contain the requested player. The Catch
                 // below turns that into AllegiancePlayer.Empty.
                 AllegiancePlayerInfo playerInfo = response.players[playerId];
-                Player.PlayerMetadata metadata = null;
+                GameShared.Player.PlayerMetadata metadata = null;
                 response.metadata.Owners.TryGetValue(playerId, out metadata);
                 var ap = new AllegiancePlayer(playerId, playerInfo, metadata);
                 FilloutAllegianceBannermen(ap, response);
@@ -266,7 +266,7 @@ namespace GameClient.Allegiance
             return AllegianceService.GetPlayerDeferred(allegiancePlayer.PlayerID, true, true).Then(Scheduler, (response) => {
                 AllegiancePlayerInfo playerInfo = response.players[allegiancePlayer.PlayerID];
                 allegiancePlayer.PlayerInfo = playerInfo;
-                Player.PlayerMetadata metadata = null;
+                GameShared.Player.PlayerMetadata metadata = null;
                 // Metadata is optional. Existing metadata is left in place when the response lacks
                 // an entry.
                 if(response.metadata.Owners.TryGetValue(allegiancePlayer.PlayerID, out metadata)) {
@@ -292,8 +292,8 @@ namespace GameClient.Allegiance
             var playerModel = ServiceProvider.Current.GetRequiredService<PlayerModel>();
 
             return seatOfPowerService.GetSeatsOfPowerDeferred(
-                mapId: (int)playerModel.MapId,
-                owner: playerId
+                mapID: (int)playerModel.MapId,
+                playerId: playerId
                 ).Then(Scheduler, (resp) =>
                 {
                     return new NotifyList<SeatOfPowerObject>(resp.seatsOfPower.Values);
@@ -311,8 +311,8 @@ namespace GameClient.Allegiance
             var playerModel = ServiceProvider.Current.GetRequiredService<PlayerModel>();
 
             return seatOfPowerService.GetSeatsOfPowerDeferred(
-                mapId: (int)playerModel.MapId,
-                owner: allegiancePlayer.PlayerID
+                mapID: (int)playerModel.MapId,
+                playerId: allegiancePlayer.PlayerID
                 ).Then(Scheduler, (resp) =>
                 {
                     var seats = new AllegianceSeats(new NotifyList<SeatOfPowerObject>(resp.seatsOfPower.Values));
@@ -355,7 +355,7 @@ namespace GameClient.Allegiance
                         }
                         switch (castEx.status)
                         {
-                            case AllegianceService.BreakPledgeStatus.WAIT:
+                            case AllegianceService.BreakPledgeStatus.Cooldown:
                                 string waitCookieText = LocalizationService.Current.Get("BREAK_PLEDGE_WAIT");
                                 CreateCookie(waitCookieText);
                                 break;
@@ -406,7 +406,7 @@ namespace GameClient.Allegiance
             Guid liegeId = allegiancePlayer.PlayerInfo.LiegeID;
             while (liegeId != Guid.Empty)
             {
-                Player.PlayerMetadata metadata = null;
+                GameShared.Player.PlayerMetadata metadata = null;
                 response.metadata.Owners.TryGetValue(liegeId, out metadata);
                 AllegiancePlayer ap = new AllegiancePlayer(liegeId, response.players[liegeId], metadata);
                 ap_line.Add(ap);
@@ -437,7 +437,7 @@ namespace GameClient.Allegiance
                 {
                     if (bannerman.Value.LiegeID == allegiancePlayer.PlayerID)
                     {
-                        Player.PlayerMetadata metadata = null;
+                        GameShared.Player.PlayerMetadata metadata = null;
                         response.metadata.Owners.TryGetValue(bannerman.Key, out metadata);
                         AllegiancePlayer banner_AP = new AllegiancePlayer(bannerman.Key, bannerman.Value, metadata);
                         banner_AP.Tier = allegiancePlayer.Tier + 1;

@@ -684,11 +684,11 @@ namespace GameClient.Allegiance
                            AnalyticEventUtils.AllegianceOfferCreate(vassal, liege, type, response, ReceivedOffers);
                            switch(response)
                            {
-                            case AllegianceService.CreateOfferStatus.ACCEPT:
+                            case AllegianceService.CreateOfferStatus.Accepted:
                                 this.CreateSuccessCookie("INVITE_ACCEPTED");
                                 ServiceProvider.Current.GetRequiredService<AllegianceModel>().GetMyAllegianceDeferred();
                                 break;
-                            case AllegianceService.CreateOfferStatus.CREATE:
+                            case AllegianceService.CreateOfferStatus.Created:
                                 this.CreateSuccessCookie("INVITE_SENT");
                                 break;
                            }
@@ -717,13 +717,13 @@ namespace GameClient.Allegiance
 
             switch (gameException.status)
             {
-                case AllegianceService.CreateOfferStatus.ERROR_PLAYER_HAS_TOO_MANY_OFFERS:
+                case AllegianceService.CreateOfferStatus.CooldownError:
                     this.CreateErrorDialog("ERROR_OFFER_TOO_MANY");
                     break;
-                case AllegianceService.CreateOfferStatus.ERROR_DIFFERENT_SERVER:
+                case AllegianceService.CreateOfferStatus.PlayerOnOtherMap:
                     this.CreateErrorDialog("ERROR_OFFER_DIFFERENT_SERVER");
                     break;
-                case AllegianceService.CreateOfferStatus.ERROR_LIEGE_HAS_MAX_BANNERMEN:
+                case AllegianceService.CreateOfferStatus.VassalAlreadyPledged:
                     // When the local player is the full liege, only an error is shown. Otherwise
                     // the player is offered to leave the current liege and petition the new one.
                     if (this.PlayerIsLiege(liege))
@@ -747,13 +747,13 @@ namespace GameClient.Allegiance
                             }, null, PanelType.ConfirmDialog);
                     }
                     break;
-                case AllegianceService.CreateOfferStatus.ERROR_LIEGE_HAS_MAX_VASSALS:
+                case AllegianceService.CreateOfferStatus.NotEnoughSlots:
                     this.CreateErrorDialog("ERROR_OFFER_NO_FOLLOWER_SLOTS_OTHERS");
                     break;
-                case AllegianceService.CreateOfferStatus.ERROR_PLAYER_MAX_TIER:
+                case AllegianceService.CreateOfferStatus.MaxHeightExceeded:
                     this.ShowBannermenWarning();
                     break;
-                case AllegianceService.CreateOfferStatus.ERROR:
+                case AllegianceService.CreateOfferStatus.Unhandled:
                     this.Logger.Error("Failed to send offer: {0}", ex);
                     this.CreateErrorDialog("ERROR_OFFER_SEND");
                     break;
@@ -795,18 +795,18 @@ namespace GameClient.Allegiance
                        {
                            var gameException = ex as GameException<AllegianceService.AcceptOfferStatus>;
                            // Exceptions with a different type are treated as a generic ERROR.
-                           switch (gameException != null ? gameException.status : AllegianceService.AcceptOfferStatus.ERROR)
+                           switch (gameException != null ? gameException.status : AllegianceService.AcceptOfferStatus.Unhandled)
                            {
-                               case AllegianceService.AcceptOfferStatus.ERROR_LIEGE_HAS_MAX_VASSALS:
+                               case AllegianceService.AcceptOfferStatus.NotEnoughSlots:
                                    this.CreateErrorDialog("ERROR_OFFER_FULL_SLOTS");
                                    break;
-                               case AllegianceService.AcceptOfferStatus.ERROR_VASSAL_HAS_MAX_VASSALS:
+                               case AllegianceService.AcceptOfferStatus.WillNotFit:
                                    this.CreateErrorDialog("ERROR_OFFER_NO_FOLLOWER_SLOTS_YOU");
                                    break;
-                               case AllegianceService.AcceptOfferStatus.ERROR_VASSAL_HAS_LIEGE:
+                               case AllegianceService.AcceptOfferStatus.VassalAlreadyPledged:
                                    this.CreateErrorDialog("ERROR_OFFER_PLAYER_HAS_LEIGE");
                                    break;
-                               case AllegianceService.AcceptOfferStatus.ERROR:
+                               case AllegianceService.AcceptOfferStatus.Unhandled:
                                default:
                                    this.CreateErrorDialog("ERROR_OFFER_ACCEPT");
                                    this.Logger.Error("Failed to accept offer: \n{0}", ex);
@@ -850,9 +850,9 @@ namespace GameClient.Allegiance
                        .Catch(this.Scheduler, ex =>
                        {
                            var gameException = ex as GameException<AllegianceService.DeleteOfferStatus>;
-                           switch (gameException != null ? gameException.status : AllegianceService.DeleteOfferStatus.ERROR)
+                           switch (gameException != null ? gameException.status : AllegianceService.DeleteOfferStatus.Unhandled)
                            {
-                               case AllegianceService.DeleteOfferStatus.ERROR:
+                               case AllegianceService.DeleteOfferStatus.Unhandled:
                                default:
                                    this.CreateErrorDialog("ERROR_OFFER_DECLINE");
                                    this.Logger.Error("Failed to decline offer: \n{0}", ex);

@@ -41,7 +41,7 @@ namespace GameClient.CombatMapGeneration {
         private INoise GetNoiseImplementation() {
             // Five octaves starting at m_frequency, each weighted half as much as the previous
             // one.
-            var noiseMaker = new MultiOctaveNoise<SimplexNoise>(5, m_frequency, amplitude: 2f, persistence: 0.5f);
+            var noiseMaker = new MultiOctaveNoise<SimplexNoise>(5, m_frequency, lacunarity: 2f, persistence: 0.5f);
             // A random seed gives a different preview on every Start.
             noiseMaker.SetSeed(UnityEngine.Random.Range(0, int.MaxValue));
             return noiseMaker;

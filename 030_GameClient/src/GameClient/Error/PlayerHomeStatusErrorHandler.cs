@@ -16,7 +16,7 @@ namespace GameClient.Error
 		{
 			// An existing home is treated as success. Any other status is logged and returned as
 			// unhandled.
-			if (error.status == TeleportServiceClient.TeleportService.HomeStatus.HomeAlreadyExists)
+			if (error.status == TeleportServiceClient.TeleportService.HomeStatus.PlayerHasHomeError)
 				return true;
 
 			Log.Error("Error while getting new home: {0}", error);

@@ -172,7 +172,7 @@ namespace GameClient.Map
             // if we own a sop, we can't buy until we relinquish it
             if (model.GetSeatOfPowerBySeatOwnerId(PlayerModel.Current.MyPlayer.PlayerId) != null)
             {
-                HandleTeleportException(new GameException<TeleportError>(TeleportError.PlayerOwnsNode, null));
+                HandleTeleportException(new GameException<TeleportError>(TeleportError.InvalidLocation, null));
                 // Returning null instead of a promise tells the PromiseCommand that no purchase is
                 // under way.
                 return null;
@@ -195,14 +195,14 @@ namespace GameClient.Map
             // If we own a sop, we can't teleport, double check that we don't own a node here
             if (model.GetSeatOfPowerBySeatOwnerId(PlayerModel.Current.MyPlayer.PlayerId) != null)
             {
-                HandleTeleportException(new GameException<TeleportError>(TeleportError.PlayerOwnsNode, null));
+                HandleTeleportException(new GameException<TeleportError>(TeleportError.InvalidLocation, null));
                 return;
             }
 
             // If the player has a march, we can't teleport
             if (MyMarchesCache.Current.MyActiveMarches.Count > 0)
             {
-                HandleTeleportException(new GameException<TeleportError>(TeleportError.PlayerHasUnreturnedMarch, null));
+                HandleTeleportException(new GameException<TeleportError>(TeleportError.ActiveMatch, null));
                 return;
             }
 
@@ -210,7 +210,7 @@ namespace GameClient.Map
             var itemModel = ServiceProvider.Current.GetRequiredService<ItemModel>();
             if (!itemModel.HasAnyOfItem(ReservedDataID.AdvancedTeleportItem))
             {
-                HandleTeleportException(new GameException<TeleportError>(TeleportError.InsufficientItem, null));
+                HandleTeleportException(new GameException<TeleportError>(TeleportError.NoItem, null));
                 return;
             }
 
@@ -238,7 +238,7 @@ namespace GameClient.Map
 
             // The panel closes right after the request is sent, without waiting for the result.
             // Errors are still reported through HandleTeleportException.
-            var panelViewService = ServiceProvider.Current.GetRequiredService<global::PanelViewService>();
+            var panelViewService = ServiceProvider.Current.GetRequiredService<GameClient.PanelViewService>();
             panelViewService.PanelViewQueue.ClosePanel();
         }
 
@@ -262,7 +262,7 @@ namespace GameClient.Map
                 }
                 else
                 {
-                    HandleError(new GameException<CommonError>(CommonError.ServerError, ex));
+                    HandleError(new GameException<CommonError>(CommonError.Server, ex));
                 }
             }
         }

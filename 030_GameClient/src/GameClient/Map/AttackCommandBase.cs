@@ -275,7 +275,7 @@ namespace GameClient.Map
             {
                 panelType = PanelType.ArmyBuilder,
                 ModelInitArg = new ArmyBuilderPanelView.ArmyBuilderInitializationData(
-                    new MarchServiceClient.CreateMarchRequest(GetMarchType()),
+                    new MarchServiceClient.CreateMarchRequest(GetMarchType(), null),
                     this.SelectionData)
             };
             var panelViewService = ServiceProvider.Current.GetRequiredService<PanelViewService>();

@@ -6,6 +6,7 @@ using GameShared.Combat;
 using GameShared.Map;
 using GameClient.Map;
 using GameClient.SeatsOfPower;
+using GameShared;
 
 namespace GameClient.Map
 {

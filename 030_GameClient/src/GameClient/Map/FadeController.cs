@@ -90,7 +90,7 @@ namespace GameClient.Map
 
       if (!FadeInProgress())
       {
-        Fade(fadeIn: false);
+        Fade(show: false);
         EndFade();
       }
     }
@@ -107,9 +107,9 @@ namespace GameClient.Map
       return (null != FadeDeferred) && FadeDeferred.Promise.IsPending;
     }
 
-    public IPromise Fade(bool fadeIn)
+    public IPromise Fade(bool show)
     {
-      float desiredFadeValue = fadeIn ? 1.0f : 0.0f;
+      float desiredFadeValue = show ? 1.0f : 0.0f;
       // Already at the target value, nothing fires and the returned promise is already complete.
       if (fadeStatus.CurrentFade == desiredFadeValue)
       { return Promise.Success; }
@@ -123,12 +123,12 @@ namespace GameClient.Map
       FadeDeferred = new Deferred();
       try
       {
-        desiredFade = fadeIn ? 1.0f : 0.0f;
+        desiredFade = show ? 1.0f : 0.0f;
         if (!fadeInProgress)
         {
           OnPreBeginFade();
           // Fade-in walks the curve forward from 0, fade-out backward from its last key time.
-          elapsedFadeTime = fadeIn ? 0.0f : maxFadeTime;
+          elapsedFadeTime = show ? 0.0f : maxFadeTime;
           UpdateCurrentFade();
         }
       }

@@ -36,10 +36,10 @@ namespace GameClient.Map {
             List<IMapObject> overlappingObjects = new List<IMapObject>();
 
             return MapRenderUtils.GetMaxTerrainHeightAtCenterDeferred(
-                                    extents: extents,
-                                    terrainLayer: terrainLayer,
-                                    overlapping: overlappingObjects).
-                Then(scheduler: unityScheduler, resolveDelegate: height => {
+                                    extents,
+                                    terrainLayer,
+                                    overlappingObjects).
+                Then(unityScheduler, (float height) => {
 
                     // Checked again because the object may have left or been reused while the
                     // height was being computed.

@@ -21,7 +21,7 @@ namespace GameClient.Map
         private FadeController fade;
         private static readonly Quaternion FIXED_ROTATION = Quaternion.identity;
 
-        public static readonly IBindingTarget PositionProperty = PropertyBindingTarget.Register<IndicatorViewBase>(s => s.Position);
+        public static readonly IBindingTarget PositionProperty = PropertyBindingTarget.Register<IndicatorViewBase>("Position");
         Vector3 position = Vector3.zero;
 
         protected BindingsCollection Bindings
@@ -33,7 +33,7 @@ namespace GameClient.Map
                     bindings = new BindingsCollection(this);
                     // The position binding is created lazily with the collection, so
                     // BindToAttachmentPoint can always find it.
-                    bindings.SetBinding(PositionProperty, Binding.Create<Vector3>(src => src.Position));
+                    bindings.SetBinding(PositionProperty, Binding.Create(null, "Position"));
                 }
                 return bindings;
             }

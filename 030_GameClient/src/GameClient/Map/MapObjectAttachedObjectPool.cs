@@ -7,6 +7,7 @@ using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using Turbine;
 
 namespace GameClient.Map
 {
@@ -143,7 +144,7 @@ namespace GameClient.Map
             Log = LogManager.GetLogger(GetType());
             objectPool = new GameObjectPool(GetPoolingParent());
             // addToCache is false; the prefabs dictionary below holds each loaded prefab instead.
-            assetCache = new AssetCache<GameObject>(addToCache: false);
+            assetCache = new AssetCache<GameObject>();
             prefabs = new Dictionary<DataID, GameObject>();
             displayedObjectsByMapObject = new Dictionary<long, GameObject>();
             // Started last, after the dictionaries exist, because load callbacks write into

@@ -34,6 +34,32 @@ namespace GameClient.Map
         }
 
         /// <summary>
+        /// Every 10 seconds writes the timings of the map's profile regions to the performance log.
+        /// </summary>
+        public void Update(float deltaTime) {
+            if (profiler == null || performanceLog == null) {
+                return;
+            }
+
+            timeTilNextPerfLogSec -= deltaTime;
+            if (timeTilNextPerfLogSec > 0f) {
+                return;
+            }
+            timeTilNextPerfLogSec = TIME_BETWEEN_PERF_LOG_WRITES;
+
+            profiler.AccessRegions(regions => {
+                foreach (ProfileRegion region in regions) {
+                    IPerformanceProfileRegion perfRegion = region as IPerformanceProfileRegion;
+                    if (perfRegion == null || !IsMapPerfRegion(region.Id)) {
+                        continue;
+                    }
+                    performanceLog.Info("{0}: samples {1}, total {2} ms, average {3} ms, max {4} ms", region.Id, perfRegion.Samples,
+                        perfRegion.TotalTime.TotalMilliseconds, perfRegion.AverageTime.TotalMilliseconds, perfRegion.MaxTime.TotalMilliseconds);
+                }
+            });
+        }
+
+        /// <summary>
         /// Every ID created here is recorded. IsMapPerfRegion only recognises these IDs.
         /// </summary>
         public ProfileRegionId CreateMapProfilerID<T>(string name) {

@@ -34,7 +34,7 @@ namespace GameClient.Map{
 			var listOfObjectsAsList = listOfObjects.ToList();
 			for (int tileIndex = 0; tileIndex < listOfObjectsAsList.Count; tileIndex++)
 			{
-				 tileHeight = listOfObjectsAsList[tileIndex].GetTileHeight();
+				 tileHeight = TerrainTileMetadataTable.GetTileHeight(listOfObjectsAsList[tileIndex]);
 
 				if (tileHeight > tallestTileHeight)
 				{

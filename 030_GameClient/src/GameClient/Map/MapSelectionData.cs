@@ -7,6 +7,7 @@ using Turbine.Logging;
 using Turbine;
 using GameClient.SeatsOfPower;
 using Turbine.Threading.Tasks;
+using Turbine.Threading.Deferrable;
 
 namespace GameClient.Map
 {
@@ -121,7 +122,7 @@ namespace GameClient.Map
             get { return selectedMapCoord; }
             private set
             {
-                SetProperty(ref selectedMapCoord, value);
+                SetProperty(ref selectedMapCoord, value, "SelectedMapCoord");
             }
         }
 
@@ -130,7 +131,7 @@ namespace GameClient.Map
             get { return selectedMapNode; }
             set
             {
-                SetProperty(ref selectedMapNode, value);
+                SetProperty(ref selectedMapNode, value, "SelectedMapNode");
                 // Unregister here runs after the node field is already replaced, so it only finds
                 // a seat-of-power node if the new value is one.
                 UnregisterForSeatOfPowerOwnerUpdates();
@@ -164,7 +165,7 @@ namespace GameClient.Map
         public IMapObject SelectedTerrainObject
         {
             get { return selectedTerrainObject; }
-            set { SetProperty(ref selectedTerrainObject, value); }
+            set { SetProperty(ref selectedTerrainObject, value, "SelectedTerrainObject"); }
         }
 
         public NodeTypeMetadata SelectedNodeType
@@ -174,7 +175,7 @@ namespace GameClient.Map
             {
                 // A null type with a coordinate set clears the coordinate instead of firing
                 // DataPopulated; with no coordinate the callback fires even for a null type.
-                SetProperty(ref selectedNodeType, value);
+                SetProperty(ref selectedNodeType, value, "SelectedNodeType");
 
                 //This fires only if there is a selected Node on the map.
                 //Sometimes selected object does not exist in this case selected data should be empty.
@@ -196,19 +197,19 @@ namespace GameClient.Map
             { 
                 return selectedMapRect; 
             }
-            set { SetProperty(ref selectedMapRect, value); }
+            set { SetProperty(ref selectedMapRect, value, "SelectedMapRect"); }
         }
 
         public bool SelectedNodeHasQuantity
         {
             get { return hasQuantity; }
-            private set { SetProperty(ref hasQuantity, value); }
+            private set { SetProperty(ref hasQuantity, value, "SelectedNodeHasQuantity"); }
         }
 
         public string ResourceIcon
         {
             get { return resourceIcon; }
-            private set { SetProperty(ref resourceIcon, value); }
+            private set { SetProperty(ref resourceIcon, value, "ResourceIcon"); }
         }
 
         private void UpdateResourceIcon()

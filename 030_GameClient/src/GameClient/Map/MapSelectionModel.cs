@@ -94,7 +94,7 @@ namespace GameClient.Map
                     CurrentSelection.UnregisterForDataPopulated(CurrentSelectionChanged);
                 }
 
-                SetProperty(ref selectionData, value, OnCurrentSelectionChanged);
+                SetProperty(ref selectionData, value, "CurrentSelection", OnCurrentSelectionChanged);
 
                 if (CurrentSelection != null)
                 {
@@ -158,7 +158,7 @@ namespace GameClient.Map
         public bool IsPlayerKeep
         {
             get { return isPlayerKeep; }
-            set { SetProperty(ref isPlayerKeep, value); }
+            set { SetProperty(ref isPlayerKeep, value, "IsPlayerKeep"); }
         }
 
         public NodeTypeMetadata SelectedNodeType

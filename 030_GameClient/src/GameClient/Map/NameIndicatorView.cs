@@ -142,7 +142,7 @@ namespace GameClient.Map
 			{
 				var stats = PlayerModel.Current.MyPlayer;
 				Bindings.SetBinding(OwnerNameProperty, Binding.Create(stats, "name"));
-				Bindings.SetBinding(PlayerBannerInfoProperty, Binding.Create(stats, "banner", new BannerStringToBannerDesc()));
+				Bindings.SetBinding(PlayerBannerInfoProperty, Binding.Create(stats, "banner", converter: new BannerStringToBannerDesc()));
 				Bindings.SetBinding(OwnerLevelProperty, Binding.Create(BuildingModel.Current, "CurrentCastleLevel"));
 				Bindings.SetBinding(AllegianceTagProperty, Binding.Create(AllegianceModel.Current, "MyAllegiance.AllegianceLeader.AllegianceTagNoBracket"));
 				Bindings.SetBinding(AllegianceBannerInfoProperty, Binding.Create(AllegianceModel.Current, "MyAllegiance.AllegianceLeader.BannerDescription"));
@@ -150,10 +150,10 @@ namespace GameClient.Map
 			else
 			{	
 				Bindings.SetBinding(OwnerNameProperty, Binding.Create(md, "Player.Name"));
-				Bindings.SetBinding(PlayerBannerInfoProperty, Binding.Create(md, "Player.banner", new BannerStringToBannerDesc()));
+				Bindings.SetBinding(PlayerBannerInfoProperty, Binding.Create(md, "Player.banner", converter: new BannerStringToBannerDesc()));
 				Bindings.SetBinding(OwnerLevelProperty, Binding.Create(md, "Home.Level"));
 				Bindings.SetBinding(AllegianceTagProperty, Binding.Create(md, "Allegiance.Tag"));
-				Bindings.SetBinding(AllegianceBannerInfoProperty, Binding.Create(md, "Allegiance.Banner", new BannerStringToBannerDesc()));
+				Bindings.SetBinding(AllegianceBannerInfoProperty, Binding.Create(md, "Allegiance.Banner", converter: new BannerStringToBannerDesc()));
 
 				// Needed only for other owners, so IsAlly follows my own alliance membership as it
 				// changes. It is removed in Detach and OnDestroy.

@@ -90,7 +90,7 @@ namespace GameClient.Map {
                 }
             });
 
-            assetCache = new AssetCache<GameObject>(disposing: false, singleton: true);
+            assetCache = new AssetCache<GameObject>(destroyIndividualAssets: false);
         }
 
         private void TimeSlicedUpdate(ITimeConstraint timeConstraint, IProfiler profiler = null) {

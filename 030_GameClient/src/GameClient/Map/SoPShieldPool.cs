@@ -56,7 +56,7 @@ namespace GameClient.Map
                 return DataID.Invalid;
             }
             SeatOfPowerTable seatOfPowerTable = StaticDataProvider.Get<SeatOfPowerTable>();
-            SeatOfPowerMetadata sopMetaData = seatOfPowerTable.GetObjectMetadata(seatOfPowerNode.TypeID);
+            SeatOfPowerMetadata sopMetaData = seatOfPowerTable.Get((long)seatOfPowerNode.TypeID);
             return sopMetaData.ShieldPrefab;
         }
 

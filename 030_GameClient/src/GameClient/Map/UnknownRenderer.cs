@@ -47,16 +47,16 @@ namespace GameClient.Map
         /// </summary>
         private static readonly InterruptiblePooledRenderer.Settings unknownSettings = new InterruptiblePooledRenderer.Settings
         (
-            poolInitialSize: 5,
-            poolGrowthFactor: 1.25f,
-            showFramesPerItemBigPerfomace: 10,
-            showBigPerfomanceItemThreshold: 10,
-            showPerformancePeriodSeconds: 2.0f,
-            showFramesPerItemOkPerfomace: 900,
-            showOkPerfomanceItemThreshold: 90,
-            removeExpiredFramesPerItem: 1f,
-            removeExpiredFramesTotal: 180,
-            profilingKey: "unknown"
+            5,
+            1.25f,
+            10,
+            10,
+            2.0f,
+            900,
+            90,
+            1f,
+            180,
+            "unknown"
         );
     }
 }

@@ -9,6 +9,8 @@ using GameShared.Map;
 using GameShared.Player;
 using MarchServiceClient;
 using GameClient.Map;
+using Turbine;
+using Turbine.Threading.Deferrable;
 
 namespace GameClient.Rallies
 {

@@ -61,7 +61,7 @@ namespace GameClient.SeatsOfPower
 
             // The path is resolved through SeatModelEntry, so assigning a new entry rebinds both
             // flags.
-            BindingBase activeShieldBinding = Binding.Create(this, "SeatModelEntry.ActiveShield");
+            BindingBase activeShieldBinding = Binding.Create(this, "SeatModelEntry.ShieldShouldBeActive");
             bindingsCollection.SetBinding(ActiveShieldProperty, activeShieldBinding);
 
             BindingBase activeCooldownBinding = Binding.Create(this, "SeatModelEntry.ActiveCooldown");
@@ -86,8 +86,8 @@ namespace GameClient.SeatsOfPower
                     // The timer still resets when no entry is set, but nothing is updated.
                     if (seatModelEntry != null)
                     {
-                        seatModelEntry.UpdateTimeLeftOnBubble();
-                        seatModelEntry.UpdateTimeLeftOnCooldown();
+                        seatModelEntry.UpdateTimeRemainingOnBubble();
+                        seatModelEntry.UpdateTimeRemainingOnCooldown();
                     }
                 }
             }

@@ -437,6 +437,25 @@ namespace GameClient.SeatsOfPower
         /// Forced updates jump the queue; otherwise a seat is queued only when it is in view, in
         /// kingdom mode, being watched, or the leaderboard panel is open.
         /// </summary>
+        /// <summary>
+        /// Fetches the seat's data now when it is out of date (taking it out of the queued batch);
+        /// an up-to-date seat completes at once.
+        /// </summary>
+        public IPromise UpdateSeatDataIfNeededDeferred(DataID seatID)
+        {
+            SeatsOfPowerModelEntry entry = GetOrCreateEntry(seatID);
+            if (!entry.Dirty && !entry.ForceUpdate)
+            {
+                return Promise.Success;
+            }
+
+            seatsToRequest.Remove(seatID);
+            return seatOfPowerService.GetSeatsOfPowerDeferred(PlayerModel.Current.MapId, new List<DataID> { seatID }).Then(unityTaskScheduler, delegate (SeatOfPowerCollectionResponse seatResponse)
+            {
+                UpdateFromRequest(seatResponse);
+            });
+        }
+
         public void UpdateIfVisible(DataID seatID, bool forceUpdate)
         {
             if (forceUpdate)

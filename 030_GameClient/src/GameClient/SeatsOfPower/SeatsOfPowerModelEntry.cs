@@ -345,6 +345,7 @@ namespace GameClient.SeatsOfPower
             {
                 ShieldShouldBeActive = false;
                 Dirty = true;
+                bubbleExpired?.Invoke(SeatID);
             }
         }
 
@@ -506,6 +507,7 @@ namespace GameClient.SeatsOfPower
             DateTime bubbleExpiration = DateTime.MinValue;
             DateTime bubbleCooldownExpiration = DateTime.MinValue;
             Guid bubbleAllegiance = Guid.Empty;
+            bool hadShield = ShieldShouldBeActive;
 
             ShieldShouldBeActive = false;
             ActiveCooldown = false;
@@ -526,6 +528,44 @@ namespace GameClient.SeatsOfPower
             BubbleExpirationTime = bubbleExpiration;
             BubbleAllegianceID = bubbleAllegiance;
             BubbleCooldownExpirationTime = bubbleCooldownExpiration;
+
+            if (!hadShield && ShieldShouldBeActive)
+            {
+                bubbleSpawned?.Invoke(SeatID);
+            }
+            else if (hadShield && !ShieldShouldBeActive)
+            {
+                bubbleExpired?.Invoke(SeatID);
+            }
+        }
+
+        private OnBubbleChangedEvent bubbleSpawned;
+        private OnBubbleChangedEvent bubbleExpired;
+
+        /// <summary>
+        /// The handler is called with the seat's id when a shield (bubble) goes up on the seat.
+        /// </summary>
+        public void RegisterForBubbleSpawnedEvent(OnBubbleChangedEvent handler)
+        {
+            bubbleSpawned += handler;
+        }
+
+        public void DeregisterForBubbleSpawnedEvent(OnBubbleChangedEvent handler)
+        {
+            bubbleSpawned -= handler;
+        }
+
+        /// <summary>
+        /// The handler is called with the seat's id when the seat's shield runs out or is taken down.
+        /// </summary>
+        public void RegisterForBubbleExpiredEvent(OnBubbleChangedEvent handler)
+        {
+            bubbleExpired += handler;
+        }
+
+        public void DeregisterForBubbleExpiredEvent(OnBubbleChangedEvent handler)
+        {
+            bubbleExpired -= handler;
         }
 
         private void UpdateTitles(SeatOfPowerServiceClient.SeatOfPowerObject seatObject)

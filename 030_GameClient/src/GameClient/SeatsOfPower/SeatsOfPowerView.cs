@@ -64,7 +64,7 @@ namespace GameClient.SeatsOfPower
 
         private void OnSoPUpdated()
         {
-            if (sopEntry.ActiveShield)
+            if (sopEntry.ShieldShouldBeActive)
             {
                 // A negative span, when the expiry has already passed, makes WaitForSeconds finish
                 // on the next frame, so the shield is cleaned up almost at once.

@@ -22,19 +22,19 @@ namespace GameClient.Tutorial
 		{
 			{ TutorialCondition.ConditionType.PanelOpen, new ConditionPanelOpen() },
 			{ TutorialCondition.ConditionType.QuestComplete, new ConditionQuestComplete() },
-			{ TutorialCondition.ConditionType.QuestIsRecommended, new ConditionQuestRecommended() },
-			{ TutorialCondition.ConditionType.QuestIsCollectable, new ConditionQuestCollectable() },
-			{ TutorialCondition.ConditionType.GameModeIs, new ConditionCurrentGameMode() },
-			{ TutorialCondition.ConditionType.KeepLevelIs, new ConditionKeepLevelEqual() },
-			{ TutorialCondition.ConditionType.KeepLevelIsUnder, new ConditionKeepLevelUnder() },
+			{ TutorialCondition.ConditionType.QuestRecommended, new ConditionQuestRecommended() },
+			{ TutorialCondition.ConditionType.QuestCollectable, new ConditionQuestCollectable() },
+			{ TutorialCondition.ConditionType.CurrentGameMode, new ConditionCurrentGameMode() },
+			{ TutorialCondition.ConditionType.KeepLevelEqual, new ConditionKeepLevelEqual() },
+			{ TutorialCondition.ConditionType.KeepLevelUnder, new ConditionKeepLevelUnder() },
 			{ TutorialCondition.ConditionType.MarchesAvailable, new ConditionMarchesAvailable() },
 			{ TutorialCondition.ConditionType.UnreadMessages, new ConditionUnreadMessages() },
 			{ TutorialCondition.ConditionType.KeepLevelAtLeast, new ConditionKeepLevelAtLeast() },
 			{ TutorialCondition.ConditionType.MapSelected, new ConditionMapSelected() },
 			{ TutorialCondition.ConditionType.Triggered, new ConditionTriggered()},
-			{ TutorialCondition.ConditionType.QuestIsAvailable, new ConditionQuestAvailable()},
-			{ TutorialCondition.ConditionType.QuestIsUnavailable, new ConditionQuestUnavailable()},
-			{ TutorialCondition.ConditionType.HasFollowerOrLieageAtLocation, new ConditionHasFollowerOrLiege()},
+			{ TutorialCondition.ConditionType.QuestAvailable, new ConditionQuestAvailable()},
+			{ TutorialCondition.ConditionType.QuestUnavailable, new ConditionQuestUnavailable()},
+			{ TutorialCondition.ConditionType.HasFollowerOrLiege, new ConditionHasFollowerOrLiege()},
 			{ TutorialCondition.ConditionType.SelectedPlayer, new ConditionSelectedPlayer()}
 		};
 
@@ -44,16 +44,16 @@ namespace GameClient.Tutorial
 		/// </summary>
 		private readonly Dictionary<TutorialStage.ActionType, IClientActionLogic> stageMapping = new Dictionary<TutorialStage.ActionType, IClientActionLogic>()
 		{
-			{TutorialStage.ActionType.DebugLog, new StageDebugLog()},
+			{TutorialStage.ActionType.Log, new StageDebugLog()},
 			{TutorialStage.ActionType.ShowPanel, new StageShowPanel()},
 			{TutorialStage.ActionType.CameraLock, new StageCameraLock()},
 			{TutorialStage.ActionType.CameraFocus, new StageCameraFocus()},
 			{TutorialStage.ActionType.HighlightElement, new StageHighlightElement()},
 			{TutorialStage.ActionType.ShowDialog, new StageShowDialog()},
 			{TutorialStage.ActionType.HideDialog, new StageHideDialog()},
-			{TutorialStage.ActionType.RequireClickOnElement, new StageRequireClick()},
+			{TutorialStage.ActionType.RequireClick, new StageRequireClick()},
 			{TutorialStage.ActionType.SendAnalytics, new StageSendAnalytics()},
-			{TutorialStage.ActionType.TriggerButton, new StageButtonPress()},
+			{TutorialStage.ActionType.ButtonPress, new StageButtonPress()},
 			{TutorialStage.ActionType.Delay, new StageDelay()},
 			{TutorialStage.ActionType.CompleteModule, new StageCompleteModule()},
 			{TutorialStage.ActionType.CompleteQuest, new StageCompleteQuest() }

@@ -30,12 +30,12 @@ namespace Turbine.Net
 	{
 		public Button startButton;
 		public Button stopButton;
-		public Text requestCountLabel;
+		public UnityEngine.UI.Text requestCountLabel;
 		public Slider requestSizeSlider;
-		public Text requestSizeLabel;
+		public UnityEngine.UI.Text requestSizeLabel;
 		public Slider concurrencySlider;
-		public Text concurrencyLabel;
-		public Text activeRequestChainsLabel;
+		public UnityEngine.UI.Text concurrencyLabel;
+		public UnityEngine.UI.Text activeRequestChainsLabel;
 
 		private int requestCount = 0;
 		private int activeRequestChains = 0;

@@ -7,6 +7,7 @@ using Assets.Scripts.Services.City;
 
 using Turbine.Logging;
 using Turbine.Unity;
+using Turbine;
 
 namespace Assets.Scripts.UI
 {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Turbine.Collections;
 using GameShared.Combat;
 using System.Linq;
+using Turbine.Unity;
 
 
 namespace Assets.Scripts.UI

@@ -13,5 +13,13 @@ namespace Assets.Scripts.Tutorial.Commands
 			: base()
 		{
 		}
+
+		protected override void OnEnterStage()
+		{
+			// The stage name is the tutorial name and the string key the step; the command does
+			// not wait for the send.
+			AnalyticEventUtils.TutorialAnalyticStageV2(new string[] { this.stage.Name, this.stage.StringKey ?? string.Empty });
+			this.Finish();
+		}
 	}
 }

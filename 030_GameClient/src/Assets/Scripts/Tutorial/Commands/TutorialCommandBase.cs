@@ -73,5 +73,13 @@ namespace Assets.Scripts.Tutorial.Commands
         protected virtual void OnFinishStage()
         {
         }
+
+        /// <summary>
+        /// The active game object tagged with the stage's name, or null if there is none.
+        /// </summary>
+        protected UnityEngine.GameObject FindGameObjectWithTagMatchingStageName()
+        {
+            return UnityEngine.GameObject.FindGameObjectWithTag(this.stage.Name);
+        }
     }
 }

@@ -14,6 +14,13 @@ namespace Assets.Scripts.Tutorial.Commands
 		{
 		}
 
+		protected override void OnEnterStage()
+		{
+			// The stage finishes when the button tagged with the stage name is clicked.
+			this.target = this.FindGameObjectWithTagMatchingStageName().GetComponent<Button>();
+			this.target.onClick.AddListener(this.OnClick);
+		}
+
 		private void OnClick()
 		{
 			this.Finish();

@@ -2,6 +2,7 @@ using GameClient;
 using GameShared;
 using Turbine;
 using UnityEngine;
+using Turbine.Threading.Deferrable;
 
 namespace Assets.Scripts.Tutorial.Commands
 {
@@ -34,6 +35,26 @@ namespace Assets.Scripts.Tutorial.Commands
 			{
 				this.panelView.Show(true, this.RegisterForButton);
 			}
+		}
+
+		protected override void OnEnterStage()
+		{
+			// The string key names the character text; the dialog is reused when one exists.
+			this.charText = StaticDataProvider.Get<CharacterTextTable>().Get((long)DataID.GetOrCreate(this.stage.StringKey));
+			PanelViewService.Current.GetAnyOrCreatePanelViewDeferred(PanelType.CharacterTextDialog, null).Then((pv) =>
+			{
+				this.OnPanelViewReady(pv);
+			});
+		}
+
+		/// <summary>
+		/// Hooks the button of the tagged dialog box; the stage finishes when it is clicked.
+		/// </summary>
+		private void RegisterForButton()
+		{
+			GameObject dialog = GameObject.FindGameObjectWithTag(PropertyNameDialogBox);
+			this.target = dialog.GetComponent<UnityEngine.UI.Button>();
+			this.target.onClick.AddListener(this.OnClick);
 		}
 
 		protected virtual void OnClick()

@@ -31,5 +31,15 @@ namespace Assets.Scripts.Tutorial.Commands
         {
             this.Finish();
         }
+
+        /// <summary>
+        /// The rest of the current tutorial module is skipped: the service stops running its
+        /// stages once this one finishes.
+        /// </summary>
+        public void SkipTutorial()
+        {
+            ServiceProvider.Current.GetRequiredService<GameClient.Tutorial.TutorialService_V1>().ShouldSkip = true;
+            this.Finish();
+        }
     }
 }

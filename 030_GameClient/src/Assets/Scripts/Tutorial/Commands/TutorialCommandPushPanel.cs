@@ -1,6 +1,7 @@
 using Assets.Scripts.Tutorial;
 using GameClient;
 using Turbine;
+using Turbine.Threading.Deferrable;
 
 namespace Assets.Scripts.Tutorial.Commands
 {
@@ -9,6 +10,17 @@ namespace Assets.Scripts.Tutorial.Commands
 		public TutorialCommandPushPanel()
 			: base()
 		{
+		}
+
+		protected override void OnEnterStage()
+		{
+			// The stage name is the panel type to push on the panel stack.
+			PanelOptions options = new PanelOptions();
+			options.panelType = (PanelType)System.Enum.Parse(typeof(PanelType), this.stage.Name);
+			PanelViewService.Current.PanelViewStack.PushPanelDeferred(options).Then((pv) =>
+			{
+				this.OnPanelPushed();
+			});
 		}
 
 		/// <summary>

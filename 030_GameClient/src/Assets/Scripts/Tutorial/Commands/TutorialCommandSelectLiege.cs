@@ -16,9 +16,9 @@ namespace Assets.Scripts.Tutorial.Commands
         {
             var liegeId = ServiceProvider.Current.GetRequiredService<AllegianceModel>().MyAllegiance.LiegeID;
             // With no liege set, nothing is selected but the stage still finishes.
-            if (liegeId.HasValue)
+            if (liegeId != System.Guid.Empty)
             {
-                ServiceProvider.Current.GetRequiredService<PlayerModel>().SelectPlayerDeferred(liegeId.Value);
+                ServiceProvider.Current.GetRequiredService<PlayerModel>().SelectPlayerDeferred(liegeId);
             }
             this.Finish();
         }

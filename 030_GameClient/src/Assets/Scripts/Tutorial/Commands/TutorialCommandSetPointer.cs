@@ -12,6 +12,27 @@ namespace Assets.Scripts.Tutorial.Commands
 		}
 
 
+		/// <summary>
+		/// Places the pointer over the stage's edges and shows it, or hides it when the stage's
+		/// enabled state is off; then the stage finishes.
+		/// </summary>
+		private void UpdatePointer(PanelView panelView)
+		{
+			if (this.stage.EnabledState)
+			{
+				panelView.GetComponent<ScreenPointer>().Initialize(this.stage);
+				if (!panelView.IsShowing)
+				{
+					panelView.Show(true, null);
+				}
+			}
+			else if (panelView.IsShowing)
+			{
+				panelView.Hide(true, null);
+			}
+			this.Finish();
+		}
+
 		protected override void OnEnterStage()
 		{
 			// Reuses any existing screen-pointer panel or creates one, then updates the pointer

@@ -6,7 +6,6 @@ using Turbine.Unity;
 using Turbine.ComponentModel;
 using GameShared;
 using ServiceClients;
-using XmlCommandService = TurbineAvro.XmlCommandService;
 using Turbine.Bindings;
 using Turbine.Unity.Styling;
 using UnityEngine.UI;
@@ -33,6 +32,30 @@ namespace Assets.Scripts.Tutorial.Commands
 					// usable.
 					PanelViewService.Current.PanelViewStack.BlockScreen = false;
 				});
+        }
+
+        /// <summary>
+        /// Highlights the stage's edges, or hides the highlight when the stage's enabled state is
+        /// off. A failure is kept and raised when the stage finishes.
+        /// </summary>
+        private void UpdateScreenHighlight(ScreenHighlight screenHighlight)
+        {
+            try
+            {
+                if (this.stage.EnabledState)
+                {
+                    screenHighlight.SetHighlightCoords(this.stage.LeftEdge, this.stage.RightEdge, this.stage.BottomEdge, this.stage.TopEdge, ScreenHighlight.HighlightType.Vignette, true);
+                }
+                else
+                {
+                    screenHighlight.Hide(true, null);
+                }
+            }
+            catch (Exception e)
+            {
+                this.exception = e;
+            }
+            this.Finish();
         }
 
         protected override void OnFinishStage()

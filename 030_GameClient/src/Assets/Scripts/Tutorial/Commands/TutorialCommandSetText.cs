@@ -5,7 +5,6 @@ using Turbine.Unity;
 using Turbine.ComponentModel;
 using GameShared;
 using ServiceClients;
-using XmlCommandService = TurbineAvro.XmlCommandService;
 using Turbine.Bindings;
 using Turbine.Unity.Styling;
 using UnityEngine.UI;
@@ -19,5 +18,13 @@ namespace Assets.Scripts.Tutorial.Commands
 	{
         // The object to set the text for
         private Text target;
+
+        protected override void OnEnterStage()
+        {
+            // The text of the object tagged with the stage name becomes the localized string key.
+            this.target = this.FindGameObjectWithTagMatchingStageName().GetComponent<Text>();
+            this.target.text = LocalizationService.Current.Get(this.stage.StringKey);
+            this.Finish();
+        }
     }
 }

@@ -192,7 +192,7 @@ namespace Assets.Scripts.UI.Activities
 		{
 			// Waits one frame so references dropped this frame are released before unloading.
 			yield return null;
-			yield return Resources.UnloadUnusedAssets();
+			yield return UnityEngine.Resources.UnloadUnusedAssets();
 			cleanupRunning = false;
 
 			if (cleanupScheduled)

@@ -8,6 +8,7 @@ using UnityEngine;
 using Turbine;
 using Turbine.Threading.Tasks;
 using Turbine.Logging;
+using Turbine.Threading.Deferrable;
 
 namespace Assets.Scripts.UI.Activities
 {

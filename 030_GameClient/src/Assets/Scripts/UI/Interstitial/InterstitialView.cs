@@ -143,7 +143,7 @@ namespace Assets.Scripts.UI.Interstitial
         public MtxOfferModel.StoreDisplayOfferData StoreDisplayData
         {
             get { return storeDisplayData; }
-            set { SetProperty(ref storeDisplayData, value, StoreDisplayData_Changed); }
+            set { SetProperty(ref storeDisplayData, value, "StoreDisplayData", StoreDisplayData_Changed); }
         }
 
         public void Initialize(object arg, object panelType)

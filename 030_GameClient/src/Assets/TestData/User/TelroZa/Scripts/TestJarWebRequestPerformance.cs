@@ -14,6 +14,7 @@ using UnityEngine.UI;
 using Turbine.IO.Compression;
 using System.IO.Compression;
 using Ionic.Zip;
+using ZipFile = Ionic.Zip.ZipFile;
 using Turbine.Threading.Tasks.Diagnostics;
 using Turbine.Threading.Tasks;
 

@@ -21,6 +21,7 @@ using Turbine.Unity;
 using Turbine.Xml;
 using UnityEngine;
 using ILogger = Turbine.Logging.ILogger;
+using Turbine.Threading.Deferrable;
 
 namespace Assets.TestData.User.TelroZa.Scripts
 {

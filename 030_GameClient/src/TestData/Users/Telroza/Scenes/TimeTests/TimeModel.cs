@@ -4,6 +4,7 @@ using Turbine.Mgp.Accounts;
 using UnityEngine;
 using Turbine.ComponentModel;
 using Turbine.Threading.Tasks;
+using Turbine;
 
 namespace TestData.Users.Telroza.Scenes.TimeTests
 {
@@ -20,7 +21,7 @@ namespace TestData.Users.Telroza.Scenes.TimeTests
             this.AccountService = accountService;
 
             // The coroutine runs for the life of the scheduler, because Tick never ends.
-            unityTaskScheduler.StartCoroutine(Tick());
+            unityTaskScheduler.StartCoroutine(Tick);
         }
 
         public IDateTimeProvider DateTimeProvider { get; private set; }
@@ -62,7 +63,7 @@ namespace TestData.Users.Telroza.Scenes.TimeTests
             get { return ServerTimeUtc - LocalTimeUtc; }
         }
 
-        private IEnumerable Tick()
+        private IEnumerator Tick()
         {
             while (true)
             {

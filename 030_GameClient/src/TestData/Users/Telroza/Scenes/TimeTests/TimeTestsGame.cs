@@ -210,8 +210,8 @@ namespace TestData.Users.Telroza.Scenes.TimeTests
 			var buildMapExtension = Path.GetExtension(options.BuildMapFilename);
 			// Format is chosen by file extension; anything other than ".xml" or ".json" (including
 			// no extension) leaves the format null.
-			options.BuildMapFormat = buildMapExtension.Equals(".xml") ? (IObjectFormat<IBuildMap>)ClientXmlFormats.BuildMap
-				: buildMapExtension.Equals(".json") ? (IObjectFormat<IBuildMap>)ClientJsonFormats.BuildMap
+			options.BuildMapFormat = buildMapExtension.Equals(".xml") ? (IObjectFormat<BuildMap>)ClientXmlFormats.BuildMap
+				: buildMapExtension.Equals(".json") ? (IObjectFormat<BuildMap>)ClientJsonFormats.BuildMap
 				: null;
 
 			//Environment format

@@ -1,0 +1,23 @@
+namespace GameClient
+{
+	/// <summary>
+	/// Localization keys shown while loading; the name of each value is the key looked up.
+	/// </summary>
+	public enum LocalizationToken
+	{
+		LOADING_STARTGAMELOAD,
+		LOADING_LANGUAGE,
+		LOADING_PLAYERINFOLOAD,
+		LOADING_FTUE,
+		LOADING_CITYBUNDLES,
+		LOADING_CITYPROMISE,
+		LOADING_CITY,
+		LOADING_COMBATMAPBUNDLES,
+		LOADING_COMBATMAPPROMISE,
+		LOADING_COMBATMAP,
+		LOADING_KINGDOMMAPBUNDLES,
+		LOADING_KINGDOMMAP,
+		LOADING_MAKEBUNDLESRESIDENT,
+		LOADING_RAISINGCURTAIN,
+	}
+}

@@ -1,0 +1,14 @@
+namespace GameClient
+{
+    /// <summary>
+    /// What an allegiance slot of a player's bannermen view holds.
+    /// </summary>
+    public enum SlotType
+    {
+        LiegeOccupied,
+        LiegeEmpty,
+        VassalOccupied,
+        VassalEmpty,
+        Locked,
+    }
+}
