@@ -24,6 +24,8 @@ Options:
   --persistent DIR  persistentDataPath (default ./persistent under the working directory)
   --fresh           empty persistentDataPath first (a first launch: new account, no caches, intro not seen)
   --skip-intro      mark the intro as already seen (PlayerPrefs IntroComplete = 1) before the first frame
+  --skip-ftue       mark the tutorial as done (PlayerPrefs FTUEComplete = 1) before the first frame: the game goes
+                    to the City as for a returning player (the FTUE needs tutorial data the server stand-in lacks)
   --no-server       don't start the GameServer stand-in (one is already listening on its port)
   --port N          run the GameServer stand-in on port N (0 = a free one) instead of 47810, the port the shipped
                     ClientBootstrapperConfiguration.xml names; the game then reads a copy of StreamingAssets
@@ -35,7 +37,7 @@ Player lines: /quit (close the game), /pause and /resume (the app goes to and co
         public static int Main(string[] args)
         {
             int frames = 18000, port = StandIns.GameServer.DefaultPort;
-            bool editorTool = false, fresh = false, skipIntro = false, startServer = true;
+            bool editorTool = false, fresh = false, skipIntro = false, skipFtue = false, startServer = true;
             string persistent = null, root = null;
             for (int i = 0; i < args.Length; i++)
             {
@@ -50,6 +52,7 @@ Player lines: /quit (close the game), /pause and /resume (the app goes to and co
                         case "--persistent": persistent = Next(); break;
                         case "--fresh": fresh = true; break;
                         case "--skip-intro": skipIntro = true; break;
+                        case "--skip-ftue": skipFtue = true; break;
                         case "--no-server": startServer = false; break;
                         case "--root": root = Next(); break;
                         case "--port": port = int.Parse(Next(), CultureInfo.InvariantCulture); break;
@@ -112,6 +115,7 @@ Player lines: /quit (close the game), /pause and /resume (the app goes to and co
             Console.WriteLine($"[player] streamingAssetsPath {Application.streamingAssetsPath}");
             Console.WriteLine($"[player] persistentDataPath  {Application.persistentDataPath}");
             if (skipIntro) PlayerPrefs.SetInt("IntroComplete", 1);
+            if (skipFtue) PlayerPrefs.SetInt("FTUEComplete", 1);
 
             int exitCode = 0;
             var input = new ConsoleInput();

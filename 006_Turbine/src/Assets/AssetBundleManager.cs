@@ -484,9 +484,9 @@ namespace Turbine.Assets
         /// </summary>
         private List<AssetBundle> GetLoadedAssetsBundles(IEnumerable<ResourceId> requests)
         {
-            // Stays null until the first hit, so both an empty request list and any missing bundle
-            // give null, and the caller then goes on to the full load path.
-            List<AssetBundle> previouslyLoaded = null;
+            // Starts empty, so an empty request list counts as all loaded; any missing bundle
+            // gives null, and the caller then goes on to the full load path.
+            List<AssetBundle> previouslyLoaded = new List<AssetBundle>();
             foreach (var assetBundleId in requests)
             {
                 AssetBundle assetBundle;

@@ -558,7 +558,7 @@ namespace GameClient
                             return "<SWRVE_SANDBOX_APP_ID_IOS>";
                         case UnityEngine.RuntimePlatform.Android:
                         default:
-                            return "<SWRVE_SANDBOX_APP_ID_ANDROID>";
+                            return "0"; // stand-in for the scrubbed "<SWRVE_SANDBOX_APP_ID_ANDROID>": int.Parse needs a number
                     }
                 case AnalyticConfigKey.AC_SWRVE_API_ID_KEY:
                     switch (UnityEngine.Application.platform)

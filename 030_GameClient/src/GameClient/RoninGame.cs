@@ -253,6 +253,7 @@ namespace GameClient
             StringLookup.Locator = () => StringLookup.InterningLookup;
 
             base.ConfigureServices(services);
+            services.AddSingleton<RoninGame>(this);
 
             // ErrorHandlers
             services.AddErrorDisplays();
@@ -285,6 +286,7 @@ namespace GameClient
             services.AddAssetBundleLoader();
             services.AddAssetLoader();
             services.AddAssetBundleManager();
+            services.AddAssetLoadingTracker();
 
             AndroidProcessInfo processInfo = new AndroidProcessInfo();
             services.AddSingleton<IProcessInfo>(processInfo);

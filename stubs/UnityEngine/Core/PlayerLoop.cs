@@ -53,7 +53,7 @@ namespace UnityEngine
         static bool s_QuitSent;
         static readonly System.Collections.Concurrent.ConcurrentQueue<Action> s_Posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
 
-        class InvokeEntry { public MonoBehaviour target; public string method; public float due; public float repeat; }
+        class InvokeEntry { public MonoBehaviour target; public string method; public float due; public float repeat; public int frame; }
 
         public static UnityPlayerOptions Options { get; private set; } = new UnityPlayerOptions();
         public static int MainThreadId { get; private set; } = Thread.CurrentThread.ManagedThreadId;
@@ -199,7 +199,7 @@ namespace UnityEngine
         // ---- Invoke ---------------------------------------------------------------------------------------------
         internal static void ScheduleInvoke(MonoBehaviour target, string method, float time, float repeat)
         {
-            s_Invokes.Add(new InvokeEntry { target = target, method = method, due = Time.time + Math.Max(0f, time), repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { target = target, method = method, due = Time.time + Math.Max(0f, time), repeat = repeat, frame = Time.frameCount });
         }
         internal static void CancelInvoke(MonoBehaviour target, string method)
         {
@@ -214,7 +214,8 @@ namespace UnityEngine
             foreach (var e in s_Invokes.ToArray())
             {
                 if (e.target.m_Destroyed) { s_Invokes.Remove(e); continue; }
-                if (Time.time < e.due || !s_Invokes.Contains(e)) continue;
+                // An Invoke made during a frame runs no earlier than the next frame, as in Unity.
+                if (Time.time < e.due || e.frame >= Time.frameCount || !s_Invokes.Contains(e)) continue;
                 if (e.repeat > 0f) e.due += e.repeat; else s_Invokes.Remove(e);
                 if (e.target.m_GameObject.activeInHierarchy) EngineMessages.Send(e.target, e.method);
             }

@@ -1,5 +1,5 @@
-// Stands in for the Unity engine's platform and service modules: AndroidJNIModule (AndroidJavaClass/Object exist;
-// there is no Java VM here, so their calls throw), UnityWebRequestWWWModule (WWW does real HTTP through HttpClient
+// Stands in for the Unity engine's platform and service modules: AndroidJNIModule (AndroidJavaClass/Object call the
+// stand-in device's Java classes, AndroidDevice.cs; any other class throws: there is no Java VM here), UnityWebRequestWWWModule (WWW does real HTTP through HttpClient
 // on a pool thread and reads file:// addresses; no async code, as the game's 005 declares its own Task), UnityEngine.Profiling (memory figures from the .NET GC), UnityEngine.Assertions,
 // UnityEngine.SocialPlatforms (no platform: the local user never signs in), UnityEngine.Analytics (no events sent).
 using System;
@@ -18,13 +18,13 @@ namespace UnityEngine
     public class AndroidJavaObject : IDisposable
     {
         protected readonly string m_ClassName;
-        public AndroidJavaObject(string className, params object[] args) { m_ClassName = className; }
+        public AndroidJavaObject(string className, params object[] args) { m_ClassName = className; if (!(this is AndroidJavaClass)) AndroidDevice.New(className); }
         protected AndroidJavaObject() { }
         internal static Exception NoJava(string member) { return new AndroidJavaException("No Java VM on this platform: cannot call " + member); }
-        public void Call(string methodName, params object[] args) { throw NoJava(m_ClassName + "." + methodName); }
-        public ReturnType Call<ReturnType>(string methodName, params object[] args) { throw NoJava(m_ClassName + "." + methodName); }
-        public void CallStatic(string methodName, params object[] args) { throw NoJava(m_ClassName + "." + methodName); }
-        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { throw NoJava(m_ClassName + "." + methodName); }
+        public void Call(string methodName, params object[] args) { AndroidDevice.Find(m_ClassName, methodName, false)(args); }
+        public ReturnType Call<ReturnType>(string methodName, params object[] args) { return (ReturnType)AndroidDevice.Find(m_ClassName, methodName, false)(args); }
+        public void CallStatic(string methodName, params object[] args) { AndroidDevice.Find(m_ClassName, methodName, true)(args); }
+        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return (ReturnType)AndroidDevice.Find(m_ClassName, methodName, true)(args); }
         public FieldType Get<FieldType>(string fieldName) { throw NoJava(m_ClassName + "." + fieldName); }
         public void Set<FieldType>(string fieldName, FieldType val) { throw NoJava(m_ClassName + "." + fieldName); }
         public FieldType GetStatic<FieldType>(string fieldName) { throw NoJava(m_ClassName + "." + fieldName); }

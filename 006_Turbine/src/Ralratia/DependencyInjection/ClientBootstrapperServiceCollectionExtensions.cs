@@ -42,7 +42,7 @@ namespace Turbine.DependencyInjection
         {
             // OnlyIfNoService leaves an existing registration in place, so repeated calls are
             // harmless.
-            return serviceCollection.AddSingleton<ClientBootstrapperDependencyManager>(ServiceOptions.OnlyIfNoService);
+            return serviceCollection.AddSingleton<ClientBootstrapperDependencyManager>(ServiceOptions.OnlyIfNoService | ServiceOptions.AutoResolve);
         }
     }
 }
