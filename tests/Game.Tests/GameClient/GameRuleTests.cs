@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Threading;
+using FeedServiceClient;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using ServiceClients;
+using Turbine.Logging;
+using Turbine.Mgp;
+using Turbine.Threading.Tasks;
+using WebSocketSharp.Server;
+using GameShared;
+using GameShared.Error;
+using ErrorHandlerServiceCollectionExtensions = global::GameClient.Error.ErrorHandlerServiceCollectionExtensions;
+using Game.Tests.ServiceClients;
+using Turbine.DependencyInjection;
+using UnityEngine;
+using Xunit;
+using ChatFeed = global::GameClient.ChatFeed;
+using ChatModel = global::GameClient.ChatModel;
+using AllegianceModel = global::GameClient.Allegiance.AllegianceModel;
+using MonoBehaviourHost = global::Turbine.Unity.MonoBehaviourHost;
+using KingdomChatSubscriber = global::GameClient.KingdomChatSubscriber;
+
+namespace Game.Tests.GameClient
+{
+    /// <summary>
+    /// The rules the game's jobs rest on: how a server's error status reaches the game's error
+    /// handler, and how a feed event reaches its model.
+    /// </summary>
+    public class GameRuleTests
+    {
+        /// <summary>
+        /// Records the errors that reach the notification display (in the game a scene panel).
+        /// </summary>
+        sealed class NotificationDisplayRecorder : IErrorHandler<GenericNotificationErrorStatus>
+        {
+            public readonly List<GenericNotificationErrorStatus> Shown = new List<GenericNotificationErrorStatus>();
+
+            public bool Handle(GameException<GenericNotificationErrorStatus> error)
+            {
+                lock (Shown) Shown.Add(error.status);
+                return true;
+            }
+        }
+
+        [Fact]
+        public void Server_error_on_a_chat_post_reaches_the_common_error_handler_and_is_shown_as_a_notification()
+        {
+            var display = new NotificationDisplayRecorder();
+            bool hostWasUp = MonoBehaviourHost.IsInitialized;
+            using (var game = new GameHarness(services =>
+            {
+                // As RoninGame.ConfigureServices registers them; the display stands in for the scene's panel.
+                ErrorHandlerServiceCollectionExtensions.AddErrorDisplays(services);
+                ErrorHandlerServiceCollectionExtensions.AddErrorHandlers(services);
+                services.AddSingleton<IErrorHandler<GenericNotificationErrorStatus>>(display);
+                services.AddSingleton<ChatFeed>();
+                services.AddSingleton<ChatModel>();
+                services.AddSingleton<AllegianceModel>();
+                global::GameClient.IServiceCollectionExtensions.AddAnalytics(services);
+            }))
+            {
+                try
+                {
+                    // CommonErrorHandler shows the notification on the Unity main thread.
+                    MonoBehaviourHost.Initialize();
+                    game.Server.Handler = r => (500, "{\"errorCode\":\"ERROR_SERVER\",\"httpStatus\":500,\"title\":\"boom\"}");
+                    var model = game.Get<ChatModel>();
+                    model.ActiveChannel = ChatFeed.Channel.Kingdom;
+                    model.Message = "hello";
+
+                    model.SendMessageCommand.Execute(null);
+
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() =>
+                    {
+                        UnityPlayerLoop.RunFrame();
+                        lock (display.Shown) return display.Shown.Count > 0;
+                    }, TimeSpan.FromSeconds(10)), "no error reached the notification display");
+                    var shown = Assert.Single(display.Shown);
+                    Assert.Equal("CommonError.Server", shown.ErrorID.Name);
+                    Assert.Single(game.Server.Requests);
+                }
+                finally
+                {
+                    if (!hostWasUp)
+                    {
+                        MonoBehaviourHost.Shutdown();
+                        UnityPlayerLoop.RunFrame();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// A feed server on 127.0.0.1: the player's socket, pushing messages to it.
+        /// </summary>
+        sealed class LocalFeedServer : IDisposable
+        {
+            class PlayerSocket : WebSocketBehavior { }
+
+            readonly WebSocketServer webSocketServer;
+            readonly string path;
+
+            public Uri BaseUri { get; }
+
+            public LocalFeedServer(Guid playerId)
+            {
+                int port = LocalHttpServer.FreePort();
+                BaseUri = new Uri($"ws://127.0.0.1:{port}/");
+                path = "/v1/player/" + playerId;
+                webSocketServer = new WebSocketServer(IPAddress.Loopback, port);
+                webSocketServer.AddWebSocketService<PlayerSocket>(path, () => new PlayerSocket());
+                webSocketServer.Start();
+            }
+
+            public void Push(JObject message) => webSocketServer.WebSocketServices[path].Sessions.Broadcast(message.ToString(Formatting.None));
+
+            public void Dispose() => webSocketServer.Stop();
+        }
+
+        [Fact]
+        public void Kingdom_chat_event_from_the_feed_adds_an_entry_to_the_chat_model()
+        {
+            using (var game = new GameHarness(services =>
+            {
+                services.AddSingleton<ChatFeed>();
+                services.AddSingleton<ChatModel>();
+                services.AddSingleton<AllegianceModel>();
+                global::GameClient.IServiceCollectionExtensions.AddAnalytics(services);
+            }))
+            using (var feedServer = new LocalFeedServer(game.Account.Token.PlayerId))
+            {
+                game.Get<IMgpServiceLocator>()[FeedService.ServiceId] = feedServer.BaseUri;
+                var feed = game.Get<FeedService>();
+                try
+                {
+                    Guid feedId = Guid.NewGuid(), sender = Guid.NewGuid();
+                    // The chat service acknowledges a subscription on the player's feed socket.
+                    game.Server.Handler = request =>
+                    {
+                        string commandId = request.Query.Substring(request.Query.IndexOf("command_id=") + "command_id=".Length);
+                        feedServer.Push(new JObject
+                        {
+                            ["type"] = "subscribe",
+                            ["feed_id"] = feedId.ToString(),
+                            ["categories"] = new JArray(KingdomChatSubscriber.ChatCategory),
+                            ["data"] = new JObject { ["command_id"] = commandId },
+                        });
+                        return (204, null);
+                    };
+                    // ChatFeed's kingdom subscriber with ChatModel.Initialize's listener on it (ChatFeed subscribes only
+                    // once PlayerModel knows the player's home on the map).
+                    // A sender without a saved banner gets the default player house's banner.
+                    game.LoadStaticRow<BannerHouseTable>("house_default", ",\"DefaultPlayer\":true,\"BannerDesc\":{}");
+                    var model = game.Get<ChatModel>();
+                    var subscriber = new KingdomChatSubscriber(StaticDataProvider.Get<GameConstantTable>(), game.Get<IUnityTaskScheduler>(), game.Get<ILogManager>());
+                    subscriber.AddListener<ChatEvent>(KingdomChatSubscriber.ChatCategory, model.ChatFeed_KingdomChatMessageReceived);
+
+                    Assert.True(feed.EnsureConnectedDeferred().Settle().IsSucceeded);
+                    Assert.True(feed.SubscribeDeferred(subscriber).Settle().IsSucceeded);
+                    Assert.True(SpinWait.SpinUntil(() => subscriber.IsSubscribed, TimeSpan.FromSeconds(10)));
+
+                    feedServer.Push(new JObject
+                    {
+                        ["feed_id"] = feedId.ToString(),
+                        ["category"] = KingdomChatSubscriber.ChatCategory,
+                        ["event_id"] = 7,
+                        ["created"] = "2020-01-02T03:04:05Z",
+                        ["data"] = new JObject
+                        {
+                            ["type"] = "chat",
+                            ["sender"] = sender.ToString(),
+                            ["lang"] = "en",
+                            ["message"] = new JObject { ["en"] = new JObject { ["clean"] = "the north remembers" } },
+                            ["metadata"] = new JObject
+                            {
+                                ["owners"] = new JObject
+                                {
+                                    [sender.ToString()] = new JObject
+                                    {
+                                        ["namespaces"] = new JObject
+                                        {
+                                            ["allegiance"] = new JObject(),
+                                            ["player"] = new JObject { ["name"] = "Arya", ["banner"] = "" },
+                                            ["sop"] = new JObject(),
+                                        },
+                                    },
+                                },
+                            },
+                        },
+                    });
+
+                    Assert.True(SpinWait.SpinUntil(() => model.KingdomChatEntries.Count > 0, TimeSpan.FromSeconds(10)), "no chat entry reached the model");
+                    var entry = Assert.Single(model.KingdomChatEntries);
+                    Assert.Equal(sender, entry.Sender);
+                    Assert.Equal("Arya", entry.Name);
+                    Assert.Equal("the north remembers", entry.Translations["en"]);
+                    var subscribe = Assert.Single(game.Server.Requests);
+                    Assert.Equal("PUT", subscribe.Method);
+                    Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}/kingdom", subscribe.Path);
+                }
+                finally
+                {
+                    (feed as IDisposable)?.Dispose();
+                }
+            }
+        }
+    }
+}
