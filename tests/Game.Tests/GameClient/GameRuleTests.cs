@@ -9,7 +9,6 @@ using ServiceClients;
 using Turbine.Logging;
 using Turbine.Mgp;
 using Turbine.Threading.Tasks;
-using WebSocketSharp.Server;
 using GameShared;
 using GameShared.Error;
 using ErrorHandlerServiceCollectionExtensions = global::GameClient.Error.ErrorHandlerServiceCollectionExtensions;
@@ -91,33 +90,6 @@ namespace Game.Tests.GameClient
                     }
                 }
             }
-        }
-
-        /// <summary>
-        /// A feed server on 127.0.0.1: the player's socket, pushing messages to it.
-        /// </summary>
-        sealed class LocalFeedServer : IDisposable
-        {
-            class PlayerSocket : WebSocketBehavior { }
-
-            readonly WebSocketServer webSocketServer;
-            readonly string path;
-
-            public Uri BaseUri { get; }
-
-            public LocalFeedServer(Guid playerId)
-            {
-                int port = LocalHttpServer.FreePort();
-                BaseUri = new Uri($"ws://127.0.0.1:{port}/");
-                path = "/v1/player/" + playerId;
-                webSocketServer = new WebSocketServer(IPAddress.Loopback, port);
-                webSocketServer.AddWebSocketService<PlayerSocket>(path, () => new PlayerSocket());
-                webSocketServer.Start();
-            }
-
-            public void Push(JObject message) => webSocketServer.WebSocketServices[path].Sessions.Broadcast(message.ToString(Formatting.None));
-
-            public void Dispose() => webSocketServer.Stop();
         }
 
         [Fact]

@@ -15,7 +15,6 @@ using Turbine.Mgp;
 using Turbine.Net.WebSockets;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
-using WebSocketSharp.Server;
 using Xunit;
 
 namespace Game.Tests.ServiceClients
@@ -28,47 +27,6 @@ namespace Game.Tests.ServiceClients
     [Collection("ServiceProvider.Current")]
     public class FeedServiceTests : IDisposable
     {
-        /// <summary>
-        /// A feed server on 127.0.0.1: one player's socket path, remembering what it was opened
-        /// with and pushing messages to it.
-        /// </summary>
-        sealed class LocalFeedServer : IDisposable
-        {
-            class PlayerFeed : WebSocketBehavior
-            {
-                readonly LocalFeedServer server;
-                public PlayerFeed(LocalFeedServer server) { this.server = server; }
-                protected override void OnOpen()
-                {
-                    server.OpenedWith = Context.RequestUri;
-                    server.opened.Set();
-                }
-            }
-
-            readonly WebSocketServer webSocketServer;
-            readonly string path;
-            readonly ManualResetEventSlim opened = new ManualResetEventSlim();
-
-            public Uri BaseUri { get; }
-            public Uri OpenedWith { get; private set; }
-
-            public LocalFeedServer(Guid playerId)
-            {
-                int port = LocalHttpServer.FreePort();
-                BaseUri = new Uri($"ws://127.0.0.1:{port}/");
-                path = "/v1/player/" + playerId;
-                webSocketServer = new WebSocketServer(IPAddress.Loopback, port);
-                webSocketServer.AddWebSocketService<PlayerFeed>(path, () => new PlayerFeed(this));
-                webSocketServer.Start();
-            }
-
-            public bool WaitOpened() => opened.Wait(TimeSpan.FromSeconds(10));
-
-            public void Push(JObject message) => webSocketServer.WebSocketServices[path].Sessions.Broadcast(message.ToString(Formatting.None));
-
-            public void Dispose() => webSocketServer.Stop();
-        }
-
         /// <summary>
         /// A category subscriber as the game writes them: kingdom chat, subscribed through the chat
         /// service, listening for chat events.

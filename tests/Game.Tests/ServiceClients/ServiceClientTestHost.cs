@@ -6,6 +6,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
+using WebSocketSharp.Server;
+using Newtonsoft.Json.Linq;
 using Turbine;
 using Turbine.DependencyInjection;
 using Turbine.Logging;
@@ -18,6 +20,47 @@ using Turbine.WebUtils;
 
 namespace Game.Tests.ServiceClients
 {
+    /// <summary>
+    /// A feed server on 127.0.0.1: one player's socket path, remembering what it was opened
+    /// with and pushing messages to it.
+    /// </summary>
+    public sealed class LocalFeedServer : IDisposable
+    {
+        class PlayerFeed : WebSocketBehavior
+        {
+            readonly LocalFeedServer server;
+            public PlayerFeed(LocalFeedServer server) { this.server = server; }
+            protected override void OnOpen()
+            {
+                server.OpenedWith = Context.RequestUri;
+                server.opened.Set();
+            }
+        }
+
+        readonly WebSocketServer webSocketServer;
+        readonly string path;
+        readonly ManualResetEventSlim opened = new ManualResetEventSlim();
+
+        public Uri BaseUri { get; }
+        public Uri OpenedWith { get; private set; }
+
+        public LocalFeedServer(Guid playerId)
+        {
+            int port = LocalHttpServer.FreePort();
+            BaseUri = new Uri($"ws://127.0.0.1:{port}/");
+            path = "/v1/player/" + playerId;
+            webSocketServer = new WebSocketServer(IPAddress.Loopback, port);
+            webSocketServer.AddWebSocketService<PlayerFeed>(path, () => new PlayerFeed(this));
+            webSocketServer.Start();
+        }
+
+        public bool WaitOpened() => opened.Wait(TimeSpan.FromSeconds(10));
+
+        public void Push(JObject message) => webSocketServer.WebSocketServices[path].Sessions.Broadcast(message.ToString(Formatting.None));
+
+        public void Dispose() => webSocketServer.Stop();
+    }
+
     /// <summary>
     /// One HTTP request as the local listener received it.
     /// </summary>
