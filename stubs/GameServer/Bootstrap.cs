@@ -1,9 +1,9 @@
 // Stands in for the game's servers: the bootstrap and content servers. Serves the buildmap and the environment
 // (naming this server's own address for every service the game locates), the asset resource database (empty: no
-// asset bundles exist here) and the static data database with its files: one empty table of each static data type
-// the game declares (the game constants hold only the feed history sizes), the localisation text and the
-// environment logging configuration from Data/. The databases are written with the game's own formats
-// (AssetBinaryFormats / StaticResourceBinaryFormats).
+// asset bundles exist here) and the static data database with its files: one table of each static data type the
+// game declares, holding the rows of its data file Data/StaticData/<table type name>.json where one exists (see
+// StaticDataRows) and empty otherwise, the localisation text and the environment logging configuration from Data/.
+// The databases are written with the game's own formats (AssetBinaryFormats / StaticResourceBinaryFormats).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -134,24 +134,26 @@ namespace StandIns
                 .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
                 .Where(t => tableInterface.IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null
                     && (typeof(ISimpleStaticDataTable).IsAssignableFrom(t) || typeof(IMultiFileStaticDataTable).IsAssignableFrom(t)));
+            string data = Path.Combine(AppContext.BaseDirectory, "Data");
             foreach (Type type in tableTypes.OrderBy(t => t.FullName))
             {
                 string json;
+                string rows = Path.Combine(data, "StaticData", type.Name + ".json");
                 try
                 {
-                    object table = Activator.CreateInstance(type);
-                    if (table is GameConstantTable constants)
-                    {
-                        AddFeedHistorySizes(constants);
-                    }
+                    object table = File.Exists(rows) ? StaticDataRows.Read(type, File.ReadAllText(rows)) : Activator.CreateInstance(type);
                     using (var writer = new StringWriter())
                     {
                         JsonUtils.IncludeDefaultsSerializer.Serialize(writer, table);
                         json = writer.ToString();
                     }
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    if (File.Exists(rows))
+                    {
+                        Console.Error.WriteLine($"GameServer: can't read {rows}: {exc.Message}");
+                    }
                     continue;
                 }
                 string file = type.Name + ".json";
@@ -160,7 +162,6 @@ namespace StandIns
             }
 
             // Localisation text (<locale>.txt, LDC) and the environment logging configurations, from Data/.
-            string data = Path.Combine(AppContext.BaseDirectory, "Data");
             if (Directory.Exists(data))
             {
                 foreach (string path in Directory.GetFiles(data, "*.txt"))
@@ -179,27 +180,6 @@ namespace StandIns
                 }
             }
             return database;
-        }
-
-        /// <summary>
-        /// The game constants the feeds read: how many past events a subscriber asks for (the feed keeps 200).
-        /// </summary>
-        private static void AddFeedHistorySizes(GameConstantTable table)
-        {
-            string[] names =
-            {
-                "Feed_KingdomChatHistoryAmount", "Feed_AllegianceChatHistoryAmount", "Feed_LiegeChatHistoryAmount",
-                "Feed_VassalChatHistoryAmount", "Feed_RallyHistoryAmount", "Feed_MapServiceSopHistoryAmount",
-                "Feed_MapServiceSystemHistoryAmount", "Feed_PlayerInfoCombatHistoryAmount", "Feed_PlayerInfoGatheringHistoryAmount",
-                "Feed_PlayerInfoScoutingHistoryAmount", "Feed_PlayerInfoSopHistoryAmount", "Feed_PlayerInfoSystemHistoryAmount",
-            };
-            var objects = (IDictionary<long, GameConstant>)typeof(GameConstantTable).GetProperty("Objects", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(table);
-            foreach (string name in names)
-            {
-                var constant = new GameConstant { DID = DataID.GetOrCreate(name) };
-                typeof(GameConstant).GetProperty(nameof(GameConstant.Value)).SetValue(constant, 50f);
-                objects[constant.DID.ID] = constant;
-            }
         }
 
         private void AddFile(StaticResourceDatabase database, string file, byte[] bytes)

@@ -16,8 +16,9 @@ using Newtonsoft.Json.Linq;
 namespace StandIns
 {
     /// <summary>
-    /// The game's servers on 127.0.0.1. As a program: <c>GameServer [--port N]</c> prints the address it listens on
-    /// and runs until its standard input closes. As a class: <see cref="Start(int)"/> and <see cref="Stop"/>.
+    /// The game's servers on 127.0.0.1, a program of its own: <c>GameServer [--port N]</c> prints the address it
+    /// listens on and runs until its standard input closes (the player runs it as a child process: in the game's
+    /// process it would set up the game's static types, such as its data ids, before the game does).
     /// </summary>
     public sealed class GameServer : IDisposable
     {
@@ -85,15 +86,16 @@ namespace StandIns
 
         /// <summary>
         /// Writes ClientBootstrapperConfiguration.xml into <paramref name="streamingAssetsFolder"/>, pointing the
-        /// client bootstrapper at this server (for a start that runs the server on another port than the default).
+        /// client bootstrapper at the server on <paramref name="baseUri"/> (for a start that runs the server on
+        /// another port than the default).
         /// </summary>
-        public void WriteClientConfiguration(string streamingAssetsFolder)
+        public static void WriteClientConfiguration(string streamingAssetsFolder, Uri baseUri)
         {
             Directory.CreateDirectory(streamingAssetsFolder);
             var document = new XmlDocument();
             XmlElement root = document.CreateElement("ClientBootstrapperOptions");
             root.SetAttribute("UseBootstrapUrl", "true");
-            root.SetAttribute("BootstrapUrl", this.BootstrapUri.ToString());
+            root.SetAttribute("BootstrapUrl", new Uri(baseUri, Bootstrap.BootstrapPath).ToString());
             root.SetAttribute("DefaultEnvironmentName", Bootstrap.EnvironmentName);
             document.AppendChild(root);
             document.Save(Path.Combine(streamingAssetsFolder, "ClientBootstrapperConfiguration.xml"));
@@ -110,6 +112,8 @@ namespace StandIns
                 }
             }
 
+            // The data ids the static data rows name are registered here, as the game registers its own.
+            using (new GameShared.DataIDService())
             using (GameServer server = Start(port))
             {
                 Console.WriteLine($"GameServer listening on {server.BaseUri}");

@@ -25,6 +25,7 @@ namespace StandIns
         };
 
         private const long MapId = 1;
+        private readonly Inventory inventory = new Inventory();
         private readonly Accounts accounts;
         private readonly Feed feed;
         private int homes;
@@ -106,6 +107,13 @@ namespace StandIns
                     break;
             }
 
+            // The inventory GETs (InventoryMaintainers) answer the player's bags.
+            string[] bags;
+            if (method == "GET" && Inventory.BagsByGet.TryGetValue(path == $"v1/player/{player.Id}" ? service : service + " " + path.Split('/').Last(), out bags))
+            {
+                return Reply.Json(this.inventory.Answer(player, bags));
+            }
+
             // A path naming a known player is that player's record; any other is the caller's.
             string key = service + ":" + path;
             Player owner = path.Split('/').Select(p => { Guid id; Player known; return Guid.TryParse(p, out id) && this.accounts.Players.TryGetValue(id, out known) ? known : null; })
@@ -139,7 +147,7 @@ namespace StandIns
             {
                 return;
             }
-            player.Documents.TryAdd("game-player-info:info", new JObject
+            if (!player.Documents.TryAdd("game-player-info:info", new JObject
             {
                 ["name"] = "Player" + player.Id.ToString("N").Substring(0, 8),
                 ["levels"] = new JObject(),
@@ -152,8 +160,12 @@ namespace StandIns
                 ["power"] = 0,
                 ["paperdoll_bag"] = new JArray(),
                 ["allegiance_tag"] = null,
-            });
+            }))
+            {
+                return;
+            }
             this.MoveHome(player, (null, null));
+            this.inventory.Start(player);
         }
 
         /// <summary>Gives the player a home on the map: at the requested tile, or the next free one.</summary>

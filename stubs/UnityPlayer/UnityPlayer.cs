@@ -6,7 +6,6 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -78,27 +77,24 @@ Player lines: /quit (close the game), /pause and /resume (the app goes to and co
             persistent = Path.GetFullPath(persistent ?? Path.Combine(Directory.GetCurrentDirectory(), "persistent"));
             if (fresh && Directory.Exists(persistent)) Directory.Delete(persistent, true);
 
-            StandIns.GameServer server = null;
+            ServerProcess server = null;
             string streamingAssets = Path.Combine(assets, "StreamingAssets");
             if (startServer)
             {
-                try
+                server = ServerProcess.Start(port);
+                if (server == null)
                 {
-                    server = StandIns.GameServer.Start(port);
-                }
-                catch (Exception e) when (e is System.Net.HttpListenerException || e is SocketException)
-                {
-                    Console.Error.WriteLine($"[player] can't start the GameServer stand-in on 127.0.0.1:{port}: {e.Message}. " +
+                    Console.Error.WriteLine($"[player] can't start the GameServer stand-in on 127.0.0.1:{port}. " +
                         "Is one running? Then use --no-server, or --port with another port.");
                     return 1;
                 }
                 Console.WriteLine($"[player] GameServer stand-in listening on {server.BaseUri}");
-                if (server.Port != StandIns.GameServer.DefaultPort)
+                if (server.BaseUri.Port != StandIns.GameServer.DefaultPort)
                 {
                     // The shipped settings name the default port: the game reads a copy that names this one.
-                    string copy = Path.Combine(Directory.GetCurrentDirectory(), "StreamingAssets-" + server.Port);
+                    string copy = Path.Combine(Directory.GetCurrentDirectory(), "StreamingAssets-" + server.BaseUri.Port);
                     CopyFolder(streamingAssets, copy);
-                    server.WriteClientConfiguration(copy);
+                    StandIns.GameServer.WriteClientConfiguration(copy, server.BaseUri);
                     streamingAssets = copy;
                 }
             }
@@ -199,6 +195,48 @@ Player lines: /quit (close the game), /pause and /resume (the app goes to and co
                     if (Directory.Exists(Path.Combine(dir.FullName, "030_GameClient", "src", "Assets"))) return dir.FullName;
             }
             return null;
+        }
+    }
+
+    /// <summary>
+    /// The GameServer stand-in as a child process (GameServer.dll, built beside the player): it prints the address it
+    /// listens on, then its own messages, and stops when its standard input closes.
+    /// </summary>
+    sealed class ServerProcess
+    {
+        Process process;
+
+        public Uri BaseUri { get; private set; }
+
+        public static ServerProcess Start(int port)
+        {
+            string host = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH");
+            if (string.IsNullOrEmpty(host))
+                host = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath : "dotnet";
+            var start = new ProcessStartInfo(host) { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--port", port.ToString(CultureInfo.InvariantCulture) })
+                start.ArgumentList.Add(arg);
+            var server = new ServerProcess { process = Process.Start(start) };
+            string first = server.process.StandardOutput.ReadLine();
+            const string listening = "GameServer listening on ";
+            if (first == null || !first.StartsWith(listening))
+            {
+                server.Stop();
+                return null;
+            }
+            server.BaseUri = new Uri(first.Substring(listening.Length));
+            new Thread(() =>
+            {
+                string line;
+                while ((line = server.process.StandardOutput.ReadLine()) != null) Console.WriteLine("[server] " + line);
+            }) { IsBackground = true, Name = "server output" }.Start();
+            return server;
+        }
+
+        public void Stop()
+        {
+            try { process.StandardInput.Close(); } catch (IOException) { }
+            if (!process.WaitForExit(5000)) process.Kill(true);
         }
     }
 
