@@ -1,3 +1,6 @@
+using ToolsShared.MapGeneration;
+using Turbine.DependencyInjection;
+using Turbine.Threading.Deferrable;
 using UnityEngine;
 
 
@@ -24,6 +27,23 @@ namespace GameClient
 					handlers();
 				}
 			};
+		}
+
+		protected override void ConfigureServices(IServiceCollection services)
+		{
+			base.ConfigureServices(services);
+			// The map editor and the map generator's terrain tiles are found through the services.
+			services.AddMapEditorService();
+			services.AddTileSelectorService();
+		}
+
+		/// <summary>
+		/// The tool's scene holds what it shows once the bootstrap is complete, so no game mode is
+		/// loaded.
+		/// </summary>
+		protected override IPromise LoadGame()
+		{
+			return Promise.Success;
 		}
 
 		public void RegisterOnBootstrapComplete(BootstrapCompleteHandler handler)

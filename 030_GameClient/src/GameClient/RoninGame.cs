@@ -1293,7 +1293,7 @@ namespace GameClient
             this.Profiler.Capture(RoninGame.GameLoadCityPreloadPanelsProfileId, PanelViewService.Current.PreloadPanelAssetsDeferred);
         }
 
-        private IPromise LoadGame()
+        protected virtual IPromise LoadGame()
         {
             using (this.Profiler.Capture(RoninGame.GameLoadPreloadProfileId))
             {

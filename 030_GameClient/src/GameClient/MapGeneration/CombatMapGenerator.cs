@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using GameClient.Map;
+using GameShared;
 using GameShared.Map;
+using ToolsShared.MapGeneration;
 using Turbine;
 using Turbine.Threading.Deferrable;
 using GameShared.MapGeneration;
@@ -27,6 +30,7 @@ namespace GameClient.MapGeneration
         [SerializeField] private CombatMapGenerationInitializer m_inputSource;
         private object m_generatedMapLock = new object();
         private IGeneratedMap m_generatedMap;
+        private IMapGenerator m_mapGenerator;
         private Thread m_mapGenThread;
         private Action m_onMapGenStarted;
         private Action m_onMapGenComplete;
@@ -114,7 +118,7 @@ namespace GameClient.MapGeneration
 
         private IGeneratedMap InitMapWithPreviousLayers()
         {
-            return null;
+            return m_mapGenerator.InitMapWithPreloadedLayers(m_previousLayers);
         }
 
         /// <summary>
@@ -186,6 +190,15 @@ namespace GameClient.MapGeneration
         /// </summary>
         public void InitPreviousLayers()
         {
+            BeginPreviousLayerCreation();
+            // The map editor's modifiable map is what the game holds of the last generated map.
+            IModifiableLayeredMap map = MapEditor.CurrentEditor.ModifiableMap;
+            Dictionary<MapLayerType, IGeneratedMapLayer> layers = new Dictionary<MapLayerType, IGeneratedMapLayer>();
+            foreach (MapLayerType type in map.GetLayerTypes())
+            {
+                layers.Add(type, map.GetModifiableLayer(type));
+            }
+            LoadPreviousLayers(layers);
         }
 
         private void AddLoadedLayer(MapLayerType type, IGeneratedMapLayer layer)
@@ -245,6 +258,14 @@ namespace GameClient.MapGeneration
         /// </summary>
         private void InitGenerators(IMapGenerationInputs inputs)
         {
+            // Each layer writes its chunks and its metadata where its settings name.
+            ITerrainLayerMapGenSettings terrainSettings = inputs.Settings.GetLayerSettings<ITerrainLayerMapGenSettings>();
+            IStaticDataWriter<MapLayerMetadata> metadataSerializer = new MapLayerMetadataSerializer(new CompactJsonSerializer());
+            IStaticDataWriter<IChunkable<GeneratedTerrainChunk>> terrainSerializer = new MapChunkSerializer<GeneratedTerrainChunk>(new TerrainChunkBinarySerializer(),
+                new OnePerFileChunkLocator(terrainSettings.Filepath, terrainSettings.ChunkFilenamePrefix, terrainSettings.ChunkFilenameExtension));
+            // The deco generator reads the map's extents from a BIOME layer, which no generator
+            // here makes, so only the terrain is generated.
+            m_mapGenerator = new LayeredMapGenerator(new List<IMapLayerGenerator> { new TerrainMapLayerGenerator(terrainSerializer, metadataSerializer) });
         }
 
         /// <summary>
@@ -263,6 +284,22 @@ namespace GameClient.MapGeneration
         /// </summary>
         private void GenerateMapInternal(IMapGenerationInputs inputs)
         {
+            try
+            {
+                IGeneratedMap generatedMap = m_mapGenerator.GenerateMap(inputs);
+                lock (m_generatedMapLock)
+                {
+                    m_generatedMap = generatedMap;
+                }
+            }
+            catch (Exception ex)
+            {
+                // Printed by Update on the main thread.
+                lock (m_exceptionLock)
+                {
+                    m_exception = ex;
+                }
+            }
         }
 
         /// <summary>

@@ -13,11 +13,14 @@ namespace GameClient.MapGeneration
     public class EpicenterReportGenerator : MonoBehaviour
     {
         /// <summary>
-        /// Does nothing, and the listener methods keep no listeners, so the spinner never reacts to
-        /// it.
+        /// Writes the report as EpicenterReport.csv beside the map generation data. The listener
+        /// methods keep no listeners, so the spinner never reacts to it.
         /// </summary>
         public void GenerateReport(IEnumerable<DynamicPopulationInfoPostProcessor> processors)
         {
+            EpicenterReport report = new EpicenterReport(processors);
+            IFileOutputLocator outputLocator = new GameClient.Map.SingleFileOutputLocator("Assets/SharedData/Combat/MapGeneration/", ".csv");
+            new EpicenterReportWriter(new EpicenterReportCSVSerializer(), outputLocator).WriteStaticData(report);
         }
 
         public void RegisterOnStarted(Action startedWorkingListener)

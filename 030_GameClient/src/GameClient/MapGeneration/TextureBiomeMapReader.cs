@@ -22,13 +22,20 @@ namespace GameClient.MapGeneration
 
         #region Public Methods
         /// <summary>
-        /// Takes a biome texture and returns a biome map for it. Currently always returns null.
+        /// Takes a biome texture and returns a biome map for it: each pixel's biome is the one whose
+        /// color is nearest.
         /// </summary>
         /// <param name="i_texture">The biome texture</param>
         /// <returns>The biome map</returns>
         public IBiomeMap MakeBiomeMapFromTexture(Texture2D i_texture)
         {
-            return null;
+            Color[] pixels = i_texture.GetPixels();
+            Biome[] biomes = new Biome[pixels.Length];
+            for (int i = 0; i < pixels.Length; i++)
+            {
+                biomes[i] = GetBestBiomeMatch(pixels[i]);
+            }
+            return new ToolsShared.MapGeneration.DenseArrayBiomeMap(i_texture.width, i_texture.height, biomes);
         }
         #endregion
 
