@@ -21,8 +21,8 @@ namespace Turbine
 				return;
 			}
 
-			IsDisposed = true;
 			OnDisposed();
+			IsDisposed = true;
 			GC.SuppressFinalize(this);
 
 			var disposed = Disposed;

@@ -63,12 +63,12 @@ namespace AppInfo
     {
         public static string PreferredLanguage
         {
-            get { return Turbine.ServiceProviderExtensions.GetRequiredService<Turbine.Android.AppInfo.AndroidAppInfoProvider>(Turbine.ServiceProvider.Current).PreferredLanguage; }
+            get { return Turbine.Android.AppInfo.AndroidAppInfoProvider.Instance.PreferredLanguage; }
         }
 
         public static string PreferredLocale
         {
-            get { return Turbine.ServiceProviderExtensions.GetRequiredService<Turbine.Android.AppInfo.AndroidAppInfoProvider>(Turbine.ServiceProvider.Current).PreferredLocale; }
+            get { return Turbine.Android.AppInfo.AndroidAppInfoProvider.Instance.PreferredLocale; }
         }
     }
 
@@ -91,12 +91,12 @@ namespace AppInfo
 
         public static float GetDeviceVolume()
         {
-            return Turbine.ServiceProviderExtensions.GetRequiredService<Turbine.Android.AppInfo.AndroidAppInfoProvider>(Turbine.ServiceProvider.Current).DeviceVolume;
+            return Turbine.Android.AppInfo.AndroidAppInfoProvider.Instance.DeviceVolume;
         }
 
         public static float GetDeviceBattery()
         {
-            return Turbine.ServiceProviderExtensions.GetRequiredService<Turbine.Android.AppInfo.AndroidAppInfoProvider>(Turbine.ServiceProvider.Current).DeviceBattery;
+            return Turbine.Android.AppInfo.AndroidAppInfoProvider.Instance.DeviceBattery;
         }
 
         public static string DeviceName

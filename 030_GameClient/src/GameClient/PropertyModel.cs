@@ -57,7 +57,8 @@ namespace GameClient
 			PropertyModelEntry entry;
 
 			// Entries are made lazily, even for IDs the server has never sent, and hold 0 until a
-			// refresh fills them.
+			// refresh fills them. Services look entries up from worker threads while they initialize.
+			lock (properties)
 			if (!properties.TryGetValue (propertyName, out entry)) 
 			{
                 entry = new PropertyModelEntry(propertyName);
@@ -106,6 +107,7 @@ namespace GameClient
 
 				// The union covers keys the server left out too, and these are reset to the
 				// default value rather than kept stale.
+				lock (properties)
 				foreach(long propertyName in properties.Keys.Union(response.Properties.Keys)) 
 				{
 					FindOrCreateProperty(propertyName).PropertyValue = response.Properties.GetOrDefault(propertyName);
@@ -130,6 +132,7 @@ namespace GameClient
 			stringBuilder.AppendFormat ("Expires: {0}\n", expires);
 
 			List<string> names = new List<string> ();
+            lock (properties)
             foreach (PropertyModelEntry property in properties.Values)
             {
                 if (string.IsNullOrEmpty(property.PropertyName.Name))
@@ -143,6 +146,7 @@ namespace GameClient
             }
             names.Sort();
 
+			lock (properties)
 			foreach(string name in names)
             {
                 // Looks each entry up again by name, so this depends on the name mapping back to

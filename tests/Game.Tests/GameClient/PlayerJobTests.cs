@@ -219,6 +219,15 @@ namespace Game.Tests.GameClient
         public void Dispose() => game.Dispose();
 
         [Fact]
+        public void Activities_model_disposes_at_shutdown()
+        {
+            // Its OnDisposed clears its properties, which a disposed object refuses.
+            var activities = game.Get<global::GameClient.ActivitiesModel>();
+            activities.Dispose();
+            Assert.True(activities.IsDisposed);
+        }
+
+        [Fact]
         public void Real_money_offer_from_the_server_reaches_the_device_store_but_its_purchase_stays_unpaid()
         {
             game.Server.Handler = r => (200, "{\"available_offers\":[{\"product_id\":\"gold_pack_small\",\"price_tier\":\"tier1\"}]}");

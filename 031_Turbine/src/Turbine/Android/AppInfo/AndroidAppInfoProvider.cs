@@ -5,6 +5,8 @@ namespace Turbine.Android.AppInfo
 
 	public class AndroidAppInfoProvider
 	{
+		public static AndroidAppInfoProvider Instance { get; } = new AndroidAppInfoProvider();
+
 		private AndroidJavaObject javaRsaKeyProvider;
 
 		public AndroidAppInfoProvider()
