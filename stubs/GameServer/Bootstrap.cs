@@ -33,6 +33,7 @@ namespace StandIns
             "property-cache", "quest", "map", "march", "march-validation", "scouting", "healing", "stamina", "allegiance",
             "offer", "chat", "item", "troop", "building", "boost", "crafting", "research", "harvest", "rally",
             "seats-of-power", "teleport", "daily-reward", "referral", "activity-scheduler", "ingamestore", "push", "combat",
+            "logs",
         };
 
         private readonly Uri baseUri;

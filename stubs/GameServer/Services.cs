@@ -285,6 +285,8 @@ namespace StandIns
                     return new JObject { ["properties"] = new JObject(), ["expires"] = DateTime.UtcNow.AddHours(1) };
                 case "quest":
                     return new JObject { ["version"] = 0, ["quests"] = new JArray() };
+                case "activity-scheduler":
+                    return new JObject { ["activities"] = new JArray() };
             }
             if (InventoryServices.Contains(service))
             {
