@@ -9,6 +9,12 @@ public class FTUEStageAnalytics : FTUEStageBase
 {
     private string key;
 
+    public override void Initialize( FTUEStage stage )
+    {
+        base.Initialize( stage );
+        this.key = stage.Text;
+    }
+
     protected override void OnEnterStage()
     {
         AnalyticEventUtils.FTUEAnalyticStage( key );

@@ -1,6 +1,6 @@
 // Stands in for the game's servers: the bootstrap and content servers. Serves the buildmap and the environment
-// (naming this server's own address for every service the game locates), the asset resource database (empty: no
-// asset bundles exist here) and the static data database with its files: one table of each static data type the
+// (naming this server's own address for every service the game locates), the asset resource database (only the
+// tutorial's content and its bundle) and the static data database with its files: one table of each static data type the
 // game declares, holding the rows of its data file Data/StaticData/<table type name>.json where one exists (see
 // StaticDataRows) and empty otherwise, the localisation text and the environment logging configuration from Data/.
 // The databases are written with the game's own formats (AssetBinaryFormats / StaticResourceBinaryFormats).
@@ -14,6 +14,7 @@ using System.Text;
 using GameShared;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Turbine.Assets;
 using Turbine.Resources;
 using Turbine.StaticResources;
 
@@ -48,6 +49,7 @@ namespace StandIns
             // Content is not versioned here: the environment names no directory and the versions no content id.
             string content = $"/content/{DeviceDirectory}/";
             var assets = new ResourceDatabase();
+            this.AddTutorialContent(assets, content);
             this.files[content + "AssetBundles.dat.metadata.json"] = Encoding.UTF8.GetBytes(
                 new JObject { ["createdOn"] = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToString("s") }.ToString());
             this.files[content + "AssetBundles-v2.dat"] = Write(assets, Turbine.Resources.AssetBinaryFormats.ResourceDatabaseVersions[2]);
@@ -120,6 +122,36 @@ namespace StandIns
                 mappings.Add(new JObject { ["platform"] = platform, ["directory"] = DeviceDirectory, ["devices"] = new JArray("Default") });
             }
             return new JObject { ["environment"] = EnvironmentName, ["deviceMappings"] = mappings };
+        }
+
+        /// <summary>
+        /// The tutorial's content asset (each FTUE sequence's ContentAsset, from its data file) in a bundle of the
+        /// group the tutorial loads, served where the client asks for it (the bundle id + ".unity3d"); the Unity
+        /// stand-in gives a bundle's assets as blank placeholders, so the file holds only the asset's path.
+        /// </summary>
+        private void AddTutorialContent(ResourceDatabase assets, string content)
+        {
+            string rows = Path.Combine(AppContext.BaseDirectory, "Data", "StaticData", nameof(FTUESequenceTable) + ".json");
+            if (!File.Exists(rows))
+            {
+                return;
+            }
+            var sequences = (FTUESequenceTable)StaticDataRows.Read(typeof(FTUESequenceTable), File.ReadAllText(rows));
+            foreach (string asset in sequences.Values.Select(s => s.ContentAsset).Distinct())
+            {
+                var bundleId = new ResourceId("ftue/" + asset);
+                string sourcePath = "Assets/FTUE/" + asset + ".prefab";
+                byte[] bundle = Encoding.UTF8.GetBytes(sourcePath);
+                string sha1;
+                using (SHA1 hash = SHA1.Create())
+                {
+                    sha1 = string.Concat(hash.ComputeHash(bundle).Select(b => b.ToString("x2")));
+                }
+                this.files[content + bundleId.NormalizedValue + ".unity3d"] = bundle;
+                assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/FTUE/" + asset, sha1, 0u, bundle.Length, sha1,
+                    new List<ResourceId>(), new List<ResourceId> { "FTUE" }));
+                assets.AddEntry(new AssetInfoResourceDatabaseEntry(asset, 1, sourcePath, sha1, bundleId));
+            }
         }
 
         private StaticResourceDatabase StaticData()

@@ -33,7 +33,9 @@ namespace UnityEngine
         /// <summary>Folders whose files Resources.Load finds (Unity merges every Resources folder of a project).</summary>
         public List<string> ResourcesPaths = new List<string>();
         public RuntimePlatform Platform = RuntimePlatform.LinuxPlayer;
-        public string Version = "1.0";
+        /// <summary>Application.version as a build stamps it: major.minor.changelist (the game's ClientVersionUtils reads the
+        /// changelist, the part of six or more digits).</summary>
+        public string Version = "1.0.20000000";
         public string ProductName = "Game";
         public string CompanyName = "DefaultCompany";
         public string Identifier = "com.DefaultCompany.Game";
