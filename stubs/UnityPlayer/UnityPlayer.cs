@@ -24,7 +24,7 @@ Options:
   --fresh           empty persistentDataPath first (a first launch: new account, no caches, intro not seen)
   --skip-intro      mark the intro as already seen (PlayerPrefs IntroComplete = 1) before the first frame
   --skip-ftue       mark the tutorial as done (PlayerPrefs FTUEComplete = 1) before the first frame: the game goes
-                    to the City as for a returning player (the FTUE needs tutorial data the server stand-in lacks)
+                    straight to the City as for a returning player (without it a first launch runs the FTUE first)
   --no-server       don't start the GameServer stand-in (one is already listening on its port)
   --port N          run the GameServer stand-in on port N (0 = a free one) instead of 47810, the port the shipped
                     ClientBootstrapperConfiguration.xml names; the game then reads a copy of StreamingAssets

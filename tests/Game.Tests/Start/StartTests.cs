@@ -95,10 +95,10 @@ namespace Game.Tests.Start
             }
         }
 
-        static string Tail(string text) => text.Length > 4000 ? text.Substring(text.Length - 4000) : text;
+        internal static string Tail(string text) => text.Length > 4000 ? text.Substring(text.Length - 4000) : text;
 
         /// <summary>The project folder: above the test's binaries, else above this source file.</summary>
-        static string FindRoot([CallerFilePath] string source = null)
+        internal static string FindRoot([CallerFilePath] string source = null)
         {
             foreach (string start in new[] { AppContext.BaseDirectory, Path.GetDirectoryName(source) })
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
