@@ -11,11 +11,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using GameShared;
 using Newtonsoft.Json.Linq;
 
 namespace StandIns
 {
-    internal sealed class Services
+    internal sealed partial class Services
     {
         private const string KingdomChatFeed = "chat:kingdom";
         private static readonly HashSet<string> InventoryServices = new HashSet<string> { "troop", "boost", "building", "item", "crafting", "research" };
@@ -85,8 +86,10 @@ namespace StandIns
                 return Reply.Json(new JObject());
             }
 
+            Reply answer;
             switch (service)
             {
+                case "map": if ((answer = this.Map(player, method, path, query)) != null) return answer; break;
                 case "event":
                     return Reply.Json(new JObject());
                 case "chat":
@@ -181,7 +184,7 @@ namespace StandIns
                     ["home"] = new JObject
                     {
                         ["node_id"] = n,
-                        ["node_def"] = "0",
+                        ["node_def"] = ReservedDataID.PlayerCastle.ID.ToString(),
                         ["owner_id"] = player.Id,
                         ["level"] = 1,
                         ["location"] = new JObject { ["x"] = x, ["y"] = y, ["w"] = 2, ["h"] = 2 },
