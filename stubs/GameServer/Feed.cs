@@ -3,7 +3,8 @@
 // with {type, feed_id, category, data: {command_id, message, status_code, ...}}; subscriptions made through the REST
 // services are acknowledged over the player's socket ({type: "subscribe", feed_id, feed_name, categories,
 // latest_event_ids, data: {command_id, ...}}); events published to a feed ({feed_id, category, event_id, id, created,
-// data}) go to the sockets subscribed to it. Nothing is sent on a socket before the client's first frame or before
+// data}) go to the sockets subscribed to it; a player's own feed (player:{id}, whose feed id is the player's id) needs
+// no subscription and goes to that player's sockets. Nothing is sent on a socket before the client's first frame or before
 // one second has passed since it opened (a message that reaches websocket-sharp while it is still opening is lost).
 using System;
 using System.Collections.Concurrent;
@@ -151,6 +152,21 @@ namespace StandIns
                 }
             }
             return feedEvent;
+        }
+
+        /// <summary>Adds an event to a player's own feed (player:{id}, whose feed id is the player's id), sent to that player.</summary>
+        public JObject PublishToPlayer(Guid playerId, string category, JObject data)
+        {
+            string name = "player:" + playerId;
+            this.channelsByName.GetOrAdd(name, n =>
+            {
+                var channel = new Channel { Id = playerId, Name = n };
+                this.channelsById[channel.Id] = channel;
+                return channel;
+            });
+            HashSet<(Guid, string)> subscribed = this.subscriptions.GetOrAdd(playerId, _ => new HashSet<(Guid, string)>());
+            lock (subscribed) subscribed.Add((playerId, category));
+            return this.Publish(name, category, data);
         }
 
         public async Task AcceptAsync(HttpListenerContext context, CancellationToken stopping)

@@ -1,9 +1,9 @@
 // Stands in for the game's servers: the map service. The map holds the players' homes (each player's stored
-// map v1/home/{id}), the camps their marches set up, and the world's own nodes (monster camps, resource nodes, seats
-// of power), placed by the data file Data/MapNodes.json ([{"node_def": "<row name>", "level", "location": {x, y, w,
-// h}}, ...], the row in MonstersTable, ResourcesSharedDataTable or SeatOfPowerTable). A node search
-// (v1/map/{map}/node?x&y&w&h) answers the nodes overlapping the area with their owners' metadata; the grid the
-// client searches in is v1/static/clientgridsize.
+// map v1/home/{id}), the camps their marches set up (Marches.cs), and the world's own nodes (monster camps,
+// resource nodes, seats of power), placed by the data file Data/MapNodes.json ([{"node_def": "<row name>", "level",
+// "location": {x, y, w, h}}, ...], the row in MonstersTable, ResourcesSharedDataTable or SeatOfPowerTable). A node
+// search (v1/map/{map}/node?x&y&w&h) answers the nodes overlapping the area with their owners' metadata; the grid
+// the client searches in is v1/static/clientgridsize.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,6 +52,10 @@ namespace StandIns
                         yield return (JObject)node.DeepClone();
                     }
                 }
+            }
+            foreach (JObject camp in this.Camps())
+            {
+                yield return camp;
             }
             foreach (JObject node in WorldNodes.Value)
             {

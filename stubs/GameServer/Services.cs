@@ -90,6 +90,8 @@ namespace StandIns
             switch (service)
             {
                 case "map": if ((answer = this.Map(player, method, path, query)) != null) return answer; break;
+                case "march": case "march-validation": case "scouting": if ((answer = this.Marches(player, service, method, path, json)) != null) return answer; break;
+                case "property-cache": if ((answer = this.Properties(player, method, path)) != null) return answer; break;
                 case "event":
                     return Reply.Json(new JObject());
                 case "chat":
