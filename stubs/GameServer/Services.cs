@@ -87,11 +87,13 @@ namespace StandIns
             }
 
             Reply answer;
+            if (service == "item" && method == "PATCH" && path == $"v1/player/{player.Id}/home") return this.Teleport(player, json);
             switch (service)
             {
                 case "map": if ((answer = this.Map(player, method, path, query)) != null) return answer; break;
                 case "march": case "march-validation": case "scouting": if ((answer = this.Marches(player, service, method, path, json)) != null) return answer; break;
                 case "property-cache": if ((answer = this.Properties(player, method, path)) != null) return answer; break;
+                case "seats-of-power": if ((answer = this.SeatsOfPower(method, path, query)) != null) return answer; break;
                 case "event":
                     return Reply.Json(new JObject());
                 case "chat":
