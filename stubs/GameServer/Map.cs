@@ -109,6 +109,13 @@ namespace StandIns
         /// <summary>A player's metadata namespaces as the client reads them (GameShared.Player.PlayerMetadata).</summary>
         private JObject Namespaces(Player player)
         {
+            Guid? leader = this.AllegianceLeader(player.Id);
+            Player leading;
+            JToken leaderInfo = null;
+            if (leader != null && this.accounts.Players.TryGetValue(leader.Value, out leading))
+            {
+                lock (leading.Lock) leading.Documents.TryGetValue("game-player-info:info", out leaderInfo);
+            }
             JToken info, home;
             lock (player.Lock)
             {
@@ -117,7 +124,7 @@ namespace StandIns
                 return new JObject
                 {
                     ["player"] = new JObject { ["name"] = info?["name"], ["avatar"] = info?["avatar"], ["banner"] = info?["banner"] },
-                    ["allegiance"] = new JObject { ["tag"] = info?["allegiance_tag"] },
+                    ["allegiance"] = new JObject { ["tag"] = (leaderInfo ?? info)?["allegiance_tag"], ["leader_id"] = leader, ["banner"] = (leaderInfo ?? info)?["banner"] },
                     ["home"] = new JObject { ["level"] = home?["home"]?["level"] ?? 1 },
                     ["sop"] = new JObject(),
                 };

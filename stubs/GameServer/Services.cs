@@ -18,7 +18,6 @@ namespace StandIns
 {
     internal sealed partial class Services
     {
-        private const string KingdomChatFeed = "chat:kingdom";
         private static readonly HashSet<string> InventoryServices = new HashSet<string> { "troop", "boost", "building", "item", "crafting", "research" };
         private static readonly Dictionary<string, string> PlayerInfoFields = new Dictionary<string, string>
         {
@@ -94,6 +93,7 @@ namespace StandIns
                 case "march": case "march-validation": case "scouting": if ((answer = this.Marches(player, service, method, path, json)) != null) return answer; break;
                 case "property-cache": if ((answer = this.Properties(player, method, path)) != null) return answer; break;
                 case "seats-of-power": if ((answer = this.SeatsOfPower(method, path, query)) != null) return answer; break;
+                case "allegiance": if ((answer = this.Allegiance(player, method, path, query, json)) != null) return answer; break;
                 case "event":
                     return Reply.Json(new JObject());
                 case "chat":
@@ -242,44 +242,8 @@ namespace StandIns
             return Reply.Problem(405, "Method Not Allowed", $"{method} {path} is not allowed.");
         }
 
-        private Reply PostChat(Player player, string path, JToken json)
-        {
-            string text = (string)json?["message"];
-            if (text == null)
-            {
-                return Reply.Problem(400, "Bad Request", "A chat message needs a message.", "ERROR_MESSAGE");
-            }
-            string feedName;
-            string[] parts = path.Split('/');
-            if (path == "v1/kingdom") feedName = KingdomChatFeed;
-            else if (parts.Length == 3 && parts[1] == "liege") feedName = "chat:liege:" + parts[2];
-            else if (parts.Length == 4 && parts[1] == "player" && parts[3] == "allegiance") feedName = "chat:allegiance:" + parts[2];
-            else return Reply.Problem(404, "Not Found", $"Nothing is served at {path}.");
-
-            string language;
-            JToken info;
-            lock (player.Lock)
-            {
-                language = player.Documents.TryGetValue("game-player-info:info", out info) ? (string)info["lang"] ?? "en-US" : "en-US";
-            }
-            JObject feedEvent = this.feed.Publish(feedName, "chat", new JObject
-            {
-                ["type"] = "chat",
-                ["sender"] = player.Id,
-                ["lang"] = language,
-                ["message"] = new JObject { [language] = new JObject { ["raw"] = text, ["clean"] = text } },
-            });
-            return Reply.Json(new JObject { ["event_id"] = feedEvent["event_id"] });
-        }
-
-        /// <summary>The feed a subscription path stands for (the kingdom chat is one feed for everybody).</summary>
-        private static string FeedName(string service, string path, Player player)
-        {
-            string[] parts = path.Split('/');
-            if (service == "chat" && path.EndsWith("/kingdom")) return KingdomChatFeed;
-            if (service == "chat" && path.EndsWith("/allegiance") && parts.Length == 4) return "chat:allegiance:" + parts[2];
-            return service + ":" + path;
-        }
+        /// <summary>The feed a subscription path stands for: a chat feed (Chat.cs), else the path's own.</summary>
+        private string FeedName(string service, string path, Player player) => this.ChatFeedName(service, path) ?? service + ":" + path;
 
         /// <summary>What a GET of something never stored answers: the empty record of its kind.</summary>
         private static JToken EmptyRecord(string service, string path, Player player)
