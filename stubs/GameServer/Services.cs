@@ -19,10 +19,6 @@ namespace StandIns
     internal sealed partial class Services
     {
         private static readonly HashSet<string> InventoryServices = new HashSet<string> { "troop", "boost", "building", "item", "crafting", "research" };
-        private static readonly Dictionary<string, string> PlayerInfoFields = new Dictionary<string, string>
-        {
-            ["name"] = "name", ["avatar"] = "avatar", ["tag"] = "allegiance_tag", ["language"] = "lang",
-        };
 
         private const long MapId = 1;
         private readonly Inventory inventory = new Inventory();
@@ -195,51 +191,6 @@ namespace StandIns
                     },
                 };
             }
-        }
-
-        private Reply PlayerInfo(Player caller, string method, string path, JToken json)
-        {
-            // v1/player/{player id}/{info|name|avatar|banner|tag|language}
-            string[] parts = path.Split('/');
-            Guid id;
-            Player target;
-            if (parts.Length != 4 || parts[0] != "v1" || parts[1] != "player" || !Guid.TryParse(parts[2], out id)
-                || !this.accounts.Players.TryGetValue(id, out target))
-            {
-                return Reply.Problem(404, "Not Found", $"No player at {path}.", "ERROR_PLAYER_NOT_FOUND");
-            }
-            JToken stored;
-            if (!target.Documents.TryGetValue("game-player-info:info", out stored))
-            {
-                return Reply.Problem(404, "Not Found", "The player has not been instantiated.", "ERROR_PLAYER_NOT_INSTANTIATED");
-            }
-            var info = (JObject)stored;
-            if (method == "GET" && parts[3] == "info")
-            {
-                lock (target.Lock) return Reply.Json(info.DeepClone());
-            }
-            if (method == "PUT" && target == caller && json is JObject change)
-            {
-                lock (target.Lock)
-                {
-                    string field;
-                    if (parts[3] == "banner")
-                    {
-                        // Kept as the game reads it back (BannerDesc): the five values, comma-separated, in this order.
-                        info["banner"] = string.Join(",", new[] { "background", "sigil", "color_primary", "color_secondary", "color_sigil" }.Select(k => (string)change[k] ?? "0"));
-                    }
-                    else if (PlayerInfoFields.TryGetValue(parts[3], out field))
-                    {
-                        info[field] = (string)change[field];
-                    }
-                    else
-                    {
-                        return Reply.Problem(404, "Not Found", $"Nothing is served at {path}.");
-                    }
-                }
-                return Reply.Json(new JObject { ["owners"] = new JObject() });
-            }
-            return Reply.Problem(405, "Method Not Allowed", $"{method} {path} is not allowed.");
         }
 
         /// <summary>The feed a subscription path stands for: a chat feed (Chat.cs), else the path's own.</summary>
