@@ -58,6 +58,8 @@ namespace StandIns
                 return reply;
             }
 
+            if (service == "logupload") return this.LogUpload(method, path, json);
+
             Player player = this.accounts.Authenticate(authorization);
             if (player == null)
             {
@@ -90,6 +92,7 @@ namespace StandIns
                 case "property-cache": if ((answer = this.Properties(player, method, path)) != null) return answer; break;
                 case "seats-of-power": if ((answer = this.SeatsOfPower(method, path, query)) != null) return answer; break;
                 case "allegiance": if ((answer = this.Allegiance(player, method, path, query, json)) != null) return answer; break;
+                case "supportticket": if ((answer = this.Support(player, method, path, json)) != null) return answer; break;
                 case "event":
                     return Reply.Json(new JObject());
                 case "chat":
