@@ -1,12 +1,13 @@
 // Stands in for the game's servers: the REST services under /svc/{environment key}/ (the keys the buildmap names).
-// Every call but login needs a session token (Authorization: <JWT>). Answers come from what the server stored per
-// player in memory: the player's game record is made at instantiation (POST auth v1/player/instantiate) and read by
-// game-player-info, whose PUTs (name, avatar, banner, tag, language) change it, with its map home (map v1/home/{id},
-// moved by teleport /v1/owner/{id}/home: POST a new home, PUT to a location); chat messages posted are published
-// to the chat feeds and come back in the next feed read; subscriptions (command_id and categories in the body or
-// the query) are acknowledged over the feed websocket; any other PUT/POST body is kept under its path (with the
-// player the path names, else the caller) and returned by the next GET of that path, a DELETE removes it. A GET of
-// something never stored answers the empty record of its kind.
+// Every call but login and log upload needs a session token (Authorization: <JWT>). Answers come from what the server
+// stored per player in memory: the player's game record is made at instantiation (POST auth v1/player/instantiate)
+// with its map home (map v1/home/{id}, moved by teleport /v1/owner/{id}/home: POST a new home, PUT to a location);
+// the service families are served by their own files (Profile.cs: game-player-info; Map.cs; Marches.cs: march,
+// march-validation, scouting; Teleport.cs; SeatsOfPower.cs; Allegiance.cs; Chat.cs; Properties.cs: property-cache;
+// Support.cs: supportticket; Logs.cs: logupload); subscriptions (command_id and categories in the body or the query)
+// are acknowledged over the feed websocket; any other PUT/POST body is kept under its path (with the player the path
+// names, else the caller) and returned by the next GET of that path, a DELETE removes it. A GET of something never
+// stored answers the empty record of its kind.
 using System;
 using System.Collections.Generic;
 using System.Linq;
