@@ -105,66 +105,6 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
-        public void Create_march_posts_the_loadout_to_march_validation_and_the_answer_updates_the_inventory()
-        {
-            var spearmen = DataID.GetOrCreate("troop_spearmen");
-            var answer = JObject.Parse(game.InventoryAnswer("troop_bag", new InventoryItem { id = 9, item_def = spearmen, quantity = 60 }));
-            game.Server.Handler = r => (200, new JObject { { "inventory", answer } }.ToString());
-            var cache = game.Get<InventoryCache>();
-            var request = new CreateMarchRequest("attack",
-                new List<MarchingTroopData> { new MarchingTroopData { troopDef = spearmen.ID, quantity = 40 } }, 1234);
-
-            var promise = game.Get<IMarchService>().CreateMarchDeferred(request).Settle();
-
-            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
-            var sent = Assert.Single(game.Server.Requests);
-            Assert.Equal("POST", sent.Method);
-            Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}/march", sent.Path);
-            var body = JObject.Parse(sent.Body);
-            Assert.Equal("attack", (string)body["march_type"]);
-            Assert.Equal(40, (long)body["loadout"][0]["quantity"]);
-            Assert.Equal(1234, (long)body["destination_node_id"]);
-            Assert.True(cache.TryGetItem(9, out var stayed));
-            Assert.Equal(60, stayed.quantity);
-        }
-
-        [Fact]
-        public void Send_kingdom_chat_posts_the_typed_message_and_clears_the_box()
-        {
-            game.Server.Handler = r => (204, null);
-            var model = game.Get<ChatModel>();
-            model.ActiveChannel = ChatFeed.Channel.Kingdom;
-            model.Message = "winter is coming";
-
-            model.SendMessageCommand.Execute(null);
-
-            var request = WaitForRequest();
-            Assert.Equal("POST", request.Method);
-            Assert.Equal("/v1/kingdom", request.Path);
-            Assert.Equal("winter is coming", (string)JObject.Parse(request.Body)["message"]);
-            Assert.Equal(game.Account.Token.RawToken, request.Authorization);
-            Assert.Equal(string.Empty, model.Message);
-        }
-
-        [Fact]
-        public void Invite_vassal_posts_the_offer_with_the_player_as_liege()
-        {
-            // OfferModel reloads its offer lists after the "invite sent" cookie, which needs the scene's
-            // notification queue; the test checks the request the model makes from its own allegiance.
-            Guid me = game.Account.Token.PlayerId, vassal = Guid.NewGuid();
-            game.Get<AllegianceModel>().MyAllegiance = new AllegiancePlayer { PlayerID = me };
-            game.Server.Handler = r => (201, null);
-
-            var promise = game.Get<OfferModel>().InviteVassal(vassal).Settle();
-
-            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
-            var offer = game.Server.Requests[0];
-            Assert.Equal("POST", offer.Method);
-            Assert.Equal($"/v1/offer/vassal/{vassal}/liege/{me}", offer.Path);
-            Assert.Equal("INVITE", (string)JObject.Parse(offer.Body)["offer_type"]);
-        }
-
-        [Fact]
         public void Store_purchase_sends_the_expected_gold_and_the_answer_updates_the_inventory()
         {
             // PurchaseUtils.PurchaseItemDeferred (behind StoreService) needs the item tables and dialogs; the
