@@ -42,25 +42,8 @@ namespace StandIns
         /// <summary>Every node on the map: the players' homes and camps, and the world's nodes.</summary>
         private IEnumerable<JObject> MapNodes()
         {
-            foreach (Player player in this.accounts.Players.Values)
-            {
-                JToken home;
-                lock (player.Lock)
-                {
-                    if (player.Documents.TryGetValue($"map:v1/home/{player.Id}", out home) && home["home"] is JObject node)
-                    {
-                        yield return (JObject)node.DeepClone();
-                    }
-                }
-            }
-            foreach (JObject camp in this.Camps())
-            {
-                yield return camp;
-            }
-            foreach (JObject node in WorldNodes.Value)
-            {
-                yield return (JObject)node.DeepClone();
-            }
+            IEnumerable<JObject> homes = this.accounts.Players.Values.Select(this.HomeNode).Where(h => h != null).ToList();
+            return homes.Concat(this.Camps()).Concat(WorldNodes.Value.Select(n => (JObject)n.DeepClone()));
         }
 
         /// <summary>The node with the id, or null.</summary>
