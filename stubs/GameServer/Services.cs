@@ -1,28 +1,25 @@
 // Stands in for the game's servers: the REST services under /svc/{environment key}/ (the keys the buildmap names).
-// Every call but login needs a session token (Authorization: <JWT>). Answers come from what the server stored per
-// player in memory: the player's game record is made at instantiation (POST auth v1/player/instantiate) and read by
-// game-player-info, whose PUTs (name, avatar, banner, tag, language) change it, with its map home (map v1/home/{id},
-// moved by teleport /v1/owner/{id}/home: POST a new home, PUT to a location); chat messages posted are published
-// to the chat feeds and come back in the next feed read; subscriptions (command_id and categories in the body or
-// the query) are acknowledged over the feed websocket; any other PUT/POST body is kept under its path (with the
-// player the path names, else the caller) and returned by the next GET of that path, a DELETE removes it. A GET of
-// something never stored answers the empty record of its kind.
+// Every call but login and log upload needs a session token (Authorization: <JWT>). Answers come from what the server
+// stored per player in memory: the player's game record is made at instantiation (POST auth v1/player/instantiate)
+// with its map home (map v1/home/{id}, moved by teleport /v1/owner/{id}/home: POST a new home, PUT to a location);
+// the service families are served by their own files (Profile.cs: game-player-info; Map.cs; Marches.cs: march,
+// march-validation, scouting; Teleport.cs; SeatsOfPower.cs; Allegiance.cs; Chat.cs; Properties.cs: property-cache;
+// Support.cs: supportticket; Logs.cs: logupload); subscriptions (command_id and categories in the body or the query)
+// are acknowledged over the feed websocket; any other PUT/POST body is kept under its path (with the player the path
+// names, else the caller) and returned by the next GET of that path, a DELETE removes it. A GET of something never
+// stored answers the empty record of its kind.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using GameShared;
 using Newtonsoft.Json.Linq;
 
 namespace StandIns
 {
-    internal sealed class Services
+    internal sealed partial class Services
     {
-        private const string KingdomChatFeed = "chat:kingdom";
         private static readonly HashSet<string> InventoryServices = new HashSet<string> { "troop", "boost", "building", "item", "crafting", "research" };
-        private static readonly Dictionary<string, string> PlayerInfoFields = new Dictionary<string, string>
-        {
-            ["name"] = "name", ["avatar"] = "avatar", ["tag"] = "allegiance_tag", ["language"] = "lang",
-        };
 
         private const long MapId = 1;
         private readonly Inventory inventory = new Inventory();
@@ -62,6 +59,8 @@ namespace StandIns
                 return reply;
             }
 
+            if (service == "logupload") return this.LogUpload(method, path, json);
+
             Player player = this.accounts.Authenticate(authorization);
             if (player == null)
             {
@@ -85,8 +84,16 @@ namespace StandIns
                 return Reply.Json(new JObject());
             }
 
+            Reply answer;
+            if (service == "item" && method == "PATCH" && path == $"v1/player/{player.Id}/home") return this.Teleport(player, json);
             switch (service)
             {
+                case "map": if ((answer = this.Map(player, method, path, query)) != null) return answer; break;
+                case "march": case "march-validation": case "scouting": if ((answer = this.Marches(player, service, method, path, json)) != null) return answer; break;
+                case "property-cache": if ((answer = this.Properties(player, method, path)) != null) return answer; break;
+                case "seats-of-power": if ((answer = this.SeatsOfPower(method, path, query)) != null) return answer; break;
+                case "allegiance": if ((answer = this.Allegiance(player, method, path, query, json)) != null) return answer; break;
+                case "supportticket": if ((answer = this.Support(player, method, path, json)) != null) return answer; break;
                 case "event":
                     return Reply.Json(new JObject());
                 case "chat":
@@ -181,7 +188,7 @@ namespace StandIns
                     ["home"] = new JObject
                     {
                         ["node_id"] = n,
-                        ["node_def"] = "0",
+                        ["node_def"] = ReservedDataID.PlayerCastle.ID.ToString(),
                         ["owner_id"] = player.Id,
                         ["level"] = 1,
                         ["location"] = new JObject { ["x"] = x, ["y"] = y, ["w"] = 2, ["h"] = 2 },
@@ -190,89 +197,8 @@ namespace StandIns
             }
         }
 
-        private Reply PlayerInfo(Player caller, string method, string path, JToken json)
-        {
-            // v1/player/{player id}/{info|name|avatar|banner|tag|language}
-            string[] parts = path.Split('/');
-            Guid id;
-            Player target;
-            if (parts.Length != 4 || parts[0] != "v1" || parts[1] != "player" || !Guid.TryParse(parts[2], out id)
-                || !this.accounts.Players.TryGetValue(id, out target))
-            {
-                return Reply.Problem(404, "Not Found", $"No player at {path}.", "ERROR_PLAYER_NOT_FOUND");
-            }
-            JToken stored;
-            if (!target.Documents.TryGetValue("game-player-info:info", out stored))
-            {
-                return Reply.Problem(404, "Not Found", "The player has not been instantiated.", "ERROR_PLAYER_NOT_INSTANTIATED");
-            }
-            var info = (JObject)stored;
-            if (method == "GET" && parts[3] == "info")
-            {
-                lock (target.Lock) return Reply.Json(info.DeepClone());
-            }
-            if (method == "PUT" && target == caller && json is JObject change)
-            {
-                lock (target.Lock)
-                {
-                    string field;
-                    if (parts[3] == "banner")
-                    {
-                        // Kept as the game reads it back (BannerDesc): the five values, comma-separated, in this order.
-                        info["banner"] = string.Join(",", new[] { "background", "sigil", "color_primary", "color_secondary", "color_sigil" }.Select(k => (string)change[k] ?? "0"));
-                    }
-                    else if (PlayerInfoFields.TryGetValue(parts[3], out field))
-                    {
-                        info[field] = (string)change[field];
-                    }
-                    else
-                    {
-                        return Reply.Problem(404, "Not Found", $"Nothing is served at {path}.");
-                    }
-                }
-                return Reply.Json(new JObject { ["owners"] = new JObject() });
-            }
-            return Reply.Problem(405, "Method Not Allowed", $"{method} {path} is not allowed.");
-        }
-
-        private Reply PostChat(Player player, string path, JToken json)
-        {
-            string text = (string)json?["message"];
-            if (text == null)
-            {
-                return Reply.Problem(400, "Bad Request", "A chat message needs a message.", "ERROR_MESSAGE");
-            }
-            string feedName;
-            string[] parts = path.Split('/');
-            if (path == "v1/kingdom") feedName = KingdomChatFeed;
-            else if (parts.Length == 3 && parts[1] == "liege") feedName = "chat:liege:" + parts[2];
-            else if (parts.Length == 4 && parts[1] == "player" && parts[3] == "allegiance") feedName = "chat:allegiance:" + parts[2];
-            else return Reply.Problem(404, "Not Found", $"Nothing is served at {path}.");
-
-            string language;
-            JToken info;
-            lock (player.Lock)
-            {
-                language = player.Documents.TryGetValue("game-player-info:info", out info) ? (string)info["lang"] ?? "en-US" : "en-US";
-            }
-            JObject feedEvent = this.feed.Publish(feedName, "chat", new JObject
-            {
-                ["type"] = "chat",
-                ["sender"] = player.Id,
-                ["lang"] = language,
-                ["message"] = new JObject { [language] = new JObject { ["raw"] = text, ["clean"] = text } },
-            });
-            return Reply.Json(new JObject { ["event_id"] = feedEvent["event_id"] });
-        }
-
-        /// <summary>The feed a subscription path stands for (the kingdom chat is one feed for everybody).</summary>
-        private static string FeedName(string service, string path, Player player)
-        {
-            string[] parts = path.Split('/');
-            if (service == "chat" && path.EndsWith("/kingdom")) return KingdomChatFeed;
-            if (service == "chat" && path.EndsWith("/allegiance") && parts.Length == 4) return "chat:allegiance:" + parts[2];
-            return service + ":" + path;
-        }
+        /// <summary>The feed a subscription path stands for: a chat feed (Chat.cs), else the path's own.</summary>
+        private string FeedName(string service, string path, Player player) => this.ChatFeedName(service, path) ?? service + ":" + path;
 
         /// <summary>What a GET of something never stored answers: the empty record of its kind.</summary>
         private static JToken EmptyRecord(string service, string path, Player player)
