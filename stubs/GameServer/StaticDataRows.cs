@@ -16,7 +16,7 @@ namespace StandIns
     {
         public static object Read(Type tableType, string text)
         {
-            JToken json = WithDataIds(JToken.Parse(text));
+            JToken json = WithDataIds(JToken.Parse(text, new JsonLoadSettings { DuplicatePropertyNameHandling = DuplicatePropertyNameHandling.Error }));
             if (IsObjectTable(tableType))
             {
                 var objects = new JObject();
