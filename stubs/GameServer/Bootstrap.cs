@@ -7,11 +7,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using GameShared;
+using GameShared.Map;
+using GameShared.MapGeneration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Turbine.Assets;
@@ -51,6 +54,7 @@ namespace StandIns
             string content = $"/content/{DeviceDirectory}/";
             var assets = new ResourceDatabase();
             this.AddTutorialContent(assets, content);
+            this.AddMapContent(assets, content);
             this.files[content + "AssetBundles.dat.metadata.json"] = Encoding.UTF8.GetBytes(
                 new JObject { ["createdOn"] = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToString("s") }.ToString());
             this.files[content + "AssetBundles-v2.dat"] = Write(assets, Turbine.Resources.AssetBinaryFormats.ResourceDatabaseVersions[2]);
@@ -153,6 +157,44 @@ namespace StandIns
                     new List<ResourceId>(), new List<ResourceId> { "FTUE" }));
                 assets.AddEntry(new AssetInfoResourceDatabaseEntry(asset, 1, sourcePath, sha1, bundleId));
             }
+        }
+
+        /// <summary>
+        /// The world map's content that the map models load when they are built: the deco layer's tree root, an
+        /// empty tree written in the game's deco tree format, as a text asset in a bundle of its own (a zip archive,
+        /// which the Unity stand-in reads text assets from).
+        /// </summary>
+        private void AddMapContent(ResourceDatabase assets, string content)
+        {
+            string rows = Path.Combine(AppContext.BaseDirectory, "Data", "StaticData", nameof(MapLayerMetadataTable) + ".json");
+            if (!File.Exists(rows))
+            {
+                return;
+            }
+            var layers = (MapLayerMetadataTable)StaticDataRows.Read(typeof(MapLayerMetadataTable), File.ReadAllText(rows));
+            RStarLayerMetadata deco = layers.GetLayerMetadata<RStarLayerMetadata>(MapLayerType.Deco_Persistent);
+            string sourcePath = "Assets/Map/" + deco.RootFilename + ".bytes";
+            byte[] bundle;
+            using (var archive = new MemoryStream())
+            {
+                using (var zip = new ZipArchive(archive, ZipArchiveMode.Create))
+                using (Stream entry = zip.CreateEntry(sourcePath).Open())
+                using (Stream root = new DirectAtlasDecoTreeBinarySerializer(deco.IDAtlas).Serialize(new RStarTree<HierarchicalRStarLeaf>()))
+                {
+                    root.CopyTo(entry);
+                }
+                bundle = archive.ToArray();
+            }
+            var bundleId = new ResourceId("map/" + deco.RootFilename);
+            string sha1;
+            using (SHA1 hash = SHA1.Create())
+            {
+                sha1 = string.Concat(hash.ComputeHash(bundle).Select(b => b.ToString("x2")));
+            }
+            this.files[content + bundleId.NormalizedValue + ".unity3d"] = bundle;
+            assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/Map/" + deco.RootFilename, sha1, 0u, bundle.Length, sha1,
+                new List<ResourceId>(), new List<ResourceId> { "Map" }));
+            assets.AddEntry(new AssetInfoResourceDatabaseEntry(deco.RootFilename, 1, sourcePath, sha1, bundleId));
         }
 
         private StaticResourceDatabase StaticData()

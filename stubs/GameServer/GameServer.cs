@@ -12,6 +12,8 @@ using System.Threading.Tasks;
 using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Turbine;
+using Turbine.DependencyInjection;
 
 namespace StandIns
 {
@@ -112,6 +114,9 @@ namespace StandIns
                 }
             }
 
+            // The map trees the server writes read their configuration through the services, as in the game's tools.
+            var services = ServiceProvider.Build(s => s.AddSingleton(new GameShared.Map.RStarTreeConfig()));
+            ServiceProvider.Locator = () => services;
             // The data ids the static data rows name are registered here, as the game registers its own.
             using (new GameShared.DataIDService())
             using (GameServer server = Start(port))

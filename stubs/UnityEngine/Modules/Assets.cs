@@ -1,7 +1,9 @@
 // Stands in for the Unity engine (UnityEngine.CoreModule, AssetBundleModule, ImageConversionModule): assets.
 // TextAsset holds real bytes. Texture2D keeps a real pixel buffer (LoadImage reads a PNG/JPEG's size, not its
 // pixels: no decoder). AssetBundle files can't be decoded here: loading an existing bundle file gives a bundle
-// whose assets are blank placeholders of the asked type (missing art), unless the host registered real ones.
+// whose assets are blank placeholders of the asked type (missing art), unless the host registered real ones; a
+// bundle file that is a zip archive (the game-server stand-in's content) holds text assets (data, not art), one
+// entry each, named by the asset's source path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -321,6 +323,13 @@ namespace UnityEngine
             }
             var bundle = new AssetBundle { m_Path = full, name = Path.GetFileName(path) };
             if (s_Registered.TryGetValue(bundle.name, out var assets)) foreach (var p in assets) bundle.m_Assets[p.Key] = p.Value;
+            try
+            {
+                using (var zip = System.IO.Compression.ZipFile.OpenRead(full))
+                    foreach (var entry in zip.Entries)
+                        using (var data = new MemoryStream()) { using (var e = entry.Open()) e.CopyTo(data); bundle.m_Assets[entry.FullName] = new TextAsset(data.ToArray()); }
+            }
+            catch (InvalidDataException) { }
             s_Loaded[full] = bundle;
             return bundle;
         }
