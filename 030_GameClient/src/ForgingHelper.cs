@@ -13,11 +13,12 @@ using Turbine.Threading.Tasks;
 public static class ForgingHelper
 {
     /// <summary>
-    /// The player's forge: the highest-level forge building.
+    /// The player's forge: the highest-level forge building; 0 before one is built (the model has no entry for it).
     /// </summary>
     public static long ForgeBuildingID()
     {
-        return ServiceProvider.Current.GetRequiredService<BuildingModel>().GetHighestLevelModelEntryForBuildingDID(ReservedDataID.ForgeBuilding).IID;
+        GameClient.BuildingModelEntry forge = ServiceProvider.Current.GetRequiredService<BuildingModel>().GetHighestLevelModelEntryForBuildingDID(ReservedDataID.ForgeBuilding);
+        return forge != null ? forge.IID : 0L;
     }
 
     /// <summary>

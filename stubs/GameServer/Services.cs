@@ -6,7 +6,9 @@
 // to the chat feeds and come back in the next feed read; subscriptions (command_id and categories in the body or
 // the query) are acknowledged over the feed websocket; any other PUT/POST body is kept under its path (with the
 // player the path names, else the caller) and returned by the next GET of that path, a DELETE removes it. A GET of
-// something never stored answers the empty record of its kind.
+// something never stored answers the empty record of its kind. The city's jobs (buildings, research, troops, healing,
+// crafting, items, harvest, quests and daily rewards, the stores) are answered from the player's inventory by their
+// service family's file (Buildings.cs, Research.cs, ...), the property cache from the player's property values.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,6 +28,15 @@ namespace StandIns
 
         private const long MapId = 1;
         private readonly Inventory inventory = new Inventory();
+        private readonly Buildings buildings;
+        private readonly Research research;
+        private readonly Troops troops;
+        private readonly Healing healing;
+        private readonly Crafting crafting;
+        private readonly Items items;
+        private readonly Harvest harvest;
+        private readonly Quests quests;
+        private readonly Store store;
         private readonly Accounts accounts;
         private readonly Feed feed;
         private int homes;
@@ -34,6 +45,15 @@ namespace StandIns
         {
             this.accounts = accounts;
             this.feed = feed;
+            this.buildings = new Buildings(this.inventory);
+            this.research = new Research(this.inventory);
+            this.troops = new Troops(this.inventory);
+            this.healing = new Healing(this.inventory);
+            this.crafting = new Crafting(this.inventory);
+            this.items = new Items(this.inventory);
+            this.harvest = new Harvest(this.inventory);
+            this.quests = new Quests(this.inventory);
+            this.store = new Store(this.inventory);
         }
 
         public Reply Serve(string method, string absolutePath, System.Collections.Specialized.NameValueCollection query, string authorization, string body)
@@ -59,7 +79,7 @@ namespace StandIns
                 {
                     this.CreateGameRecord(this.accounts.Authenticate(authorization));
                 }
-                return reply;
+                return this.WithAccountData(reply, path);
             }
 
             Player player = this.accounts.Authenticate(authorization);
@@ -105,6 +125,25 @@ namespace StandIns
                         return Reply.Json(new JObject());
                     }
                     break;
+            }
+
+            // The city's jobs, by service family (null: not one of theirs).
+            Reply job = service switch
+            {
+                "building" => this.buildings.Serve(player, method, path, json),
+                "research" => this.research.Serve(player, method, path, json),
+                "troop" => this.troops.Serve(player, method, path, json),
+                "healing" => this.healing.Serve(player, method, path, json),
+                "crafting" => this.crafting.Serve(player, method, path, json),
+                "item" or "boost" or "stamina" => this.items.Serve(player, service, method, path, json),
+                "harvest" => this.harvest.Serve(player, method, path, json),
+                "quest" or "daily-reward" => this.quests.Serve(player, service, method, path, json),
+                "ingamestore" or "offer" => this.store.Serve(player, service, method, path, json),
+                _ => null,
+            };
+            if (job != null)
+            {
+                return job;
             }
 
             // The inventory GETs (InventoryMaintainers) answer the player's bags.
@@ -166,6 +205,26 @@ namespace StandIns
             }
             this.MoveHome(player, (null, null));
             this.inventory.Start(player);
+        }
+
+        /// <summary>A login or instantiation answer (a session token) carries an instantiated player's account data:
+        /// its whole inventory (LoginDataResponse).</summary>
+        private Reply WithAccountData(Reply reply, string path)
+        {
+            if (reply == null || reply.Status != 200 || (path != "v1/session" && path != "v1/player/instantiate"))
+            {
+                return reply;
+            }
+            JObject answer = JObject.Parse(System.Text.Encoding.UTF8.GetString(reply.Body));
+            Player player = this.accounts.Authenticate((string)answer["token"]);
+            if (player == null || !player.Instantiated)
+            {
+                return reply;
+            }
+            string[] bags;
+            lock (player.Lock) bags = player.Bags.Keys.ToArray();
+            answer["data"] = new JObject { ["inventory_response"] = this.inventory.Answer(player, bags) };
+            return Reply.Json(answer);
         }
 
         /// <summary>Gives the player a home on the map: at the requested tile, or the next free one.</summary>
@@ -282,7 +341,12 @@ namespace StandIns
                 case "ripcord":
                     return new JObject { ["overrides"] = new JObject() };
                 case "property-cache":
-                    return new JObject { ["properties"] = new JObject(), ["expires"] = DateTime.UtcNow.AddHours(1) };
+                    // The player's property values (see Inventory.Start); none are kept before it is instantiated.
+                    return new JObject
+                    {
+                        ["properties"] = player.Documents.TryGetValue("properties", out JToken properties) ? properties.DeepClone() : new JObject(),
+                        ["expires"] = player.Instantiated ? DateTime.UtcNow.AddHours(1) : DateTime.UtcNow,
+                    };
                 case "quest":
                     return new JObject { ["version"] = 0, ["quests"] = new JArray() };
             }

@@ -307,9 +307,12 @@ namespace Turbine.Mgp.Accounts
                         .Then(response =>
                         {
                             stopwatch.Stop();
-                            // The server may hand out a new token; otherwise the current one is kept and flagged.
-                            string rawToken = (string)response?[TokenProperty] ?? token.RawToken;
-                            this.SetSessionToken(new SessionToken(rawToken, true, this.DateTimeProvider, stopwatch.Elapsed));
+                            // The server may hand out a new token; otherwise the current one is kept and flagged. The
+                            // account data it sends (the new player's inventory) goes to the processors as a login's does.
+                            var answer = response as JObject ?? new JObject();
+                            answer[TokenProperty] = (string)answer[TokenProperty] ?? token.RawToken;
+                            answer[InstantiatedProperty] = true;
+                            this.OnSessionResponse(answer, stopwatch.Elapsed);
                         });
                 })
                 .CatchAndWaitFor(exc => this.GetAccountException(exc, "Failed to instantiate the player.")
