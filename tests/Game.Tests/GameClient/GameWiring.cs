@@ -76,6 +76,12 @@ namespace Game.Tests.GameClient
         public void LoadStaticRow<TTable>(string name, string fields) => staticData.LoadRows(typeof(TTable), new[] { name }, fields);
 
         /// <summary>
+        /// A static data table with the given rows: each a data name and its fields (an object serialized as the
+        /// table's JSON reads it; data ids are written whole).
+        /// </summary>
+        public void LoadStaticTable<TTable>(params (string Name, object Fields)[] rows) => staticData.LoadTable(typeof(TTable), rows);
+
+        /// <summary>
         /// Switches the named ripcords on for the "dev" environment the game is told it runs in (the bootstrapper
         /// does this from the build's environment and the ripcord table).
         /// </summary>
@@ -146,6 +152,27 @@ namespace Game.Tests.GameClient
                 return "\"" + did.ID + "\":{\"DID\":" + JsonConvert.SerializeObject(did) + fields + "}";
             });
             Load(table, "{\"Objects\":{" + string.Join(",", rows) + "}}");
+        }
+
+        public void LoadTable(Type table, (string Name, object Fields)[] rows)
+        {
+            var objects = new Newtonsoft.Json.Linq.JObject();
+            foreach (var (name, fields) in rows)
+            {
+                var did = DataID.GetOrCreate(name);
+                var row = fields == null ? new Newtonsoft.Json.Linq.JObject() : Newtonsoft.Json.Linq.JObject.FromObject(fields);
+                row["DID"] = Newtonsoft.Json.Linq.JToken.Parse(JsonConvert.SerializeObject(did));
+                objects[did.ID.ToString()] = row;
+            }
+            var json = new Newtonsoft.Json.Linq.JObject { ["Objects"] = objects };
+            if (table == typeof(GameConstantTable) || table == typeof(ItemTable))
+            {
+                // Always loaded (empty) by the constructor: the rows go into the loaded table.
+                object loaded = typeof(StaticDataProvider).GetMethod("Get", Type.EmptyTypes).MakeGenericMethod(table).Invoke(null, null);
+                JsonUtils.IncludeDefaultsSerializer.Populate(json.CreateReader(), loaded);
+                return;
+            }
+            Load(table, json.ToString());
         }
 
         void Load(Type table, string json)

@@ -11,6 +11,7 @@ using Newtonsoft.Json.Linq;
 using Turbine.DependencyInjection;
 using Xunit;
 using ChatFeed = global::GameClient.ChatFeed;
+using CurrencyModel = global::GameClient.CurrencyModel;
 using ChatModel = global::GameClient.ChatModel;
 using GameItemBox = global::GameClient.ItemBox;
 using UseItemArgs = global::GameClient.UseItemArgs;
@@ -33,70 +34,122 @@ namespace Game.Tests.GameClient
             services.AddSingleton<ChatModel>();
             services.AddSingleton<AllegianceModel>();
             services.AddSingleton<OfferModel>();
+            services.AddSingleton<DateTimeService>();
+            services.AddSingleton<global::GameClient.RoninFeedService>();
+            services.AddSingleton<global::GameClient.PropertyModel>();
+            services.AddSingleton<CurrencyModel>();
+            services.AddSingleton<ItemModel>();
+            services.AddSingleton<global::GameClient.BuildingSelectionService>();
+            services.AddSingleton<global::GameClient.BuildingModel>();
+            services.AddSingleton<global::GameClient.QuestModel>();
+            services.AddSingleton<DailyRewardModel>();
             global::GameClient.IServiceCollectionExtensions.AddAnalytics(services);
         });
 
+        static readonly DataID Food = DataID.GetOrCreate("curr_food"), Gold = DataID.GetOrCreate("curr_gold");
+
+        public PlayerJobTests()
+        {
+            game.Get<DateTimeService>(); // the game's clock (DateTimeService.Current)
+            game.LoadStaticTable<ItemTable>(("curr_food", new { DefaultBag = ReservedDataID.WalletBag }),
+                ("curr_gold", new { DefaultBag = ReservedDataID.WalletBag }), ("curr_wood", new { DefaultBag = ReservedDataID.WalletBag }),
+                ("item_Box_Food", new { ItemType = "ItemBox", DefaultBag = ReservedDataID.ItemBag }),
+                ("item_Speedup_5m", new { ItemType = "Speedup", DefaultBag = ReservedDataID.ItemBag }));
+            game.LoadStaticTable<CurrencyPropertyMapTable>();
+        }
+
         public void Dispose() => game.Dispose();
 
-        [Fact]
-        public void Use_item_box_patches_the_item_down_and_the_answer_updates_the_inventory()
+        /// <summary>The server's inventory answer: each item in its bag.</summary>
+        string Answer(params (string Bag, InventoryItem Item)[] items)
         {
-            var box = DataID.GetOrCreate("item_box_small");
-            game.Server.Handler = r => (200, game.InventoryAnswer("item_bag",
-                new InventoryItem { id = 5, item_def = box, quantity = 2 }));
-            var cache = game.Get<InventoryCache>();
+            var bags = new JObject();
+            foreach (var (bag, item) in items)
+            {
+                ((JArray)(bags[bag] ?? (bags[bag] = new JArray()))).Add(JObject.FromObject(item));
+            }
+            return new JObject { ["owners"] = new JObject { [game.Account.Token.PlayerId.ToString()] = bags } }.ToString();
+        }
+
+        void Have(params (string Bag, InventoryItem Item)[] items) =>
+            game.Get<InventoryCache>().UpdateInventory(Newtonsoft.Json.JsonConvert.DeserializeObject<InventoryResponse>(Answer(items)));
+
+        [Fact]
+        public void Use_item_box_patches_the_item_down_and_the_item_and_currency_models_show_the_result()
+        {
+            var box = DataID.GetOrCreate("item_Box_Food");
+            var items = game.Get<ItemModel>();
+            items.Initialize();
+            Have(("item", new InventoryItem { id = 5, item_def = box, quantity = 2 }), ("wallet", new InventoryItem { id = 2, item_def = Food, quantity = 100 }));
+            game.Server.Handler = r => (200, Answer(("item", new InventoryItem { id = 5, item_def = box, quantity = 1 }),
+                ("wallet", new InventoryItem { id = 2, item_def = Food, quantity = 1100 })));
 
             // The item type as AddItemTypes registers it.
             var promise = game.Get<GameItemBox>().UseItemDeferred(new UseItemArgs { Item = box, ItemID = 5, Quantity = 1 }).Settle();
 
             Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
-            var request = Assert.Single(game.Server.Requests);
-            Assert.Equal("PATCH", request.Method);
+            var request = Assert.Single(game.Server.Requests, r => r.Method == "PATCH");
             Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}/item/5", request.Path);
             Assert.Equal(-1, (long)JObject.Parse(request.Body)["item_amount"]);
-            Assert.True(cache.TryGetItem(5, out var left));
-            Assert.Equal(2, left.quantity);
+            Assert.True(items.TryGetItemEntry(box, out var left));
+            Assert.Equal(1, left.Quantity);
+            Assert.Equal(1100, game.Get<CurrencyModel>().GetQuantity(Food.ID));
         }
 
         [Fact]
-        public void Claim_daily_reward_posts_the_day_and_reads_the_rewards_and_cooldown()
+        public void Daily_reward_model_reads_the_day_from_the_server_and_its_claim_posts_that_day()
         {
-            // DailyRewardModel.ClaimConsecutiveCommand sends this request, but shows the rewards through the
-            // scene's notification queue before it advances, so the test drives the service it calls.
+            // DailyRewardModel.ClaimConsecutiveCommand shows the rewards through the scene's notification queue
+            // before it advances, so the test drives the service it calls for the claim.
             game.EnableRipcords("ripcord_DailyRewards_Consecutive");
-            var food = DataID.GetOrCreate("currency_food");
-            game.Server.Handler = r => (200, "{\"claim_cooldown\":\"2030-01-01T00:00:00Z\",\"rewards\":{\"items\":[{\"def\":" +
-                food.ID + ",\"quantity\":500}],\"xp\":[]}}");
+            game.LoadStaticTable<BuildingTable>(("bldg_Brothel", new { PlatformType = ReservedDataID.BuildingBagFixed }));
+            var listing = new JObject { ["items"] = new JArray(new JObject { ["def"] = Food.ID, ["quantity"] = 500 }), ["xp"] = new JArray() };
+            game.Server.Handler = r => (200, r.Method == "GET"
+                ? new JObject { ["claim_cooldown"] = DateTime.UtcNow.AddHours(-1), ["claim_expiry"] = DateTime.UtcNow.AddDays(1),
+                    ["claimable"] = true, ["pos"] = 2, ["rewards"] = new JArray(listing, listing.DeepClone()) }.ToString()
+                : new JObject { ["claim_cooldown"] = new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc), ["rewards"] = listing }.ToString());
+            var model = game.Get<DailyRewardModel>();
 
-            var promise = game.Get<DailyRewardsService>().ClaimConsecutiveRewardsDeferred(3).Settle();
+            Assert.True(model.UpdateRewardsDeferred().Settle().IsSucceeded);
+            var promise = game.Get<DailyRewardsService>().ClaimConsecutiveRewardsDeferred(model.CurrentConsecutiveDayToClaim).Settle();
 
+            Assert.True(model.IsConsecutiveClaimable);
+            Assert.Equal(2, model.CurrentConsecutiveDayToClaim);
+            Assert.Equal(Food, model.NextClaimableConsecutiveReward.FirstRewardID);
             Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
-            var request = Assert.Single(game.Server.Requests);
+            var request = game.Server.Requests[1];
             Assert.Equal("POST", request.Method);
             Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}/consecutive", request.Path);
-            Assert.Equal(3, (int)JObject.Parse(request.Body)["pos"]);
+            Assert.Equal(2, (int)JObject.Parse(request.Body)["pos"]);
             Assert.Equal(new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc), promise.Result.ClaimCooldown.ToUniversalTime());
-            var reward = Assert.Single(promise.Result.Rewards.Items);
-            Assert.Equal(food.ID, reward.Def);
-            Assert.Equal(500, reward.Quantity);
+            Assert.Equal(500, Assert.Single(promise.Result.Rewards.Items).Quantity);
         }
 
         [Fact]
-        public void Claim_quest_posts_the_claim_and_keeps_only_the_follow_up_quests_the_game_knows()
+        public void Quest_model_shows_the_server_quests_and_a_claim_keeps_only_the_follow_up_quests_the_game_knows()
         {
             // QuestModel.ClaimQuestDeferred shows its reward panel through the scene's notification queue, so the
             // test drives the service it calls, which filters the answer against the quest table.
             var claimed = DataID.GetOrCreate("quest_build_farm");
             var known = DataID.GetOrCreate("quest_upgrade_farm");
             var unknown = DataID.GetOrCreate("quest_from_a_newer_server");
-            game.LoadStaticRows<QuestTable>(claimed.Name, known.Name);
-            game.Server.Handler = r => (200, "{\"quests\":[{\"def\":" + known.ID + ",\"goal\":2},{\"def\":" + unknown.ID + ",\"goal\":1}]," +
-                "\"rewards\":{\"items\":[{\"def\":" + DataID.GetOrCreate("currency_wood").ID + ",\"quantity\":300}],\"xp\":[]}}");
+            var category = new { Category = DataID.GetOrCreate("questCategory_Build"), StatName = "farm_level" };
+            game.LoadStaticTable<QuestTable>((claimed.Name, category), (known.Name, category));
+            game.LoadStaticTable<QuestCategoryTable>(("questCategory_Build", null));
+            game.LoadStaticTable<BuildingTable>();
+            game.Server.Handler = r => (200, r.Method == "GET"
+                ? "{\"version\":0,\"quests\":[{\"def\":" + claimed.ID + ",\"current\":1,\"goal\":1}]}"
+                : "{\"quests\":[{\"def\":" + known.ID + ",\"goal\":2},{\"def\":" + unknown.ID + ",\"goal\":1}]," +
+                  "\"rewards\":{\"items\":[{\"def\":" + DataID.GetOrCreate("curr_wood").ID + ",\"quantity\":300}],\"xp\":[]}}");
+            var quests = game.Get<global::GameClient.QuestModel>();
 
+            Assert.True(quests.GetQuestsDeferred().Settle().IsSucceeded);
             var promise = game.Get<QuestService>().ClaimQuestDeferred(claimed).Settle();
 
+            Assert.True(quests.CurrentRecommendedQuest.IsClaimable);
+            Assert.Equal(claimed, quests.CurrentRecommendedQuest.QuestDID);
             Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
-            var request = Assert.Single(game.Server.Requests);
+            var request = game.Server.Requests[1];
             Assert.Equal("POST", request.Method);
             Assert.Equal($"/v1/quests/{game.Account.Token.PlayerId}/claim/{claimed.ID}", request.Path);
             var next = Assert.Single(promise.Result.Quests);
@@ -165,29 +218,28 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
-        public void Store_purchase_sends_the_expected_gold_and_the_answer_updates_the_inventory()
+        public void Store_purchase_sends_the_expected_gold_and_the_item_and_currency_models_show_the_result()
         {
-            // PurchaseUtils.PurchaseItemDeferred (behind StoreService) needs the item tables and dialogs; the
-            // test makes its two server-side steps: the purchase request, then the inventory update.
-            var catalog = DataID.GetOrCreate("catalog_speedup_5m");
-            var gold = DataID.GetOrCreate("currency_gold");
-            game.Server.Handler = r => (200, game.InventoryAnswer("item_bag",
-                new InventoryItem { id = 31, item_def = DataID.GetOrCreate("speedup_5m"), quantity = 4 }));
-            var cache = game.Get<InventoryCache>();
+            // The store's buy button calls PurchaseUtils.PurchaseItemDeferred.
+            var speedup = DataID.GetOrCreate("item_Speedup_5m");
+            game.LoadStaticTable<StoreItemTable>(("catalog_speedup_5m", new { GoldCost = 50, Item = speedup }));
+            var items = game.Get<ItemModel>();
+            items.Initialize();
+            Have(("wallet", new InventoryItem { id = 2, item_def = Gold, quantity = 1000 }));
+            game.Server.Handler = r => (200, Answer(("item", new InventoryItem { id = 31, item_def = speedup, quantity = 4 }),
+                ("wallet", new InventoryItem { id = 2, item_def = Gold, quantity = 800 })));
 
-            var promise = game.Get<InGameStoreService>().RequestPurchaseDeferred(catalog, 4, new Dictionary<DataID, long> { { gold, 200 } }, false).Settle();
-            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
-            cache.UpdateInventory(promise.Result);
+            PurchaseUtils.PurchaseItemDeferred(StaticDataProvider.Get<StoreItemTable>().Get(DataID.GetOrCreate("catalog_speedup_5m")), 4).Settle();
 
-            var request = Assert.Single(game.Server.Requests);
-            Assert.Equal("POST", request.Method);
+            var request = Assert.Single(game.Server.Requests, r => r.Method == "POST");
             Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}/item", request.Path);
             var body = JObject.Parse(request.Body);
-            Assert.Equal(catalog.ID, (long)body["catalog_def"]);
+            Assert.Equal(DataID.GetOrCreate("catalog_speedup_5m").ID, (long)body["catalog_def"]);
             Assert.Equal(4, (long)body["item_amount"]);
-            Assert.Equal(200, (long)body["paid"][gold.ID.ToString()]);
-            Assert.True(cache.TryGetItem(31, out var bought));
-            Assert.Equal(4, bought.quantity);
+            Assert.Equal(200, (long)body["paid"][Gold.ID.ToString()]);
+            Assert.True(items.TryGetItemEntry(speedup, out var bought));
+            Assert.Equal(4, bought.Quantity);
+            Assert.Equal(800, game.Get<CurrencyModel>().GetQuantity(Gold.ID));
         }
 
         ReceivedRequest WaitForRequest()
