@@ -59,19 +59,24 @@ namespace GameClient
 			// Make sure only one person is changing this dictionary at a time
 			// for thread safety
 			CurrencyModelEntry entry;
-			// Lookup and insert happen under one lock, so two threads asking for a new currency
-			// cannot both add it and throw on a duplicate key.
 			lock (currencyLock)
 			{
 				// See if the entry already exists
+				if (currencyEntries.TryGetValue(currencyID, out entry))
+					return entry;
+			}
+
+			// Doesn't exist yet, create it. It is built outside the lock: it resolves other models, which may be
+			// building on another thread that is waiting for this lock. Lookup and insert happen under one lock, so
+			// two threads asking for a new currency cannot both add it and throw on a duplicate key.
+			CurrencyModelEntry created = new CurrencyModelEntry(currencyID);
+			lock (currencyLock)
+			{
 				if (!currencyEntries.TryGetValue(currencyID, out entry))
 				{
-					// Doesn't exist yet, create it
-					entry = new CurrencyModelEntry(currencyID);
+					entry = created;
 					currencyEntries.Add(currencyID, entry);
 				}
-
-				// Otherwise just send back what we found
 			}
 
 			return entry;

@@ -106,9 +106,11 @@ namespace GameClient
 				}
 
 				// The union covers keys the server left out too, and these are reset to the
-				// default value rather than kept stale.
-				lock (properties)
-				foreach(long propertyName in properties.Keys.Union(response.Properties.Keys)) 
+				// default value rather than kept stale. The keys are taken under the lock, as services add entries
+				// from worker threads, and the values are set outside it, where their change handlers run.
+				List<long> propertyNames;
+				lock (properties) propertyNames = properties.Keys.Union(response.Properties.Keys).ToList();
+				foreach(long propertyName in propertyNames) 
 				{
 					FindOrCreateProperty(propertyName).PropertyValue = response.Properties.GetOrDefault(propertyName);
 				}
@@ -137,7 +139,10 @@ namespace GameClient
             {
                 if (string.IsNullOrEmpty(property.PropertyName.Name))
                 {
-                    names.Add(DataIDService.Current.GetDataIDByID(property.PropertyName.ID).Name);
+                    // An id whose name isn't registered yet (its table not loaded) can't be found by name below.
+                    string name = DataIDService.Current.GetDataIDByID(property.PropertyName.ID).Name;
+                    if (name != null)
+                        names.Add(name);
                 }
                 else
                 {
