@@ -157,17 +157,19 @@ namespace StandIns
         /// <summary>Adds an event to a player's own feed (player:{id}, whose feed id is the player's id), sent to that player.</summary>
         public JObject PublishToPlayer(Guid playerId, string category, JObject data)
         {
-            string name = "player:" + playerId;
-            this.channelsByName.GetOrAdd(name, n =>
-            {
-                var channel = new Channel { Id = playerId, Name = n };
-                this.channelsById[channel.Id] = channel;
-                return channel;
-            });
+            string name = this.PlayerChannel(playerId).Name;
             HashSet<(Guid, string)> subscribed = this.subscriptions.GetOrAdd(playerId, _ => new HashSet<(Guid, string)>());
             lock (subscribed) subscribed.Add((playerId, category));
             return this.Publish(name, category, data);
         }
+
+        /// <summary>A player's own feed: there from the player's first socket, as the client's commands (set_location) name it.</summary>
+        private Channel PlayerChannel(Guid playerId) => this.channelsByName.GetOrAdd("player:" + playerId, n =>
+        {
+            var channel = new Channel { Id = playerId, Name = n };
+            this.channelsById[channel.Id] = channel;
+            return channel;
+        });
 
         public async Task AcceptAsync(HttpListenerContext context, CancellationToken stopping)
         {
@@ -181,6 +183,7 @@ namespace StandIns
                 context.Response.Close();
                 return;
             }
+            this.PlayerChannel(player.Id);
 
             WebSocket socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
             var connection = new Connection { Player = player, Socket = socket };
