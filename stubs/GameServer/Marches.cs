@@ -11,7 +11,6 @@
 // rally_destroy on the rally owner's persistent rally feed, rally_join and rally_leave on the non-persistent one.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -23,11 +22,6 @@ namespace StandIns
         private const int RallySlots = 4;
         private const long FirstCampNodeId = 500000;
         private static readonly HashSet<string> StayingMarchTypes = new HashSet<string> { "camp", "gathering", "reinforce", "sop-occupy", "join-rally" };
-        private static readonly Lazy<JObject> MarchTypes = new Lazy<JObject>(() =>
-        {
-            string file = Path.Combine(AppContext.BaseDirectory, "Data", "StaticData", "MarchTypeTable.json");
-            return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
-        });
 
         /// <summary>One march: its owner, its answer (MarchResponseObject) and its loadout.</summary>
         private sealed class March
@@ -183,7 +177,7 @@ namespace StandIns
 
             DateTime now = DateTime.UtcNow;
             JObject origin = (JObject)home["location"].DeepClone();
-            double speed = (double?)MarchTypes.Value["marchData_" + type]?["BaseMarchSpeed"] ?? 1;
+            double speed = (double?)Inventory.Row("MarchTypeTable", GameShared.DataID.GetID("marchData_" + type))?["BaseMarchSpeed"] ?? 1;
             double dx = (double)destination["x"] - (double)origin["x"], dy = (double)destination["y"] - (double)origin["y"];
             var march = new March
             {

@@ -6,7 +6,6 @@
 // accepted at once: player_rename_accepted / player_retag_accepted on the player's playerinfo feed.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GameShared;
 using Newtonsoft.Json.Linq;
@@ -82,9 +81,7 @@ namespace StandIns
         /// <summary>The saved value of the banner part with the data id (0 when the table has no such row).</summary>
         private static int BannerValue(string table, long id)
         {
-            string file = Path.Combine(AppContext.BaseDirectory, "Data", "StaticData", table + ".json");
-            JProperty row = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)).Properties().FirstOrDefault(p => DataID.GetID(p.Name) == id) : null;
-            return (int?)row?.Value["Value"] ?? 0;
+            return (int?)Inventory.Row(table, id)?["Value"] ?? 0;
         }
     }
 }

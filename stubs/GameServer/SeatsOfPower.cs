@@ -2,7 +2,6 @@
 // seats asked for (all the rows of SeatOfPowerTable without "seats"), each as {owner, bubble, Titles}: no march
 // takes a seat here, so every seat is unowned and a search by owner finds none.
 using System;
-using System.IO;
 using System.Linq;
 using GameShared;
 using Newtonsoft.Json.Linq;
@@ -17,8 +16,7 @@ namespace StandIns
             {
                 return null;
             }
-            string file = Path.Combine(AppContext.BaseDirectory, "Data", "StaticData", "SeatOfPowerTable.json");
-            var rows = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)).Properties().Select(p => DataID.GetOrCreate(p.Name).ID.ToString()) : Enumerable.Empty<string>();
+            var rows = Inventory.RowNames("SeatOfPowerTable").Select(name => DataID.GetOrCreate(name).ID.ToString());
             string[] asked = query["seats"]?.Split(',');
             var seats = new JObject();
             foreach (string seat in rows.Where(r => asked == null || asked.Contains(r)).Where(r => query["owner_id"] == null))
