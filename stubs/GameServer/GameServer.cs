@@ -33,7 +33,6 @@ namespace StandIns
 
         private GameServer(int port)
         {
-            this.Port = port;
             this.BaseUri = new Uri($"http://127.0.0.1:{port}/");
             this.Accounts = new Accounts();
             this.Feed = new Feed(this.Accounts);
@@ -41,13 +40,8 @@ namespace StandIns
             this.Bootstrap = new Bootstrap(this.BaseUri);
         }
 
-        public int Port { get; }
-
         /// <summary>http://127.0.0.1:PORT/</summary>
         public Uri BaseUri { get; }
-
-        /// <summary>The address the client bootstrapper configuration names (BootstrapUrl).</summary>
-        public Uri BootstrapUri => new Uri(this.BaseUri, Bootstrap.BootstrapPath);
 
         internal Accounts Accounts { get; }
         internal Feed Feed { get; }

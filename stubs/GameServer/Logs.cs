@@ -1,6 +1,7 @@
-// Stands in for the game's servers: the log upload service. POST v1/log (no session token: the body names the
-// player, {logs, session_id, unauthenticated_player_id, client_version, hash}) keeps the uploaded log in memory, by
-// player and session, and says so on the server's output.
+// Stands in for the game's servers: the log upload service. POST /v1/log, at the server's root (the client joins
+// its endpoint "/v1/log" to the logupload address as a URI, which replaces the address's path; no session token:
+// the body names the player, {logs, session_id, unauthenticated_player_id, client_version, hash}) keeps the
+// uploaded log in memory, by player and session, and says so on the server's output.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -4,7 +4,8 @@
 // with its map home (map v1/home/{id}, moved by teleport /v1/owner/{id}/home: POST a new home, PUT to a location);
 // the service families are served by their own files (Profile.cs: game-player-info; Map.cs; Marches.cs: march,
 // march-validation, scouting; Teleport.cs; SeatsOfPower.cs; Allegiance.cs; Chat.cs; Properties.cs: property-cache;
-// Support.cs: supportticket; Logs.cs: logupload); subscriptions (command_id and categories in the body or the query)
+// Support.cs: supportticket; Logs.cs: logupload, which the client sends to /v1/log); subscriptions (command_id and
+// categories in the body or the query)
 // are acknowledged over the feed websocket; any other PUT/POST body is kept under its path (with the player the path
 // names, else the caller) and returned by the next GET of that path, a DELETE removes it. A GET of something never
 // stored answers the empty record of its kind. The city's jobs
@@ -55,6 +56,12 @@ namespace StandIns
 
         public Reply Serve(string method, string absolutePath, System.Collections.Specialized.NameValueCollection query, string authorization, string body)
         {
+            // The log upload joins its endpoint "/v1/log" to the logupload address as a URI, which replaces the
+            // address's path: it arrives at the server's root.
+            if (absolutePath == "/v1/log")
+            {
+                absolutePath = "/svc/logupload/v1/log";
+            }
             string[] segments = absolutePath.TrimStart('/').Split(new[] { '/' }, 3);
             if (segments.Length < 2 || segments[0] != "svc" || !Bootstrap.ServiceKeys.Contains(segments[1]))
             {
@@ -100,7 +107,7 @@ namespace StandIns
                 {
                     names.Add("chat");
                 }
-                this.feed.Subscribe(player, FeedName(service, path, player), names, command, method != "DELETE");
+                this.feed.Subscribe(player, FeedName(service, path), names, command, method != "DELETE");
                 return Reply.Json(new JObject());
             }
 
@@ -257,7 +264,7 @@ namespace StandIns
         }
 
         /// <summary>The feed a subscription path stands for: a chat feed (Chat.cs), else the path's own.</summary>
-        private string FeedName(string service, string path, Player player) => this.ChatFeedName(service, path) ?? service + ":" + path;
+        private string FeedName(string service, string path) => this.ChatFeedName(service, path) ?? service + ":" + path;
 
         /// <summary>What a GET of something never stored answers: the empty record of its kind.</summary>
         private static JToken EmptyRecord(string service, string path, Player player)

@@ -66,10 +66,12 @@ namespace GameClient
 					return entry;
 			}
 
-			// Doesn't exist yet, create it. It is built outside the lock: it resolves other models, which may be
-			// building on another thread that is waiting for this lock. Lookup and insert happen under one lock, so
-			// two threads asking for a new currency cannot both add it and throw on a duplicate key.
+			// Doesn't exist yet, create it
+			// It is built outside the lock: it resolves other models, which may be building on
+			// another thread that is waiting for this lock.
 			CurrencyModelEntry created = new CurrencyModelEntry(currencyID);
+			// Lookup and insert happen under one lock, so two threads asking for a new currency
+			// cannot both add it and throw on a duplicate key.
 			lock (currencyLock)
 			{
 				if (!currencyEntries.TryGetValue(currencyID, out entry))
@@ -77,6 +79,8 @@ namespace GameClient
 					entry = created;
 					currencyEntries.Add(currencyID, entry);
 				}
+
+				// Otherwise just send back what we found
 			}
 
 			return entry;

@@ -57,12 +57,15 @@ namespace GameClient
 			PropertyModelEntry entry;
 
 			// Entries are made lazily, even for IDs the server has never sent, and hold 0 until a
-			// refresh fills them. Services look entries up from worker threads while they initialize.
+			// refresh fills them.
+			// Services look entries up from worker threads while they initialize.
 			lock (properties)
-			if (!properties.TryGetValue (propertyName, out entry)) 
 			{
-                entry = new PropertyModelEntry(propertyName);
-				properties [propertyName] = entry;
+				if (!properties.TryGetValue (propertyName, out entry)) 
+				{
+                    entry = new PropertyModelEntry(propertyName);
+					properties [propertyName] = entry;
+				}
 			}
 
 			return entry;
@@ -106,10 +109,14 @@ namespace GameClient
 				}
 
 				// The union covers keys the server left out too, and these are reset to the
-				// default value rather than kept stale. The keys are taken under the lock, as services add entries
-				// from worker threads, and the values are set outside it, where their change handlers run.
+				// default value rather than kept stale.
+				// The keys are taken under the lock, as services add entries from worker threads,
+				// and the values are set outside it, where their change handlers run.
 				List<long> propertyNames;
-				lock (properties) propertyNames = properties.Keys.Union(response.Properties.Keys).ToList();
+				lock (properties)
+				{
+					propertyNames = properties.Keys.Union(response.Properties.Keys).ToList();
+				}
 				foreach(long propertyName in propertyNames) 
 				{
 					FindOrCreateProperty(propertyName).PropertyValue = response.Properties.GetOrDefault(propertyName);
@@ -135,29 +142,36 @@ namespace GameClient
 
 			List<string> names = new List<string> ();
             lock (properties)
-            foreach (PropertyModelEntry property in properties.Values)
             {
-                if (string.IsNullOrEmpty(property.PropertyName.Name))
+                foreach (PropertyModelEntry property in properties.Values)
                 {
-                    // An id whose name isn't registered yet (its table not loaded) can't be found by name below.
-                    string name = DataIDService.Current.GetDataIDByID(property.PropertyName.ID).Name;
-                    if (name != null)
-                        names.Add(name);
-                }
-                else
-                {
-                    names.Add(property.PropertyName.Name);
+                    if (string.IsNullOrEmpty(property.PropertyName.Name))
+                    {
+                        // An id whose name isn't registered yet (its table not loaded) can't be
+                        // found by name below.
+                        string name = DataIDService.Current.GetDataIDByID(property.PropertyName.ID).Name;
+                        if (name != null)
+                        {
+                            names.Add(name);
+                        }
+                    }
+                    else
+                    {
+                        names.Add(property.PropertyName.Name);
+                    }
                 }
             }
             names.Sort();
 
 			lock (properties)
-			foreach(string name in names)
-            {
-                // Looks each entry up again by name, so this depends on the name mapping back to
-                // the same ID.
-                stringBuilder.AppendFormat("{0}\n", properties[DataID.GetOrCreate(name).ID]);
-            }
+			{
+				foreach(string name in names)
+                {
+                    // Looks each entry up again by name, so this depends on the name mapping back to
+                    // the same ID.
+                    stringBuilder.AppendFormat("{0}\n", properties[DataID.GetOrCreate(name).ID]);
+                }
+			}
 
 			return stringBuilder.ToString ();
 		}

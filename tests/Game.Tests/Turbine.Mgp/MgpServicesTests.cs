@@ -42,7 +42,7 @@ namespace Game.Tests.Turbine.Mgp
                     options.ClientVersion = "1.2.3";
                     options.DeviceHash = "device-hash";
                 });
-                IServiceProvider sp = MgpTestServices.Build(services, new Dictionary<string, string> { ["auth"] = server.BaseUri.ToString(), ["logupload"] = server.BaseUri + "upload/" });
+                IServiceProvider sp = MgpTestServices.Build(services, new Dictionary<string, string> { ["auth"] = server.BaseUri.ToString(), ["logupload"] = server.BaseUri + "upload" });
                 var playerId = Guid.NewGuid();
 
                 sp.GetRequiredService<ILogUploadService>().UploadLog(new LogUploadRequest
@@ -54,8 +54,8 @@ namespace Game.Tests.Turbine.Mgp
 
                 ReceivedRequest request = Assert.Single(server.Requests);
                 Assert.Equal("POST", request.Method);
-                // The endpoint is joined under the located service's address.
-                Assert.Equal("/upload/v1/log", request.Path);
+                // The endpoint starts with "/", so it replaces the path of the located service.
+                Assert.Equal("/v1/log", request.Path);
                 JObject json = request.Json;
                 Assert.Equal(new[] { "first line", "second line" }, json["logs"].Values<string>());
                 Assert.Equal("session-1", (string)json["session_id"]);

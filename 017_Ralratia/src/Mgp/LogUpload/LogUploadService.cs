@@ -15,7 +15,7 @@ namespace Turbine.Mgp.LogUpload
 	/// <seealso cref="MgpService"/>.
 	public class LogUploadService : MgpService, ILogUploadService
 	{
-		private const string LogUploadEndpoint = "v1/log";
+		private const string LogUploadEndpoint = "/v1/log";
 
 		/// <summary>Gets the options of the log upload service.</summary>
 		public LogUploadServiceOptions Options { get; }

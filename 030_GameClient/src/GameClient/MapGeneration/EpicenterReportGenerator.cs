@@ -13,14 +13,11 @@ namespace GameClient.MapGeneration
     public class EpicenterReportGenerator : MonoBehaviour
     {
         /// <summary>
-        /// Writes the report as EpicenterReport.csv beside the map generation data. The listener
-        /// methods keep no listeners, so the spinner never reacts to it.
+        /// Does nothing, and the listener methods keep no listeners, so the spinner never reacts to
+        /// it.
         /// </summary>
         public void GenerateReport(IEnumerable<DynamicPopulationInfoPostProcessor> processors)
         {
-            EpicenterReport report = new EpicenterReport(processors);
-            IFileOutputLocator outputLocator = new GameClient.Map.SingleFileOutputLocator("Assets/SharedData/Combat/MapGeneration/", ".csv");
-            new EpicenterReportWriter(new EpicenterReportCSVSerializer(), outputLocator).WriteStaticData(report);
         }
 
         public void RegisterOnStarted(Action startedWorkingListener)
