@@ -1,9 +1,10 @@
-// Stands in for the game's servers: the bootstrap and content servers. Serves the buildmap and the environment
-// (naming this server's own address for every service the game locates), the asset resource database (only the
-// tutorial's content and its bundle) and the static data database with its files: one table of each static data type the
-// game declares, holding the rows of its data file Data/StaticData/<table type name>.json where one exists (see
-// StaticDataRows) and empty otherwise, the localisation text and the environment logging configuration from Data/.
-// The databases are written with the game's own formats (AssetBinaryFormats / StaticResourceBinaryFormats).
+// Stands in for the game's servers: the bootstrap and content servers. Serves the buildmap and the environment (naming
+// this server's own address for every service the game locates), the asset resource database (only the tutorial's
+// content and the world map's deco tree root and terrain chunks, each with its bundle) and the static data database
+// with its files: one table of each static data type the game declares, holding the rows of its data file
+// Data/StaticData/<table type name>.json where one exists (see StaticDataRows) and empty otherwise, the localisation
+// text and the environment logging configuration from Data/. The databases are written with the game's own formats
+// (AssetBinaryFormats / StaticResourceBinaryFormats).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -162,7 +163,7 @@ namespace StandIns
         /// <summary>
         /// The world map's content that the map models load when they are built: the deco layer's tree root, an
         /// empty tree written in the game's deco tree format, as a text asset in a bundle of its own (a zip archive,
-        /// which the Unity stand-in reads text assets from).
+        /// which the Unity stand-in reads text assets from); and the terrain layer's chunks (AddTerrainChunks).
         /// </summary>
         private void AddMapContent(ResourceDatabase assets, string content)
         {
@@ -195,6 +196,67 @@ namespace StandIns
             assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/Map/" + deco.RootFilename, sha1, 0u, bundle.Length, sha1,
                 new List<ResourceId>(), new List<ResourceId> { "Map" }));
             assets.AddEntry(new AssetInfoResourceDatabaseEntry(deco.RootFilename, 1, sourcePath, sha1, bundleId));
+            this.AddTerrainChunks(assets, content, layers.GetLayerMetadata<ByteAtlasMapLayerMetadata>(MapLayerType.Terrain));
+        }
+
+        /// <summary>
+        /// Every chunk of the terrain layer (named as MapCoordToChunkNameTranslator names them: the prefix, then the
+        /// chunk's column and row) filled with the first tile of the layer's atlas, of the terrain type the tile is
+        /// named for (each terrain type's one-type tile, as TerrainTileSelectionTable names it), written in the game's
+        /// terrain chunk format, as text assets in one bundle.
+        /// </summary>
+        private void AddTerrainChunks(ResourceDatabase assets, string content, ByteAtlasMapLayerMetadata terrain)
+        {
+            DataID tileId;
+            terrain.IDAtlas.TryGetDIDByAtlasID(0, out tileId);
+            var tile = new SerializableTerrainTile((TerrainType)Enum.Parse(typeof(TerrainType), tileId.Name), new TerrainDisplayTile(tileId), false);
+            var bundleId = new ResourceId("map/" + MapUtils.TERRAIN_BUNDLE_ID);
+            var chunks = new List<(string name, string sourcePath)>();
+            byte[] bundle;
+            using (var archive = new MemoryStream())
+            {
+                using (var zip = new ZipArchive(archive, ZipArchiveMode.Create))
+                {
+                    for (int row = 0; row * terrain.ChunkSize.y <= terrain.MaxCoords.y; ++row)
+                    {
+                        for (int col = 0; col * terrain.ChunkSize.x <= terrain.MaxCoords.x; ++col)
+                        {
+                            var min = new MapCoord(col * terrain.ChunkSize.x, row * terrain.ChunkSize.y);
+                            var max = new MapCoord(Math.Min(min.x + terrain.ChunkSize.x - 1, terrain.MaxCoords.x), Math.Min(min.y + terrain.ChunkSize.y - 1, terrain.MaxCoords.y));
+                            var tiles = new SerializableTerrainTile[(int)(max.x - min.x) + 1, (int)(max.y - min.y) + 1];
+                            for (int x = 0; x < tiles.GetLength(0); ++x)
+                            {
+                                for (int y = 0; y < tiles.GetLength(1); ++y)
+                                {
+                                    tiles[x, y] = tile;
+                                }
+                            }
+                            var chunk = new ToolsShared.MapGeneration.GeneratedTerrainChunk(new TerrainChunk(new MapRect(min, max.x - min.x, max.y - min.y), tiles), terrain.IDAtlas);
+                            string name = new MapCoordToChunkNameTranslator(terrain.ChunkSize, terrain.ChunkFilenamePrefix).Translate(min);
+                            string sourcePath = "Assets/Map/Terrain/" + name + ".bytes";
+                            using (Stream entry = zip.CreateEntry(sourcePath).Open())
+                            using (Stream bytes = new ToolsShared.MapGeneration.TerrainChunkBinarySerializer().Serialize(chunk))
+                            {
+                                bytes.CopyTo(entry);
+                            }
+                            chunks.Add((name, sourcePath));
+                        }
+                    }
+                }
+                bundle = archive.ToArray();
+            }
+            string sha1;
+            using (SHA1 hash = SHA1.Create())
+            {
+                sha1 = string.Concat(hash.ComputeHash(bundle).Select(b => b.ToString("x2")));
+            }
+            this.files[content + bundleId.NormalizedValue + ".unity3d"] = bundle;
+            assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/Map/Terrain", sha1, 0u, bundle.Length, sha1,
+                new List<ResourceId>(), new List<ResourceId> { "Map" }));
+            foreach (var (name, sourcePath) in chunks)
+            {
+                assets.AddEntry(new AssetInfoResourceDatabaseEntry(name, 1, sourcePath, sha1, bundleId));
+            }
         }
 
         private StaticResourceDatabase StaticData()

@@ -82,6 +82,11 @@ namespace Game.Tests.GameClient
         public void LoadStaticTable<TTable>(params (string Name, object Fields)[] rows) => staticData.LoadTable(typeof(TTable), rows);
 
         /// <summary>
+        /// A static data table written as the client reads it.
+        /// </summary>
+        public void LoadStaticData<TTable>(string json) => staticData.Load(typeof(TTable), json);
+
+        /// <summary>
         /// Switches the named ripcords on for the "dev" environment the game is told it runs in (the bootstrapper
         /// does this from the build's environment and the ripcord table).
         /// </summary>
@@ -175,7 +180,7 @@ namespace Game.Tests.GameClient
             Load(table, json.ToString());
         }
 
-        void Load(Type table, string json)
+        public void Load(Type table, string json)
         {
             string path = Path.Combine(Path.GetTempPath(), table.Name + "." + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(path, json);

@@ -44,6 +44,9 @@ namespace GameClient.Map
             MapNodeLayer otherPlayersLayer = new MapNodeLayer(Extents, MapLayerType.OtherPlayers);
             m_layers.Add(MapLayerType.OtherPlayers, otherPlayersLayer);
 
+            MapNodeLayer campLayer = new MapNodeLayer(Extents, MapLayerType.Camp);
+            m_layers.Add(MapLayerType.Camp, campLayer);
+
             MapNodeLayer npcLayer = new MapNodeLayer(Extents, MapLayerType.NormalNpcs);
             m_layers.Add(MapLayerType.NormalNpcs, npcLayer);
 
@@ -55,6 +58,9 @@ namespace GameClient.Map
 
             MapNodeLayer artifactLayer = new MapNodeLayer(Extents, MapLayerType.Artifacts);
             m_layers.Add(MapLayerType.Artifacts, artifactLayer);
+
+            MapNodeLayer unknownLayer = new MapNodeLayer(Extents, MapLayerType.Unknown);
+            m_layers.Add(MapLayerType.Unknown, unknownLayer);
         }
 
         /// <summary>

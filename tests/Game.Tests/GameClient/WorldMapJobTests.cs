@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Threading;
+using GameClient;
+using GameClient.Map;
+using GameShared;
+using GameShared.Map;
+using Game.Tests.ServiceClients;
+using Newtonsoft.Json;
+using Turbine;
+using Turbine.Assets;
+using Turbine.Client;
+using Turbine.ComponentModel;
+using Turbine.DependencyInjection;
+using Turbine.Resources;
+using Turbine.Resources.ResourceProviders.Physical;
+using Turbine.Threading.Deferrable;
+using Turbine.Threading.Tasks;
+using Turbine.Unity;
+using UnityEngine;
+using Xunit;
+using PlayerModel = global::GameClient.PlayerModel;
+using AllegianceModel = global::GameClient.Allegiance.AllegianceModel;
+using AllegiancePlayer = global::GameClient.Allegiance.AllegiancePlayer;
+
+namespace Game.Tests.GameClient
+{
+    /// <summary>
+    /// The world map as the combat map joins it: CombatMapModel's layered map, its terrain read from the content's
+    /// chunk bundle through the asset bundle manager, its node layers fed by the map search, answered as the server
+    /// answers it; a tap and the node finder read those layers.
+    /// </summary>
+    [Collection(global::Game.Tests.Turbine.Unity.UnityPlayerCollection.Name)]
+    public class WorldMapJobTests : IDisposable
+    {
+        static readonly DataID Grass = DataID.GetOrCreate("Crownlands_Flat_Grass");
+        readonly string content = Path.Combine(Path.GetTempPath(), "map-content-" + Guid.NewGuid().ToString("N"));
+        readonly UnityTaskScheduler scheduler;
+        readonly GameHarness game;
+        readonly Guid other = Guid.NewGuid();
+
+        public WorldMapJobTests()
+        {
+            // A fresh host, as GameBase.Initialize makes one on the Unity thread.
+            MonoBehaviourHost.Shutdown();
+            UnityPlayerLoop.RunFrame();
+            MonoBehaviourHost.Initialize();
+            scheduler = new UnityTaskScheduler();
+            ResourceDatabase assets = TerrainContent();
+            game = new GameHarness(services =>
+            {
+                // As RoninGame.ConfigureServices registers them.
+                services.AddSingleton<IUnityTaskScheduler>(scheduler);
+                services.AddSingleton<DateTimeService>();
+                services.AddGameModeManager();
+                services.AddSingleton<RoninFeedService>();
+                services.AddSingleton<PlayerModel>();
+                services.AddSingleton<AllegianceModel>();
+                services.AddSingleton<MapObjectMetadataCache>();
+                services.AddSingleton<MarchMetadataCache>();
+                services.AddMapSearchCache();
+                services.AddSingleton<MarchMapObjectCache>();
+                services.AddSingleton<CombatMapModel>();
+                services.AddSingleton<MapSelectionModel>();
+                services.AddSingleton<NodeTypeLookupService>();
+                services.AddSingleton<NodeFinderService>();
+                services.AddMapPresentationService();
+                services.AddSingleton(new RStarTreeConfig());
+                global::GameClient.IServiceCollectionExtensions.AddAnalytics(services);
+                // The content as the client bootstrapper makes it reachable: the asset database and the bundles.
+                var resources = new ResourceManager(assets, new PhysicalResourceProvider(content, ClientBootstrapperResourcePathFormatter.Default));
+                services.AddSingleton<IResourceDatabase>(assets);
+                services.AddSingleton<IResourceManager>(resources);
+                services.AddSingleton<IResourceResidencyManager>(new ResourceResidencyManager(new ResourceResidencyManagerOptions(), resources));
+                services.AddAssetBundleManager();
+            });
+            string Did(DataID did) => JsonConvert.SerializeObject(did);
+            game.LoadStaticData<MapLayerMetadataTable>("{\"LayerMetadata\":{" +
+                "\"Terrain\":{\"$type\":\"GameShared.Map.ByteAtlasMapLayerMetadata, Game\",\"LayerType\":\"Terrain\",\"MaxCoords\":\"49, 49\",\"ChunkSize\":\"50, 50\"," +
+                "\"ChunkFilenamePrefix\":\"terrain_\",\"IDAtlas\":{\"$type\":\"GameShared.Map.ByteToDataIDAtlas, Game\",\"dataIDs\":[" + Did(Grass) + "]}}," +
+                "\"Deco\":{\"$type\":\"GameShared.Map.RStarLayerMetadata, Game\",\"LayerType\":\"Deco\",\"MaxCoords\":\"49, 49\",\"ChunkFilenamePrefix\":\"deco_\",\"RootFilename\":\"deco_root\",\"MaxSubTreesToLoad\":16,\"SubTreesToUnloadAtATime\":4}," +
+                "\"Poi\":{\"$type\":\"GameShared.Map.MapLayerMetadata, Game\",\"LayerType\":\"Poi\",\"MaxCoords\":\"49, 49\",\"ChunkSize\":\"50, 50\"}}}");
+            game.LoadStaticRows<MonstersTable>("npc_bandits");
+            game.LoadStaticRows<SeatOfPowerTable>();
+            game.LoadStaticRows<ResourcesSharedDataTable>();
+            game.LoadStaticRows<MapObjectMetadataTable>();
+            game.LoadStaticRows<TerrainTileMetadataTable>(Grass.Name);
+            game.LoadStaticTable<NodeToTypeTable>(("player_castle", new { NodeType = DataID.GetOrCreate("nodeType_playerkeep") }),
+                ("npc_bandits", new { NodeType = DataID.GetOrCreate("nodeType_monster") }));
+            game.LoadStaticTable<NodeTypeFilterTable>(("nodeType_playerkeep", new { Mine = DataID.GetOrCreate("nodeType_playerkeep_mine"), Enemy = DataID.GetOrCreate("nodeType_playerkeep_enemy") }));
+            game.LoadStaticRows<NodeTypeMetadataTable>("nodeType_terrain", "nodeType_monster", "nodeType_playerkeep_mine", "nodeType_playerkeep_enemy");
+
+            // The player's home and the map's nodes, as the map service answers them.
+            game.Server.Handler = r =>
+                r.Path == $"/v1/home/{Me}" ? (200, "{\"map_id\":1,\"home\":" + Node(1, ReservedDataID.PlayerCastle, 14, 10, 2, Me) + "}")
+                : r.Path == "/v1/static/clientgridsize" ? (200, "{\"x\":15,\"y\":20,\"max_width\":60,\"max_height\":80}")
+                : (200, "{\"nodes\":[" + Node(1, ReservedDataID.PlayerCastle, 14, 10, 2, Me) + "," + Node(2, ReservedDataID.PlayerCastle, 18, 10, 2, other) + "," +
+                    Node(1000000, DataID.GetOrCreate("npc_bandits"), 20, 12, 1, null) + "],\"metadata\":{\"owners\":{}}}");
+            game.Get<DateTimeService>(); // the game's clock (DateTimeService.Current)
+            // RoninGame initializes the search cache; the combat map scene holds the presenter the layers report to.
+            game.Get<MapSearchCache>().Initialize();
+            var presenter = new GameObject("MapPresenter");
+            presenter.SetActive(false);
+            game.Get<IValueOwner<MapPresenter>>().Value = presenter.AddComponent<ScenePresenter>();
+            game.Get<AllegianceModel>().MyAllegiance = new AllegiancePlayer { PlayerID = Me };
+        }
+
+        public void Dispose()
+        {
+            game.Dispose();
+            scheduler.Dispose();
+            MonoBehaviourHost.Shutdown();
+            UnityPlayerLoop.RunFrame();
+            try { Directory.Delete(content, true); } catch (IOException) { }
+        }
+
+        Guid Me => game.Account.Token.PlayerId;
+
+        static string Node(long id, DataID def, int x, int y, int size, Guid? owner) =>
+            "{\"node_id\":" + id + ",\"node_def\":" + def.ID + (owner == null ? "" : ",\"owner_id\":\"" + owner + "\"") + ",\"level\":1," +
+            "\"location\":{\"x\":" + x + ",\"y\":" + y + ",\"w\":" + size + ",\"h\":" + size + "}}";
+
+        /// <summary>The terrain layer's one chunk, every tile grass, in the game's chunk format, in its bundle.</summary>
+        ResourceDatabase TerrainContent()
+        {
+            var atlas = new ByteToDataIDAtlas();
+            atlas.RegisterDataID(Grass);
+            var tiles = new SerializableTerrainTile[50, 50];
+            for (int x = 0; x < 50; ++x)
+                for (int y = 0; y < 50; ++y)
+                    tiles[x, y] = new SerializableTerrainTile(TerrainType.Crownlands_Flat_Grass, new TerrainDisplayTile(Grass), false);
+            var chunk = new ToolsShared.MapGeneration.GeneratedTerrainChunk(new TerrainChunk(new MapRect(0, 0, 49, 49), tiles), atlas);
+            Directory.CreateDirectory(content);
+            using (var zip = ZipFile.Open(Path.Combine(content, "terrain_chunks.unity3d"), ZipArchiveMode.Create))
+            using (Stream entry = zip.CreateEntry("Assets/Map/terrain_0-0.bytes").Open())
+            using (Stream bytes = new ToolsShared.MapGeneration.TerrainChunkBinarySerializer().Serialize(chunk))
+            {
+                bytes.CopyTo(entry);
+            }
+            var assets = new ResourceDatabase();
+            assets.AddEntry(new AssetBundleResourceDatabaseEntry("terrain_chunks", 1, "Assets/Map", "0", 0u, 0, "0", new List<ResourceId>(), new List<ResourceId>()));
+            assets.AddEntry(new AssetInfoResourceDatabaseEntry("terrain_0-0", 1, "Assets/Map/terrain_0-0.bytes", "0", "terrain_chunks"));
+            return assets;
+        }
+
+        /// <summary>Runs frames until the promise completes.</summary>
+        static T Run<T>(T promise) where T : IPromiseBase
+        {
+            var clock = Stopwatch.StartNew();
+            while (!promise.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(20))
+            {
+                UnityPlayerLoop.RunFrame();
+                Thread.Sleep(5);
+            }
+            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
+            return promise;
+        }
+
+        /// <summary>The map search the combat map makes for its area of interest.</summary>
+        CombatMapModel SearchedMap()
+        {
+            var map = game.Get<CombatMapModel>();
+            map.AreaOfInterest = new MapRect(0, 0, 40, 40);
+            Run(game.Get<PlayerModel>().PlayerHomePromise);
+            Run(game.Get<MapSearchCache>().UpdateCacheIfNeeded(map.AreaOfInterest));
+            return map;
+        }
+
+        [Fact]
+        public void A_tap_selects_the_searched_node_under_it_with_its_node_type_or_the_terrain()
+        {
+            SearchedMap();
+            var selection = game.Get<MapSelectionModel>().CurrentSelection;
+            string Tap(float x, float y)
+            {
+                var tapped = new Deferred();
+                selection.SetSelectedMapCoord(new MapCoord(x, y), () => tapped.Succeed());
+                Run(tapped.Promise);
+                return selection.SelectedNodeType?.DID.Name;
+            }
+
+            Assert.Equal("nodeType_playerkeep_mine", Tap(14, 10));
+            Assert.Equal(1, selection.SelectedMapNode.InstanceID);
+            Assert.Equal("nodeType_playerkeep_enemy", Tap(19, 11));
+            Assert.Equal("nodeType_monster", Tap(20, 12));
+            Assert.Equal(1000000, selection.SelectedMapNode.InstanceID);
+            Assert.Equal("nodeType_terrain", Tap(5, 5));
+            Assert.Null(selection.SelectedMapNode);
+            Assert.Equal(Grass, selection.SelectedTerrainObject.TypeID);
+        }
+
+        [Fact]
+        public void The_node_finder_finds_the_searched_monster_of_the_level()
+        {
+            SearchedMap();
+            var finder = game.Get<NodeFinderService>();
+
+            finder.TargetNodeLevel = 1;
+            finder.StartSearchForMonsterCamp();
+
+            Assert.True(finder.IsSearching);
+            Assert.Equal(1000000, finder.SelectedNode.InstanceID);
+            Assert.Equal(20, finder.SelectedLocation.Value.X);
+        }
+
+        /// <summary>The combat map scene's presenter, which the layers tell of their changes; it draws nothing here.</summary>
+        sealed class ScenePresenter : MapPresenter
+        {
+            public ScenePresenter()
+            {
+                renderersByLayer = new Dictionary<MapLayerType, ILayerRenderer>();
+            }
+        }
+    }
+}
