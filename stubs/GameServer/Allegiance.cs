@@ -4,7 +4,8 @@
 // deletes it; an offer that meets the other side's offer pledges at once (204). GET v1/offer/player/{p} lists the
 // player's offers, GET v1/player/{p}?vassals answers the player with its chain of lieges (and its direct vassals),
 // DELETE v1/vassal/{v}/liege/{l} breaks a pledge. A liege takes up to AllegianceSlots vassals; a vassal has one
-// liege. Pledges are also what the chat feeds of an allegiance are named by (Chat.cs).
+// liege. Pledges are also what the chat feeds of an allegiance are named by and who a message to the whole allegiance
+// and a rally's events reach (Chat.cs, Marches.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -195,6 +196,13 @@ namespace StandIns
         private Guid? Liege(Guid id)
         {
             lock (this.allegianceLock) return this.lieges.TryGetValue(id, out Guid liege) ? liege : (Guid?)null;
+        }
+
+        /// <summary>The player's allegiance: its leader and everyone below it (the player alone when it is in none).</summary>
+        private List<Guid> AllegianceMembers(Guid id)
+        {
+            Guid leader = this.AllegianceLeader(id) ?? id;
+            lock (this.allegianceLock) return new[] { leader }.Concat(this.Followers(leader)).ToList();
         }
 
         /// <summary>The top of the player's chain of lieges (the allegiance's leader); null when the player is in no allegiance.</summary>

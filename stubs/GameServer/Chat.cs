@@ -2,8 +2,11 @@
 // v1/player/{p}/allegiance) is published as a chat event, with its sender's metadata, to the chat feed it is for:
 // chat:kingdom for everybody; chat:liege:{liege} for a liege and its direct vassals, which the liege reads through its
 // vassal subscription (allegiance v1/player/{p}/subscription/vassal) and the vassals through their liege subscription
-// (.../subscription/liege); chat:allegiance:{leader} for the whole allegiance (the player's own when it has none).
+// (.../subscription/liege); for the whole allegiance, chat:allegiance:{member} of each of its members as they stand when
+// the message is posted (the client subscribes once, to its own allegiance chat, and keeps that subscription when it
+// pledges).
 using System;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace StandIns
@@ -19,11 +22,12 @@ namespace StandIns
             {
                 return Reply.Problem(400, "Bad Request", "A chat message needs a message.", "ERROR_MESSAGE");
             }
-            string feedName;
+            string[] feedNames;
             string[] parts = path.Split('/');
-            if (path == "v1/kingdom") feedName = KingdomChatFeed;
-            else if (parts.Length == 3 && parts[1] == "liege") feedName = "chat:liege:" + parts[2];
-            else if (parts.Length == 4 && parts[1] == "player" && parts[3] == "allegiance" && parts[2] == player.Id.ToString()) feedName = this.AllegianceChatFeed(player.Id);
+            if (path == "v1/kingdom") feedNames = new[] { KingdomChatFeed };
+            else if (parts.Length == 3 && parts[1] == "liege") feedNames = new[] { "chat:liege:" + parts[2] };
+            else if (parts.Length == 4 && parts[1] == "player" && parts[3] == "allegiance" && parts[2] == player.Id.ToString())
+                feedNames = new[] { player.Id }.Concat(this.AllegianceMembers(player.Id).Where(m => m != player.Id)).Select(this.AllegianceChatFeed).ToArray();
             else return Reply.Problem(404, "Not Found", $"Nothing is served at {path}.");
 
             string language;
@@ -32,14 +36,16 @@ namespace StandIns
             {
                 language = player.Documents.TryGetValue("game-player-info:info", out info) ? (string)info["lang"] ?? "en-US" : "en-US";
             }
-            JObject feedEvent = this.feed.Publish(feedName, "chat", new JObject
+            var message = new JObject
             {
                 ["type"] = "chat",
                 ["sender"] = player.Id,
                 ["lang"] = language,
                 ["message"] = new JObject { [language] = new JObject { ["raw"] = text, ["clean"] = text } },
                 ["metadata"] = this.Metadata(new[] { player.Id }),
-            });
+            };
+            // The answer names the event on the sender's own feed (the first).
+            JObject feedEvent = feedNames.Select(f => this.feed.Publish(f, "chat", (JObject)message.DeepClone())).ToList()[0];
             return Reply.Json(new JObject { ["event_id"] = feedEvent["event_id"] });
         }
 
@@ -62,6 +68,6 @@ namespace StandIns
             return null;
         }
 
-        private string AllegianceChatFeed(Guid player) => "chat:allegiance:" + (this.AllegianceLeader(player) ?? player);
+        private string AllegianceChatFeed(Guid player) => "chat:allegiance:" + player;
     }
 }

@@ -8,7 +8,9 @@
 // wait there), then marches; its joined marches go home when it is back. Every change is a march_change event on the
 // owner's player feed and on its map feed; a march aimed at another player's home is a march_incoming event on that
 // player's feed and is listed by scouting v1/player/{p}/incoming; rallies publish rally_create, rally_engage and
-// rally_destroy on the rally owner's persistent rally feed, rally_join and rally_leave on the non-persistent one.
+// rally_destroy on the persistent rally feed, rally_join and rally_leave on the non-persistent one, of each member of the
+// rally owner's allegiance and each player marching in the rally (a player's rally model holds only the rallies it
+// heard created).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -337,9 +339,9 @@ namespace StandIns
 
         private void PublishRally(March rally, string channel, string type)
         {
-            foreach (Player member in new[] { rally.Owner }.Concat(this.RallyMarches(rally).Select(m => m.Owner)).Distinct())
+            foreach (Guid member in this.AllegianceMembers(rally.Owner.Id).Concat(this.RallyMarches(rally).Select(m => m.Owner.Id)).Distinct())
             {
-                this.feed.Publish($"rally:v1/player/{member.Id}/subscription/{channel}", "rally", new JObject { ["type"] = type, ["march_id"] = rally.Id });
+                this.feed.Publish($"rally:v1/player/{member}/subscription/{channel}", "rally", new JObject { ["type"] = type, ["march_id"] = rally.Id });
             }
         }
 

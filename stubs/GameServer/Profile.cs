@@ -1,6 +1,7 @@
 // Stands in for the game's servers: the game player info service. GET v1/player/{p}/info answers the player's record
 // (made at instantiation); PUTs of the player's own name, avatar, banner, tag and language change it and answer an
-// inventory response holding nothing ({owners: {<p>: {}}}): the avatar is kept as its data id, the banner as the game
+// inventory response holding the changed items ({owners: {<p>: {}}} when none: an avatar change that doesn't pay gold
+// spends an item_AvatarChange_1 the player holds): the avatar is kept as its data id, the banner as the game
 // reads it back (BannerDesc): the saved values of its five parts (rows of BannerBackgroundTable, BannerSigilTable
 // and BannerColorTable), comma-separated. A rename (which spends a rename token when asked to) and a retag are
 // accepted at once: player_rename_accepted / player_retag_accepted on the player's playerinfo feed.
@@ -48,6 +49,7 @@ namespace StandIns
             }
             if (method == "PUT" && target == caller && json is JObject change)
             {
+                var changed = new List<(string, JObject)>();
                 lock (target.Lock)
                 {
                     string field;
@@ -62,6 +64,12 @@ namespace StandIns
                         {
                             info["rename_tokens"] = (int)info["rename_tokens"] - 1;
                         }
+                        // An avatar change that doesn't pay gold spends an avatar change item the player holds.
+                        if (parts[3] == "avatar" && (bool?)change["use_gold"] != true
+                            && this.inventory.Bag(target, "item").Any(i => (long)i["item_def"] == ReservedDataID.AvatarChange.ID))
+                        {
+                            changed.Add(this.inventory.Stack(target, "item", ReservedDataID.AvatarChange.ID, -1));
+                        }
                     }
                     else
                     {
@@ -73,7 +81,7 @@ namespace StandIns
                     this.feed.Publish($"playerinfo:v1/player/{target.Id}/subscription", "system",
                         new JObject { ["type"] = parts[3] == "name" ? "player_rename_accepted" : "player_retag_accepted" });
                 }
-                return Reply.Json(new JObject { ["owners"] = new JObject { [target.Id.ToString()] = new JObject() } });
+                return Reply.Json(this.inventory.Answer(target, changed));
             }
             return Reply.Problem(405, "Method Not Allowed", $"{method} {path} is not allowed.");
         }

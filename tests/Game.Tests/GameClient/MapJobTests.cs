@@ -13,6 +13,8 @@ using MyMarchesCache = global::GameClient.MyMarchesCache;
 using AllegianceModel = global::GameClient.Allegiance.AllegianceModel;
 using OfferModel = global::GameClient.Allegiance.OfferModel;
 using AllegiancePlayer = global::GameClient.Allegiance.AllegiancePlayer;
+using RallyModel = global::GameClient.Rallies.RallyModel;
+using SeatsOfPowerModel = global::GameClient.SeatsOfPower.SeatsOfPowerModel;
 
 namespace Game.Tests.GameClient
 {
@@ -36,6 +38,12 @@ namespace Game.Tests.GameClient
             services.AddSingleton<global::GameClient.ArmyModel>();
             services.AddSingleton<global::GameClient.CameraCollectionService>();
             services.AddSingleton<MyMarchesCache>();
+            services.AddSingleton<global::GameClient.PlayerModel>();
+            services.AddSingleton<global::GameClient.RallyFeedEventSubscribers>();
+            services.AddSingleton<RallyModel>();
+            services.AddSingleton<SeatsOfPowerModel>();
+            // The rally model starts its tick coroutine when initialized; no frames step it here.
+            services.AddSingleton<global::Turbine.Threading.Tasks.IUnityTaskScheduler>(new NoFrameUnityTaskScheduler());
             global::GameClient.IServiceCollectionExtensions.AddAnalytics(services);
         });
 
@@ -92,6 +100,109 @@ namespace Game.Tests.GameClient
             Assert.Equal(7, mine.id);
             Assert.Equal("MARCHING", mine.state);
             Assert.Equal(1234, mine.destinationNodeId);
+        }
+
+        [Fact]
+        public void Rally_created_and_joined_shows_in_the_rally_model_with_its_owner_march_and_both_marches()
+        {
+            Guid ally = Guid.NewGuid(), persistentFeed = Guid.NewGuid(), nonPersistentFeed = Guid.NewGuid();
+            var spearmen = DataID.GetOrCreate("troop_spearmen");
+            game.LoadStaticRows<TroopTable>(spearmen.Name);
+            game.LoadStaticRows<TrapTable>();
+            game.EnableRipcords("ripcord_Rally");
+            game.Get<global::GameClient.PlayerModel>().MyPlayer = new global::GameClient.PlayerInfo { PlayerId = Me };
+            string March(long id, Guid owner, string type, string rally) => "{\"id\":" + id + ",\"state\":\"RALLY_WAIT\",\"march_type\":\"" + type + "\",\"owner_id\":\"" + owner +
+                "\",\"map_id\":\"1\",\"origin\":{\"x\":14,\"y\":10,\"w\":2,\"h\":2},\"destination\":{\"x\":20,\"y\":12,\"w\":1,\"h\":1}," +
+                "\"last_state_change\":\"2030-01-01T00:00:00Z\",\"next_state_change\":\"2030-01-01T00:02:00Z\"," + rally + "}";
+            string owned = March(1, Me, "monster-combat", "\"max_rally_slots\":4,\"used_rally_slots\":1"), joined = March(2, ally, "join-rally", "\"rally_march_id\":1");
+            string Troops(Guid owner) => "\"" + owner + "\":[{\"troop_def\":" + spearmen.ID + ",\"quantity\":10}]";
+            using (var feedServer = new LocalFeedServer(Me))
+            {
+                game.Get<global::Turbine.Mgp.IMgpServiceLocator>()[FeedServiceClient.FeedService.ServiceId] = feedServer.BaseUri;
+                var feed = game.Get<FeedServiceClient.FeedService>();
+                game.Server.Handler = r =>
+                {
+                    if (r.Path.Contains("/subscription/"))
+                    {
+                        // The rally service acknowledges each channel's subscription on the player's feed socket.
+                        feedServer.Push(new JObject
+                        {
+                            ["type"] = "subscribe",
+                            ["feed_id"] = (r.Path.EndsWith("/persistent") ? persistentFeed : nonPersistentFeed).ToString(),
+                            ["categories"] = new JArray("rally"),
+                            ["data"] = new JObject { ["command_id"] = JObject.Parse(r.Body)["command_id"] },
+                        });
+                        return (204, null);
+                    }
+                    return r.Method == "POST" ? (200, "{\"inventory\":" + game.InventoryAnswer("army") + ",\"march\":" + owned + "}")
+                        : r.Path == "/v1/rally/1" ? (200, "{\"marches\":[" + owned + "," + joined + "],\"troops\":{" + Troops(Me) + "," + Troops(ally) + "},\"metadata\":" + Metadata((Me, "Ned"), (ally, "Jon")) + "}")
+                        : (200, "{\"marches\":[],\"metadata\":{\"owners\":{}}}");
+                };
+                try
+                {
+                    // RoninGame initializes the model and subscribes the rally feeds once the city has loaded.
+                    var model = game.Get<RallyModel>();
+                    model.Initialize();
+                    Assert.True(game.Get<MyMarchesCache>().GetMyMarchesDeferred().Settle().IsSucceeded);
+                    Assert.True(game.Get<global::GameClient.RallyFeedEventSubscribers>().SubscribeToFeedDeferred().Settle().IsSucceeded);
+                    // CreateMarchUtils.CreateRally: the rally march joins the player's marches.
+                    var created = game.Get<IMarchService>().CreateRallyDeferred(new CreateRallyRequest("monster-combat",
+                        new List<MarchingTroopData> { new MarchingTroopData { troopDef = spearmen.ID, quantity = 10 } }, 1234, null, 0, 120)).Settle();
+                    game.Get<MyMarchesCache>().AddMarch(created.Result.march);
+                    // The server announces the rally on the persistent rally feed.
+                    feedServer.Push(new JObject
+                    {
+                        ["feed_id"] = persistentFeed.ToString(), ["category"] = "rally", ["event_id"] = 1, ["created"] = "2030-01-01T00:00:00Z",
+                        ["data"] = new JObject { ["type"] = "rally_create", ["march_id"] = 1 },
+                    });
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => model.ActiveRallies.Count > 0, TimeSpan.FromSeconds(10)), "no rally reached the model");
+
+                    // The rally panel refreshes the dirty rallies when it opens (ActiveRallyPanelview.OnEnable) and
+                    // rebuilds its lists when the model reports them updated.
+                    bool updated = false;
+                    model.RalliesUpdated += () => updated = true;
+                    Assert.True(model.UpdateAllDirtyRallies());
+
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => updated, TimeSpan.FromSeconds(10)), "the rallies were not updated");
+                    var rally = Assert.Single(model.ActiveRallies);
+                    Assert.Equal(120, (int)JObject.Parse(game.Server.Requests.Single(r => r.Method == "POST").Body)["wait_time_seconds"]);
+                    Assert.Equal("/v1/rally/1", game.Server.Requests.Last().Path);
+                    Assert.Equal(1, rally.OwnerMarch.March.id);
+                    Assert.True(rally.IsMyRally);
+                    Assert.Equal(new long[] { 1, 2 }, rally.Marches.Select(m => m.March.id));
+                    Assert.Equal("Jon", rally.Marches[1].Metadata.Player.Name);
+                    Assert.Equal(20, rally.TotalTroopCount);
+                }
+                finally
+                {
+                    (feed as IDisposable)?.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void Seats_of_power_model_reads_a_seat_with_its_owner()
+        {
+            var seat = DataID.GetOrCreate("sop_old_keep");
+            game.LoadStaticTable<GameConstantTable>(("SoPRequestGracePeriod", new { Value = 1 }), ("SoPRequestMaxSize", new { Value = 10 }));
+            game.LoadStaticTable<SeatOfPowerTable>((seat.Name, new { Enabled = true, Banner = DataID.GetOrCreate("house_default"), OwnerName = "SOP_OLD_KEEP_OWNER",
+                OwnerTitle = DataID.GetOrCreate("title_old_keep_lord") }));
+            game.LoadStaticRows<KingdomMetaDataTable>();
+            game.LoadStaticRows<TitleMetadataTable>("title_old_keep_lord");
+            game.Get<global::GameClient.PlayerModel>().MyPlayer = new global::GameClient.PlayerInfo { PlayerId = Guid.NewGuid() };
+            game.Server.Handler = r => (200, "{\"seats\":{\"" + seat.ID + "\":{\"owner\":{\"player_id\":\"" + Me + "\",\"allegiance_id\":\"" + Me + "\"}}},\"metadata\":" + Metadata((Me, "Ned")) + "}");
+            var model = game.Get<SeatsOfPowerModel>();
+
+            // The seat's detail panel (SeatOfPowerDetailManager) asks the model for the seat it shows.
+            Assert.True(model.UpdateSeatDataIfNeededDeferred(seat).Settle().IsSucceeded);
+
+            var request = Assert.Single(game.Server.Requests);
+            Assert.Equal("/v1/location", request.Path);
+            Assert.Contains("seats=" + seat.ID, request.Query);
+            Assert.True(model.TryGetEntry(seat, out var entry));
+            Assert.Equal(Me, entry.OwnerIID);
+            Assert.Equal("Ned", entry.OwnerName);
+            Assert.False(entry.OwnedByMe);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using DailyRewardServiceClient;
 using GameShared;
 using Game.Tests.ServiceClients;
@@ -43,6 +44,9 @@ namespace Game.Tests.GameClient
             services.AddSingleton<global::GameClient.BuildingModel>();
             services.AddSingleton<global::GameClient.QuestModel>();
             services.AddSingleton<DailyRewardModel>();
+            services.AddSingleton<global::GameClient.PlayerModel>();
+            services.AddSingleton<global::Turbine.Mgp.SupportTickets.SupportTicketService>();
+            services.AddSingleton<FeedbackPriorityQueue>();
             global::GameClient.IServiceCollectionExtensions.AddAnalytics(services);
         });
 
@@ -58,7 +62,21 @@ namespace Game.Tests.GameClient
             game.LoadStaticTable<CurrencyPropertyMapTable>();
         }
 
-        public void Dispose() => game.Dispose();
+        public void Dispose()
+        {
+            foreach (var sceneObject in sceneObjects) UnityEngine.Object.DestroyImmediate(sceneObject);
+            game.Dispose();
+        }
+
+        readonly List<UnityEngine.GameObject> sceneObjects = new List<UnityEngine.GameObject>();
+
+        /// <summary>A scene object the test makes (destroyed with the test).</summary>
+        UnityEngine.GameObject SceneObject(string name)
+        {
+            var sceneObject = new UnityEngine.GameObject(name);
+            sceneObjects.Add(sceneObject);
+            return sceneObject;
+        }
 
         /// <summary>The server's inventory answer: each item in its bag.</summary>
         string Answer(params (string Bag, InventoryItem Item)[] items)
@@ -180,6 +198,75 @@ namespace Game.Tests.GameClient
             Assert.True(items.TryGetItemEntry(speedup, out var bought));
             Assert.Equal(4, bought.Quantity);
             Assert.Equal(800, game.Get<CurrencyModel>().GetQuantity(Gold.ID));
+        }
+
+        [Fact]
+        public void Profile_rename_command_puts_the_typed_name_spending_a_token_and_an_empty_name_cannot_execute()
+        {
+            Guid me = game.Account.Token.PlayerId;
+            game.Get<global::GameClient.PlayerModel>().MyPlayer = new global::GameClient.PlayerInfo { PlayerId = me, rename_tokens = 1 };
+            game.Server.Handler = r => (200, r.Method == "PUT" ? Answer() : "{}");
+            // The profile panel as its prefab holds it: the manager and its pending-rename label.
+            var panel = SceneObject("EditProfile");
+            panel.SetActive(false);
+            var profile = panel.AddComponent<EditProfileManager>();
+            typeof(EditProfileManager).GetField("pendingRenameLabel", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(profile, SceneObject("PendingRename"));
+            panel.SetActive(true);
+
+            profile.RenameText = string.Empty;
+            Assert.False(profile.RenameCommand.CanExecute(null));
+            profile.RenameText = "Aldric";
+            Assert.True(profile.RenameCommand.CanExecute(null));
+            profile.RenameCommand.Execute(null);
+
+            Assert.True(SpinWait(() => game.Server.Requests.Any(r => r.Method == "PUT")), "no rename reached the server");
+            var request = game.Server.Requests.First(r => r.Method == "PUT");
+            Assert.Equal($"/v1/player/{me}/name", request.Path);
+            var body = JObject.Parse(request.Body);
+            Assert.Equal("Aldric", (string)body["name"]);
+            Assert.True((bool)body["use_token"]);
+            // The rename stays pending until the server's accepted event arrives on the player's feed.
+            Assert.False(profile.RenameCommand.CanExecute(null));
+        }
+
+        /// <summary>The UI scene's panel queue, recording what the game queues on it.</summary>
+        class RecordingPanelViewQueue : global::GameClient.PanelViewQueue
+        {
+            public readonly List<global::GameClient.PanelOptions> Queued = new List<global::GameClient.PanelOptions>();
+
+            public override void EnqueuePanel(global::GameClient.PanelOptions panelOptions) => Queued.Add(panelOptions);
+        }
+
+        [Fact]
+        public void Support_ticket_submit_files_the_ticket_and_confirms_its_reference_and_an_empty_email_cannot_execute()
+        {
+            game.Get<global::GameClient.PlayerModel>();
+            game.Server.Handler = r => (200, r.Path == "/v1/ticket/schema"
+                ? "{\"en\":{\"question_type\":{\"name\":\"question_type\",\"options\":{\"Feedback\":\"Feedback\"}}}}"
+                : r.Path == "/v1/ticket" ? "{\"reference_code\":\"T000001\",\"created\":\"2030-01-01T00:00:00Z\"}" : "{\"name\":\"Ned\"}");
+            // The UI scene's panel stack and queues, then the support panel (an internal class of the game).
+            SceneObject("PanelViewStack").AddComponent<global::GameClient.PanelViewStack>();
+            SceneObject("NotificationQueue").AddComponent<global::GameClient.NotificationQueue>();
+            var queue = SceneObject("PanelViewQueue").AddComponent<RecordingPanelViewQueue>();
+            var support = SceneObject("SupportPanel").AddComponent(typeof(global::GameClient.PanelViewService).Assembly.GetType("SupportServicePanel", true));
+            void Set(string property, string value) => support.GetType().GetProperty(property).SetValue(support, value);
+            var submit = (global::Turbine.ComponentModel.ICommand)support.GetType().GetProperty("SubmitCommand").GetValue(support);
+            Set("DescriptionText", "The ravens stopped coming.");
+
+            Set("EmailText", string.Empty);
+            Assert.False(submit.CanExecute(null));
+            Set("EmailText", "ned@winterfell.example");
+            // Submit waits for the issue types the panel fetched when it opened.
+            Assert.True(SpinWait(() => submit.CanExecute(null)));
+            submit.Execute(null);
+
+            Assert.True(SpinWait(() => queue.Queued.Any(o => o.panelType == global::GameClient.PanelType.ConfirmDialog)), "no confirmation was queued");
+            var ticket = JObject.Parse(game.Server.Requests.Single(r => r.Method == "POST").Body);
+            Assert.Equal("ned@winterfell.example", (string)ticket["email"]);
+            var confirmation = queue.Queued.Single(o => o.panelType == global::GameClient.PanelType.ConfirmDialog);
+            // The queue initializes the dialog's model with its argument when it shows it.
+            ((IInitializable)confirmation.DataContext).Initialize(confirmation.ModelInitArg, confirmation.panelType);
+            Assert.EndsWith("T000001", (string)confirmation.DataContext.GetType().GetProperty("BodyText").GetValue(confirmation.DataContext));
         }
 
         ReceivedRequest WaitForRequest()
