@@ -1,9 +1,10 @@
 // Stands in for the game's item, boost and stamina services ("item", "boost", "stamina"): items used from the
-// player's bags (item_amount is the change, negative for a use): an item box gives its ItemTable row's ItemGained, a
-// reward box its RewardDID's rewards (the client's ItemRewardResponse with the fulfil listing), a stamina item its
-// Stamina (ItemStaminaResponse), a buff or a boost item its BoostGranted in the boosts bag for its Duration or
-// BoostDuration seconds, added to what is left of a running one. The boosts bag's GET is the inventory's; the
-// stamina GET answers the player's stamina. Answers are the changed items (InventoryResponse) unless said.
+// player's bags (item_amount is the change, negative for a use): an item box gives its ItemTable row's ItemGained (a
+// timed builder or researcher in its slot when the row has a TempItemGainedDuration, see Gain), a reward box its
+// RewardDID's rewards (the client's ItemRewardResponse with the fulfil listing), a stamina item its Stamina
+// (ItemStaminaResponse), a buff or a boost item its BoostGranted in the boosts bag for its Duration or BoostDuration
+// seconds, added to what is left of a running one. The boosts bag's GET is the inventory's; the stamina GET answers
+// the player's stamina. Answers are the changed items (InventoryResponse) unless said.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,11 +41,7 @@ namespace StandIns
                     {
                         long used = -(long)json["item_amount"];
                         changed.Add(this.inventory.Stack(player, bag, (long)item["item_def"], -used));
-                        JToken gained = Inventory.Row("ItemTable", (long)item["item_def"])?["ItemGained"];
-                        if (gained?["Item"] != null)
-                        {
-                            changed.AddRange(this.inventory.Give(player, new[] { (DataID.GetOrCreate((string)gained["Item"]["Name"]).ID, used * ((long?)gained["Quantity"] ?? 1)) }));
-                        }
+                        changed.AddRange(this.Gain(player, (long)item["item_def"], used));
                         break;
                     }
                     case "item PATCH box":
@@ -82,6 +79,31 @@ namespace StandIns
                 }
             }
             return Reply.Json(this.inventory.Answer(player, changed));
+        }
+
+        /// <summary>What using <paramref name="used"/> of an item box gives: its ItemGained, or, with a
+        /// TempItemGainedDuration (a builder or researcher for a time), the gained item in its bag's TempItemGainedSlot,
+        /// its buff_end_time that many seconds later for each, added to what is left of it.</summary>
+        public IEnumerable<(string, JObject)> Gain(Player player, long itemDef, long used)
+        {
+            JObject row = Inventory.Row("ItemTable", itemDef);
+            if (row?["ItemGained"]?["Item"] == null)
+            {
+                return new List<(string, JObject)>();
+            }
+            long gained = DataID.GetOrCreate((string)row["ItemGained"]["Item"]["Name"]).ID;
+            if (row["TempItemGainedDuration"] == null)
+            {
+                return this.inventory.Give(player, new[] { (gained, used * ((long?)row["ItemGained"]["Quantity"] ?? 1)) });
+            }
+            string bag = (string)Inventory.Row("ItemTable", gained)?["DefaultBag"]?["Name"] ?? "item";
+            int slot = (int?)row["TempItemGainedSlot"] ?? 0;
+            DateTime now = DateTime.UtcNow;
+            JObject temporary = this.inventory.Bag(player, bag).FirstOrDefault(i => (long)i["item_def"] == gained && ((int?)i["slot"] ?? 0) == slot)
+                ?? this.inventory.Add(player, bag, gained, 1, new JObject { ["slot"] = slot, ["buff_end_time"] = now });
+            DateTime end = (DateTime)temporary["buff_end_time"] > now ? (DateTime)temporary["buff_end_time"] : now;
+            temporary["buff_end_time"] = end.AddSeconds(used * (long)row["TempItemGainedDuration"]);
+            return new List<(string, JObject)> { (bag, temporary) };
         }
 
         /// <summary>Uses <paramref name="used"/> of the item: its BoostGranted runs <paramref name="duration"/> seconds

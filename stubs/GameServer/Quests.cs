@@ -1,9 +1,10 @@
 // Stands in for the game's quest and daily reward services ("quest", "daily-reward"). Quests: the player's quests are
 // the enabled QuestTable rows not yet claimed whose prerequisites are claimed, each with the progress the player
-// reported ("I did it") and its StatGoal as the goal; a claim of a quest that reached its goal gives its Reward's
-// items (see Inventory.Rewards) and answers them with the player's quests after the claim. Daily rewards: the days are
-// the RewardTable rows named reward_Daily_<n>; the player's day and the time of its next claim are stored, a claim
-// gives that day's items, moves to the next day (back to the first after the last) and waits until the next UTC day.
+// reported ("I did it"), or the level of the building it names, and its StatGoal as the goal; a claim of a quest that
+// reached its goal gives its Reward's items (see Inventory.Rewards) and answers them with the player's quests after
+// the claim. Daily rewards: the days are the RewardTable rows named reward_Daily_<n>; the player's day and the time
+// of its next claim are stored, a claim gives that day's items, moves to the next day (back to the first after the
+// last) and waits until the next UTC day.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,9 +33,9 @@ namespace StandIns
                     JObject progress = (JObject)player.Documents.GetOrAdd("quest:progress", _ => new JObject());
                     if (method == "GET" && parts.Length == 3)
                     {
-                        return Reply.Json(new JObject { ["version"] = 0, ["quests"] = this.Open(progress) });
+                        return Reply.Json(new JObject { ["version"] = 0, ["quests"] = this.Open(player, progress) });
                     }
-                    JObject quest = parts.Length == 5 ? this.Open(progress).Cast<JObject>().FirstOrDefault(q => (string)q["def"] == parts[4]) : null;
+                    JObject quest = parts.Length == 5 ? this.Open(player, progress).Cast<JObject>().FirstOrDefault(q => (string)q["def"] == parts[4]) : null;
                     if (quest == null)
                     {
                         return Reply.Problem(404, "Not Found", $"The player has no quest {(parts.Length == 5 ? parts[4] : "")}.", "ERROR_QUEST_NOT_FOUND");
@@ -50,7 +51,7 @@ namespace StandIns
                         JToken reward = Inventory.Row("QuestTable", long.Parse(parts[4]))?["Reward"];
                         var rewards = reward == null ? new List<(long, long)>() : Inventory.Rewards(DataID.GetOrCreate((string)reward["Name"]).ID);
                         this.inventory.Give(player, rewards);
-                        return Reply.Json(new JObject { ["version"] = 0, ["quests"] = this.Open(progress), ["rewards"] = Inventory.Listing(rewards) });
+                        return Reply.Json(new JObject { ["version"] = 0, ["quests"] = this.Open(player, progress), ["rewards"] = Inventory.Listing(rewards) });
                     }
                     return Reply.Problem(409, "Conflict", "The quest has not reached its goal.", "ERROR_QUEST_NOT_COMPLETE");
                 }
@@ -90,10 +91,13 @@ namespace StandIns
             return null;
         }
 
-        /// <summary>The player's open quests as the client reads them: {"def", "current", "goal"}.</summary>
-        private JArray Open(JObject progress)
+        /// <summary>The player's open quests as the client reads them: {"def", "current", "goal"}. A quest whose
+        /// GoToTarget is a building the player has counts, until progress is reported, the highest level of those
+        /// buildings, as the client shows it (QuestModelEntry.UpdateQuestValues).</summary>
+        private JArray Open(Player player, JObject progress)
         {
             var quests = new JArray();
+            this.inventory.Settle(player);
             foreach (string name in Inventory.RowNames("QuestTable"))
             {
                 JObject row = Inventory.Row("QuestTable", DataID.GetOrCreate(name).ID);
@@ -102,11 +106,12 @@ namespace StandIns
                     && ((row["PrerequisiteQuests"] as JArray) ?? new JArray()).All(p => (string)progress[DataID.GetOrCreate((string)p["Name"]).ID.ToString()] == "claimed");
                 if (open)
                 {
-                    long goal;
+                    long goal, target = DataID.GetOrCreate((string)row["GoToTarget"]?["Name"] ?? "").ID;
+                    long level = player.Bags.Values.SelectMany(b => b).Where(i => (long)i["item_def"] == target).Select(i => (long?)i["level"] ?? 0).DefaultIfEmpty(0).Max();
                     quests.Add(new JObject
                     {
                         ["def"] = DataID.GetOrCreate(name).ID,
-                        ["current"] = progress[def] ?? 0,
+                        ["current"] = progress[def] ?? level,
                         ["goal"] = long.TryParse((string)row["StatGoal"], out goal) ? goal : 1,
                     });
                 }

@@ -50,7 +50,7 @@ namespace StandIns
             this.items = new Items(this.inventory);
             this.harvest = new Harvest(this.inventory);
             this.quests = new Quests(this.inventory);
-            this.store = new Store(this.inventory);
+            this.store = new Store(this.inventory, this.items);
         }
 
         public Reply Serve(string method, string absolutePath, System.Collections.Specialized.NameValueCollection query, string authorization, string body)

@@ -1,7 +1,7 @@
 // Stands in for the game's in-game store and real-money offer services ("ingamestore", "offer"). A store purchase
-// puts item_amount of its StoreItemTable row's Item in the item's bag and takes from the wallet what the request says
-// was paid. Real-money offers: none are on offer, and a purchase claim is never paid (there is no store to verify a
-// receipt with).
+// puts item_amount of its StoreItemTable row's Item in the item's bag, or with "use" gives what using them gives (see
+// Items.Gain), and takes from the wallet what the request says was paid. Real-money offers: none are on offer, and a
+// purchase claim is never paid (there is no store to verify a receipt with).
 using System.Collections.Generic;
 using GameShared;
 using Newtonsoft.Json.Linq;
@@ -11,10 +11,12 @@ namespace StandIns
     internal sealed class Store
     {
         private readonly Inventory inventory;
+        private readonly Items items;
 
-        public Store(Inventory inventory)
+        public Store(Inventory inventory, Items items)
         {
             this.inventory = inventory;
+            this.items = items;
         }
 
         public Reply Serve(Player player, string service, string method, string path, JToken json)
@@ -37,7 +39,9 @@ namespace StandIns
             var changed = new List<(string, JObject)>();
             lock (player.Lock)
             {
-                changed.AddRange(this.inventory.Give(player, new[] { (DataID.GetOrCreate((string)entry["Item"]["Name"]).ID, (long)json["item_amount"]) }));
+                long item = DataID.GetOrCreate((string)entry["Item"]["Name"]).ID;
+                changed.AddRange((bool?)json["use"] ?? false ? this.items.Gain(player, item, (long)json["item_amount"])
+                    : this.inventory.Give(player, new[] { (item, (long)json["item_amount"]) }));
                 changed.AddRange(this.inventory.Pay(player, json));
             }
             return Reply.Json(this.inventory.Answer(player, changed));

@@ -179,7 +179,8 @@ namespace GameClient
 				{
 					continue;
 				}
-				if (object.ReferenceEquals(NextAvailableToPurchase, SlotToResearcher[inventoryItem.slot]) && inventoryItem.buff_end_time >= DateTimeService.Current.UtcNow)
+				// The tower's item slot is its building's (-1 for a fixed building), not a researcher slot.
+				if (inventoryItem.item_def != ReservedDataID.MaestersTower.ID && object.ReferenceEquals(NextAvailableToPurchase, SlotToResearcher[inventoryItem.slot]) && inventoryItem.buff_end_time >= DateTimeService.Current.UtcNow)
 				{
 					NextAvailableToPurchase = null;
 				}

@@ -15,6 +15,9 @@ using CurrencyModel = global::GameClient.CurrencyModel;
 using BuildingSelectionService = global::GameClient.BuildingSelectionService;
 using HealingModel = global::GameClient.HealingModel;
 using ResearchModel = global::GameClient.ResearchModel;
+using ResearcherModel = global::GameClient.ResearcherModel;
+using UsableItem = global::GameClient.UsableItem;
+using UseItemArgs = global::GameClient.UseItemArgs;
 
 namespace Game.Tests.GameClient
 {
@@ -35,6 +38,15 @@ namespace Game.Tests.GameClient
             services.AddSingleton<ResearchModel>();
             services.AddSingleton<HealingModel>();
             services.AddSingleton<TroopLookupService>();
+            services.AddSingleton<global::GameClient.PropertyModel>();
+            services.AddSingleton<ItemModel>();
+            services.AddSingleton<BoostModel>();
+            services.AddSingleton<ResearcherModel>();
+            services.AddSingleton<global::GameClient.PushNotifications.NotificationService>();
+            services.AddSingleton<global::GameClient.PlayerModel>();
+            services.AddSingleton<PaperDollModel>();
+            services.AddSingleton<global::GameClient.Allegiance.AllegianceModel>();
+            services.AddSingleton<global::GameClient.Allegiance.OfferModel>();
             global::GameClient.IServiceCollectionExtensions.AddAnalytics(services);
         });
 
@@ -49,11 +61,14 @@ namespace Game.Tests.GameClient
             {
                 PlatformType = ReservedDataID.BuildingBagExternal, IsUpgradeable = true,
                 UpgradeCosts = new object[0], BuildingActions = new object[0], BuildingRequirements = new object[0],
-            }));
+            }), ("bldg_MaestersTower", new { PlatformType = ReservedDataID.BuildingBagFixed }), ("bldg_Smithy", new { PlatformType = ReservedDataID.BuildingBagFixed }));
             game.LoadStaticTable<GameConstantTable>(("FinishFreeSeconds", new { Value = 60 }), ("MaxBuildingLevel", new { Value = 10 }),
                 ("TimeToGoldC1", new { Value = 1 }), ("TimeToGoldC2", new { Value = 1 }));
             game.LoadStaticTable<TroopTable>(("troop_Spearmen", new { CombatClass = "Infantry", TrainingCosts = new object[0], HealingCosts = new object[0] }));
             game.LoadStaticTable<TrapTable>();
+            game.LoadStaticTable<ItemTable>(("curr_food", new { DefaultBag = ReservedDataID.WalletBag }), ("curr_gold", new { DefaultBag = ReservedDataID.WalletBag }));
+            game.LoadStaticTable<CurrencyPropertyMapTable>();
+            game.LoadStaticTable<ProgressionTable>();
         }
 
         public void Dispose() => game.Dispose();
@@ -70,6 +85,20 @@ namespace Game.Tests.GameClient
         }
 
         static InProgress Timer(int seconds) => new InProgress { start_time = Now, finish_time = Now.AddSeconds(seconds) };
+
+        void Have(params (string Bag, InventoryItem Item)[] items) =>
+            game.Get<InventoryCache>().UpdateInventory(Newtonsoft.Json.JsonConvert.DeserializeObject<InventoryResponse>(Answer(items)));
+
+        /// <summary>The barracks in slot 3 and the permanent builder (building it when upgrading): the barracks' entry in
+        /// the building model.</summary>
+        global::GameClient.BuildingModelEntry HaveBarracks(InventoryItem barracks, bool upgrading = false)
+        {
+            game.Get<BuildingModel>().Initialize();
+            // The game always listens (TutorialTriggerService, MarchHUDTable); the model raises it unchecked.
+            game.Get<BuildingModel>().BuildingUpgraded += upgraded => { };
+            Have(("buildingExternal", barracks), ("builder", new InventoryItem { id = 1, item_def = ReservedDataID.BuilderPermanent, quantity = 1, producing_id = upgrading ? 77 : 0 }));
+            return game.Get<BuildingModel>().GetOrCreateBuildingEntryFromSlot(3);
+        }
 
         [Fact]
         public void Build_posts_the_building_and_slot_and_the_building_model_shows_it_under_construction()
@@ -182,6 +211,207 @@ namespace Game.Tests.GameClient
             Assert.True(healing.IsHealing);
             Assert.Equal(tx, healing.HealingTransactionID);
             Assert.Equal(40, healing.HealingTroops[Spearmen]);
+        }
+
+        [Fact]
+        public void Upgrade_patches_the_building_and_cancel_deletes_its_production_and_the_building_model_follows_both()
+        {
+            // BuildingUpgradeManager (a scene MonoBehaviour) calls BuildingService.UpgradeDeferred and the building
+            // panel's cancel BuildingService.CancelConstructionDeferred (BuildingModel.CancelConstructionDeferred, on
+            // the selected platform); each answer goes to the inventory cache.
+            var barracks = new InventoryItem { id = 77, item_def = Barracks, quantity = 1, slot = 3, level = 1 };
+            var entry = HaveBarracks(barracks);
+            game.Server.Handler = r => (200, Answer(("buildingExternal", r.Method == "PATCH" ? new InventoryItem(barracks) { in_progress = Timer(60) } : barracks),
+                ("builder", new InventoryItem { id = 1, item_def = ReservedDataID.BuilderPermanent, quantity = 1, producing_id = r.Method == "PATCH" ? 77 : 0 })));
+            var cache = game.Get<InventoryCache>();
+            var service = game.Get<BuildingService>();
+
+            var upgrade = service.UpgradeDeferred(77).Settle();
+            cache.UpdateInventory(upgrade.Result);
+            Assert.True(entry.IsUpgrading);
+            var cancel = service.CancelConstructionDeferred(77).Settle();
+            cache.UpdateInventory(cancel.Result, InventoryUpdateType.Partial);
+
+            Assert.True(cancel.IsSucceeded, cancel.Exception?.ToString());
+            string building = $"/v1/player/{game.Account.Token.PlayerId}/building/77";
+            Assert.Equal(new[] { "PATCH " + building, "DELETE " + building + "/production" }, game.Server.Requests.Select(r => r.Method + " " + r.Path));
+            Assert.False(entry.IsUpgrading);
+            Assert.Equal(1, entry.Level);
+        }
+
+        [Fact]
+        public void Speed_up_with_items_patches_the_target_with_the_item_and_the_building_and_item_models_show_less_time_and_fewer_items()
+        {
+            // BuildingAccelerationModel calls BuildingService.SpeedupDeferred for the selected building; the answer
+            // goes to the inventory cache.
+            var speedup = DataID.GetOrCreate("item_Speedup_Building_5m");
+            game.LoadStaticTable<ItemTable>(("item_Speedup_Building_5m", new { ItemType = "Speedup", DefaultBag = ReservedDataID.ItemBag }));
+            var items = game.Get<ItemModel>();
+            items.Initialize();
+            var barracks = new InventoryItem { id = 77, item_def = Barracks, quantity = 1, slot = 3, level = 1, in_progress = Timer(900) };
+            var entry = HaveBarracks(barracks, upgrading: true);
+            Have(("item", new InventoryItem { id = 40, item_def = speedup, quantity = 3 }));
+            game.Server.Handler = r => (200, Answer(("buildingExternal", new InventoryItem(barracks) { in_progress = Timer(300) }),
+                ("item", new InventoryItem { id = 40, item_def = speedup, quantity = 1 })));
+
+            var promise = game.Get<BuildingService>().SpeedupDeferred(77, speedup, 2).Settle();
+            game.Get<InventoryCache>().UpdateInventory(promise.Result);
+
+            var request = Assert.Single(game.Server.Requests);
+            Assert.Equal("PATCH", request.Method);
+            Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}/speedupTarget/77", request.Path);
+            var body = JObject.Parse(request.Body);
+            Assert.Equal(speedup.ID, (long)body["item_def"]);
+            Assert.Equal(2, (int)body["item_amount"]);
+            Assert.InRange(entry.ProductionModel.SecondsRemaining, 1, 300);
+            Assert.True(items.TryGetItemEntry(speedup, out var left));
+            Assert.Equal(1, left.Quantity);
+        }
+
+        [Fact]
+        public void Finish_now_with_gold_patches_the_finish_target_with_its_cost_and_the_building_is_done_a_level_up()
+        {
+            // The building panel's finish-now button runs BuildingModelEntry.FinishNowDeferred.
+            var gold = DataID.GetOrCreate("curr_gold");
+            var barracks = new InventoryItem { id = 77, item_def = Barracks, quantity = 1, slot = 3, level = 1, in_progress = Timer(900) };
+            var entry = HaveBarracks(barracks, upgrading: true);
+            long cost = entry.FinishNowCost;
+            Have(("wallet", new InventoryItem { id = 2, item_def = gold, quantity = 1000 }));
+            game.Server.Handler = r => (200, Answer(("buildingExternal", new InventoryItem(barracks) { level = 2, in_progress = null }),
+                ("wallet", new InventoryItem { id = 2, item_def = gold, quantity = 1000 - cost })));
+
+            var promise = entry.FinishNowDeferred(false, false).Settle();
+
+            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
+            var request = Assert.Single(game.Server.Requests);
+            Assert.Equal("PATCH", request.Method);
+            Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}/finishTarget/77", request.Path);
+            Assert.Equal(cost, (long)JObject.Parse(request.Body)["item_amount"]);
+            Assert.False(entry.IsUpgrading);
+            Assert.Equal(2, entry.Level);
+            Assert.Equal(1000 - cost, game.Get<CurrencyModel>().GetQuantity(gold.ID));
+        }
+
+        [Fact]
+        public void Harvest_patches_the_building_and_the_currency_model_shows_the_harvested_food()
+        {
+            // HarvestUtils (the building's collect bubble) calls HarvestService.HarvestDeferred and its answer goes
+            // to the inventory cache.
+            var food = DataID.GetOrCreate("curr_food");
+            var farm = new InventoryItem { id = 78, item_def = DataID.GetOrCreate("bldg_Farm"), quantity = 1, slot = 4, level = 1 };
+            Have(("buildingExternal", farm), ("wallet", new InventoryItem { id = 3, item_def = food, quantity = 100 }));
+            game.Server.Handler = r => (200, Answer(("wallet", new InventoryItem { id = 3, item_def = food, quantity = 160 }),
+                ("buildingExternal", new InventoryItem(farm) { last_used = Now })));
+
+            var promise = game.Get<HarvestServiceClient.HarvestService>().HarvestDeferred(78).Settle();
+            game.Get<InventoryCache>().UpdateInventory(promise.Result);
+
+            var request = Assert.Single(game.Server.Requests);
+            Assert.Equal("PATCH", request.Method);
+            Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}/building/78", request.Path);
+            Assert.Equal(160, game.Get<CurrencyModel>().GetQuantity(food.ID));
+        }
+
+        [Fact]
+        public void Boost_item_posts_the_boost_and_the_boost_model_shows_it_running()
+        {
+            // The boost panel's use button runs the item's type, SetBoostTime, as AddItemTypes registers it (under its
+            // shared base type, as Item.GetItemType finds it).
+            var item = DataID.GetOrCreate("item_Boost_Production");
+            var boost = DataID.GetOrCreate("boost_Production");
+            game.LoadStaticTable<ItemTable>(("item_Boost_Production", new { ItemType = "SetBoostTime", DefaultBag = ReservedDataID.ItemBag, BoostGranted = boost, BoostDuration = 3600 }));
+            game.LoadStaticTable<BoostTable>(("boost_Production", new { Slot = 1 }));
+            var boosts = game.Get<BoostModel>();
+            boosts.Initialize();
+            game.Server.Handler = r => (200, Answer(("boosts", new InventoryItem { id = 60, item_def = boost, quantity = 1, is_buff = true, last_used = Now, buff_end_time = Now.AddHours(1) })));
+
+            var promise = ((UsableItem)game.Get<SetBoostTime>()).UseItemDeferred(new UseItemArgs { Item = item, Quantity = 1 }).Settle();
+
+            var request = Assert.Single(game.Server.Requests);
+            Assert.Equal("POST", request.Method);
+            Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}", request.Path);
+            Assert.Equal(item.ID, (long)JObject.Parse(request.Body)["item_def"]);
+            Assert.True(boosts.TryGetItemOfType(boost, out var running));
+            Assert.True(running.IsActive);
+        }
+
+        [Fact]
+        public void Maesters_tower_built_as_the_game_builds_a_fixed_building_counts_as_a_researcher()
+        {
+            // A fixed building is built in slot -1 (BuildingSelectionService.SelectedPlatformSlot for a platform
+            // that is not slotted); ResearcherModel reads the tower from the fixed buildings' bag.
+            var tower = new InventoryItem { id = 90, item_def = ReservedDataID.MaestersTower, quantity = 1, slot = -1, in_progress = Timer(5) };
+            game.LoadStaticTable<TechTable>();
+            game.LoadStaticTable<TechCategoryTable>();
+            var researchers = game.Get<ResearcherModel>();
+            game.Server.Handler = r => (200, Answer(("buildingFixed", tower)));
+
+            var promise = game.Get<BuildingService>().CreateDeferred(ReservedDataID.MaestersTower, -1).Settle();
+            game.Get<InventoryCache>().UpdateInventory(promise.Result);
+
+            Assert.Equal(-1, (int)JObject.Parse(Assert.Single(game.Server.Requests).Body)["slot"]);
+            Assert.Equal(1, researchers.NumResearchers);
+            Assert.Equal(ReservedDataID.MaestersTower, researchers.SlotToResearcher[0].DataID);
+        }
+
+        [Fact]
+        public void Forge_posts_the_recipe_on_the_players_forge_and_the_forge_shows_what_it_crafts()
+        {
+            // The forge screen's craft button submits through ForgingHelper.ForgeGearClientSubmit; its answer goes
+            // to the inventory cache (ForgeCraftingManager).
+            var helmet = DataID.GetOrCreate("equip_Helmet");
+            game.LoadStaticTable<ItemTable>(("equip_Helmet", new { ItemType = "Equipment", DefaultBag = ReservedDataID.EquipmentBag }));
+            game.LoadStaticTable<RecipeTable>(("equip_Helmet", new { Materials = new object[0], Time = 5 }));
+            game.Get<BuildingModel>().Initialize();
+            var smithy = new InventoryItem { id = 80, item_def = ReservedDataID.ForgeBuilding, quantity = 1, slot = -1, level = 1 };
+            Have(("buildingFixed", smithy));
+            game.Server.Handler = r => (200, Answer(("crafting", new InventoryItem { id = 81, item_def = helmet, quantity = 1, level = 1, in_progress = Timer(5) }),
+                ("buildingFixed", new InventoryItem(smithy) { producing_id = 81 })));
+            var answer = new global::Turbine.Threading.Deferrable.Deferred<InventoryResponse>();
+
+            ForgingHelper.ForgeGearClientSubmit(StaticDataProvider.Get<RecipeTable>().Get(helmet), null, null, answer);
+            game.Get<InventoryCache>().UpdateInventory(answer.Promise.Settle().Result);
+
+            var request = Assert.Single(game.Server.Requests);
+            Assert.Equal("POST", request.Method);
+            Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}/equipment", request.Path);
+            var body = JObject.Parse(request.Body);
+            Assert.Equal(helmet.ID, (long)body["recipe_def"]);
+            Assert.Equal(80, (long)body["forge_building"]);
+            var crafting = game.Get<BuildingModel>().GetHighestLevelModelEntryForBuildingDID(ReservedDataID.ForgeBuilding).CraftingModel;
+            Assert.Equal(81, crafting.ProductionTarget);
+            Assert.Equal(helmet, crafting.ItemCrafting.DID);
+        }
+
+        [Fact]
+        public void Equip_posts_the_item_to_its_slot_and_the_paper_doll_bag_holds_it_there()
+        {
+            // The forge's gear panel and the paper doll's slot list run EquipmentModelEntry.EquipDeferred; the answer
+            // replaces the equipment and paper doll bags, which EquipmentModel reads.
+            var helmet = DataID.GetOrCreate("equip_Helmet");
+            game.LoadStaticTable<ItemTable>(("equip_Helmet", new { Name = "equip_Helmet", ItemType = "Equipment", DefaultBag = ReservedDataID.EquipmentBag, EquipmentSlot = DataID.GetOrCreate("slot_Head") }));
+            game.LoadStaticTable<EquipmentSlotTable>(("slot_Head", new { SlotNumber = 1 }));
+            game.LoadStaticTable<PropertyModderTable>(("equip_Helmet", new { PropMods = new object[0] }));
+            var power = DataID.GetOrCreate("prog_EquipmentPower");
+            StaticDataProvider.Get<ProgressionTable>().Progressions.Add(power.ID, new TableProgression<long>(power, new List<long> { 10 }));
+            game.LoadStaticTable<PowerTable>(("equip_Helmet", new { PowerProgression = power }));
+            // The signed-in player, whose paper doll the model binds to (set at login).
+            game.Get<global::GameClient.PlayerModel>().MyPlayer = new global::GameClient.PlayerInfo { PlayerId = game.Account.Token.PlayerId };
+            game.Get<global::GameClient.Allegiance.AllegianceModel>().MyAllegiance = new global::GameClient.Allegiance.AllegiancePlayer { PlayerID = game.Account.Token.PlayerId };
+            var owned = new InventoryItem { id = 82, item_def = helmet, quantity = 1, level = 1 };
+            Have(("equipment", owned));
+            game.Server.Handler = r => (200, Answer(("paperdoll", new InventoryItem(owned) { slot = 1 })));
+
+            var promise = new global::GameClient.EquipmentModelEntry(helmet, 1, 82).EquipDeferred().Settle();
+
+            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
+            var request = Assert.Single(game.Server.Requests);
+            Assert.Equal("POST", request.Method);
+            Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}/slot/1", request.Path);
+            Assert.Equal(82, (long)JObject.Parse(request.Body)["item_id"]);
+            var worn = Assert.Single(game.Get<InventoryCache>().GetItems(ReservedDataID.PaperDoll));
+            Assert.Equal((82L, 1), (worn.id, worn.slot));
+            Assert.Empty(game.Get<InventoryCache>().GetItems(ReservedDataID.EquipmentBag));
         }
     }
 }
