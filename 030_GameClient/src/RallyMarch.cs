@@ -59,7 +59,12 @@ public class RallyMarch : NotificationObject
     get { return march; }
     set
     {
-      SetProperty(ref march, value, "March");
+      // Compared by reference: MarchResponseObject.Equals leaves out the slot fields, so a refreshed
+      // march must be stored even when it compares equal.
+      if(ReferenceEquals(march, value)) return;
+      RaisePropertyChanging("March");
+      march = value;
+      RaisePropertyChanged("March");
     }
   }
 

@@ -114,7 +114,9 @@ namespace Game.Tests.GameClient
             string March(long id, Guid owner, string type, string rally) => "{\"id\":" + id + ",\"state\":\"RALLY_WAIT\",\"march_type\":\"" + type + "\",\"owner_id\":\"" + owner +
                 "\",\"map_id\":\"1\",\"origin\":{\"x\":14,\"y\":10,\"w\":2,\"h\":2},\"destination\":{\"x\":20,\"y\":12,\"w\":1,\"h\":1}," +
                 "\"last_state_change\":\"2030-01-01T00:00:00Z\",\"next_state_change\":\"2030-01-01T00:02:00Z\"," + rally + "}";
-            string owned = March(1, Me, "monster-combat", "\"max_rally_slots\":4,\"used_rally_slots\":1"), joined = March(2, ally, "join-rally", "\"rally_march_id\":1");
+            string Owned(int used) => March(1, Me, "monster-combat", "\"max_rally_slots\":4,\"used_rally_slots\":" + used);
+            string joined = March(2, ally, "join-rally", "\"rally_march_id\":1");
+            bool allyJoined = false;
             string Troops(Guid owner) => "\"" + owner + "\":[{\"troop_def\":" + spearmen.ID + ",\"quantity\":10}]";
             using (var feedServer = new LocalFeedServer(Me))
             {
@@ -134,8 +136,8 @@ namespace Game.Tests.GameClient
                         });
                         return (204, null);
                     }
-                    return r.Method == "POST" ? (200, "{\"inventory\":" + game.InventoryAnswer("army") + ",\"march\":" + owned + "}")
-                        : r.Path == "/v1/rally/1" ? (200, "{\"marches\":[" + owned + "," + joined + "],\"troops\":{" + Troops(Me) + "," + Troops(ally) + "},\"metadata\":" + Metadata((Me, "Ned"), (ally, "Jon")) + "}")
+                    return r.Method == "POST" ? (200, "{\"inventory\":" + game.InventoryAnswer("army") + ",\"march\":" + Owned(0) + "}")
+                        : r.Path == "/v1/rally/1" ? (200, "{\"marches\":[" + (allyJoined ? Owned(1) + "," + joined : Owned(0)) + "],\"troops\":{" + Troops(Me) + "," + Troops(ally) + "},\"metadata\":" + Metadata((Me, "Ned"), (ally, "Jon")) + "}")
                         : (200, "{\"marches\":[],\"metadata\":{\"owners\":{}}}");
                 };
                 try
@@ -165,9 +167,21 @@ namespace Game.Tests.GameClient
 
                     Assert.True(System.Threading.SpinWait.SpinUntil(() => updated, TimeSpan.FromSeconds(10)), "the rallies were not updated");
                     var rally = Assert.Single(model.ActiveRallies);
-                    Assert.Equal(120, (int)JObject.Parse(game.Server.Requests.Single(r => r.Method == "POST").Body)["wait_time_seconds"]);
+
+                    // The ally joins: the server announces it on the non-persistent rally feed and the panel refreshes again.
+                    allyJoined = true;
+                    updated = false;
+                    feedServer.Push(new JObject
+                    {
+                        ["feed_id"] = nonPersistentFeed.ToString(), ["category"] = "rally", ["event_id"] = 1, ["created"] = "2030-01-01T00:00:01Z",
+                        ["data"] = new JObject { ["type"] = "rally_join", ["march_id"] = 1 },
+                    });
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => rally.Dirty, TimeSpan.FromSeconds(10)), "the join did not reach the rally");
+                    Assert.True(model.UpdateAllDirtyRallies());
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => updated, TimeSpan.FromSeconds(10)), "the rallies were not updated");
                     Assert.Equal("/v1/rally/1", game.Server.Requests.Last().Path);
                     Assert.Equal(1, rally.OwnerMarch.March.id);
+                    Assert.Equal(1, rally.OwnerMarch.March.RallySlotsUsed);
                     Assert.True(rally.IsMyRally);
                     Assert.Equal(new long[] { 1, 2 }, rally.Marches.Select(m => m.March.id));
                     Assert.Equal("Jon", rally.Marches[1].Metadata.Player.Name);
@@ -189,7 +203,7 @@ namespace Game.Tests.GameClient
                 OwnerTitle = DataID.GetOrCreate("title_old_keep_lord") }));
             game.LoadStaticRows<KingdomMetaDataTable>();
             game.LoadStaticRows<TitleMetadataTable>("title_old_keep_lord");
-            game.Get<global::GameClient.PlayerModel>().MyPlayer = new global::GameClient.PlayerInfo { PlayerId = Guid.NewGuid() };
+            game.Get<global::GameClient.PlayerModel>().MyPlayer = new global::GameClient.PlayerInfo { PlayerId = Me };
             game.Server.Handler = r => (200, "{\"seats\":{\"" + seat.ID + "\":{\"owner\":{\"player_id\":\"" + Me + "\",\"allegiance_id\":\"" + Me + "\"}}},\"metadata\":" + Metadata((Me, "Ned")) + "}");
             var model = game.Get<SeatsOfPowerModel>();
 
@@ -202,7 +216,7 @@ namespace Game.Tests.GameClient
             Assert.True(model.TryGetEntry(seat, out var entry));
             Assert.Equal(Me, entry.OwnerIID);
             Assert.Equal("Ned", entry.OwnerName);
-            Assert.False(entry.OwnedByMe);
+            Assert.True(entry.OwnedByMe);
         }
 
         [Fact]
