@@ -1,8 +1,9 @@
-// Stands in for the game's building service ("building"): a building placed in a slot of its platform's bag (its
-// BuildingTable row's PlatformType), upgraded, its construction cancelled, demolished, finished with gold or sped up
-// with items, each on the player's permanent builder. A construction's timer is its row's TimeToUpgrade for the level
-// it builds (zero without one); an instant one is done at once. Only what the request says was paid (gold_amount,
-// item_amount on a finish) is taken from the wallet. Answers are the changed items (InventoryResponse).
+// Stands in for the game's building service ("building"): a building placed in its platform's bag (its BuildingTable
+// row's PlatformType), in the slot the request names on buildingExternal (a buildingFixed one has none), upgraded, its
+// construction cancelled, demolished, finished with gold or sped up with items, each on the player's permanent builder.
+// A construction's timer is its row's TimeToUpgrade for the level it builds (zero without one); an instant one is done
+// at once. Only what the request says was paid (gold_amount, item_amount on a finish) is taken from the wallet. Answers
+// are the changed items (InventoryResponse).
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -34,7 +35,11 @@ namespace StandIns
                     long def = (long)json["building_def"];
                     JObject row = Inventory.Row("BuildingTable", def);
                     string bag = (string)row?["PlatformType"]?["Name"] ?? "buildingExternal";
-                    JObject building = this.inventory.Add(player, bag, def, 1, new JObject { ["level"] = 0, ["slot"] = (int?)json["slot"] ?? 0 });
+                    JObject building = this.inventory.Add(player, bag, def, 1, new JObject { ["level"] = 0 });
+                    if (bag == "buildingExternal")
+                    {
+                        building["slot"] = (int?)json["slot"] ?? 0;
+                    }
                     changed.AddRange(this.Build(player, bag, building, row, (bool?)json["is_instant"] ?? false));
                     changed.AddRange(this.inventory.Pay(player, json));
                     return this.Answer(player, changed);

@@ -179,8 +179,7 @@ namespace GameClient
 				{
 					continue;
 				}
-				// The tower's item slot is its building's (-1 for a fixed building), not a researcher slot.
-				if (inventoryItem.item_def != ReservedDataID.MaestersTower.ID && object.ReferenceEquals(NextAvailableToPurchase, SlotToResearcher[inventoryItem.slot]) && inventoryItem.buff_end_time >= DateTimeService.Current.UtcNow)
+				if (object.ReferenceEquals(NextAvailableToPurchase, SlotToResearcher[inventoryItem.slot]) && inventoryItem.buff_end_time >= DateTimeService.Current.UtcNow)
 				{
 					NextAvailableToPurchase = null;
 				}

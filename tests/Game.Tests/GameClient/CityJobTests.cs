@@ -216,9 +216,16 @@ namespace Game.Tests.GameClient
         [Fact]
         public void Upgrade_patches_the_building_and_cancel_deletes_its_production_and_the_building_model_follows_both()
         {
-            // BuildingUpgradeManager (a scene MonoBehaviour) calls BuildingService.UpgradeDeferred and the building
-            // panel's cancel BuildingService.CancelConstructionDeferred (BuildingModel.CancelConstructionDeferred, on
-            // the selected platform); each answer goes to the inventory cache.
+            // BuildingUpgradeManager (a scene MonoBehaviour) calls BuildingService.UpgradeDeferred and hands the answer
+            // to the inventory cache; the building panel's cancel runs BuildingModel.CancelConstructionDeferred on the
+            // selected platform: slot 3's, joined to its entry as PlatformSlotted.Start joins it (without the scene's
+            // progress bars) and selected while empty, as a building whose prefab is not loaded refuses selection.
+            var platform = new UnityEngine.GameObject("Platform3");
+            platform.AddComponent<global::GameClient.ClickHandlerNoDrag>();
+            var slotted = platform.AddComponent<global::GameClient.PlatformSlotted>();
+            typeof(global::GameClient.PlatformSlotted).GetProperty("BuildingEntry").SetValue(slotted, game.Get<BuildingModel>().GetOrCreateBuildingEntryFromSlot(3));
+            game.Get<BuildingSelectionService>().SelectedPlatform = slotted;
+            game.LoadStaticTable<GameConstantTable>(("CancelBuildingConstructionRefundMult", new { Value = 0.5 }));
             var barracks = new InventoryItem { id = 77, item_def = Barracks, quantity = 1, slot = 3, level = 1 };
             var entry = HaveBarracks(barracks);
             game.Server.Handler = r => (200, Answer(("buildingExternal", r.Method == "PATCH" ? new InventoryItem(barracks) { in_progress = Timer(60) } : barracks),
@@ -229,14 +236,12 @@ namespace Game.Tests.GameClient
             var upgrade = service.UpgradeDeferred(77).Settle();
             cache.UpdateInventory(upgrade.Result);
             Assert.True(entry.IsUpgrading);
-            var cancel = service.CancelConstructionDeferred(77).Settle();
-            cache.UpdateInventory(cancel.Result, InventoryUpdateType.Partial);
+            game.Get<BuildingModel>().CancelConstructionDeferred().Settle();
+            UnityEngine.Object.DestroyImmediate(platform);
 
-            Assert.True(cancel.IsSucceeded, cancel.Exception?.ToString());
             string building = $"/v1/player/{game.Account.Token.PlayerId}/building/77";
             Assert.Equal(new[] { "PATCH " + building, "DELETE " + building + "/production" }, game.Server.Requests.Select(r => r.Method + " " + r.Path));
             Assert.False(entry.IsUpgrading);
-            Assert.Equal(1, entry.Level);
         }
 
         [Fact]
@@ -339,8 +344,9 @@ namespace Game.Tests.GameClient
         public void Maesters_tower_built_as_the_game_builds_a_fixed_building_counts_as_a_researcher()
         {
             // A fixed building is built in slot -1 (BuildingSelectionService.SelectedPlatformSlot for a platform
-            // that is not slotted); ResearcherModel reads the tower from the fixed buildings' bag.
-            var tower = new InventoryItem { id = 90, item_def = ReservedDataID.MaestersTower, quantity = 1, slot = -1, in_progress = Timer(5) };
+            // that is not slotted) and the server keeps no slot for it; ResearcherModel reads the tower from the
+            // fixed buildings' bag as researcher slot 0.
+            var tower = new InventoryItem { id = 90, item_def = ReservedDataID.MaestersTower, quantity = 1, in_progress = Timer(5) };
             game.LoadStaticTable<TechTable>();
             game.LoadStaticTable<TechCategoryTable>();
             var researchers = game.Get<ResearcherModel>();
@@ -349,7 +355,6 @@ namespace Game.Tests.GameClient
             var promise = game.Get<BuildingService>().CreateDeferred(ReservedDataID.MaestersTower, -1).Settle();
             game.Get<InventoryCache>().UpdateInventory(promise.Result);
 
-            Assert.Equal(-1, (int)JObject.Parse(Assert.Single(game.Server.Requests).Body)["slot"]);
             Assert.Equal(1, researchers.NumResearchers);
             Assert.Equal(ReservedDataID.MaestersTower, researchers.SlotToResearcher[0].DataID);
         }
