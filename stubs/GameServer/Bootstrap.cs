@@ -1,6 +1,6 @@
 // Stands in for the game's servers: the bootstrap and content servers. Serves the buildmap and the environment (naming
 // this server's own address for every service the game locates), the asset resource database (only the tutorial's
-// content and the world map's deco tree root and terrain chunks, each with its bundle) and the static data database
+// content and the world map's deco tree root, terrain chunks and POI data, each with its bundle) and the static data database
 // with its files: one table of each static data type the game declares, holding the rows of its data file
 // Data/StaticData/<table type name>.json where one exists (see StaticDataRows) and empty otherwise, the localisation
 // text and the environment logging configuration from Data/. The databases are written with the game's own formats
@@ -163,7 +163,8 @@ namespace StandIns
         /// <summary>
         /// The world map's content that the map models load when they are built: the deco layer's tree root, an
         /// empty tree written in the game's deco tree format, as a text asset in a bundle of its own (a zip archive,
-        /// which the Unity stand-in reads text assets from); and the terrain layer's chunks (AddTerrainChunks).
+        /// which the Unity stand-in reads text assets from); the terrain layer's chunks (AddTerrainChunks); and the
+        /// POI layer's data (AddPoiData).
         /// </summary>
         private void AddMapContent(ResourceDatabase assets, string content)
         {
@@ -197,6 +198,51 @@ namespace StandIns
                 new List<ResourceId>(), new List<ResourceId> { "Map" }));
             assets.AddEntry(new AssetInfoResourceDatabaseEntry(deco.RootFilename, 1, sourcePath, sha1, bundleId));
             this.AddTerrainChunks(assets, content, layers.GetLayerMetadata<ByteAtlasMapLayerMetadata>(MapLayerType.Terrain));
+            this.AddPoiData(assets, content);
+        }
+
+        /// <summary>
+        /// The POI layer's data (PoiMapLayer.Filename): one PoiObject for each seat of power of Data/MapNodes.json,
+        /// its SeatOfPowerTable row's DataID over the node's extents, in an R*-tree written as the map editor's
+        /// PoiLayerSerializer writes it (CompactJsonSerializer), as a text asset in a bundle of its own.
+        /// </summary>
+        private void AddPoiData(ResourceDatabase assets, string content)
+        {
+            string rows = Path.Combine(AppContext.BaseDirectory, "Data", "StaticData", nameof(SeatOfPowerTable) + ".json");
+            string nodes = Path.Combine(AppContext.BaseDirectory, "Data", "MapNodes.json");
+            var seats = File.Exists(rows) ? (SeatOfPowerTable)StaticDataRows.Read(typeof(SeatOfPowerTable), File.ReadAllText(rows)) : new SeatOfPowerTable();
+            var pois = new RStarTree<IMapObject>();
+            foreach (JObject node in File.Exists(nodes) ? JArray.Parse(File.ReadAllText(nodes)) : new JArray())
+            {
+                SeatOfPowerMetadata seat;
+                if (seats.TryGet(DataID.GetOrCreate((string)node["node_def"]), out seat))
+                {
+                    JToken location = node["location"];
+                    pois.Add(new PoiObject(seat.DID, new MapRect((int)location["x"], (int)location["y"], (int)location["w"], (int)location["h"])));
+                }
+            }
+            string sourcePath = "Assets/Map/" + PoiMapLayer.Filename + ".bytes";
+            byte[] bundle;
+            using (var archive = new MemoryStream())
+            {
+                using (var zip = new ZipArchive(archive, ZipArchiveMode.Create))
+                using (Stream entry = zip.CreateEntry(sourcePath).Open())
+                using (Stream data = new CompactJsonSerializer().Serialize(pois))
+                {
+                    data.CopyTo(entry);
+                }
+                bundle = archive.ToArray();
+            }
+            var bundleId = new ResourceId("map/" + PoiMapLayer.Filename);
+            string sha1;
+            using (SHA1 hash = SHA1.Create())
+            {
+                sha1 = string.Concat(hash.ComputeHash(bundle).Select(b => b.ToString("x2")));
+            }
+            this.files[content + bundleId.NormalizedValue + ".unity3d"] = bundle;
+            assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/Map/" + PoiMapLayer.Filename, sha1, 0u, bundle.Length, sha1,
+                new List<ResourceId>(), new List<ResourceId> { "Map" }));
+            assets.AddEntry(new AssetInfoResourceDatabaseEntry(PoiMapLayer.Filename, 1, sourcePath, sha1, bundleId));
         }
 
         /// <summary>

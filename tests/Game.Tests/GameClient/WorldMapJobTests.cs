@@ -25,18 +25,20 @@ using Xunit;
 using PlayerModel = global::GameClient.PlayerModel;
 using AllegianceModel = global::GameClient.Allegiance.AllegianceModel;
 using AllegiancePlayer = global::GameClient.Allegiance.AllegiancePlayer;
+using SeatsOfPowerModel = global::GameClient.SeatsOfPower.SeatsOfPowerModel;
 
 namespace Game.Tests.GameClient
 {
     /// <summary>
     /// The world map as the combat map joins it: CombatMapModel's layered map, its terrain read from the content's
-    /// chunk bundle through the asset bundle manager, its node layers fed by the map search, answered as the server
-    /// answers it; a tap and the node finder read those layers.
+    /// chunk bundle through the asset bundle manager, its POI layer from the content's POI data, its node layers fed
+    /// by the map search, answered as the server answers it; a tap and the node finder read those layers.
     /// </summary>
     [Collection(global::Game.Tests.Turbine.Unity.UnityPlayerCollection.Name)]
     public class WorldMapJobTests : IDisposable
     {
         static readonly DataID Grass = DataID.GetOrCreate("Crownlands_Flat_Grass");
+        static readonly DataID Seat = DataID.GetOrCreate("sop_old_keep");
         readonly string content = Path.Combine(Path.GetTempPath(), "map-content-" + Guid.NewGuid().ToString("N"));
         readonly UnityTaskScheduler scheduler;
         readonly GameHarness game;
@@ -49,7 +51,7 @@ namespace Game.Tests.GameClient
             UnityPlayerLoop.RunFrame();
             MonoBehaviourHost.Initialize();
             scheduler = new UnityTaskScheduler();
-            ResourceDatabase assets = TerrainContent();
+            ResourceDatabase assets = MapContent();
             game = new GameHarness(services =>
             {
                 // As RoninGame.ConfigureServices registers them.
@@ -67,6 +69,7 @@ namespace Game.Tests.GameClient
                 services.AddSingleton<MapSelectionModel>();
                 services.AddSingleton<NodeTypeLookupService>();
                 services.AddSingleton<NodeFinderService>();
+                services.AddSingleton<SeatsOfPowerModel>();
                 services.AddMapPresentationService();
                 services.AddSingleton(new RStarTreeConfig());
                 global::GameClient.IServiceCollectionExtensions.AddAnalytics(services);
@@ -84,21 +87,27 @@ namespace Game.Tests.GameClient
                 "\"Deco\":{\"$type\":\"GameShared.Map.RStarLayerMetadata, Game\",\"LayerType\":\"Deco\",\"MaxCoords\":\"49, 49\",\"ChunkFilenamePrefix\":\"deco_\",\"RootFilename\":\"deco_root\",\"MaxSubTreesToLoad\":16,\"SubTreesToUnloadAtATime\":4}," +
                 "\"Poi\":{\"$type\":\"GameShared.Map.MapLayerMetadata, Game\",\"LayerType\":\"Poi\",\"MaxCoords\":\"49, 49\",\"ChunkSize\":\"50, 50\"}}}");
             game.LoadStaticRows<MonstersTable>("npc_bandits");
-            game.LoadStaticRows<SeatOfPowerTable>();
+            // The seat and what its model entry reads (SeatsOfPowerModelEntry: kingdom, banner, owner's name and title).
+            game.LoadStaticTable<SeatOfPowerTable>((Seat.Name, new { InteractableOnMap = true, Banner = DataID.GetOrCreate("house_default"), OwnerName = "SOP_OLD_KEEP_OWNER", OwnerTitle = DataID.GetOrCreate("title_old_keep_lord") }));
+            game.LoadStaticRows<KingdomMetaDataTable>();
+            game.LoadStaticRow<BannerHouseTable>("house_default", ",\"BannerDesc\":{}");
+            game.LoadStaticRows<TitleMetadataTable>("title_old_keep_lord");
+            game.LoadStaticTable<GameConstantTable>(("SoPRequestGracePeriod", new { Value = 1 }), ("SoPRequestMaxSize", new { Value = 10 }));
             game.LoadStaticRows<ResourcesSharedDataTable>();
             game.LoadStaticRows<MapObjectMetadataTable>();
             game.LoadStaticRows<TerrainTileMetadataTable>(Grass.Name);
             game.LoadStaticTable<NodeToTypeTable>(("player_castle", new { NodeType = DataID.GetOrCreate("nodeType_playerkeep") }),
-                ("npc_bandits", new { NodeType = DataID.GetOrCreate("nodeType_monster") }));
-            game.LoadStaticTable<NodeTypeFilterTable>(("nodeType_playerkeep", new { Mine = DataID.GetOrCreate("nodeType_playerkeep_mine"), Enemy = DataID.GetOrCreate("nodeType_playerkeep_enemy") }));
-            game.LoadStaticRows<NodeTypeMetadataTable>("nodeType_terrain", "nodeType_monster", "nodeType_playerkeep_mine", "nodeType_playerkeep_enemy");
+                ("npc_bandits", new { NodeType = DataID.GetOrCreate("nodeType_monster") }), (Seat.Name, new { NodeType = DataID.GetOrCreate("nodeType_seatofpower") }));
+            game.LoadStaticTable<NodeTypeFilterTable>(("nodeType_playerkeep", new { Mine = DataID.GetOrCreate("nodeType_playerkeep_mine"), Enemy = DataID.GetOrCreate("nodeType_playerkeep_enemy") }),
+                ("nodeType_seatofpower", new { Neutral = DataID.GetOrCreate("nodeType_seatofpower_neutral") }));
+            game.LoadStaticRows<NodeTypeMetadataTable>("nodeType_terrain", "nodeType_monster", "nodeType_playerkeep_mine", "nodeType_playerkeep_enemy", "nodeType_seatofpower_neutral");
 
             // The player's home and the map's nodes, as the map service answers them.
             game.Server.Handler = r =>
                 r.Path == $"/v1/home/{Me}" ? (200, "{\"map_id\":1,\"home\":" + Node(1, ReservedDataID.PlayerCastle, 14, 10, 2, Me) + "}")
                 : r.Path == "/v1/static/clientgridsize" ? (200, "{\"x\":15,\"y\":20,\"max_width\":60,\"max_height\":80}")
                 : (200, "{\"nodes\":[" + Node(1, ReservedDataID.PlayerCastle, 14, 10, 2, Me) + "," + Node(2, ReservedDataID.PlayerCastle, 18, 10, 2, other) + "," +
-                    Node(1000000, DataID.GetOrCreate("npc_bandits"), 20, 12, 1, null) + "],\"metadata\":{\"owners\":{}}}");
+                    Node(1000000, DataID.GetOrCreate("npc_bandits"), 20, 12, 1, null) + "," + Node(1000001, Seat, 30, 30, 3, null) + "],\"metadata\":{\"owners\":{}}}");
             game.Get<DateTimeService>(); // the game's clock (DateTimeService.Current)
             // RoninGame initializes the search cache; the combat map scene holds the presenter the layers report to.
             game.Get<MapSearchCache>().Initialize();
@@ -123,8 +132,11 @@ namespace Game.Tests.GameClient
             "{\"node_id\":" + id + ",\"node_def\":" + def.ID + (owner == null ? "" : ",\"owner_id\":\"" + owner + "\"") + ",\"level\":1," +
             "\"location\":{\"x\":" + x + ",\"y\":" + y + ",\"w\":" + size + ",\"h\":" + size + "}}";
 
-        /// <summary>The terrain layer's one chunk, every tile grass, in the game's chunk format, in its bundle.</summary>
-        ResourceDatabase TerrainContent()
+        /// <summary>
+        /// The terrain layer's one chunk, every tile grass, in the game's chunk format, and the POI layer's data, the
+        /// seat in an R*-tree as the map editor's PoiLayerSerializer writes it, each in its bundle.
+        /// </summary>
+        ResourceDatabase MapContent()
         {
             var atlas = new ByteToDataIDAtlas();
             atlas.RegisterDataID(Grass);
@@ -140,9 +152,19 @@ namespace Game.Tests.GameClient
             {
                 bytes.CopyTo(entry);
             }
+            // Tree nodes read their size limits from the registered RStarTreeConfig, as the game registers it.
+            using (new global::Game.Tests.GameShared.Support.ServicesContext(s => s.AddSingleton(new RStarTreeConfig())))
+            using (var zip = ZipFile.Open(Path.Combine(content, "poi.unity3d"), ZipArchiveMode.Create))
+            using (Stream entry = zip.CreateEntry("Assets/Map/poiData.bytes").Open())
+            using (Stream bytes = new CompactJsonSerializer().Serialize(new RStarTree<IMapObject> { new PoiObject(Seat, new MapRect(30, 30, 3, 3)) }))
+            {
+                bytes.CopyTo(entry);
+            }
             var assets = new ResourceDatabase();
             assets.AddEntry(new AssetBundleResourceDatabaseEntry("terrain_chunks", 1, "Assets/Map", "0", 0u, 0, "0", new List<ResourceId>(), new List<ResourceId>()));
             assets.AddEntry(new AssetInfoResourceDatabaseEntry("terrain_0-0", 1, "Assets/Map/terrain_0-0.bytes", "0", "terrain_chunks"));
+            assets.AddEntry(new AssetBundleResourceDatabaseEntry("poi", 1, "Assets/Map", "0", 0u, 0, "0", new List<ResourceId>(), new List<ResourceId>()));
+            assets.AddEntry(new AssetInfoResourceDatabaseEntry(PoiMapLayer.Filename, 1, "Assets/Map/poiData.bytes", "0", "poi"));
             return assets;
         }
 
@@ -172,6 +194,10 @@ namespace Game.Tests.GameClient
         [Fact]
         public void A_tap_selects_the_searched_node_under_it_with_its_node_type_or_the_terrain()
         {
+            // The POI layer's data loaded, as the presenter's first query of the layer loads it; the search then gives
+            // the seat its node's id.
+            IMapLayer pois = game.Get<CombatMapModel>().LayeredMap.GetLayer(MapLayerType.Poi);
+            Run(pois.LoadDeferred(pois.Extents));
             SearchedMap();
             var selection = game.Get<MapSelectionModel>().CurrentSelection;
             string Tap(float x, float y)
@@ -187,7 +213,9 @@ namespace Game.Tests.GameClient
             Assert.Equal("nodeType_playerkeep_enemy", Tap(19, 11));
             Assert.Equal("nodeType_monster", Tap(20, 12));
             Assert.Equal(1000000, selection.SelectedMapNode.InstanceID);
-            Assert.Equal("nodeType_terrain", Tap(5, 5));
+            Assert.Equal("nodeType_seatofpower_neutral", Tap(31, 31));
+            Assert.Equal(1000001, selection.SelectedMapNode.InstanceID);
+            Assert.Equal("nodeType_terrain", Tap(33, 31));
             Assert.Null(selection.SelectedMapNode);
             Assert.Equal(Grass, selection.SelectedTerrainObject.TypeID);
         }
