@@ -114,15 +114,16 @@ namespace Turbine.Unity
 		public event EventHandler<EventArgs> Exiting;
 
 		/// <summary>
-		/// Runs the action on the Unity thread: at once when called there and
-		/// <paramref name="invokeImmediatelyOnUnityThread"/> is set, otherwise queued for the next
-		/// update.
+		/// Runs the action on the Unity thread: at once when called there, whatever
+		/// <paramref name="invokeImmediatelyOnUnityThread"/> says, so work done there (an inventory
+		/// update) reaches its listeners before the caller reads them; from another thread it is
+		/// queued for the next update.
 		/// </summary>
 		public void InvokeOnMainThread(Action action, bool invokeImmediatelyOnUnityThread = true)
 		{
 			Guard.Argument.IsNotNull(action, "action");
 
-			if (invokeImmediatelyOnUnityThread && IsUnityThread)
+			if (IsUnityThread)
 			{
 				action();
 				return;

@@ -413,5 +413,52 @@ namespace Game.Tests.GameClient
             Assert.Equal((82L, 1), (worn.id, worn.slot));
             Assert.Empty(game.Get<InventoryCache>().GetItems(ReservedDataID.EquipmentBag));
         }
+
+        [Fact]
+        public void Researcher_item_used_from_the_upsell_dialog_counts_before_the_research_is_retried()
+        {
+            // ResearcherModel.PurchaseResearcherDialogDeferred's dialog; ResearchDetailPanelView.StartResearch retries on
+            // its confirm and reads NumResearchers.
+            var item = ReservedDataID.Researcher2Item;
+            game.LoadStaticTable<ItemTable>(("item_researcher_2_2d", new { ItemType = "ItemBox", DefaultBag = ReservedDataID.ItemBag }));
+            game.LoadStaticTable<TechTable>();
+            game.LoadStaticTable<TechCategoryTable>();
+            game.Get<ItemModel>().Initialize();
+            var researchers = game.Get<ResearcherModel>();
+            Have(("buildingFixed", new InventoryItem { id = 90, item_def = ReservedDataID.MaestersTower, quantity = 1, slot = -1 }),
+                ("item", new InventoryItem { id = 41, item_def = item, quantity = 1 }));
+            game.Server.Handler = r => (200, Answer(("item", new InventoryItem { id = 41, item_def = item, quantity = 0 }),
+                ("researcher", new InventoryItem { id = 42, item_def = DataID.GetOrCreate("researcher_Temporary"), quantity = 1, slot = 1, buff_end_time = Now.AddDays(2) })));
+            int? researchersAtRetry = null;
+            var dialog = new global::GameClient.ItemUseOrPurchaseDialogModel { OnConfirmCallback = () => researchersAtRetry = researchers.NumResearchers };
+            dialog.ItemStaticData = StaticDataProvider.Get<ItemTable>().Get(item);
+            // As the game runs it: its UnityTaskScheduler over the MonoBehaviourHost, also the inventory cache's
+            // (RoninGame.InitializeInventoryCache); the answer comes back on another thread.
+            global::Turbine.Unity.MonoBehaviourHost.Shutdown();
+            UnityEngine.UnityPlayerLoop.RunFrame();
+            global::Turbine.Unity.MonoBehaviourHost.Initialize();
+            var scheduler = new global::Turbine.Threading.Tasks.UnityTaskScheduler();
+            var services = new global::Turbine.DependencyInjection.CompositeServiceProvider(
+                global::Turbine.ServiceProvider.Build(s => s.AddSingleton<global::Turbine.Threading.Tasks.IUnityTaskScheduler>(scheduler)), game.Services);
+            global::Turbine.ServiceProvider.Locator = () => services;
+            game.Get<InventoryCache>().UnityTaskScheduler = scheduler;
+            try
+            {
+                dialog.ConfirmUseCommand.Execute(null);
+                for (int frame = 0; frame < 500 && researchersAtRetry == null; frame++)
+                {
+                    System.Threading.Thread.Sleep(10);
+                    UnityEngine.UnityPlayerLoop.RunFrame();
+                }
+
+                Assert.Equal(2, researchersAtRetry);
+            }
+            finally
+            {
+                scheduler.Dispose();
+                global::Turbine.Unity.MonoBehaviourHost.Shutdown();
+                UnityEngine.UnityPlayerLoop.RunFrame();
+            }
+        }
     }
 }

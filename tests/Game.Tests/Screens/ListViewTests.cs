@@ -129,11 +129,9 @@ namespace Game.Tests.Screens
             var firstRow = list.transform.GetChild(0).gameObject;
 
             entries.Insert(0, new Entry("Scouts"));
-            Assert.Equal(new[] { "Archers", "Cavalry" }, ShownRows());
 
-            // The refresh queued on the Unity task scheduler runs in the next frame; the new row's
-            // bindings start in the frame after.
-            UnityPlayerLoop.RunFrame();
+            // The refresh handed to the Unity task scheduler on the Unity thread runs at once; the
+            // new row's bindings start in the next frame.
             Assert.Equal(3, list.transform.childCount);
             UnityPlayerLoop.RunFrame();
             Assert.Equal(new[] { "Scouts", "Archers", "Cavalry" }, ShownRows());
