@@ -118,17 +118,6 @@ public class ArmyModel : NotificationObject, IInitializeService
 			entry2.PropertyChanged += UpdateTotalTroopUpkeep;
 		}
 
-		// Cache events are queued onto the Unity task scheduler instead of being handled inline,
-		// so the entries and their property notifications only change from scheduled tasks.
-		inventoryCache.InventoryUpdated += delegate(object sender, InventoryUpdatedEventArgs args)
-		{
-			taskScheduler.QueueTask(() =>
-			{
-				HandleInventoryUpdate(sender, args);
-			}
-			);
-		};
-
 		// NotifyPropertyName and BagNames are indexed by group, so their order must follow the
 		// ArmyGroup enum.
 		for(ArmyGroup group = ArmyGroup.Army; group < ArmyGroup.Count; ++group)
@@ -139,6 +128,18 @@ public class ArmyModel : NotificationObject, IInitializeService
 
 			UpdateArmiesFromCache(group, inventoryCache.GetItems((long)BagNames[(int)group]));
 		}
+
+		// Cache events are handed to the Unity task scheduler, so the entries and their property
+		// notifications only change on the Unity thread; there they run at once, so the handler is
+		// added only after the entries exist.
+		inventoryCache.InventoryUpdated += delegate(object sender, InventoryUpdatedEventArgs args)
+		{
+			taskScheduler.QueueTask(() =>
+			{
+				HandleInventoryUpdate(sender, args);
+			}
+			);
+		};
 
 		healingModel.WoundedTroopsUpdated += delegate()
 		{

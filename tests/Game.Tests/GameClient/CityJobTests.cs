@@ -430,7 +430,7 @@ namespace Game.Tests.GameClient
             game.LoadStaticTable<TechCategoryTable>();
             game.Get<ItemModel>().Initialize();
             var researchers = game.Get<ResearcherModel>();
-            Have(("buildingFixed", new InventoryItem { id = 90, item_def = ReservedDataID.MaestersTower, quantity = 1, slot = -1 }),
+            Have(("buildingFixed", new InventoryItem { id = 90, item_def = ReservedDataID.MaestersTower, quantity = 1 }),
                 ("item", new InventoryItem { id = 41, item_def = item, quantity = 1 }));
             game.Server.Handler = r => (200, Answer(("item", new InventoryItem { id = 41, item_def = item, quantity = 0 }),
                 ("researcher", new InventoryItem { id = 42, item_def = DataID.GetOrCreate("researcher_Temporary"), quantity = 1, slot = 1, buff_end_time = Now.AddDays(2) })));
