@@ -175,28 +175,10 @@ namespace StandIns
             }
             var layers = (MapLayerMetadataTable)StaticDataRows.Read(typeof(MapLayerMetadataTable), File.ReadAllText(rows));
             RStarLayerMetadata deco = layers.GetLayerMetadata<RStarLayerMetadata>(MapLayerType.Deco_Persistent);
-            string sourcePath = "Assets/Map/" + deco.RootFilename + ".bytes";
-            byte[] bundle;
-            using (var archive = new MemoryStream())
+            using (Stream root = new DirectAtlasDecoTreeBinarySerializer(deco.IDAtlas).Serialize(new RStarTree<HierarchicalRStarLeaf>()))
             {
-                using (var zip = new ZipArchive(archive, ZipArchiveMode.Create))
-                using (Stream entry = zip.CreateEntry(sourcePath).Open())
-                using (Stream root = new DirectAtlasDecoTreeBinarySerializer(deco.IDAtlas).Serialize(new RStarTree<HierarchicalRStarLeaf>()))
-                {
-                    root.CopyTo(entry);
-                }
-                bundle = archive.ToArray();
+                this.AddMapAsset(assets, content, deco.RootFilename, root);
             }
-            var bundleId = new ResourceId("map/" + deco.RootFilename);
-            string sha1;
-            using (SHA1 hash = SHA1.Create())
-            {
-                sha1 = string.Concat(hash.ComputeHash(bundle).Select(b => b.ToString("x2")));
-            }
-            this.files[content + bundleId.NormalizedValue + ".unity3d"] = bundle;
-            assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/Map/" + deco.RootFilename, sha1, 0u, bundle.Length, sha1,
-                new List<ResourceId>(), new List<ResourceId> { "Map" }));
-            assets.AddEntry(new AssetInfoResourceDatabaseEntry(deco.RootFilename, 1, sourcePath, sha1, bundleId));
             this.AddTerrainChunks(assets, content, layers.GetLayerMetadata<ByteAtlasMapLayerMetadata>(MapLayerType.Terrain));
             this.AddPoiData(assets, content);
         }
@@ -221,28 +203,36 @@ namespace StandIns
                     pois.Add(new PoiObject(seat.DID, new MapRect((int)location["x"], (int)location["y"], (int)location["w"], (int)location["h"])));
                 }
             }
-            string sourcePath = "Assets/Map/" + PoiMapLayer.Filename + ".bytes";
+            using (Stream data = new CompactJsonSerializer().Serialize(pois))
+            {
+                this.AddMapAsset(assets, content, PoiMapLayer.Filename, data);
+            }
+        }
+
+        /// <summary>A map asset as a text asset in a bundle of its own, "map/&lt;name&gt;", listed in the asset database.</summary>
+        private void AddMapAsset(ResourceDatabase assets, string content, string name, Stream data)
+        {
+            string sourcePath = "Assets/Map/" + name + ".bytes";
             byte[] bundle;
             using (var archive = new MemoryStream())
             {
                 using (var zip = new ZipArchive(archive, ZipArchiveMode.Create))
                 using (Stream entry = zip.CreateEntry(sourcePath).Open())
-                using (Stream data = new CompactJsonSerializer().Serialize(pois))
                 {
                     data.CopyTo(entry);
                 }
                 bundle = archive.ToArray();
             }
-            var bundleId = new ResourceId("map/" + PoiMapLayer.Filename);
+            var bundleId = new ResourceId("map/" + name);
             string sha1;
             using (SHA1 hash = SHA1.Create())
             {
                 sha1 = string.Concat(hash.ComputeHash(bundle).Select(b => b.ToString("x2")));
             }
             this.files[content + bundleId.NormalizedValue + ".unity3d"] = bundle;
-            assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/Map/" + PoiMapLayer.Filename, sha1, 0u, bundle.Length, sha1,
+            assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/Map/" + name, sha1, 0u, bundle.Length, sha1,
                 new List<ResourceId>(), new List<ResourceId> { "Map" }));
-            assets.AddEntry(new AssetInfoResourceDatabaseEntry(PoiMapLayer.Filename, 1, sourcePath, sha1, bundleId));
+            assets.AddEntry(new AssetInfoResourceDatabaseEntry(name, 1, sourcePath, sha1, bundleId));
         }
 
         /// <summary>
