@@ -147,16 +147,7 @@ namespace StandIns
             {
                 var bundleId = new ResourceId("ftue/" + asset);
                 string sourcePath = "Assets/FTUE/" + asset + ".prefab";
-                byte[] bundle = Encoding.UTF8.GetBytes(sourcePath);
-                string sha1;
-                using (SHA1 hash = SHA1.Create())
-                {
-                    sha1 = string.Concat(hash.ComputeHash(bundle).Select(b => b.ToString("x2")));
-                }
-                this.files[content + bundleId.NormalizedValue + ".unity3d"] = bundle;
-                assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/FTUE/" + asset, sha1, 0u, bundle.Length, sha1,
-                    new List<ResourceId>(), new List<ResourceId> { "FTUE" }));
-                assets.AddEntry(new AssetInfoResourceDatabaseEntry(asset, 1, sourcePath, sha1, bundleId));
+                this.AddBundle(assets, content, bundleId, "Assets/FTUE/" + asset, "FTUE", Encoding.UTF8.GetBytes(sourcePath), (asset, sourcePath));
             }
         }
 
@@ -224,15 +215,7 @@ namespace StandIns
                 bundle = archive.ToArray();
             }
             var bundleId = new ResourceId("map/" + name);
-            string sha1;
-            using (SHA1 hash = SHA1.Create())
-            {
-                sha1 = string.Concat(hash.ComputeHash(bundle).Select(b => b.ToString("x2")));
-            }
-            this.files[content + bundleId.NormalizedValue + ".unity3d"] = bundle;
-            assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/Map/" + name, sha1, 0u, bundle.Length, sha1,
-                new List<ResourceId>(), new List<ResourceId> { "Map" }));
-            assets.AddEntry(new AssetInfoResourceDatabaseEntry(name, 1, sourcePath, sha1, bundleId));
+            this.AddBundle(assets, content, bundleId, "Assets/Map/" + name, "Map", bundle, (name, sourcePath));
         }
 
         /// <summary>
@@ -281,15 +264,22 @@ namespace StandIns
                 }
                 bundle = archive.ToArray();
             }
+            this.AddBundle(assets, content, bundleId, "Assets/Map/Terrain", "Map", bundle, chunks.ToArray());
+        }
+
+        /// <summary>A bundle served under the content address and listed in the asset database with the assets it holds.</summary>
+        private void AddBundle(ResourceDatabase assets, string content, ResourceId bundleId, string bundlePath, string group, byte[] bundle,
+            params (string name, string sourcePath)[] contents)
+        {
             string sha1;
             using (SHA1 hash = SHA1.Create())
             {
                 sha1 = string.Concat(hash.ComputeHash(bundle).Select(b => b.ToString("x2")));
             }
             this.files[content + bundleId.NormalizedValue + ".unity3d"] = bundle;
-            assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, "Assets/Map/Terrain", sha1, 0u, bundle.Length, sha1,
-                new List<ResourceId>(), new List<ResourceId> { "Map" }));
-            foreach (var (name, sourcePath) in chunks)
+            assets.AddEntry(new AssetBundleResourceDatabaseEntry(bundleId, 1, bundlePath, sha1, 0u, bundle.Length, sha1,
+                new List<ResourceId>(), new List<ResourceId> { group }));
+            foreach (var (name, sourcePath) in contents)
             {
                 assets.AddEntry(new AssetInfoResourceDatabaseEntry(name, 1, sourcePath, sha1, bundleId));
             }
