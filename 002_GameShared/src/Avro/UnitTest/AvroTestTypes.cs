@@ -92,11 +92,11 @@ namespace Avro.UnitTest
 			}
 			else
 			{
-				// testString is dereferenced, so calling this on an object whose testString is
-				// null throws.
+				// testString is compared with the static string.Equals, so a null testString
+				// compares without throwing.
 				return
 					testValue == other.testValue &&
-					testString.Equals(other.testString);
+					string.Equals(testString, other.testString);
 			}
 		}
 
@@ -503,6 +503,7 @@ namespace Avro.UnitTest
 			if (!Int32.TryParse(values[2], out t.orient.x)) return false;
 			if (!Int32.TryParse(values[3], out t.orient.y)) return false;
 
+			t.highResPosition = ConvertCellToHighResInCenter(t.position);
 			return true;
 		}
 
@@ -520,8 +521,7 @@ namespace Avro.UnitTest
 
             SimTransform other = (SimTransform)obj;
 
-			// All three Vector2Int values must match, so two transforms with the same position and
-			// orient differ if one was built by FromString, which leaves highResPosition at (0,0).
+			// All three Vector2Int values must match.
 			return position == other.position &&
 				orient == other.orient &&
 				highResPosition == other.highResPosition;
@@ -641,12 +641,12 @@ namespace Avro.UnitTest
 			}
 			else
 			{
-				// stringValue is dereferenced, so a null stringValue on this side throws.
+				// stringValue is compared with the static string.Equals, so a null stringValue does not throw.
 				return
 					firstInt == other.firstInt &&
 					secondInt == other.secondInt &&
 					thirdInt == other.thirdInt &&
-					stringValue.Equals(other.stringValue);
+					string.Equals(stringValue, other.stringValue);
 			}
 		}
 
