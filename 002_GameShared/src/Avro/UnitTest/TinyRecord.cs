@@ -68,7 +68,7 @@ namespace Avro.UnitTest
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return m_value.GetHashCode();
         }
 	}
 }
