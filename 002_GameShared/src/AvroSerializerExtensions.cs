@@ -153,9 +153,8 @@ namespace GameShared
             {
                 throw new Exception(string.Format("Expected our first token to be '[', got '{0}' instead.", openingToken));
             }
-            // The closing bracket is never consumed, and writerSchema is not passed on, so the
-            // record's own schema is always used.
-            DeserializeFromNormalJson(objectToRead, dataStream);
+            // The closing bracket is never consumed.
+            DeserializeFromNormalJson(objectToRead, dataStream, writerSchema);
         }
 
         public static void WriteToFile(string fileName, byte[] data)
