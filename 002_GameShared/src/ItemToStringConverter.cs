@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 
 namespace GameShared
 {
@@ -22,13 +23,13 @@ namespace GameShared
             if (objectType == typeof(long))
                 return Int64.Parse(value);
             else if (objectType == typeof(double))
-                return Double.Parse(value);
+                return Double.Parse(value, CultureInfo.InvariantCulture);
             else if (objectType == typeof(string))
                 return value;
             else if (objectType == typeof(int))
                 return Int32.Parse(value);
             else if (objectType == typeof(float))
-                return Single.Parse(value);
+                return Single.Parse(value, CultureInfo.InvariantCulture);
 
             throw new NotSupportedException();
         }
@@ -38,13 +39,13 @@ namespace GameShared
             if(value is long)
                 writer.WriteValue(((long)value).ToString());
             else if (value is double)
-                writer.WriteValue(((double)value).ToString());
+                writer.WriteValue(((double)value).ToString(CultureInfo.InvariantCulture));
             else if (value is string)
                 writer.WriteValue(((string)value).ToString());
             else if (value is int)
                 writer.WriteValue(((int)value).ToString());
             else if (value is float)
-                writer.WriteValue(((float)value).ToString());
+                writer.WriteValue(((float)value).ToString(CultureInfo.InvariantCulture));
             else
                 throw new NotSupportedException();
         }

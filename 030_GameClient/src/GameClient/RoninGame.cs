@@ -1123,7 +1123,7 @@ namespace GameClient
             float chance = 0;
             // If the entry does not parse, chance stays 0. The clamp then keeps any parsed value
             // inside 0..1, so "2" becomes 1.
-            Single.TryParse(probabilityList[index], out chance);
+            Single.TryParse(probabilityList[index], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out chance);
 
             return Mathf.Clamp(chance, 0, 1);
         }

@@ -10,8 +10,8 @@ namespace GameClient
         {
             // parameters[0] and [1] are the world x and z. The focus point sits at y = 0 and is
             // reached over 1.0 second, and the step finishes once the camera arrives.
-            var x = float.Parse(parameters[0]);
-            var z = float.Parse(parameters[1]);
+            var x = float.Parse(parameters[0], System.Globalization.CultureInfo.InvariantCulture);
+            var z = float.Parse(parameters[1], System.Globalization.CultureInfo.InvariantCulture);
 
             var gameCam = CameraCollectionService.Current.GetActiveCamera<GameCameraDirector>();
             gameCam.AnimationControl.FocusPoint(

@@ -23,9 +23,8 @@ namespace GameClient
         /// <inheritdoc />
         public void Run(string[] parameters, IDependencyRegistration dependencyRegistration, Action finish)
         {
-            // parameters[0] is the delay in seconds, parsed with the current culture, so "1.5"
-            // needs a culture that uses '.' as the decimal separator.
-            var seconds = float.Parse(parameters[0]);
+            // parameters[0] is the delay in seconds, parsed with the invariant culture.
+            var seconds = float.Parse(parameters[0], System.Globalization.CultureInfo.InvariantCulture);
 
             // UI input stays blocked for the whole wait. Cleanup unblocks too, so an interrupted
             // delay doesn't leave the UI locked.
