@@ -50,7 +50,7 @@ namespace GameShared
 		public JsonDecoder(SerializationOptions options)
 		{
 			m_options = options;
-			m_reader = new JsonTextReader(new StreamReader (options.DataStream));
+			m_reader = new JsonTextReader(new StreamReader (options.DataStream)) { DateParseHandling = DateParseHandling.None };
 		}
 
 		protected override void AddDebugMessage(string message, params object[] args)
@@ -252,7 +252,8 @@ namespace GameShared
 		public void ReadFixed (byte[] buffer, int start, int length)
 		{
 			string asString = ReadString ();
-			Encoding.UTF8.GetBytes (asString, 0, length, buffer, start);
+			byte[] bytes = Encoding.UTF8.GetBytes (asString);
+			Array.Copy (bytes, 0, buffer, start, Math.Min (bytes.Length, length));
         }
 
 		public float ReadFloat()
