@@ -2,6 +2,7 @@ namespace GameShared.Map
 {
   using Newtonsoft.Json;
   using System;
+  using System.Globalization;
   
   [JsonConverter(typeof(MapCoordJsonConverter))]
   public struct MapCoord : IEquatable<MapCoord>, IEquatable<object>
@@ -83,11 +84,11 @@ namespace GameShared.Map
     /// </summary>
     public override string ToString()
     {
-      return string.Format("{0:G9}, {1:G9}", this._x, this._y);
+      return string.Format(CultureInfo.InvariantCulture, "{0:G9}, {1:G9}", this._x, this._y);
     }
 
     /// <summary>
-    /// Expects "x, y" as written by ToString. Parsing uses the current culture, and input with
+    /// Expects "x, y" as written by ToString. Parsing uses the invariant culture, and input with
     /// fewer than two parts throws.
     /// </summary>
     public static explicit operator MapCoord(string source)
@@ -95,8 +96,8 @@ namespace GameShared.Map
       string[] coordString;
       float x, y;
       coordString = source.Split(new char[] { ',' });
-      x = float.Parse(coordString[0]);
-      y = float.Parse(coordString[1]);
+      x = float.Parse(coordString[0], CultureInfo.InvariantCulture);
+      y = float.Parse(coordString[1], CultureInfo.InvariantCulture);
       return new MapCoord(x, y);
     }
   }
