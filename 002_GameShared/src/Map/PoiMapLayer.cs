@@ -80,11 +80,12 @@ namespace GameShared.Map
             {
                 lock (m_lock)
                 {
-                    if (m_loadingPromise == null)
+                    promise = m_loadingPromise;
+                    if (promise == null)
                     {
                         Stream inputStream = null;
 
-                        m_loadingPromise = m_inputLocator.GetInputStream(m_scheduler, Filename)
+                        promise = m_loadingPromise = m_inputLocator.GetInputStream(m_scheduler, Filename)
                             .ThenWaitFor(stream =>
                             {
                                 inputStream = stream;
@@ -113,7 +114,6 @@ namespace GameShared.Map
                             .ToTypeless();
                     }
                 }
-                promise = m_loadingPromise;
             }
 
             return promise;
