@@ -26,7 +26,9 @@ namespace GameShared.Map
         {
             JObject treeObject = JObject.Load(reader);
             
-            Type treeType = GetType(treeObject);
+            Type treeType = GetType(treeObject, objectType);
+            if (treeType == null || !objectType.IsAssignableFrom(treeType))
+                throw new JsonSerializationException("Stored tree type does not match the expected type.");
             int count = GetCount(treeObject);
 
             // The tree type needs a parameterless constructor, public or otherwise reachable by
@@ -49,10 +51,12 @@ namespace GameShared.Map
             return treeObj;
         }
 
-        private Type GetType(JObject treeObject)
+        private Type GetType(JObject treeObject, Type objectType)
         {
             string typeName = treeObject[TYPE_PROPERTY_NAME].ToObject<string>();
-            return Type.GetType(typeName);
+            // The stored name carries no assembly, so the expected type is taken when the name is
+            // its own; Type.GetType alone finds only types of this assembly and the core library.
+            return typeName == objectType.ToString() ? objectType : Type.GetType(typeName);
         }
 
         private int GetCount(JObject treeObject)
