@@ -680,9 +680,9 @@ namespace GameShared.Map
                     continue;
                 }
 
-                // Below the first level, this switches to the overlap search, so deeper leaves
-                // only need to intersect the area.
-                if (((RStarTreeNode)child).FindDataInAreaRecursive(area, dataGetter, results))
+                // Below the first level, the same containment search runs, so deeper leaves
+                // must also contain the area.
+                if (((RStarTreeNode)child).FindFullyContainedDataInAreaRecursive(area, dataGetter, results))
                 {
                     anyFound = true;
                 }
