@@ -42,7 +42,7 @@ namespace GameShared.Map {
         }
         
         /// <summary>
-        /// The hash is computed once in the constructor; SetPosition and the InstanceID and
+        /// The hash is computed in the constructor and in SetPosition; the InstanceID and
         /// IsOverride setters change fields without updating it, so equal tiles can hash
         /// differently.
         /// </summary>
@@ -86,6 +86,13 @@ namespace GameShared.Map {
         public void SetPosition(MapCoord pos)
         {
             rect = new MapRect(pos, 1, 1);
+            hashCode = (
+                _terrainType.GetHashCode() ^
+                InstanceID.GetHashCode() ^
+                rect.GetHashCode() ^
+                (displayTile != null ? displayTile.GetHashCode() : 0) ^
+                IsOverride.GetHashCode()
+            );
         }
 
         public SerializableTerrainTile(TerrainType type, MapCoord position) :
