@@ -72,12 +72,12 @@ namespace GameShared.Map
         {
             // Rounds up so a partial chunk at the edge counts. MaxCoords.y 100 with chunk height
             // 32 gives 4.
-            return (int)Math.Ceiling((double)(this.MaxCoords.y / this.GetChunkSize().y));
+            return (int)Math.Ceiling((double)((this.MaxCoords.y + 1f) / this.GetChunkSize().y));
         }
 
         public int GetNumChunksWide()
         {
-            return (int)Math.Ceiling((double)(this.MaxCoords.x / this.GetChunkSize().x));
+            return (int)Math.Ceiling((double)((this.MaxCoords.x + 1f) / this.GetChunkSize().x));
         }
 
         #endregion
