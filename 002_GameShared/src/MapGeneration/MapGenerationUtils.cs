@@ -125,8 +125,12 @@ namespace GameShared.MapGeneration
             // Blocks until the query ends and throws if it failed.
             promise.Wait().ThrowIfFailed();
             var tileEnumerator = promise.Result.GetEnumerator();
-            // The first object found is taken as the tile; the result of MoveNext is not checked.
-            tileEnumerator.MoveNext();
+            // The first object found is taken as the tile; no object counts as missing.
+            if (!tileEnumerator.MoveNext())
+            {
+                tile = SerializableTerrainTile.Empty;
+                return false;
+            }
             tile = (SerializableTerrainTile)tileEnumerator.Current;
             return true;
         }
