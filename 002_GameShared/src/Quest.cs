@@ -157,18 +157,16 @@ namespace GameShared
                                 ec.Add(string.Format("Invalid category [{0}] provided for quest [{1}]", Category.Name, DID.Name));
 	                        }
 
-			// Enum.Parse throws on a name that is not relative or absolute, and on a null value,
-			// rather than returning null.
-			if (Enum.Parse(typeof(QuestStartingPoint), StartingPoint) == null)	
+			// Only the names relative and absolute are accepted; a null or empty value is
+			// reported as invalid.
+			if (string.IsNullOrEmpty(StartingPoint) || !Enum.IsDefined(typeof(QuestStartingPoint), StartingPoint))
                         {
                                 ec.Add(string.Format("Invalid Starting Point [{0}] provided for quest [{1}]", StartingPoint, DID.Name));
                         }
 
-                        // TryParse writes 0 on failure, so -1 is only seen when the goal text is
-                        // literally -1; unparsable text passes as 0.
+                        // Unparsable goal text and a goal of -1 are both reported as invalid.
                         int statGoal = -1;
-                        Int32.TryParse(StatGoal, out statGoal);
-                        if (-1 == statGoal)
+                        if (!Int32.TryParse(StatGoal, out statGoal) || -1 == statGoal)
                         {
                                 ec.Add(string.Format("Invalid Stat Goal [{0}] provided for quest [{1}]", StatGoal, DID.Name));
                         }
