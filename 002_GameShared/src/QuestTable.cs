@@ -57,8 +57,8 @@ namespace GameShared
                 private void InnerLoop(ErrorCollector ec, List<DataID> quests, Quest quest, int index)
 		{
 			int innerIndex = index + 1;
-			// PrerequisiteQuests must be non-null here, unlike the null check above.
-			if (quest.PrerequisiteQuests.Count <= 0)
+			// PrerequisiteQuests may be null here, as in the null check above.
+			if (quest.PrerequisiteQuests == null || quest.PrerequisiteQuests.Count <= 0)
 			{
 				return;
 			}
@@ -80,10 +80,11 @@ namespace GameShared
                                        break;
                                }
                                quests.Add(id);
-                               // Indexer throws for a prerequisite not in the table, even though
-                               // the check above only logged it.
-                               Quest q = Objects[id];
-                               InnerLoop(ec, quests, q, innerIndex);
+                               // A prerequisite not in the table was already logged above and
+                               // is not followed further.
+                               Quest q = Get(id);
+                               if (q != null)
+                                       InnerLoop(ec, quests, q, innerIndex);
                        }
                }       
        }

@@ -519,7 +519,7 @@ namespace GameClient
         private void ConfigureValuesForMeta(QuestResponseObject questObject)
         {
             int previousTierTargetValue = 0;
-            if (this.QuestData.PrerequisiteQuests.Count > 0)
+            if (this.QuestData.PrerequisiteQuests != null && this.QuestData.PrerequisiteQuests.Count > 0)
             {
                 GameShared.Quest prereqQuestData = StaticDataProvider.Get<QuestTable>().Get(this.QuestData.PrerequisiteQuests[0]);
                 // int.Parse throws if the prerequisite's StatGoal is not a whole number.
