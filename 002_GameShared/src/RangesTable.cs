@@ -53,7 +53,7 @@ namespace GameShared
                     Dictionary<int, float> ranges = new Dictionary<int, float>();
                     
                     // then go through all columns
-                    for (int c = COLUMN_DATA_START; c < colCount-1; c++)
+                    for (int c = COLUMN_DATA_START; c < colCount; c++)
                     {
                         // Column keys come from row 1 and must parse as integers; a blank key
                         // skips its column.
