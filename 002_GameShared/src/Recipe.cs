@@ -64,14 +64,14 @@ namespace GameShared
                 ec.Add(string.Format("[{0}] is not in the equipment bag", DID.Name));
 			}
 
-			// Materials stays null when the item and cost column counts differ, so reading Count
-			// here would throw for such a recipe.
-			if (Materials.Count <= 0)
+			// Materials stays null when the item and cost column counts differ, so it is checked
+			// for null before Count is read.
+			if (Materials == null || Materials.Count <= 0)
 			{
 				ec.Add("Recipe has no material requirements");
 			}
 
-			for (int i = 0, count = Materials.Count; i < count; ++i)
+			for (int i = 0, count = Materials == null ? 0 : Materials.Count; i < count; ++i)
 			{
 				ItemQuantity material = Materials[i];
 
