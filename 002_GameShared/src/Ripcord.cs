@@ -84,8 +84,7 @@ namespace GameShared
 				// testing of getting requirement ripcords
 				foreach (DataID reqR in r.RequiredRipcords)
 				{
-					// This only reports a missing ripcord. The cycle search below indexes Objects
-					// directly, and an unknown ID would throw there.
+					// This only reports a missing ripcord. The cycle search below skips unknown IDs.
 					if (this.Get(reqR) == null)
 					{
 						ec.Add(string.Format("Attempted to get required ripcord {0} for ripcord {1} but was not found", reqR.Name, r.DID.Name));
@@ -152,7 +151,11 @@ namespace GameShared
 
 				ripcords.Add(reqR);
 
-				Ripcord newRipcord = Objects[reqR];
+				Ripcord newRipcord = this.Get(reqR);
+				if (newRipcord == null)
+				{
+					continue;
+				}
 
 				InnerLoop(ec, ripcords, newRipcord, newIndex);
 			}
