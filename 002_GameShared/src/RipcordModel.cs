@@ -80,15 +80,14 @@ namespace GameShared
         /// <param name="overrides">The overrides.</param>
         public void UpdateRipcordOverrides(IRipcordCollection overrides)
         {
-            // Overrides are only added, never cleared; Add throws on a key that already exists,
-            // and the catch then drops the rest of the batch while keeping the entries added
-            // before it.
+            // Overrides are only added or replaced, never cleared; if an entry fails, the catch
+            // drops the rest of the batch while keeping the entries applied before it.
             if (overrides == null || overrides.ripcords == null) { return; }
             try
             {
                 foreach (var kvp in overrides.ripcords)
                 {
-                    overrideMapping.Add(DataID.GetOrCreate(kvp.Key), kvp.Value);
+                    overrideMapping[DataID.GetOrCreate(kvp.Key)] = kvp.Value;
                 }
             }
             catch

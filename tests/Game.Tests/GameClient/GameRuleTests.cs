@@ -93,6 +93,27 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
+        public void A_later_ripcord_override_from_the_server_replaces_the_earlier_one()
+        {
+            using (var game = new GameHarness())
+            {
+                game.EnableRipcords("ripcord_Rally");
+                var rally = DataID.GetOrCreate("ripcord_Rally");
+                var ripcords = game.Get<RipcordModel>();
+                // Each game load fetches the overrides and hands them to the model (RoninGame.LoadGame).
+                foreach (bool enabled in new[] { false, true })
+                {
+                    game.Server.Handler = r => (200, new JObject { ["overrides"] = new JObject { [rally.ID.ToString()] = enabled } }.ToString());
+                    var overrides = game.Get<RipcordServiceClient.RipcordService>().GetRipcordOverridesDeferred().Settle();
+
+                    ripcords.UpdateRipcordOverrides(overrides.Result);
+
+                    Assert.Equal(enabled, ripcords.IsRipcordEnabledForCurrentEnvironment(rally));
+                }
+            }
+        }
+
+        [Fact]
         public void Kingdom_chat_event_from_the_feed_adds_an_entry_to_the_chat_model()
         {
             using (var game = new GameHarness(services =>
