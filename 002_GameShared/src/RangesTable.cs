@@ -57,13 +57,13 @@ namespace GameShared
                     {
                         // Column keys come from row 1 and must parse as integers; a blank key
                         // skips its column.
-                        if (data[1, c] == null)
+                        if (data[0, c] == null)
                         {
                             continue;
                         }
                         
                         // A blank or non-numeric cell under a key throws, as does a repeated key.
-                        ranges.Add(int.Parse(data[1, c]), float.Parse(data[r, c]));
+                        ranges.Add(int.Parse(data[0, c]), float.Parse(data[r, c]));
                     }
                     
                     // A repeated depth throws, even across worksheets.

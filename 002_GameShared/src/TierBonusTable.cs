@@ -52,16 +52,16 @@ namespace GameShared
                     Dictionary<int, float> ranges = new Dictionary<int, float>();
                     
                     // then go through all columns
-                    for (int c = COLUMN_DATA_START; c < colCount-1; c++)
+                    for (int c = COLUMN_DATA_START; c < colCount; c++)
                     {
                         // A blank key in row 1 skips the whole column.
-                        if (data[1, c] == null)
+                        if (data[0, c] == null)
                         {
                             continue;
                         }
                         
                         // Keys and values must parse; a repeated key throws.
-                        ranges.Add(int.Parse(data[1, c]), float.Parse(data[r, c]));
+                        ranges.Add(int.Parse(data[0, c]), float.Parse(data[r, c]));
                     }
                     
                     // A repeated tier throws, even across worksheets.
