@@ -328,9 +328,8 @@ namespace GameShared
 		public TutorialSequence FindMoreUpToDateSequence(TutorialSequence outdatedSequence)
 		{
 			// Returns the first sequence whose UpdatingSequence names this one. It returns null
-			// early when this one has none set itself, so a newer sequence is found only if the
-			// old sequence also sets that field.
-			if (outdatedSequence.UpdatingSequence == DataID.Invalid)
+			// early when this one has no valid ID, since nothing can name it then.
+			if (outdatedSequence.DID == DataID.Invalid)
 				return null;
 
 			foreach (TutorialSequence sequence in Values)
