@@ -273,6 +273,7 @@ namespace GameShared
 			}
 			else
 			{
+				CompleteModule();
 				Reevaluate();
 			}
 		}

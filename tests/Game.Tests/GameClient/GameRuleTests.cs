@@ -114,6 +114,39 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
+        public void A_tutorial_module_without_stages_is_completed_once_and_not_played_again()
+        {
+            using (var game = new GameHarness(services =>
+            {
+                // As RoninGame.ConfigureServices registers them.
+                services.AddSingleton<TutorialService>();
+                services.AddSingleton<global::GameClient.Tutorial.TutorialLogicInjection>();
+                services.AddProxy<global::GameShared.ClientLogic.IConditionGameLogicLocator, global::GameClient.Tutorial.TutorialLogicInjection>();
+            }))
+            using (var modes = new global::GameClient.GameModeManager())
+            {
+                // One module whose only row is a condition that stays met (the game starts in the Loading mode).
+                game.LoadStaticRow<TutorialSequenceTable_V2>("tutorial_Empty", ",\"Priority\":1,\"Version\":1");
+                game.LoadStaticData<TutorialDataTable>(JsonConvert.SerializeObject(new
+                {
+                    values = new[]
+                    {
+                        new TutorialData { SequenceID = DataID.GetOrCreate("tutorial_Empty"), ModuleID = DataID.GetOrCreate("tutorial_Empty_Module"),
+                            Type = TutorialData.DataType.Condition, SubTypeString = "CurrentGameMode", Parameters = new List<string> { "Loading" } },
+                    },
+                }));
+                var tutorials = game.Get<TutorialService>();
+                var completed = new List<int>();
+                tutorials.OnModuleCompleted += (sequence, index) => completed.Add(index);
+
+                tutorials.Evaluate();
+
+                Assert.Equal(new[] { 0 }, completed);
+                Assert.False(tutorials.IsInProgress());
+            }
+        }
+
+        [Fact]
         public void Kingdom_chat_event_from_the_feed_adds_an_entry_to_the_chat_model()
         {
             using (var game = new GameHarness(services =>
