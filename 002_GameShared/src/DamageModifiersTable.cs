@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 using GameShared.Combat;
@@ -72,7 +73,7 @@ namespace GameShared
                         CombatClass depth = (CombatClass)System.Enum.Parse(typeof(CombatClass), data[0, c].Trim(), true);
                         // A repeated class header in row 0 throws on Add, and so does a blank data
                         // cell under a named header.
-                        ranges.Add(depth, float.Parse(data[r, c]));
+                        ranges.Add(depth, float.Parse(data[r, c], CultureInfo.InvariantCulture));
                     }
                     
                     // Ids are unique across every worksheet given; a repeated id throws.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using GameShared.Map;
 using Newtonsoft.Json;
 
@@ -110,8 +111,8 @@ namespace GameShared {
 
             if(!validData) {
                 // The box is built from offset X, offset Y, size X, size Y in that order;
-                // float.Parse uses the current culture and throws on text that is not a number.
-                InteractableBox = new MapRect(float.Parse(offsetXStr), float.Parse(offsetYStr), float.Parse(sizeXStr), float.Parse(sizeYStr));
+                // float.Parse uses the invariant culture and throws on text that is not a number.
+                InteractableBox = new MapRect(float.Parse(offsetXStr, CultureInfo.InvariantCulture), float.Parse(offsetYStr, CultureInfo.InvariantCulture), float.Parse(sizeXStr, CultureInfo.InvariantCulture), float.Parse(sizeYStr, CultureInfo.InvariantCulture));
             }
         }
 

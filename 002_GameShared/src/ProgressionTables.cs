@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Globalization;
 using Newtonsoft.Json;
 using Turbine;
 using Turbine.Collections;
@@ -452,7 +453,7 @@ namespace GameShared
                 T outputValue;
                 try
                 {
-                    outputValue = (T)System.Convert.ChangeType(outputString, typeof(T));
+                    outputValue = (T)System.Convert.ChangeType(outputString, typeof(T), CultureInfo.InvariantCulture);
                 }
                 catch (System.Exception e)
                 {
@@ -684,12 +685,12 @@ namespace GameShared
                         System.Type undType = System.Nullable.GetUnderlyingType(typeDesired);
                         if (undType == null)
                         {
-                            outputObj = System.Convert.ChangeType(inputString, typeDesired);
+                            outputObj = System.Convert.ChangeType(inputString, typeDesired, CultureInfo.InvariantCulture);
                         }
                         else
                         {
                             if(!string.IsNullOrEmpty(inputString))
-                                outputObj = System.Convert.ChangeType(inputString, undType);
+                                outputObj = System.Convert.ChangeType(inputString, undType, CultureInfo.InvariantCulture);
                         }
                     }
                 }

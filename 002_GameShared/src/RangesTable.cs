@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 
@@ -63,7 +64,7 @@ namespace GameShared
                         }
                         
                         // A blank or non-numeric cell under a key throws, as does a repeated key.
-                        ranges.Add(int.Parse(data[0, c]), float.Parse(data[r, c]));
+                        ranges.Add(int.Parse(data[0, c]), float.Parse(data[r, c], CultureInfo.InvariantCulture));
                     }
                     
                     // A repeated depth throws, even across worksheets.

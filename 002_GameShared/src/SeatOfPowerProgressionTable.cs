@@ -2,6 +2,7 @@ using System;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 
 namespace GameShared
 {
@@ -110,7 +111,7 @@ namespace GameShared
                 } else
                 {
                     double val;
-                    if (!double.TryParse(vals[i], out val))
+                    if (!double.TryParse(vals[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val))
                     {
                         ec.Add(string.Format("Error with row {0}, with pair {1} of {2}: unable to read value {3} for name {4}", sopName, i + 1, type, vals[i], names[i]));
                     }

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 
 namespace GameShared
 {
@@ -98,7 +99,7 @@ namespace GameShared
 					continue;
 				}
                 double buffValue;
-				if (!double.TryParse(propertyValueStrs[i], out buffValue))
+				if (!double.TryParse(propertyValueStrs[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out buffValue))
 				{
                     string valueColumn = valueHeaders.Replace(@"\d+", String.Format("{0}", i + 1));
                     ec.Add(string.Format("Invalid buff value [{0}] for property [{1}] for {2}", propertyValueStrs[i], propertyName, valueColumn));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 
@@ -61,7 +62,7 @@ namespace GameShared
                         }
                         
                         // Keys and values must parse; a repeated key throws.
-                        ranges.Add(int.Parse(data[0, c]), float.Parse(data[r, c]));
+                        ranges.Add(int.Parse(data[0, c]), float.Parse(data[r, c], CultureInfo.InvariantCulture));
                     }
                     
                     // A repeated tier throws, even across worksheets.

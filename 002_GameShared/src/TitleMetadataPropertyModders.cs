@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace GameShared
@@ -101,7 +102,7 @@ namespace GameShared
 					}
 					
 					double value;
-					if (!double.TryParse(rawVals[i], out value))
+					if (!double.TryParse(rawVals[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
 					{
 						var match = valueHeaders.Replace(@"\d+", string.Format("{0}",i+1));
 						ec.Add(string.Format("Invalid buff value [{0}] for property [{1}] for {2}", rawVals[i], rawProp, match));

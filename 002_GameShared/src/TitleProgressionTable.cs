@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace GameShared
@@ -98,7 +99,7 @@ namespace GameShared
 					continue;
 				}
 				double value;
-				if (!double.TryParse(valueStr, out value))
+				if (!double.TryParse(valueStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
 				{
 					ec.Add(string.Format("Error with row {0}, with pair {1}: unable to read value {2} for name {3}", titleName, i + 1, valueStr, name));
 					continue;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 namespace GameShared
 {
@@ -166,7 +167,7 @@ namespace GameShared
 		public float GetFloat(string i_key, float i_default = 0)
 		{
 			string str = this[i_key];
-			return (str == null) ? i_default : float.Parse (str);
+			return (str == null) ? i_default : float.Parse (str, CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
@@ -175,7 +176,7 @@ namespace GameShared
 		public double GetDouble(string i_key, float i_default = 0)
 		{
 			string str = this[i_key];
-			return (str == null) ? i_default : Double.Parse (str);
+			return (str == null) ? i_default : Double.Parse (str, CultureInfo.InvariantCulture);
 		}
 
 		public DataID GetDataID(string i_key)
@@ -264,7 +265,7 @@ namespace GameShared
 			var result = new List<T>(collection.Count);
 			foreach (var value in collection)
 			{
-				result.Add(value != null ? (T) Convert.ChangeType(value, typeof(T)) : default(T));
+				result.Add(value != null ? (T) Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture) : default(T));
 			}
 			return result;
 		}

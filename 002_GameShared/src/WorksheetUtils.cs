@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using Turbine;
 
 
@@ -305,14 +306,14 @@ namespace GameShared
 
                         if (nullableUnderlyingType == null) //this is the normal case
                         {
-                            // Convert.ChangeType uses the current culture, so "1.5" parses
-                            // differently under a comma-decimal locale.
-                            outObject = Convert.ChangeType(inputString, typeDesired);
+                            // Parsed with the invariant culture, so "1.5" reads the same
+                            // under any locale.
+                            outObject = Convert.ChangeType(inputString, typeDesired, CultureInfo.InvariantCulture);
 
                         }
                         else if (!string.IsNullOrEmpty(inputString))
                         {
-                            outObject = Convert.ChangeType(inputString, nullableUnderlyingType);
+                            outObject = Convert.ChangeType(inputString, nullableUnderlyingType, CultureInfo.InvariantCulture);
                         }
                     }
                 }
