@@ -500,10 +500,12 @@ namespace FeedServiceClient
 						{
 							lock (keyValue.Value)
 							{
-								// A subscriber on several channels of the feed is added once per
-								// channel, so it gets OnDisconnect and a resubscribe once for
-								// each.
-								subscribers.AddRange(keyValue.Value);
+								// A subscriber on several channels of the feed is added only
+								// once, so it gets a single OnDisconnect and resubscribe.
+								foreach (var channelSubscriber in keyValue.Value)
+								{
+									if (!subscribers.Contains(channelSubscriber)) subscribers.Add(channelSubscriber);
+								}
 							}
 							disconnectedChannels.Add(keyValue.Key);
 						}
@@ -521,6 +523,15 @@ namespace FeedServiceClient
 				foreach (var channel in disconnectedChannels)
 				{
 					subscribersByChannel.Remove(channel);
+				}
+			}
+
+			// Each successful resubscribe adds the subscriber back to currentSubscribers.
+			lock (currentSubscribers)
+			{
+				foreach (var subscriber in subscribers)
+				{
+					currentSubscribers.Remove(subscriber);
 				}
 			}
 

@@ -138,5 +138,64 @@ namespace Game.Tests.ServiceClients
             Assert.Equal("hello", received.TranslatedMessages["en"]);
             Assert.Equal(7, received.Id);
         }
+
+        [Fact]
+        public void A_feed_disconnect_resubscribes_a_subscriber_on_two_of_its_channels_once_and_events_arrive_once()
+        {
+            Guid feedId = Guid.NewGuid();
+            // The chat service acknowledges each subscription on two categories of one feed, so the
+            // subscriber listens on two channels of that feed.
+            chatServer.Handler = request =>
+            {
+                string commandId = request.Query.Substring(request.Query.IndexOf("command_id=") + "command_id=".Length);
+                feedServer.Push(new JObject
+                {
+                    ["type"] = "subscribe",
+                    ["feed_id"] = feedId.ToString(),
+                    ["categories"] = new JArray("chat", "system"),
+                    ["data"] = new JObject { ["command_id"] = commandId },
+                });
+                return (204, null);
+            };
+            var feed = services.Get<FeedService>();
+            Assert.True(feed.EnsureConnectedDeferred().Settle().IsSucceeded);
+            var subscriber = new KingdomChatTestSubscriber(services.Get<ChatService>(), new ImmediateUnityTaskScheduler(), services.Get<ILogManager>());
+            int delivered = 0;
+            subscriber.AddListener<ChatEvent>("chat", (s, e) => Interlocked.Increment(ref delivered));
+            Assert.True(feed.SubscribeDeferred(subscriber).Settle().IsSucceeded);
+            Assert.True(SpinWait.SpinUntil(() => subscriber.IsSubscribed, TimeSpan.FromSeconds(10)));
+
+            // The server drops the feed; the subscriber is resubscribed once (a second request
+            // is waited for a second at most) and is subscribed again.
+            feedServer.Push(new JObject
+            {
+                ["type"] = "disconnect",
+                ["data"] = new JObject { ["feeds"] = new JArray(feedId.ToString()) },
+            });
+            Assert.True(SpinWait.SpinUntil(() => chatServer.Requests.Count >= 2, TimeSpan.FromSeconds(10)));
+            SpinWait.SpinUntil(() => chatServer.Requests.Count > 2, TimeSpan.FromSeconds(1));
+            Assert.True(SpinWait.SpinUntil(() => subscriber.IsSubscribed, TimeSpan.FromSeconds(10)));
+
+            feedServer.Push(new JObject
+            {
+                ["feed_id"] = feedId.ToString(),
+                ["category"] = "chat",
+                ["event_id"] = 8,
+                ["created"] = "2020-01-02T03:04:05Z",
+                ["data"] = new JObject
+                {
+                    ["type"] = "chat",
+                    ["sender"] = Guid.NewGuid().ToString(),
+                    ["lang"] = "en",
+                    ["message"] = new JObject { ["en"] = new JObject { ["clean"] = "hello again" } },
+                },
+            });
+
+            // The event reaches the subscriber once, not once per resubscribe.
+            Assert.True(SpinWait.SpinUntil(() => delivered > 0, TimeSpan.FromSeconds(10)));
+            SpinWait.SpinUntil(() => delivered > 1, TimeSpan.FromSeconds(1));
+            Assert.Equal(2, chatServer.Requests.Count);
+            Assert.Equal(1, delivered);
+        }
     }
 }
