@@ -108,6 +108,7 @@ namespace FeedServiceClient
         protected override void OnDisposed()
         {
             base.OnDisposed();
+            AccountService.PlayerIdChanged -= OnPlayerIdChanged;
             DetachWebSocket();
             subscriptionStore.Clear();
             Current = null;
@@ -467,7 +468,8 @@ namespace FeedServiceClient
             // The handler is registered before the send so that a fast reply still finds it. The
             // command ID must be unique among pending commands, because Add throws on a duplicate
             // key.
-            pendingResponseHandlers.Add(feedCommand.CommandID, feedCommandResponseHandler);
+            lock (pendingResponseHandlers)
+                pendingResponseHandlers.Add(feedCommand.CommandID, feedCommandResponseHandler);
 
             // The returned promise settles only after both the socket send and the reply handling
             // finish. A send that succeeds still waits for the server's reply.
@@ -522,6 +524,7 @@ namespace FeedServiceClient
             // multi-feed handlers are registered there under the subscribe command ID rather than
             // in the ordinary table.
             if (stype == "bulk-subscribe") {
+              lock (pendingBulkResponseHandlers) {
                 if (!pendingBulkResponseHandlers.TryGetValue(commandResponse.CommandID, out responseHandler)) {
                     Log.Error("Got a response for a bulk-subscribe command with ID {0}, but found no matching handler.", commandResponse.CommandID);
                     // Returning true still marks the message as a consumed command reply, so an
@@ -530,11 +533,13 @@ namespace FeedServiceClient
                 }
 
                 pendingBulkResponseHandlers.Remove(commandResponse.CommandID);
+              }
             }
 
             // Every other reply type, including a bulk-subscribe reply with no bulk handler, falls
             // through to the ordinary handler table.
             if (responseHandler == null) {
+              lock (pendingResponseHandlers) {
                 if (!pendingResponseHandlers.TryGetValue(commandResponse.CommandID, out responseHandler)) {
                     Log.Error("Got a response for a command with ID {0}, but found no matching handler.", commandResponse.CommandID);
                     return true;
@@ -543,6 +548,7 @@ namespace FeedServiceClient
                 // Each handler is removed once it is found, so a second reply with the same
                 // command ID finds no handler.
                 pendingResponseHandlers.Remove(commandResponse.CommandID);
+              }
             }
 
             // The handler runs on the Unity scheduler rather than on the socket thread, so
@@ -670,6 +676,7 @@ namespace FeedServiceClient
                     // their handler goes into the separate bulk table.
                     if (subscriber is IMultiNamedFeedSubscriber)
                     {
+                        lock (pendingBulkResponseHandlers)
                         pendingBulkResponseHandlers.Add(id, new CommandResponseHandler(
                             response =>
                             {
@@ -679,6 +686,7 @@ namespace FeedServiceClient
                     }
                     else
                     {
+                        lock (pendingResponseHandlers)
                         pendingResponseHandlers.Add(id, new CommandResponseHandler(
                             response =>
                                 {
@@ -820,6 +828,10 @@ namespace FeedServiceClient
                 {
                     if (!subscriber.RequiresSubscribe)
                     {
+                        lock (subStoreLock)
+                        {
+                            subscriptionStore.Remove(subscriber);
+                        }
                         return Promise.Success;
                     }
 
