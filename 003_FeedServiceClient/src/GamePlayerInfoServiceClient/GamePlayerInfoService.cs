@@ -137,7 +137,7 @@ namespace GamePlayerInfoServiceClient
                     Argument.IsNotNull (sessionToken, "sessionToken");
 
                     SetBannerRequestDeprecated content = new SetBannerRequestDeprecated(desc);
-                    return RestClient.PutDeferred<IRestResponse> (ServiceId, string.Format("v1/player/{0}/banner", sessionToken.PlayerId), content, null, sessionToken.RawToken);
+                    return RestClient.PutDeferred(ServiceId, string.Format("v1/player/{0}/banner", sessionToken.PlayerId), content, null, sessionToken.RawToken);
                 }).CatchCommonErrorsDefault();
         }
 
