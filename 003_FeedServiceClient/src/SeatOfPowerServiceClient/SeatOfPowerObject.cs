@@ -127,6 +127,7 @@ namespace SeatOfPowerServiceClient
 				// in most cases.
 				if(seatsOfPower.Count != seatsOfPowerIDs.Count)
 				{
+					seatsOfPowerIDs = new List<DataID>(seatsOfPower.Count);
 					for(int i = 0; i < seatsOfPower.Count; ++i)
 					{
 						seatsOfPowerIDs.Add(DataIDService.Current.GetDataIDByID(seatsOfPower[i]));
