@@ -88,8 +88,8 @@ namespace ToolsShared.MapGeneration
 
             // The DISTANCE_COST_BIAS_CONSTANT helps to push the object past the threshold, but slows the optimizer
             // with a value that is too high.
-            float xGradient = (2.5f * xDist * ((dist * DISTANCE_COST_BIAS_CONSTANT) - desiredDist)) / dist;
-            float yGradient = (2.5f * yDist * ((dist * DISTANCE_COST_BIAS_CONSTANT) - desiredDist)) / dist;
+            float xGradient = (DISTANCE_COST_BIAS_CONSTANT * xDist) / dist;
+            float yGradient = (DISTANCE_COST_BIAS_CONSTANT * yDist) / dist;
             gradient = new MapCoord(xGradient, yGradient);
             return true;
         }
