@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Turbine;
@@ -58,22 +59,23 @@ namespace ToolsShared.MapGeneration
                 throw new Exception("Error: Could not parse second argument for MonsterLevelNearby. Expected int max level.");
             }
 
-            // float.TryParse uses the current culture, so a '.' decimal depends on the machine
-            // locale. A density written as an empty string also fails here.
-            if (!float.TryParse(idMatch.Groups[3].Value, out minDensity))
+            // float.TryParse uses the invariant culture, so a '.' decimal is read the same on every
+            // machine. A density written as an empty string also fails here.
+            if (!float.TryParse(idMatch.Groups[3].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out minDensity))
             {
                 throw new Exception("Error: Could not parse third argument for MonsterLevelNearby. Expected float min density.");
             }
 
             IList<DataID> monsterList = null;
             // Match any monster parameters
-            if (idMatch.Groups.Count > 4)
+            var monsterCaptures = idMatch.Groups[4].Captures.Cast<Capture>().Where(c => c.Value.Length > 0).ToList();
+            if (monsterCaptures.Count > 0)
             {
                 monsterList = new List<DataID>();
-                foreach (var monsterMatch in idMatch.Groups[4].Captures)
+                foreach (var monsterMatch in monsterCaptures)
                 {
                     Match idParamMatch = monsterRegex.Match(((Capture)monsterMatch).Value);
-                    if (!idMatch.Success)
+                    if (!idParamMatch.Success)
                     {
                         throw new Exception("Error: No monster ID could be parsed out of the Monster list for MonsterLevelNearby. Either remove the extra param, or add a list of monsters.");
                     }
