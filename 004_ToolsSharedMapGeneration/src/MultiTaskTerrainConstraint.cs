@@ -92,8 +92,8 @@ namespace ToolsShared.MapGeneration
                 }
             }
             // Blocks the caller until every region task completes, so results are fully written
-            // when this method returns.
-            Deferred.WhenAll(m_tasks).Wait();
+            // when this method returns, and rethrows any region's failure.
+            Deferred.WhenAll(m_tasks).Wait().ThrowIfFailed();
         }
 		#endregion
     }
