@@ -131,10 +131,10 @@ namespace ToolsShared.MapGeneration
             // unit, rounded up to cover partial tiles.
             placerState.DensityByWorldCoord = new float[(int)Math.Ceiling(inputs.Extents.Width), (int)Math.Ceiling(inputs.Extents.Height)];
             MapCoord regionCoord = new MapCoord();
-            for (float y = inputs.Extents.Min.y; y < Math.Ceiling(inputs.Extents.Max.y); y++)
+            for (float y = inputs.Extents.Min.y; y < inputs.Extents.Min.y + Math.Ceiling(inputs.Extents.Height); y++)
             {
                 regionCoord.y = y;
-                for (float x = inputs.Extents.Min.x; x < Math.Ceiling(inputs.Extents.Max.x); x++)
+                for (float x = inputs.Extents.Min.x; x < inputs.Extents.Min.x + Math.Ceiling(inputs.Extents.Width); x++)
                 {
                     regionCoord.x = x;
                     float desiredDensityAt = DecoGenUtils.ComputeDesiredDensityAt(inputs, regionCoord, allDensityModifiers);
@@ -177,7 +177,7 @@ namespace ToolsShared.MapGeneration
             // This draws a value from 1 to the total open weight, then walks the columns until
             // their cumulative weight reaches it, so columns are chosen in proportion to their
             // open points.
-            int randomNumber = inputs.RandomGenerator.Next(placerState.TotalRemainingWeightX - 1) + 1;
+            int randomNumber = inputs.RandomGenerator.Next(placerState.TotalRemainingWeightX) + 1;
 
             int col;
             // The last column is never subtracted; it is returned whenever the walk runs past all
@@ -197,7 +197,7 @@ namespace ToolsShared.MapGeneration
         {
             // The row is drawn in the same way within the chosen column, counting only available
             // rows.
-            int randomNumber = inputs.RandomGenerator.Next(placerState.RemainingWeightPerColumn[col] - 1) + 1;
+            int randomNumber = inputs.RandomGenerator.Next(placerState.RemainingWeightPerColumn[col]) + 1;
 
             int row;
             for (row = 0; row < placerState.NumDiscretePointsY - 1; row++)
