@@ -277,9 +277,10 @@ namespace Turbine.Collections
 			}
 
 			int near = list.Count - 1;
-			// Each step moves the last element into the hole and drops the last slot, until count
-			// is used up or the two positions meet.
-			while (index < near && count-- > 0)
+			int end = index + count;
+			// Each step moves the last element into the hole and drops the last slot, until every
+			// hole is filled or no element beyond the removed range is left to move.
+			while (index < end && near >= end)
 			{
 				list[index] = list[near];
 				list.RemoveAt(near);
@@ -287,9 +288,9 @@ namespace Turbine.Collections
 				near--;
 			}
 
-			if (count > 0 && index == near)
+			while (index < end && near >= index)
 			{
-				list.RemoveAt(near);
+				list.RemoveAt(near--);
 			}
 		}
 
