@@ -144,13 +144,20 @@ namespace Turbine.Collections
 				TValue existing;
 				
 				// Assigning a value equal to the current one is a no-op and raises no events.
-				if (this.baseDictionary.TryGetValue(key, out existing) && Object.Equals(existing, value))
+				bool found = this.baseDictionary.TryGetValue(key, out existing);
+				if (found && Object.Equals(existing, value))
 					return;
 				
 				this.baseDictionary[key] = value;
 				
-				// A brand-new key is still reported as Replace, with the default value as the old
+				// A brand-new key is reported as Add; an existing key as Replace with the old
 				// item.
+				if (!found)
+				{
+					this.OnCollectionChanged(NotifyCollectionChangedAction.Add, new KeyValuePair<TKey, TValue>(key, value));
+					return;
+				}
+				
 				this.OnCollectionChanged(NotifyCollectionChangedAction.Replace,
 				                         newItem : new KeyValuePair<TKey, TValue>(key, value),
 				                         oldItem : new KeyValuePair<TKey, TValue>(key, existing));
