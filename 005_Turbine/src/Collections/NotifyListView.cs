@@ -201,9 +201,10 @@ namespace Turbine.Collections
             indexMap[i] += count;
           }
 
-          // The source's own event args are forwarded unchanged, because view and source indices
-          // coincide in this case.
-          CollectionChanged?.Invoke(this, e);
+          // The source's own Add event args are forwarded, because view and source indices
+          // coincide in this case; a Move or Replace is reported as an Add of its new items.
+          CollectionChanged?.Invoke(this, e.Action == NotifyCollectionChangedAction.Add ? e
+              : new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.NewItems, e.NewStartingIndex));
           ++collectionVersion;
           return;
         }
@@ -234,9 +235,8 @@ namespace Turbine.Collections
           var changedItems =
               (from io in itemMapOffsets
                select e.NewItems[io]).ToList();
-          // The start index reported here is the source index, which equals the view index only
-          // when nothing before it is filtered.
-          var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, changedItems, e.NewStartingIndex);
+          // The start index reported here is the view index at which the items were inserted.
+          var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, changedItems, insertIndex);
           CollectionChanged?.Invoke(this, args);
           ++collectionVersion;
         }
@@ -279,7 +279,7 @@ namespace Turbine.Collections
             ++collectionVersion;
           }
           var item = Source[sourceIndex];
-          if (nextItemMapEntry != null && ItemComparer.Compare(item, nextItemMapEntry.Item) > 0) {
+          while (nextItemMapEntry != null && ItemComparer.Compare(item, nextItemMapEntry.Item) > 0) {
             indexMap.Insert(index, nextItemMapEntry.SourceIndex);
             ++collectionVersion;
 
@@ -311,7 +311,7 @@ namespace Turbine.Collections
               nextItemMapEntry = null;
             }
 
-            // This skips past the existing entry that was pushed right by the insert.
+            // This keeps index on the existing entry that was pushed right by the insert.
             ++index;
           }
         }
@@ -370,9 +370,9 @@ namespace Turbine.Collections
       for (var index = indexMap.Count - 1; index >= 0; --index) {
         var sourceIndex = indexMap[index];
         if (rangeEnd <= sourceIndex) {
-          // Entries past the range shift down by the removals not yet flushed. The flushed ones
-          // are subtracted from pendingRemovalCount, so earlier entries are not shifted twice.
-          indexMap[index] = sourceIndex - pendingRemovalCount;
+          // Entries past the range shift down by the full removed count, because they index into
+          // the source.
+          indexMap[index] = sourceIndex - e.OldItems.Count;
           ++collectionVersion;
         }
         else if (sourceIndex >= rangeIndex) {
@@ -407,9 +407,26 @@ namespace Turbine.Collections
 
     private void MoveItems(NotifyCollectionChangedEventArgs e)
     {
-      // With a comparer set, the view order does not depend on source positions, so a move changes
-      // nothing visible.
+      // With a comparer set, the view order does not depend on source positions, so a move only
+      // remaps the stored source indices.
       if (ItemComparer != null) {
+        var moveCount = e.OldItems.Count;
+        for (var i = 0; i < indexMap.Count; ++i) {
+          var sourceIndex = indexMap[i];
+          if (sourceIndex >= e.OldStartingIndex && sourceIndex < e.OldStartingIndex + moveCount) {
+            sourceIndex += e.NewStartingIndex - e.OldStartingIndex;
+          }
+          else {
+            if (sourceIndex >= e.OldStartingIndex + moveCount) {
+              sourceIndex -= moveCount;
+            }
+            if (sourceIndex >= e.NewStartingIndex) {
+              sourceIndex += moveCount;
+            }
+          }
+          indexMap[i] = sourceIndex;
+        }
+        ++collectionVersion;
         return;
       }
       RemoveItems(e);
@@ -429,6 +446,7 @@ namespace Turbine.Collections
       indexMap.Clear();
       ++collectionVersion;
       CollectionChanged?.Invoke(this, e);
+      ChangeSource(null, Source);
     }
 
     private void OnSourceClearing(object sender, EventArgs e)
