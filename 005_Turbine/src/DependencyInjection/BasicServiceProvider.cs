@@ -176,13 +176,15 @@ namespace Turbine.DependencyInjection {
 
             // Need to cast to typed enumerable. Use Enumerable.Cast<T> method.
             MethodInfo castMethod;
-            // The cast method cache is read and written outside syncLock.
-            if(!enumerableCastLookup.TryGetValue(type, out castMethod)) {
-                castMethod = typeof(Enumerable).GetTypeInfo()
-                    .GetMethod(nameof(Enumerable.Cast), BindingFlags.Public | BindingFlags.Static)
-                    .MakeGenericMethod(type);
+            // The cast method cache is read and written under syncLock.
+            lock (syncLock) {
+                if(!enumerableCastLookup.TryGetValue(type, out castMethod)) {
+                    castMethod = typeof(Enumerable).GetTypeInfo()
+                        .GetMethod(nameof(Enumerable.Cast), BindingFlags.Public | BindingFlags.Static)
+                        .MakeGenericMethod(type);
 
-                enumerableCastLookup.Add(type, castMethod);
+                    enumerableCastLookup.Add(type, castMethod);
+                }
             }
 
             // Enumerable.Cast<T> wraps the object sequence so it can be used as IEnumerable<T>; a
