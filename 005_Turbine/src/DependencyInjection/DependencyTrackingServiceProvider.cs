@@ -85,9 +85,8 @@ namespace Turbine.DependencyInjection {
                 // The pop happens without a finally, so an exception from the base provider leaves
                 // that set on the thread's stack.
                 var dependencies = currentThreadStack.Pop();
-                if (dependencies.Count > 0) {
-                    // Dictionary.Add throws if another thread has already recorded this type in
-                    // the meantime.
+                if (dependencies.Count > 0 && !this.serviceTypeDependencies.ContainsKey(serviceType)) {
+                    // Another thread may already have recorded this type in the meantime.
                     this.serviceTypeDependencies.Add(serviceType, dependencies);
                 }
             }
