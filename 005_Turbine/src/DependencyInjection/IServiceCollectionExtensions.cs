@@ -84,10 +84,10 @@ namespace Turbine.DependencyInjection
 
         public static IServiceCollection AddTransient(this IServiceCollection serviceCollection, Type targetType, Type implementationType)
         {
-            // Unlike the other overloads, this one calls Activator.CreateInstance directly, so the
-            // implementation type needs a public parameterless constructor and never receives
-            // constructor dependencies.
-            return serviceCollection.Add(targetType, container => Activator.CreateInstance(implementationType),
+            // Like the other overloads, this one calls ActivatorUtils.CreateInstance with the
+            // provider, so the implementation type's constructor parameters can be resolved
+            // from the container.
+            return serviceCollection.Add(targetType, container => ActivatorUtils.CreateInstance(container, implementationType),
                 TransientLifetimeManager.Default, ServiceOptions.None);
         }
 
