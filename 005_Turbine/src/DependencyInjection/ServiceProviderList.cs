@@ -33,7 +33,12 @@ namespace Turbine.DependencyInjection
         {
             if (typeof(IEnumerable).IsAssignableFrom(serviceType))
             {
-                return this.SelectMany(sp => ((IEnumerable)sp.GetService(serviceType) ?? Enumerable.Empty<object>()).OfType<object>());
+                var services = this.SelectMany(sp => ((IEnumerable)sp.GetService(serviceType) ?? Enumerable.Empty<object>()).OfType<object>());
+                if (serviceType.IsGenericType && serviceType.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                {
+                    return typeof(Enumerable).GetMethod(nameof(Enumerable.Cast)).MakeGenericMethod(serviceType.GetGenericArguments()[0]).Invoke(null, new object[] { services });
+                }
+                return services;
             }
 
             // Returns the first non-null result in list order, so earlier providers take
