@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace Turbine.Devices
 {
@@ -87,19 +88,19 @@ namespace Turbine.Devices
 				&& object.Equals(this.AspectRatio, deviceConfiguration.AspectRatio)
 				&& this.PixelDensity == deviceConfiguration.PixelDensity
 				&& this.MappedDeviceConfiguration == deviceConfiguration.MappedDeviceConfiguration
-				&& object.Equals(this.Metrics, deviceConfiguration.Metrics);
+				&& this.Metrics.SequenceEqual(deviceConfiguration.Metrics);
 		}
 
 		public override int GetHashCode()
 		{
 			// Includes OutputPath, which Equals does not compare; Name and AspectRatio must be
-			// non-null here.
+			// non-null here. Metrics adds only its count, as Equals compares its contents.
 			return ((((((((13 * 7) + this.Name.GetHashCode()) * 7)
 				+ (this.OutputPath == null ? 0 : this.OutputPath.GetHashCode())) * 7)
 				+ this.AspectRatio.GetHashCode()) * 7
 				+ this.PixelDensity.GetHashCode()) * 7
 				+ (this.MappedDeviceConfiguration == null ? 0 : this.MappedDeviceConfiguration.GetHashCode())) * 7
-				+ this.Metrics.GetHashCode();
+				+ this.Metrics.Count;
 		}
 
 		public override string ToString()
