@@ -9,7 +9,7 @@ namespace Turbine.Diagnostics
 	{
 		public long ResidentBytes
 		{
-			get { return Process.GetCurrentProcess().PrivateMemorySize64; }
+			get { return Process.GetCurrentProcess().WorkingSet64; }
 		}
 
 		public int SuspendCount
