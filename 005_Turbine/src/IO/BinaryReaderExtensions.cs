@@ -135,7 +135,13 @@ namespace Turbine.IO
 
 		public static object ReadStruct(this BinaryReader reader, Type type)
 		{
-			var bytes = GCHandle.Alloc(reader.ReadBytes(Marshal.SizeOf(type)), GCHandleType.Pinned);
+			var size = Marshal.SizeOf(type);
+			var data = reader.ReadBytes(size);
+			if (data.Length < size)
+			{
+				throw new EndOfStreamException();
+			}
+			var bytes = GCHandle.Alloc(data, GCHandleType.Pinned);
 			var result = Marshal.PtrToStructure(bytes.AddrOfPinnedObject(), type);
 			bytes.Free();
 			return result;
