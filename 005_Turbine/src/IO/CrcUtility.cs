@@ -75,7 +75,7 @@ namespace Turbine.IO
 			using (var stream = new MemoryStream())
 			{
 				stream.WriteStruct(@struct);
-				return Calculate(stream.GetBuffer());
+				return Calculate(stream.ToArray());
 			}
 		}
 
