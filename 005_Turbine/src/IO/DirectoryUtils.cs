@@ -122,7 +122,7 @@ namespace Turbine.IO
 				foreach (var subDirInfo in subDirs.Where(d => directoryFilter == null || directoryFilter(d)))
 				{
 					var destinationDirectory = Path.Combine(destination, subDirInfo.Name);
-					Copy(subDirInfo.FullName, destinationDirectory, recursive, overwrite);
+					Copy(subDirInfo.FullName, destinationDirectory, recursive, overwrite, fileFilter, directoryFilter, preCopyAction);
 				}
 			}
 		}
