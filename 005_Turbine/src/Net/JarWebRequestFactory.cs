@@ -20,9 +20,9 @@ namespace Turbine.Net {
         public new JarWebRequestFactoryOptions Options => (JarWebRequestFactoryOptions)base.Options;
 
         public JarWebRequestFactory(JarWebRequestFactoryOptions options = null)
-            : base(options) {
-            // Options must not be null; they are dereferenced here.
-            this.Logger.Debug("Created with caching {0}.", options.UseCache ? "enabled" : "disabled");
+            : base(options ?? new JarWebRequestFactoryOptions()) {
+            // Default options are used when none are given.
+            this.Logger.Debug("Created with caching {0}.", this.Options.UseCache ? "enabled" : "disabled");
         }
 
         private object archiveCacheLock = new object();
