@@ -127,6 +127,7 @@ namespace Turbine.Net
 
         public bool DeleteCacheEntry(Uri uri)
         {
+            FileUtils.Delete(GetCachedPath(uri) + CacheMetadataExtension, true);
             return FileUtils.Delete(GetCachedPath(uri), true);
         }
 		#endregion
@@ -285,17 +286,30 @@ namespace Turbine.Net
 				DirectoryUtils.EnsureDirectory(Path.GetDirectoryName(cachePath));
 
 				// Write the response stream to the cache file
+				FileStream file;
 				try
 				{
 					// FileMode.Create truncates any older copy; FileShare.None makes a concurrent
 					// writer fail with IOException.
-					using (FileStream file = File.Open(cachePath, FileMode.Create, FileAccess.Write, FileShare.None))
-						stream.StreamTo(file);
+					file = File.Open(cachePath, FileMode.Create, FileAccess.Write, FileShare.None);
 				}
 				catch (IOException)
 				{
 					// This can happen if we're downloading the same file more than once at a time
 					return stream;
+				}
+
+				try
+				{
+					using (file)
+						stream.StreamTo(file);
+				}
+				catch
+				{
+					// A partly written file must not remain beside metadata that marks it valid.
+					File.Delete(cachePath + CacheMetadataExtension);
+					File.Delete(cachePath);
+					throw;
 				}
 
 				// Write the cache information
