@@ -116,14 +116,13 @@ namespace Turbine.Reflection
         {
             INotifyCollectionChanged notifyCollectionChanged = source as INotifyCollectionChanged;
 
-            if (notifyCollectionChanged == null || indices == null)
+            if (notifyCollectionChanged == null || indices == null || indices.Length != 1 || !(indices[0] is int))
             {
                 return ChangeToken.Never;
             }
 
-            // Single throws unless exactly one of the indices is an int, so multi-index or
-            // string-keyed lookups reaching here fail instead of watching the wrong slot. A
-            // non-int index with the source still notifying also throws.
+            // Only a single int index reaches here, so multi-index or string-keyed lookups get a
+            // token that never fires instead of watching the wrong slot.
             int index = indices.OfType<int>().Single();
             // The token watches one integer position, for example index 3 of an observable list,
             // rather than the whole collection.
