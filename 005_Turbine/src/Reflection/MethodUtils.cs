@@ -33,9 +33,9 @@ namespace Turbine.Reflection
 
         public static void InvokeGroup(Type groupAttributeType, string group, params object[] parameters)
         {
-            // The group argument is not passed on, so this overload runs the whole attribute
-            // group, like the generic InvokeGroup.
-            InvokeNamedGroup(groupAttributeType, null /*groupName*/, parameters);
+            // The group argument is passed on as the group name, so this overload runs only the
+            // methods of that named group.
+            InvokeNamedGroup(groupAttributeType, group, parameters);
         }
 
         public static void InvokeNamedGroup(Type groupAttributeType, string groupName, params object[] parameters)
