@@ -61,10 +61,9 @@ namespace Turbine.Reflection
                 return null;
             }
 
-            // Static-ness is taken from the getter, or from the setter when no public getter
-            // exists. A property with only non-public accessors makes both calls null and throws
-            // here, even when the flags include NonPublic.
-            bool isStatic = (propertyInfo.GetGetMethod() ?? propertyInfo.GetSetMethod()).IsStatic;
+            // Static-ness is taken from the getter, or from the setter when no getter
+            // exists. Non-public accessors are considered as well.
+            bool isStatic = (propertyInfo.GetGetMethod(true) ?? propertyInfo.GetSetMethod(true)).IsStatic;
 
             return isStatic ? new ReflectionStaticPropertyAccessor(propertyInfo) : new ReflectionPropertyAccessor(propertyInfo);
         }

@@ -10,7 +10,7 @@ namespace Turbine.Reflection {
             : base(propertyInfo) {
             // Uses the getter, or the setter when there is none, to decide staticness; instance
             // properties only.
-            Guard.Argument.IsTrue(!(propertyInfo.GetGetMethod() ?? (MethodBase)propertyInfo.GetSetMethod()).IsStatic, nameof(propertyInfo), "PropertyInfo cannot be static.");
+            Guard.Argument.IsTrue(!(propertyInfo.GetGetMethod(true) ?? (MethodBase)propertyInfo.GetSetMethod(true)).IsStatic, nameof(propertyInfo), "PropertyInfo cannot be static.");
         }
 
         public override object GetValue(object source) {
@@ -54,7 +54,7 @@ namespace Turbine.Reflection {
         public ReflectionStaticPropertyAccessor(PropertyInfo propertyInfo)
             : base(propertyInfo) {
             // Mirror of the instance accessor: rejects instance properties.
-            Guard.Argument.IsTrue((propertyInfo.GetGetMethod() ?? (MethodBase)propertyInfo.GetSetMethod()).IsStatic, nameof(propertyInfo), "PropertyInfo must be static.");
+            Guard.Argument.IsTrue((propertyInfo.GetGetMethod(true) ?? (MethodBase)propertyInfo.GetSetMethod(true)).IsStatic, nameof(propertyInfo), "PropertyInfo must be static.");
         }
 
         public override object GetValue(object source) {
