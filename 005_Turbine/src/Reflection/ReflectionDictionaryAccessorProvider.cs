@@ -18,7 +18,7 @@ namespace Turbine.Reflection
         public readonly string[] KnownProperties = new []{ "Count", "IsReadOnly", "Keys", "Values" };
 
         /// <summary>
-        /// Cached per closed IDictionary interface type. It is a plain Dictionary with no locking,
+        /// Cached per concrete dictionary type. It is a plain Dictionary with no locking,
         /// so concurrent first lookups on one provider can race.
         /// </summary>
         private readonly IDictionary<Type, ReflectionDictionaryInfo> dictionaryTypeInfo = new Dictionary<Type, ReflectionDictionaryInfo>();
@@ -87,9 +87,9 @@ namespace Turbine.Reflection
             {
                 ReflectionDictionaryInfo dictionaryInfo;
 
-                // The cache key is the interface type, but the Item and TryGetValue members stored
-                // with it were looked up on the first concrete type that filled it.
-                if (dictionaryTypeInfo.TryGetValue(idictionaryType, out dictionaryInfo))
+                // The cache key is the concrete type on which the stored Item and TryGetValue
+                // members were looked up.
+                if (dictionaryTypeInfo.TryGetValue(instanceType, out dictionaryInfo))
                 {
                     return new ReflectionDictionaryPropertyAccessor(dictionaryInfo, propertyName);
                 }
@@ -122,7 +122,7 @@ namespace Turbine.Reflection
                     {
                         dictionaryInfo = new ReflectionDictionaryInfo(propertyType, itemPropertyInfo, tryGetMethodInfo, isReadOnly, keyValuePairKeyPropertyInfo);
 
-                        dictionaryTypeInfo.Add(idictionaryType, dictionaryInfo);
+                        dictionaryTypeInfo.Add(instanceType, dictionaryInfo);
 
                         return new ReflectionDictionaryPropertyAccessor(dictionaryInfo, propertyName);
                     }
