@@ -65,9 +65,8 @@ namespace Turbine.Reflection {
         }
 
         public override Type GetElementType(object source, object[] indices) {
-            // Only array property types yield an element type here; for other types GetElementType
-            // returns null.
-            return IndexerProperty.PropertyType.GetElementType();
+            // The element type is the indexer's value type.
+            return IndexerProperty.PropertyType;
         }
 
         public override object GetValue(object source, object[] indices) {
