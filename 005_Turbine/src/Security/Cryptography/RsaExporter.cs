@@ -89,7 +89,11 @@ namespace Turbine.Security.Cryptography
 
                 // Output as Base64 in chunks of 64 characters
                 for (var i = 0; i < base64.Length; i += 64)
+                {
+                    if (useSectionDecorator && i > 0)
+                        result.AppendLine();
                     result.Append(base64, i, Math.Min(64, base64.Length - i));
+                }
 
                 if (useSectionDecorator)
                 {
