@@ -56,6 +56,15 @@ namespace Game.Tests.Turbine.Core
         }
 
         [Fact]
+        public void WhenAllOfNoTypedPromisesSucceedsAtOnceWithAnEmptyList()
+        {
+            var all = Deferred.WhenAll(new IPromise<string>[0]);
+
+            Assert.True(all.IsSucceeded);
+            Assert.Empty(all.Result);
+        }
+
+        [Fact]
         public void ChainingMapsResultsAndWaitsForInnerPromises()
         {
             var first = new Deferred<int>();

@@ -290,6 +290,10 @@ namespace Turbine.Threading.Deferrable
 					deferred.Succeed(results);
 			};
 
+			// With nothing to wait for, the result succeeds at once with an empty list.
+			if (promises.Length == 0)
+				triggerDeferred();
+
 			foreach (var pending in promises) {
 				IPromise<T> capturedPromise = pending;
 				int capturedCurrent = current++;
