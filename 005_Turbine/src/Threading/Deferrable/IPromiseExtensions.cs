@@ -970,9 +970,19 @@ namespace Turbine.Threading.Deferrable
 
 			// With no converter, a result that already is TOut is cast directly; otherwise
 			// Convert.ChangeType is tried, which throws for types that do not implement
-			// IConvertible. The throw happens inside the Succeeded handler, so it is not routed
-			// into deferred.
-			promise.Succeeded += (s, e) => deferred.Succeed(valueConverter == null ? e.Result is TOut ? Cast<TOut>(e.Result) : (TOut)Convert.ChangeType(e.Result, typeof(TOut)) : valueConverter(e.Result));
+			// IConvertible. A throw inside the Succeeded handler, from the conversion or the
+			// converter, fails deferred.
+			promise.Succeeded += (s, e) =>
+			{
+				try
+				{
+					deferred.Succeed(valueConverter == null ? e.Result is TOut ? Cast<TOut>(e.Result) : (TOut)Convert.ChangeType(e.Result, typeof(TOut)) : valueConverter(e.Result));
+				}
+				catch (Exception exc)
+				{
+					deferred.Fail(exc);
+				}
+			};
 			promise.Failed += (s, e) =>
 			{
 				e.Handle();
