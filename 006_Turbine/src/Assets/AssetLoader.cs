@@ -42,6 +42,7 @@ namespace Turbine.Assets {
                 Logger.Error("Loaded bundles: " + string.Join(";", (from x in assetBundleManager.LoadedAssetBundles select x.Key + "=" + x.Value).ToArray()));
                 Logger.Error($@"Failed to load ""{assetMetadata.ResourceId}"" because the following asset bundle dependencies were not loaded: {string.Join(", ", missingDependencies.Select(abi => abi.Value).ToArray())}");
                 deferred.Fail(new AssetLoadDependencyException(assetMetadata.ResourceId, missingDependencies.ToList()));
+                yield break;
             }
 
             AssetBundle assetBundle = null;
