@@ -39,8 +39,8 @@ namespace Turbine.Assets.AssetVariantFilterProperties
 		{
 			return new AspectRatioAssetVariantFilterProperty()
 				{
-					Min = Min,
-					Max = Max,
+					min = Min,
+					max = Max,
 				};
 		}
 
