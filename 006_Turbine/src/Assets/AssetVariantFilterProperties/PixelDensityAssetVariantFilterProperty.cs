@@ -33,8 +33,8 @@ namespace Turbine.Assets.AssetVariantFilterProperties
 		{
 			return new PixelDensityAssetVariantFilterProperty()
 				{
-					Min = Min,
-					Max = Max,
+					min = min,
+					max = max,
 				};
 		}
 
