@@ -7,7 +7,7 @@ using Turbine.Threading.Deferrable;
 namespace Turbine.Assets.Diagnostics
 {
 	/// <summary>
-	/// Wraps a bundle unloader; only the deferred path reports to the tracker.
+	/// Wraps a bundle unloader; both the synchronous and deferred paths report to the tracker.
 	/// </summary>
 	public class TrackingAssetBundleUnloader : IAssetBundleUnloader
 	{
@@ -24,12 +24,18 @@ namespace Turbine.Assets.Diagnostics
 		}
 
 		/// <summary>
-		/// The synchronous unload raises no tracker event, so the tracker never hears of unloads
-		/// made this way.
+		/// The synchronous unload raises the tracker event once the base unloader has run.
 		/// </summary>
 		void IAssetBundleUnloader.UnloadAssetBundle(IAssetBundleMetadata metadata, AssetBundle assetBundle, Boolean disposeAll)
 		{
-			BaseAssetBundleUnloader.UnloadAssetBundle(metadata, assetBundle, disposeAll);
+			try
+			{
+				BaseAssetBundleUnloader.UnloadAssetBundle(metadata, assetBundle, disposeAll);
+			}
+			finally
+			{
+				AssetLoadingTrackerInternal.RaiseAssetBundleUnloaded(metadata);
+			}
 		}
 
 		IPromise IAssetBundleUnloader.UnloadAssetBundleDeferred(IAssetBundleMetadata metadata, AssetBundle assetBundle, Boolean disposeAll)
