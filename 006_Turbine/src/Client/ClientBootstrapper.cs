@@ -964,7 +964,7 @@ namespace Turbine.Client {
 		/// replacement appends "!", which is the jar: URL separator between the archive and its
 		/// inner path. For example, "/data/app.apk/assets" becomes "/data/app.apk!/assets".
 		/// </summary>
-		private static readonly Regex archivePathsRegex = new Regex(@"\.(jar|apk|zip)(?:$|/)");
+		private static readonly Regex archivePathsRegex = new Regex(@"\.(jar|apk|zip)(?=$|/)");
 		private string GetLocalFileUri(string path) {
 			var uri = ClientBootstrapper.archivePathsRegex.Replace(path, ".$1!")
 				.Replace('\\', '/');
