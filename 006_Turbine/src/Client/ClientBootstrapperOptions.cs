@@ -25,13 +25,13 @@ namespace Turbine.Client
         private IObjectFormat<BuildMap> buildMapFormat;
         private string buildEnvironmentFilename = "environment.json";
         private IObjectFormat<BuildEnvironment> buildEnvironmentFormat;
-        private bool isDevelopmentBuild;
+        private bool isDevelopmentBuild = true;
         private string environmentOverride = "";
         private string environmentHostOverride = "";
         private string defaultEnvironmentName = "qa";
         /// <summary>
-        /// The editor placeholder is the starting value, but isDevelopmentBuild stays false until
-        /// Version is assigned through its setter.
+        /// The editor placeholder is the starting value, so isDevelopmentBuild also starts true to
+        /// match it until Version is assigned through its setter.
         /// </summary>
         private string version = defaultVersionInEditor;
         private string serverUrl = "";
