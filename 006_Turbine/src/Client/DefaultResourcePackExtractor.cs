@@ -68,24 +68,20 @@ namespace Turbine.Client
                         //Hack to work around Unity's bad access upon reading from a stream opened with Jar.Open (more specifically, accessing the file length). 
                         Stream resourcePackSeekableStream = resourcePackStream;
                         // The whole embedded stream is copied into memory so the zip reader gets a
-                        // stream whose length and seeking work. If the stream ends early, the rest
-                        // of the buffer stays zeroed.
+                        // stream whose length and seeking work. It is read until it ends, without
+                        // asking for its length.
                         if (isEmbedded)
                         {
-                            byte[] buffer = new byte[resourcePackStream.Length];
-                            int offset = 0;
-                            while (offset < buffer.Length)
+                            var memoryStream = new MemoryStream();
+                            byte[] buffer = new byte[4096];
+                            int read;
+                            while ((read = resourcePackStream.Read(buffer, 0, buffer.Length)) > 0)
                             {
-                                int read = resourcePackStream.Read(buffer, offset, buffer.Length - offset);
-                                if (read <= 0)
-                                {
-                                    break;
-                                }
-
-                                offset += read;
+                                memoryStream.Write(buffer, 0, read);
                             }
 
-                            resourcePackSeekableStream = new MemoryStream(buffer);
+                            memoryStream.Position = 0;
+                            resourcePackSeekableStream = memoryStream;
                         }
 
                         try
