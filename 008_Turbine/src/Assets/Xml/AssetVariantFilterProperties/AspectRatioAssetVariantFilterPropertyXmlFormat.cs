@@ -1,5 +1,6 @@
 namespace Turbine.Assets.Xml.AssetVariantFilterProperties {
 
+    using System.Globalization;
     using System.Xml;
     using Turbine.IO;
     using Turbine.Xml;
@@ -30,10 +31,10 @@ namespace Turbine.Assets.Xml.AssetVariantFilterProperties {
         public override void Write(ISerializationContext context, XmlElement element, AssetFilterProps.AspectRatioAssetVariantFilterProperty instance) {
             Guard.Argument.IsNotNull(element, "element");
             Guard.Argument.IsNotNull(instance, "instance");
-            // Written with the current culture's number format, so the text depends on the machine
-            // writing it.
-            element.SetAttribute(MinAttribute, instance.Min.ToString());
-            element.SetAttribute(MaxAttribute, instance.Max.ToString());
+            // Written with the invariant culture's number format, so the text does not depend on the
+            // machine writing it.
+            element.SetAttribute(MinAttribute, instance.Min.ToString(CultureInfo.InvariantCulture));
+            element.SetAttribute(MaxAttribute, instance.Max.ToString(CultureInfo.InvariantCulture));
         }
 
     }
