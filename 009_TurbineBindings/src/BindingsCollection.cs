@@ -305,7 +305,7 @@ namespace Turbine.Bindings
 
             // A copy is iterated because an update can add or remove bindings in this collection.
             foreach (var bindingContext in bindingContexts.ToArray())
-                bindingContext.Binding.UpdateBindings(context);
+                bindingContext.Binding?.UpdateBindings(context);
         }
     }
 }

@@ -33,7 +33,36 @@ namespace Game.Tests.Turbine.Framework
             public string Text { get; set; }
         }
 
+        /// <summary>A plain object: its changes reach the targets when the bindings are updated.</summary>
+        public class Scoreboard
+        {
+            public string Leader { get; set; }
+        }
+
+        /// <summary>A banner whose title, once shown, is no longer repeated in its subtitle.</summary>
+        public class Banner
+        {
+            private string title;
+
+            public BindingsCollection Bindings { get; set; }
+
+            public string Title
+            {
+                get { return title; }
+                set
+                {
+                    if (title != null)
+                        Bindings.SetBinding(SubtitleProperty, null);
+                    title = value;
+                }
+            }
+
+            public string Subtitle { get; set; }
+        }
+
         private static readonly IBindingTarget TextProperty = PropertyBindingTarget.Register<Label>(nameof(Label.Text));
+        private static readonly IBindingTarget TitleProperty = PropertyBindingTarget.Register<Banner>(nameof(Banner.Title));
+        private static readonly IBindingTarget SubtitleProperty = PropertyBindingTarget.Register<Banner>(nameof(Banner.Subtitle));
 
         [Fact]
         public void TargetFollowsTheSourcePropertyUntilTheBindingIsCleared()
@@ -51,6 +80,24 @@ namespace Game.Tests.Turbine.Framework
             bindings.SetBinding(TextProperty, null);
             player.Name = "Cid";
             Assert.Null(label.Text);
+        }
+
+        [Fact]
+        public void AnUpdateThatRemovesAnotherBindingOfTheCollection_LeavesTheRemovedOneOut()
+        {
+            var scoreboard = new Scoreboard { Leader = "Ann" };
+            var banner = new Banner();
+            var bindings = new BindingsCollection(banner);
+            banner.Bindings = bindings;
+            bindings.SetBinding(TitleProperty, Binding.Create(scoreboard, "Leader"));
+            bindings.SetBinding(SubtitleProperty, Binding.Create(scoreboard, "Leader"));
+            Assert.Equal("Ann", banner.Subtitle);
+
+            // Updating the title drops the subtitle's binding, which the same update then skips.
+            scoreboard.Leader = "Bob";
+            bindings.UpdateBindings(new UpdateBindingsContext());
+            Assert.Equal("Bob", banner.Title);
+            Assert.Null(bindings.GetBinding(SubtitleProperty));
         }
 
         [Fact]
