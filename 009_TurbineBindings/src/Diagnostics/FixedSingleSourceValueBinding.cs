@@ -47,8 +47,8 @@ namespace Turbine.Bindings.Diagnostics
 
         protected override void SetRawValue(object value)
         {
-            // Only null is checked here, so an Undefined source is still passed to the setter.
-            if (Source != null)
+            // A null or Undefined source is skipped, as in the getter.
+            if (Source != null && Source != BindingValue.Undefined)
             {
                 ValueSetter?.Invoke(Source, value);
             }
