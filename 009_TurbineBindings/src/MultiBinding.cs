@@ -96,8 +96,8 @@ namespace Turbine.Bindings
         }
 
         /// <summary>
-        /// Only keeps subscriptions in step with added and removed items; it does not raise
-        /// ValueChanged itself.
+        /// Keeps subscriptions in step with added and removed items and raises ValueChanged,
+        /// since the combined value changes with the set of children.
         /// </summary>
         private void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -117,6 +117,8 @@ namespace Turbine.Bindings
                     binding.ValueChanged += OnSourceBindingValueChangedHandler;
                 }
             }
+            
+            RaiseValueChanged();
         }
 
         /// <summary>
