@@ -121,10 +121,15 @@ namespace Turbine.Game.Scenes
       }
 
       /// <summary>
-      /// Recursion has no visited set; bundles that depend on each other in a cycle would recurse
-      /// without end.
+      /// Each bundle id is walked at most once per call, so bundles that depend on each other in a
+      /// cycle are handled.
       /// </summary>
       public void AddAssetBundlesWithDependencies(IEnumerable<ResourceId> assetBundleIds)
+      {
+         AddAssetBundlesWithDependencies(assetBundleIds, new HashSet<ResourceId>());
+      }
+
+      private void AddAssetBundlesWithDependencies(IEnumerable<ResourceId> assetBundleIds, HashSet<ResourceId> visited)
       {
          if (assetBundleIds == null)
          {
@@ -134,13 +139,17 @@ namespace Turbine.Game.Scenes
          var resourceDatabase = ServiceProvider.Current.GetService<IResourceDatabase>();
          foreach (var assetBundleId in assetBundleIds)
          {
+            if (!visited.Add(assetBundleId))
+            {
+               continue;
+            }
+
             var assetBundleEntry = resourceDatabase.GetEntry<AssetBundleResourceDatabaseEntry>(assetBundleId);
 
-            // AddAssetBundle skips duplicates, but dependencies are still walked again for every
-            // repeated id.
+            // AddAssetBundle skips duplicates, and ids already visited are not walked again.
             AddAssetBundle(assetBundleEntry);
 
-            AddAssetBundlesWithDependencies(assetBundleEntry.Dependencies);
+            AddAssetBundlesWithDependencies(assetBundleEntry.Dependencies, visited);
          }
       }
 
