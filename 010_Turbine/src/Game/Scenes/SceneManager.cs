@@ -84,7 +84,7 @@ namespace Turbine.Game.Scenes
 
             // Descriptions are compared by reference, so an equal-looking new instance for the
             // active scene still triggers a reload.
-            if (this.ActiveScene == sceneDescription)
+            if (this.ActiveScene == sceneDescription && !this.IsSceneChanging)
             {
                 return;
             }
@@ -124,6 +124,14 @@ namespace Turbine.Game.Scenes
             {
                 SceneDescription sceneDescription = this.PendingScene;
                 bool shouldSkipSceneChange = false;
+
+                // A request for the active scene made during a change cancels that change, so the
+                // active scene is kept as it is rather than loaded again.
+                if (sceneDescription == this.ActiveScene)
+                {
+                    this.PendingScene = null;
+                    break;
+                }
 
                 SceneChangeEventArgs sceneChangeEventArgs = new SceneChangeEventArgs(this.ActiveScene, sceneDescription);
 
