@@ -39,7 +39,16 @@ namespace Turbine.IO.Compression
             var jarPath = match.Success ? match.Groups[1].Value : splitPath.JarPath;
 
 
-            return Open(ZipFile.Read(jarPath), splitPath.EntryPath);
+            var archive = ZipFile.Read(jarPath);
+            try
+            {
+                return Open(archive, splitPath.EntryPath);
+            }
+            catch
+            {
+                archive.Dispose();
+                throw;
+            }
         }
 
         private static Stream Open(ZipFile archive, string filePath)
@@ -74,9 +83,12 @@ namespace Turbine.IO.Compression
             var match = fileRegex.Match(splitPath.JarPath);
             var jarPath = match.Success ? match.Groups[1].Value : splitPath.JarPath;
 
-            return ZipFile.Read(jarPath).Entries
-              .Where(e => { return e.FileName.Equals(splitPath.EntryPath); })
-              .Any();
+            using (var archive = ZipFile.Read(jarPath))
+            {
+                return archive.Entries
+                  .Where(e => { return e.FileName.Equals(splitPath.EntryPath); })
+                  .Any();
+            }
         }
 
         /// <summary>
