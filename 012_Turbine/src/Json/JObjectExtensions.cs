@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 
 namespace Turbine.Json
@@ -75,11 +76,12 @@ namespace Turbine.Json
             // With no default given, a missing value yields DateTime.MinValue.
             DateTime validValue = defaultValue != null ? defaultValue.Value : DateTime.MinValue;
 
-            if (!string.IsNullOrEmpty(stringValue))
+            DateTime parsedValue;
+
+            if (!string.IsNullOrEmpty(stringValue) && DateTime.TryParse(stringValue, out parsedValue))
             {
-                // Unlike the other lookups this parses with DateTime.Parse, so a non-empty string
-                // that is not a date throws instead of returning the default.
-                validValue = DateTime.Parse(stringValue);
+                // A non-empty string that is not a date keeps the default.
+                validValue = parsedValue;
             }
 
             return validValue;
@@ -215,9 +217,7 @@ namespace Turbine.Json
             string stringValue = (string)jObject[value];
             float validValue = defaultValue;
 
-            // Parsing is culture-sensitive, so "1.5" may fail or read differently under a culture
-            // that uses a comma as the decimal separator.
-            if (!string.IsNullOrEmpty(stringValue) && float.TryParse(stringValue, out validValue))
+            if (!string.IsNullOrEmpty(stringValue) && float.TryParse(stringValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out validValue))
             {
                 return validValue;
             }
@@ -232,7 +232,7 @@ namespace Turbine.Json
             string stringValue = (string)jObject[value];
             double validValue = defaultValue;
 
-            if (!string.IsNullOrEmpty(stringValue) && double.TryParse(stringValue, out validValue))
+            if (!string.IsNullOrEmpty(stringValue) && double.TryParse(stringValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out validValue))
             {
                 return validValue;
             }
@@ -247,7 +247,7 @@ namespace Turbine.Json
             string stringValue = (string)jObject[value];
             decimal validValue = defaultValue;
 
-            if (!string.IsNullOrEmpty(stringValue) && decimal.TryParse(stringValue, out validValue))
+            if (!string.IsNullOrEmpty(stringValue) && decimal.TryParse(stringValue, NumberStyles.Number, CultureInfo.InvariantCulture, out validValue))
             {
                 return validValue;
             }
