@@ -27,7 +27,7 @@ namespace Turbine.Json {
 
 		public String DateFormatString { get; set; }
 
-		public DateTimeZoneHandling DateTimeZoneHandling { get; set; }
+		public DateTimeZoneHandling DateTimeZoneHandling { get; set; } = DateTimeZoneHandling.RoundtripKind;
 
 		public FloatFormatHandling FloatFormatHandling { get; set; }
 
