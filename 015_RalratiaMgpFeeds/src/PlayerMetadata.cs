@@ -9,7 +9,6 @@ namespace Turbine.Mgp.Feeds
     /// The metadata object is read as a dictionary keyed by player Guid, so every key must parse as
     /// a Guid.
     /// </summary>
-    [JsonObject(MemberSerialization.OptIn)]
     [JsonDictionary]
     public class PlayerMetadata : Dictionary<Guid, PlayerMetadata.PlayerData>
     {
