@@ -29,11 +29,12 @@ namespace Turbine.Resources {
 		}
 
 		/// <summary>
-		/// Only the filter and priority getter are copied in addition to the base settings.
+		/// The filter, priority getter and refresh event are copied in addition to the base settings.
 		/// </summary>
 		protected MakeResourcesResidentBackgroundRequest(MakeResourcesResidentBackgroundRequest copy) : base(copy) {
 			this.ResourceFilter = copy.ResourceFilter;
 			this.ResourcePriorityGetter = copy.ResourcePriorityGetter;
+			this.RefreshEvent = copy.RefreshEvent;
 		}
 
 		public override MakeResourcesResidentRequestBase Clone() {
