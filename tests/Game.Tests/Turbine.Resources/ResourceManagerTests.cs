@@ -7,6 +7,7 @@ using Ionic.Zip;
 using Turbine.Net;
 using Turbine.Resources;
 using Turbine.Resources.ResourcePathFormatters;
+using Turbine.Resources.ResourceProviders.Caching;
 using Turbine.Resources.ResourceProviders.Jar;
 using Turbine.Resources.ResourceProviders.Physical;
 using Turbine.Resources.ResourceProviders.Web;
@@ -118,6 +119,26 @@ namespace Game.Tests.Turbine.Resources
                 Assert.Equal(Content, File.ReadAllBytes(paths["units.json"]));
                 Assert.False(resourceManager.IsResident((ResourceId)"units.json"));
             }
+        }
+
+        [Fact]
+        public void AResourceTheCachedProviderLacks_ComesFromTheNextProvider()
+        {
+            var file = Path.Combine(folder, "units.json.7");
+            File.WriteAllBytes(file, Content);
+            var empty = Path.Combine(folder, "empty");
+            Directory.CreateDirectory(empty);
+            var providers = new ResourceProviderList
+            {
+                new CachingResourceProvider(Path.Combine(folder, "cache"), new PhysicalResourceProvider(empty, FileVersionResourcePathFormatter.Default)),
+                new PhysicalResourceProvider(folder, FileVersionResourcePathFormatter.Default),
+            };
+            var paths = new Dictionary<ResourceId, string>();
+
+            var promise = MakeResident(providers, paths, out _);
+
+            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
+            Assert.Equal(file, paths["units.json"]);
         }
 
         [Fact]

@@ -175,9 +175,11 @@ namespace Turbine.Resources.ResourceProviders.Caching
 
 		public override IResourceInfo GetResource(IResourceMetadata resourceMetadata)
 		{
-			// Builds a caching wrapper around whatever the target returns. The wrapper
+			// Builds a caching wrapper around whatever non-null info the target returns. The wrapper
 			// constructors reject a null base info.
 			var baseResourceInfo = base.GetResource(resourceMetadata);
+			if (baseResourceInfo == null)
+				return null;
 			var streamableResourceInfo = baseResourceInfo as IStreamableResourceInfo;
 			if (streamableResourceInfo != null)
 				return new CachingStreamableResourceInfo(this, streamableResourceInfo, this.LogManager);
@@ -261,9 +263,13 @@ namespace Turbine.Resources.ResourceProviders.Caching
 
 				// Parse the file to see if it could even be a resource.
 				IResourceMetadata resourceMetadata = null;
-				// Parses the full file name, so the parsed id includes the directory path. A false
+				// Parses the path relative to the cache directory. A false
 				// result leaves the metadata null.
-				this.CachePathFormatter.TryParseResourcePath(fileInfo.FullName, out resourceMetadata);
+				var cacheRoot = Path.GetFullPath(this.CacheDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+				var relativePath = fileInfo.FullName.Substring(cacheRoot.Length)
+					.TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
+					.Replace(Path.DirectorySeparatorChar, '/');
+				this.CachePathFormatter.TryParseResourcePath(relativePath, out resourceMetadata);
 				// Every file is counted, whether or not it parses as a resource.
 				metrics.StartResourceCount++;
 				metrics.StartBytes += fileInfo.Length;
