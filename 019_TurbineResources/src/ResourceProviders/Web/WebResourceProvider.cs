@@ -70,7 +70,7 @@ namespace Turbine.Resources.ResourceProviders.Web
 			Argument.IsNotNullOrEmpty(baseUri.ToString(), nameof(baseUri));
 			Argument.IsNotNull(webRequestFactory, nameof(webRequestFactory));
 			Argument.IsNotNull(resourcePathFormatter, nameof(resourcePathFormatter));
-			Argument.IsNotNullOrEmpty(localDirectory, nameof(localDirectory));
+			if (localDirectory != null) Argument.IsNotNullOrEmpty(localDirectory, nameof(localDirectory));
 			this.BaseUrl = baseUri;
 			this.WebRequestFactory = webRequestFactory;
 			this.ResourcePathFormatter = resourcePathFormatter;
