@@ -70,12 +70,13 @@ namespace Turbine.StaticResources
                 return filename;
             }
 
+            var directory = Path.GetDirectoryName(filename) ?? string.Empty;
             var name = Path.GetFileNameWithoutExtension(filename);
             var extension = Path.GetExtension(filename);
 
             // For example, "resources.db" at version 2 becomes "resources-v2.db". The version goes
             // before the extension, so the extension stays usable for matching.
-            return string.Format("{0}-v{1}{2}", name, databaseVersion, extension);
+            return Path.Combine(directory, string.Format("{0}-v{1}{2}", name, databaseVersion, extension));
         }
 
         /// <summary>

@@ -50,9 +50,9 @@ namespace Turbine.Resources
 		#region Functions
 
 		/// <summary>
-		/// Builds the file name for a given database version and keeps only the name, dropping any
-		/// directory part. Version 1 keeps the bare name, so older files keep working. With the
-		/// default version 2, "db.bin" becomes "db-v2.bin".
+		/// Builds the file name for a given database version, keeping any directory part. Version 1
+		/// keeps the bare name, so older files keep working. With the default version 2, "db.bin"
+		/// becomes "db-v2.bin".
 		/// </summary>
 		public static string GetDatabaseFilenameWithVersion(string filename, int databaseVersion = 0)
 		{
@@ -61,10 +61,11 @@ namespace Turbine.Resources
 
 			if (databaseVersion == 1) return filename;
 
+			var directory = Path.GetDirectoryName(filename) ?? string.Empty;
 			var name = Path.GetFileNameWithoutExtension(filename);
 			var extension = Path.GetExtension(filename);
 
-			return $"{name}-v{databaseVersion}{extension}";
+			return Path.Combine(directory, $"{name}-v{databaseVersion}{extension}");
 		}
 		
 		/// <summary>
