@@ -321,7 +321,11 @@ namespace Turbine.Net.Downloads
 					// A failed start is reported through the normal completion path and its slot
 					// is released.
 					downloadRequest.EndDownload(exception);
-					FinishDownload(downloadRequest);
+
+					if (this.activeDownloads.Contains(downloadRequest))
+					{
+						FinishDownload(downloadRequest);
+					}
 				}
 			}
 		}
