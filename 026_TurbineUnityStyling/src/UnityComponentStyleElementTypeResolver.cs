@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace Turbine.Unity.Styling
 {

@@ -26,6 +26,7 @@ using Turbine.Unity;
 using Turbine.Unity.Styling;
 using Turbine.WebUtils;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using GameClient.Rallies;
 using GameClient.Allegiance;
 using GameShared.Map;

@@ -16,6 +16,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using Turbine.Unity.Bindings;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 /// <summary>
 /// Acceleration screen for a running building upgrade. Speed-up items are limited to the building

@@ -15,6 +15,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using Turbine.Unity;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.UI;
 using Turbine.Bindings;
 using Turbine.Collections;

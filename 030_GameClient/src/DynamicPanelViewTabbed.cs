@@ -1,6 +1,7 @@
 using GameShared;
 using GameClient;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 using Turbine.Unity.Bindings;
 using Turbine.ComponentModel;

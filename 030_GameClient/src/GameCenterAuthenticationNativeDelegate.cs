@@ -1,5 +1,6 @@
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 /// <summary>
 /// Receives the Game Center authentication result as a single string and splits it into fields.

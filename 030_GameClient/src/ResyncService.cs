@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Turbine;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using GameShared;
 using Turbine.Client;
 using Turbine.Game;

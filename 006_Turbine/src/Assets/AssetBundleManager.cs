@@ -11,6 +11,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Deferrable.Collections;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace Turbine.Assets
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace Turbine.Assets
 {

@@ -6,6 +6,7 @@ using Turbine.Resources;
 using Turbine.Threading;
 using Turbine.Threading.Deferrable;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace Turbine.Assets
 {

@@ -20,6 +20,7 @@ namespace Turbine.Client {
 	using Turbine.Threading.Tasks;
 	using Turbine.Unity;
 	using UnityEngine;
+	using ILogger = Turbine.Logging.ILogger;
 
 	public class ClientBootstrapper {
 		private static readonly ProfileRegionId InitializeProfileRegion = ProfileRegionId.Create<ClientBootstrapper>("Initialization");

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using Turbine.ComponentModel;
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace Turbine.Unity
 {

@@ -10,6 +10,7 @@ namespace Turbine.Unity.Bindings
     using Turbine.Logging;
     using Turbine.Unity.TypeConverters;
     using UnityEngine;
+    using ILogger = Turbine.Logging.ILogger;
 
     using Guard = Turbine.Guard;
     using Component = UnityEngine.Component;

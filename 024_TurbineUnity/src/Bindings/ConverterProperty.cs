@@ -4,6 +4,7 @@ namespace Turbine.Unity.Bindings
     using System.ComponentModel;
     using System.Reflection;
     using UnityEngine;
+    using ILogger = Turbine.Logging.ILogger;
     using Turbine;
     using Turbine.Bindings;
     using Turbine.Logging;

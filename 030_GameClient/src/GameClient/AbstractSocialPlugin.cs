@@ -11,6 +11,7 @@ using Turbine.Threading;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using ITaskScheduler = Turbine.Threading.Tasks.ITaskScheduler;
 
 namespace GameClient

@@ -6,6 +6,7 @@ using Newtonsoft.Json.Bson;
 using System.Collections;
 using GameShared;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 using Turbine;
 using Turbine.ComponentModel;

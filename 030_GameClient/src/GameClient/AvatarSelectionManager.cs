@@ -10,6 +10,7 @@ using Turbine.Threading.Tasks;
 using Turbine.Unity;
 using Turbine.Unity.Bindings;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.Events;
 using UnityEngine.UI;
 

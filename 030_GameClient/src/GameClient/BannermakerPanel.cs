@@ -10,6 +10,7 @@ using Turbine.Bindings;
 using Turbine.ComponentModel;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using Turbine.Logging;
 using GamePlayerInfoServiceClient;
 using Turbine.Threading.Deferrable;

@@ -10,6 +10,7 @@ using Turbine.Threading.Deferrable;
 
 using Newtonsoft.Json;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.UI;
 
 

@@ -15,6 +15,7 @@ using Turbine.DependencyInjection;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace GameClient
 {

@@ -4,6 +4,7 @@ using Turbine.Bindings;
 using GameClient.PushNotifications;
 
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using Turbine.ComponentModel;
 using Turbine;
 using GameShared;

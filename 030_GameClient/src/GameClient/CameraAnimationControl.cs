@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace GameClient {
 	/// <summary>

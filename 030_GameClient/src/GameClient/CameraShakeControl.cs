@@ -1,5 +1,6 @@
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace GameClient {
     /// <summary>

@@ -3,6 +3,7 @@ using GameShared.Map;
 using Turbine;
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.EventSystems;
 
 namespace GameClient

@@ -13,6 +13,7 @@ using GameShared.Map;
 using MapServiceClient;
 using MarchServiceClient;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using GameShared.Error;
 using MarchService = MarchServiceClient.MarchService;
 using Turbine;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using Turbine;
 using Turbine.DependencyInjection;
 using Turbine.Threading.Deferrable;

@@ -7,6 +7,7 @@ using Turbine.Diagnostics;
 using UnityEngine.EventSystems;
 using Turbine.Unity.Bindings;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using Turbine.Bindings;
 
 namespace GameClient

@@ -7,6 +7,7 @@ using Turbine.Diagnostics;
 using UnityEngine.EventSystems;
 using Turbine.Unity.Styling;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using System.Linq;
 
 namespace GameClient

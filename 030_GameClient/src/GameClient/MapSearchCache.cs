@@ -4,6 +4,7 @@ using System.Linq;
 using System.Collections;
 using GameShared.Map;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using Turbine;
 using Turbine.Logging;
 using Turbine.Mgp.Accounts;

@@ -14,6 +14,7 @@ namespace GameClient
     using Turbine.Threading.Deferrable;
     using Turbine.Threading.Tasks;
     using UnityEngine;
+    using ILogger = Turbine.Logging.ILogger;
 
     /// <summary>
     /// Keeps map march objects keyed by march id in step with server searches of the current rect.

@@ -5,6 +5,7 @@ using Turbine;
 using Turbine.Unity;
 using Turbine.Unity.Styling;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using EventSys = UnityEngine.EventSystems;
 using GameShared.Map;
 using Turbine.Logging;

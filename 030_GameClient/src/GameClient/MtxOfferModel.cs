@@ -16,6 +16,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using Turbine.Unity.Styling;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.Purchasing;
 using Turbine;
 

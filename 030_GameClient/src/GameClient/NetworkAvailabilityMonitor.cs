@@ -3,6 +3,7 @@ using System.Collections;
 using Turbine;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using FeedServiceClient;
 using GameShared;
 using Turbine.Logging;

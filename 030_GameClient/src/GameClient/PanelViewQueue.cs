@@ -8,6 +8,7 @@ using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Unity.Bindings;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using GameShared;
 
 namespace GameClient

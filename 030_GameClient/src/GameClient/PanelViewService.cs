@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Collections.Generic;
 
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 using Turbine;
 using Turbine.ComponentModel;

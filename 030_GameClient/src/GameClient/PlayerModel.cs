@@ -11,6 +11,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using Turbine.Unity;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using GameShared.Error;
 using Turbine.ComponentModel;
 

@@ -59,6 +59,7 @@ using Turbine.Unity.Styling;
 using Turbine.Unity.UI.Bindings;
 using Turbine.WebUtils;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 

@@ -1,6 +1,7 @@
 using GameShared;
 using Turbine;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using Turbine.Bindings;
 using System;
 using Turbine.Unity.Styling;

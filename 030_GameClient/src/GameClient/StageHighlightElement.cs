@@ -6,6 +6,7 @@ using Turbine.Json;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Turbine.Logging;

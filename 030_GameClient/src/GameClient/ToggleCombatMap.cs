@@ -8,6 +8,7 @@ using Turbine.Bindings;
 using Turbine.ComponentModel;
 
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 using GameShared;
 using GameShared.Map;

@@ -9,6 +9,7 @@ using Turbine.Logging;
 using Turbine.Resources;
 using Turbine.Threading.Deferrable;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace Turbine.Assets.Diagnostics
 {

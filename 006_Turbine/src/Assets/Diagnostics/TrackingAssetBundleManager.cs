@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using Turbine.Logging;
 using Turbine.Resources;
 using Turbine.Threading.Deferrable;

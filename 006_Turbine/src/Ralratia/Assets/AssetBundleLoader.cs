@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using Turbine.Logging;
 using Turbine.Threading.Tasks;
 using Turbine.Threading.Deferrable;

@@ -4,6 +4,7 @@ using System.Linq;
 using Turbine.Logging;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnitySceneManager = UnityEngine.SceneManagement.SceneManager;
 
 namespace Turbine.Game.Scenes

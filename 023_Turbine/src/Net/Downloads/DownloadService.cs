@@ -9,6 +9,7 @@ using Turbine.Logging;
 using Turbine.Threading.Tasks;
 
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 // ReSharper disable CheckNamespace
 
 namespace Turbine.Net.Downloads

@@ -21,7 +21,7 @@ namespace Turbine.Net.Downloads
 	/// </summary>
 	public class SaveFileWwwDownloadRequest : WwwDownloadRequest
 	{
-		private static readonly ILogger Log = LogManager.GetLogger<SaveFileWwwDownloadRequest>();
+		private static readonly Turbine.Logging.ILogger Log = LogManager.GetLogger<SaveFileWwwDownloadRequest>();
 
 		public string DestinationPath { get; }
 

@@ -11,6 +11,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using Turbine.WebUtils;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace GameClient.Allegiance
 {

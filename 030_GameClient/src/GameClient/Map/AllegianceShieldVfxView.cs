@@ -7,6 +7,7 @@ namespace GameClient.Map
     using Turbine;
     using Turbine.Logging;
     using UnityEngine;
+    using ILogger = Turbine.Logging.ILogger;
 
     /// <summary>
     /// Shows or hides the shield effect children on a seat of power node. The shield is on while

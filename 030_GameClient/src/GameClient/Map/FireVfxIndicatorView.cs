@@ -4,6 +4,7 @@ using GameShared.Map;
 using Turbine;
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace GameClient.Map
 {

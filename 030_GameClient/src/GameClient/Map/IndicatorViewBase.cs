@@ -1,4 +1,5 @@
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using Turbine;
 using Turbine.Unity;
 using GameClient.Map;

@@ -2,6 +2,7 @@ using Turbine.ComponentModel;
 using GameShared;
 using GameShared.Map;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using System;
 using Turbine.Logging;
 using Turbine;

@@ -3,6 +3,7 @@ using Turbine;
 using Turbine.Logging;
 using System.Collections.Generic;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using GameShared.Map;
 
 namespace GameClient.Map

@@ -7,6 +7,7 @@ using Turbine.Unity;
 using Turbine.Logging;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using GameClient.PushNotifications;
 using Turbine.Threading.Deferrable;
 

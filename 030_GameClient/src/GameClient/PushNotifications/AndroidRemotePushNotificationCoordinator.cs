@@ -7,6 +7,7 @@ using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace GameClient.PushNotifications
 {

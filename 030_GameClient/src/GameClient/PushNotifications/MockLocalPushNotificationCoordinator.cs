@@ -7,6 +7,7 @@ using Turbine.Logging;
 using System.Text;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using System;
 using Turbine.Threading.Deferrable;
 using GameShared;

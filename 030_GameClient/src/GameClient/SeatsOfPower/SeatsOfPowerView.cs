@@ -6,6 +6,7 @@ using Turbine;
 using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using GameClient.Map;
 using GameClient.SeatsOfPower.FeedEvents;
 

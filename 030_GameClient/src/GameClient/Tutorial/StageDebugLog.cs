@@ -1,6 +1,7 @@
 using System;
 
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 using Turbine.Logging;
 

@@ -3,6 +3,7 @@ using System.Threading;
 using Turbine.Logging;
 using Turbine.Unity;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace Turbine.IO.Android
 {

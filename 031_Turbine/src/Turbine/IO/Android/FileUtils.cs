@@ -2,6 +2,7 @@ using System.IO;
 using Turbine.IO;
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace Turbine.IO.Android
 {

@@ -8,6 +8,7 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Deferrable.Collections;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace Assets.Scripts.UI.Activities
 {

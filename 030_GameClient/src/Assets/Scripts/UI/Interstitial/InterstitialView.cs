@@ -10,6 +10,7 @@ using Turbine.Logging;
 using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.UI;
 
 namespace Assets.Scripts.UI.Interstitial
