@@ -87,7 +87,8 @@ namespace Turbine.Unity.TypeConverters
 			}
 
 			// In the rgba(r, g, b, a) form, alpha is already a 0-1 float and is not scaled. For
-			// example, "rgba(255, 0, 0, 0.5)" is half-transparent red.
+			// example, "rgba(255, 0, 0, 0.5)" is half-transparent red. Alpha is read with the
+			// invariant culture, as the regex only accepts a period as the decimal mark.
 			match = RgbaRegex.Match(stringValue);
 			if (match.Success) {
 				var floatConverter = TypeDescriptor.GetConverter(typeof(float));
@@ -95,7 +96,7 @@ namespace Turbine.Unity.TypeConverters
 					NormalizedByteMultiplier * (uint)uintConverter.ConvertFromString(context, culture, match.Groups[1].Value),
 					NormalizedByteMultiplier * (uint)uintConverter.ConvertFromString(context, culture, match.Groups[2].Value),
 					NormalizedByteMultiplier * (uint)uintConverter.ConvertFromString(context, culture, match.Groups[3].Value),
-					(float)floatConverter.ConvertFromString(context, culture, match.Groups[4].Value));
+					(float)floatConverter.ConvertFromString(context, CultureInfo.InvariantCulture, match.Groups[4].Value));
 			}
 
 			// Only the first character of the culture's list separator is used to split the text.
@@ -169,7 +170,7 @@ namespace Turbine.Unity.TypeConverters
 		/// </returns>
 		/// <param name="context">A <see cref="T:System.ComponentModel.ITypeDescriptorContext" /> that provides a format context. 
 		/// </param>
-		/// <param name="culture">A <see cref="T:System.Globalization.CultureInfo" />. If null is passed, the current culture is assumed. 
+		/// <param name="culture">A <see cref="T:System.Globalization.CultureInfo" />. If null is passed, the current culture is assumed; strings are always written with the invariant culture. 
 		/// </param>
 		/// <param name="value">The <see cref="T:System.Object" /> to convert.
 		/// </param>
@@ -202,7 +203,7 @@ namespace Turbine.Unity.TypeConverters
 					}
 				}
 
-				culture = culture ?? CultureInfo.CurrentCulture;
+				culture = CultureInfo.InvariantCulture;
 				var converter = TypeDescriptor.GetConverter(typeof(byte));
 
 				string[] components;
@@ -217,9 +218,9 @@ namespace Turbine.Unity.TypeConverters
 				}
 
 				var rgbFormat = (components.Length == 4) ? "rgba" : "rgb";
-				// The culture's list separator is used here, while the rgb/rgba regexes only
-				// accept commas.
-				return string.Format("{0}({1})", rgbFormat, string.Join(culture.TextInfo.ListSeparator + " ", components));
+				// Commas and invariant numbers are used here, matching what the rgb/rgba regexes
+				// accept.
+				return string.Format("{0}({1})", rgbFormat, string.Join(", ", components));
 			}
 
 			return base.ConvertTo(context, culture, value, destinationType);
@@ -285,8 +286,9 @@ namespace Turbine.Unity.TypeConverters
 				if (colorConstants == null) {
 					lock (colorConstantsLock) {
 						if (colorConstants == null) {
-							colorConstants = new Dictionary<string, Color>(StringComparer.OrdinalIgnoreCase);
-							FillConstants(colorConstants, typeof(KnownColors));
+							var lookup = new Dictionary<string, Color>(StringComparer.OrdinalIgnoreCase);
+							FillConstants(lookup, typeof(KnownColors));
+							colorConstants = lookup;
 						}
 					}
 				}
