@@ -46,7 +46,7 @@ namespace Turbine.Unity.TypeConverters
 			// Surrounding whitespace is trimmed before splitting.
 			stringValue = stringValue.Trim();
 			if (stringValue.Length == 0) {
-				return KnownColors.Transparent;
+				return Quaternion.identity;
 			}
 
 			if (culture == null) {
