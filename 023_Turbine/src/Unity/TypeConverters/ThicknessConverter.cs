@@ -187,12 +187,12 @@ namespace Turbine.Unity.TypeConverters
 			// string convert
 			if ((th.Left == th.Right) && (th.Top == th.Bottom)) {
 				if (th.Left == th.Top) {
-					return string.Format("{0}", th.Left);
+					return string.Format(cultureInfo, "{0}", th.Left);
 				}
-				return string.Format("{0}{1}{2}", th.Left, listSeparator, th.Top);
+				return string.Format(cultureInfo, "{0}{1}{2}", th.Left, listSeparator, th.Top);
 			}
 
-			return string.Format("{0}{1}{2}{3}{4}{5}{6}", th.Left, listSeparator, th.Top, listSeparator, th.Right, listSeparator, th.Bottom);
+			return string.Format(cultureInfo, "{0}{1}{2}{3}{4}{5}{6}", th.Left, listSeparator, th.Top, listSeparator, th.Right, listSeparator, th.Bottom);
 		}
 	}
 }
