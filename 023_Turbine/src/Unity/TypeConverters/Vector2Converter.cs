@@ -45,7 +45,7 @@ namespace Turbine.Unity.TypeConverters
 
 			stringValue = stringValue.Trim();
 			if (stringValue.Length == 0) {
-				return KnownColors.Transparent;
+				return Vector2.zero;
 			}
 
 			if (culture == null) {
@@ -102,9 +102,8 @@ namespace Turbine.Unity.TypeConverters
 
 			if (destinationType == typeof(string)) {
 				var listSeparator = (culture ?? CultureInfo.CurrentCulture).TextInfo.ListSeparator[0];
-				// Numbers are formatted with the current culture, and only the separator comes
-				// from the given culture.
-				return string.Format("{0}{1}{2}", vector.x, listSeparator, vector.y);
+				// Numbers and the separator both come from the given culture.
+				return string.Format(culture ?? CultureInfo.CurrentCulture, "{0}{1}{2}", vector.x, listSeparator, vector.y);
 			}
 
 			return base.ConvertTo(context, culture, value, destinationType);
