@@ -110,9 +110,9 @@ namespace Turbine.Unity.TypeConverters
 			if (destinationType == typeof(string)) {
 				var listSeparator = (culture ?? CultureInfo.CurrentCulture).TextInfo.ListSeparator[0];
 				// The output is written as Euler angles, so it may differ from the input angles
-				// but describes the same rotation. The numbers are formatted with the current
-				// culture, and only the separator comes from the given culture.
-				return string.Format("{0}{1}{2}{3}{4}", val.eulerAngles.x, listSeparator, val.eulerAngles.y, listSeparator, val.eulerAngles.z);
+				// but describes the same rotation. Numbers and the separator both come from the
+				// given culture.
+				return string.Format(culture ?? CultureInfo.CurrentCulture, "{0}{1}{2}{3}{4}", val.eulerAngles.x, listSeparator, val.eulerAngles.y, listSeparator, val.eulerAngles.z);
 			}
 
 			return base.ConvertTo(context, culture, value, destinationType);

@@ -45,7 +45,7 @@ namespace Turbine.Unity.TypeConverters
 
 			stringValue = stringValue.Trim();
 			if (stringValue.Length == 0) {
-				return KnownColors.Transparent;
+				return Vector3.zero;
 			}
 
 			if (culture == null) {
@@ -105,9 +105,8 @@ namespace Turbine.Unity.TypeConverters
 
 			if (destinationType == typeof(string)) {
 				var listSeparator = (culture ?? CultureInfo.CurrentCulture).TextInfo.ListSeparator[0];
-				// Numbers are formatted with the current culture, and only the separator comes
-				// from the given culture.
-				return string.Format("{0}{1}{2}{3}{4}", vector.x, listSeparator, vector.y, listSeparator, vector.z);
+				// Numbers and the separator both come from the given culture.
+				return string.Format(culture ?? CultureInfo.CurrentCulture, "{0}{1}{2}{3}{4}", vector.x, listSeparator, vector.y, listSeparator, vector.z);
 			}
 
 			return base.ConvertTo(context, culture, value, destinationType);
