@@ -14,10 +14,10 @@ namespace Turbine.Unity.Bindings
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <returns></returns>
-        public static IEnumerable<IBindingTarget> GetBindingTargets<T>(this IComponentBindingTargetProvider registry) where T : System.ComponentModel.Component
+        public static IEnumerable<IBindingTarget> GetBindingTargets<T>(this IComponentBindingTargetProvider registry) where T : UnityEngine.Component
         {
-            // The generic constraint is System.ComponentModel.Component, not
-            // UnityEngine.Component, so Unity component types cannot be used as T here.
+            // The generic constraint is UnityEngine.Component, so Unity component
+            // types can be used as T here.
             Argument.IsNotNull(registry, "registry");
 
             return registry.GetBindingTargets(typeof(T));
@@ -32,7 +32,7 @@ namespace Turbine.Unity.Bindings
         /// <param name="propertyName">The name of the property that the <see cref="IBindingTarget"/> instance accesses.</param>
         /// <typeparam name="TComponentType">The type that the returned <see cref="IBindingTarget"/> instance belongs to.</typeparam>
         /// <returns>Returns an instance of <see cref="IBindingTarget"/> that accesses the <see cref="System.Reflection.PropertyInfo"/> or <c>null</c> if the property doesn't exist for the specified <typeparamref name="TComponentType"/>.</returns>
-        public static IBindingTarget GetBindingTarget<TComponentType>(this IComponentBindingTargetProvider registry, string propertyName) where TComponentType : System.ComponentModel.Component
+        public static IBindingTarget GetBindingTarget<TComponentType>(this IComponentBindingTargetProvider registry, string propertyName) where TComponentType : UnityEngine.Component
         {
             Argument.IsNotNull(registry, "registry");
 
