@@ -27,7 +27,7 @@ namespace Turbine.Unity.UI.Bindings
             new UnityEventProperty<Boolean>(typeof(Toggle), "isOn", o => ((Toggle)o).onValueChanged),
             new UnityEventProperty<Int32>(typeof(Dropdown), "value", o => ((Dropdown)o).onValueChanged),
             new UnityEventProperty<Single>(typeof(Scrollbar), "value", o => ((Scrollbar)o).onValueChanged),
-            new UnityEventProperty<Vector2>(typeof(ScrollRect), "value", o => ((ScrollRect)o).onValueChanged),
+            new UnityEventProperty<Vector2>(typeof(ScrollRect), "normalizedPosition", o => ((ScrollRect)o).onValueChanged),
             new UnityEventProperty<Single>(typeof(Slider), "value", o => ((Slider)o).onValueChanged),
 
             new UnityEventProperty<String>(typeof(InputField), "text", o => ((InputField)o).onValueChanged, value => value ?? String.Empty),
