@@ -151,7 +151,7 @@ namespace Turbine.Unity.UI
             Toggle toggle = GetComponent<Toggle>();
             if (toggle != null)
             {
-                toggle.interactable = Command?.CanExecute(CommandParameter) ?? false;
+                toggle.interactable = Command?.CanExecute(ToggleCommandParameter) ?? false;
                 return;
             }
         }
