@@ -48,10 +48,10 @@ namespace Turbine.Unity.Styling.Accessors
 
     public object GetValue(object source)
     {
-      // A null or non-RectTransform source returns Thickness.Empty, not an alignment.
+      // A null or non-RectTransform source returns VerticalAlignment.Undefined.
       if ((source as RectTransform) == null)
       {
-        return Thickness.Empty;
+        return VerticalAlignment.Undefined;
       }
 
       Vector2 anchorMin = (Vector2)anchorMinAccessor.GetValue(source);
