@@ -152,6 +152,7 @@ namespace Turbine.Unity.Styling
                                 selectorElements.Add(DescendantSelectorElement.Instance);
                             }
                         }
+                        needsDescendant = false;
                         break;
                 }
 
@@ -235,6 +236,12 @@ namespace Turbine.Unity.Styling
                                 continue;
                             }
 
+                            if (reader.TokenType == StyleSheetTokenType.None)
+                            {
+                                hasError = true;
+                                break;
+                            }
+
                             // An unresolved component or a missing identifier ends the bracket
                             // scan; the error flag then stops selector parsing.
                             if (nextWillBeComponent && reader.TokenType == StyleSheetTokenType.Identifier)
@@ -291,6 +298,7 @@ namespace Turbine.Unity.Styling
                         }
 
                         selectorElements = new List<ISelectorElement>();
+                        needsDescendant = false;
                         break;
                     case StyleSheetTokenType.Colon:
                         // Pseudo-classes such as ":hover" are read and then discarded; only the
@@ -301,9 +309,9 @@ namespace Turbine.Unity.Styling
                         }
                         break;
                     case StyleSheetTokenType.Whitespace:
-                        // Stays set for the rest of the rule, so every later part after the first
-                        // whitespace is checked for a descendant step.
-                        needsDescendant = true;
+                        // Set only after a part of the current selector, not after a ">", so the
+                        // next part is checked for a descendant step; the check clears it again.
+                        needsDescendant = selectorElements.Count > 0 && !(selectorElements.LastOrDefault() is ChildSelectorElement);
                         break;
                     case StyleSheetTokenType.None:
                         this.Logger.Error("{0}({1},{2}): Unexpected end of file while processing selectors for style rule at ({3},{4})."
@@ -336,7 +344,7 @@ namespace Turbine.Unity.Styling
             // skipRead set, the current token is examined again without a read.
             while (!hasError
                 && !reader.IsEndOfStream
-                && (skipRead || reader.Read() != StyleSheetTokenType.CurlyBracketOpen));
+                && (skipRead ? reader.TokenType != StyleSheetTokenType.CurlyBracketOpen : reader.Read() != StyleSheetTokenType.CurlyBracketOpen));
 
             if (!hasError && selectorElements.Count > 0)
             {

@@ -35,6 +35,19 @@ namespace Game.Tests.Turbine.Unity
 }
 ";
 
+        /// <summary>A class list right before its brace, a spaced child step, a space then a type and a name.</summary>
+        private const string CompoundSheet = @"
+Game\.Tests\.Turbine\.Unity\.Banner.big{
+    Size: 30;
+}
+#Footer > Game\.Tests\.Turbine\.Unity\.Banner {
+    Tint: red;
+}
+#Header Game\.Tests\.Turbine\.Unity\.Banner#Logo {
+    Tint: red;
+}
+";
+
         private readonly GameObject root = new GameObject("Root");
 
         public StyleSheetTests()
@@ -101,6 +114,28 @@ namespace Game.Tests.Turbine.Unity
             Assert.Equal(10f, plain.Size);
             Assert.Equal(8f, footerBanner.Size);
             Assert.Equal(10f, rootBanner.Size);
+        }
+
+        [Fact]
+        public void CompoundSelectors_MatchAsWritten()
+        {
+            var styleSheets = root.AddComponent<StyleSheets>();
+            var big = AddBanner(NewChild("Big", root), "big");
+            var footer = NewChild("Footer", root);
+            var footerBanner = AddBanner(NewChild("Note", footer));
+            var deepBanner = AddBanner(NewChild("Deep", NewChild("Inner", footer)));
+            var logo = AddBanner(NewChild("Logo", NewChild("Header", root)));
+
+            styleSheets.StyleSheetAssets.Add(new TextAsset(CompoundSheet) { name = "ui.style" });
+            for (var frame = 0; frame < 5; frame++)
+            {
+                UnityPlayerLoop.RunFrame();
+            }
+
+            Assert.Equal(30f, big.Size);
+            Assert.Equal(Color.red, footerBanner.Tint);
+            Assert.Equal(Color.white, deepBanner.Tint);
+            Assert.Equal(Color.red, logo.Tint);
         }
     }
 }
