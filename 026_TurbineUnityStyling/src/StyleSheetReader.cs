@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Guard = Turbine.Guard;
@@ -98,7 +99,9 @@ namespace Turbine.Unity.Styling
 				int next = this.PeekChar();
 				if (this.IsCommentStart((char)next))
 				{
-					this.ReadComment();
+					this.ClearAccumulatedValue();
+					if (!this.ReadComment())
+						this.rawValueAccumulator.Append(this.valueAccumulator.ToString());
 					next = this.PeekChar();
 				}
 
@@ -305,6 +308,8 @@ namespace Turbine.Unity.Styling
 					{
 						this.Value = new StyleTokenException(this.RawValue, string.Format(
 							"Failed to parse \"{0}\".", StyleSheetTokenType.Number), null);
+						this.TokenType = StyleSheetTokenType.Number;
+						return this.TokenType;
 					}
 					else
 					{
@@ -967,9 +972,8 @@ namespace Turbine.Unity.Styling
 		protected object ParseNumber(string rawValue)
 		{
 			double result;
-			// This uses the current culture. In a culture where ',' is the decimal separator,
-			// "1.5" will not parse as 1.5.
-			if (!double.TryParse(rawValue, out result))
+			// This uses the invariant culture, so '.' is always the decimal separator.
+			if (!double.TryParse(rawValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
 				throw new StyleTokenException(rawValue, string.Format("Failed to parse number from \"{0}\".", rawValue));
 
 			return result;
