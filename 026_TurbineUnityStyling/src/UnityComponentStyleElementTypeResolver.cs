@@ -68,6 +68,10 @@ namespace Turbine.Unity.Styling
 
         public Type ResolveElementType(string elementName)
         {
+            if (componentTypes == null)
+            {
+                return null;
+            }
             componentTypes.TryGetValue(elementName, out var type);
             return type;
         }
