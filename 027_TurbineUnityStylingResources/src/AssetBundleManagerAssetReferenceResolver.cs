@@ -44,6 +44,7 @@ namespace Turbine.Unity.Styling.Resources
             }
 
             var localPromise = new Deferred<TObject>();
+            this.inFlight[assetId] = localPromise.Promise;
             outerDeferrablePromise.Always((result, exc) => {
                 // When HandleException returns true, the failure becomes a success carrying the
                 // fallback value, which is cached like a loaded asset.
@@ -62,7 +63,6 @@ namespace Turbine.Unity.Styling.Resources
                 this.inFlight.Remove(assetId);
             });
 
-            this.inFlight[assetId] = outerDeferrablePromise;
             return localPromise.Promise;
         }
 
