@@ -81,6 +81,8 @@ namespace Turbine.WebUtils
          try
          {
             deserializedProblem = jsonSerializer.Deserialize<HttpProblem>(responseStream);
+            if (deserializedProblem == null)
+               throw new JsonSerializationException();
          }
          
          // Failing that, make an inconclusive HttpProblem from the HttpWebResponseException
