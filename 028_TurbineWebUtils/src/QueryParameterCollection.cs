@@ -131,12 +131,12 @@ namespace Turbine.WebUtils
 
         public void Add(string key, DateTime value)
         {
-            // UTC values get a literal Z suffix; other kinds get the local offset from "zz", e.g.
-            // "+02".
+            // UTC values get a literal Z suffix; other kinds get the local offset from "zzz", e.g.
+            // "+02:00".
             if (value.Kind == DateTimeKind.Utc)
                 Add(key, value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'"));
             else
-                Add(key, value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fffzz"));        // We don't know the timezone, so we'll assume the current timezone
+                Add(key, value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fffzzz"));        // We don't know the timezone, so we'll assume the current timezone
         }
 
         /// <summary>
