@@ -213,7 +213,7 @@ namespace Turbine.WebUtils
                   webResponse.ContentLength);
 
                // Read and deserialize the response 
-               if (webResponse.ContentLength > 0)
+               if (webResponse.ContentLength != 0)
                {
                   return webResponse.GetResponseStreamDeferred().Then((Stream responseStream) =>
                   {

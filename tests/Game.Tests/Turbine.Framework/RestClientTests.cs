@@ -45,6 +45,7 @@ namespace Game.Tests.Turbine.Framework
         private readonly Queue<(int status, string body)> answers = new Queue<(int, string)>();
         private readonly IRestClient restClient;
         private readonly bool ownsHost = !MonoBehaviourHost.IsInitialized;
+        private volatile bool chunked;
 
         public RestClientTests()
         {
@@ -109,7 +110,10 @@ namespace Game.Tests.Turbine.Framework
                 context.Response.StatusCode = answer.status;
                 var bytes = Encoding.UTF8.GetBytes(answer.body ?? "");
                 context.Response.ContentType = "application/json";
-                context.Response.ContentLength64 = bytes.Length;
+                if (chunked)
+                    context.Response.SendChunked = true;
+                else
+                    context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
@@ -169,6 +173,19 @@ namespace Game.Tests.Turbine.Framework
                 Assert.Equal("header.claims.signature", request.Authorization);
                 Assert.Equal("sword", (string)JObject.Parse(request.Body)["name"]);
             });
+        }
+
+        [Fact]
+        public void AnAnswerOfUnknownLength_IsRead()
+        {
+            chunked = true;
+            Answer((200, "{\"id\":7,\"name\":\"sword\"}"));
+
+            var promise = restClient.GetDeferred<Item>("inventory", "items/7");
+            Settle(promise);
+
+            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
+            Assert.Equal("sword", promise.Result?.Name);
         }
 
         [Fact]
