@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml;
 
 using Turbine.Devices;
@@ -26,9 +27,12 @@ namespace Turbine.Devices.Xml
 
 			var id = element.GetAttribute(IdAttribute);
 			var name = element.GetAttribute(NameAttribute);
-			// Type.GetType returns null for names it cannot resolve. Write stores FullName without
-			// the assembly, so types outside the calling assembly and mscorlib cannot be resolved.
-			var type = Type.GetType(element.GetAttribute(TypeAttribute));
+			// Write stores FullName without the assembly, so a name Type.GetType cannot resolve is
+			// looked up in the loaded assemblies.
+			var typeName = element.GetAttribute(TypeAttribute);
+			var type = Type.GetType(typeName);
+			if (type == null && typeName.Length > 0)
+				type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
 
 			int? minValue = null;
 			int? maxValue = null;
