@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 using static Turbine.Guard;
@@ -94,7 +95,7 @@ namespace Turbine.Xml
 		}
 
 		/// <summary>
-		/// This and the numeric getters below parse with the current culture. A value out of range,
+		/// This and the integer getters below parse with the current culture. A value out of range,
 		/// such as "200" for sbyte, gives the default.
 		/// </summary>
 		public static sbyte GetAttributeAsInt8(this XmlElement element, string attribute, sbyte defaultValue = 0)
@@ -228,8 +229,8 @@ namespace Turbine.Xml
 		}
 
 		/// <summary>
-		/// Parsing follows the current culture, so "1.5" may fail where the decimal separator is a
-		/// comma, and the default is returned.
+		/// This and the double and decimal getters below parse with the invariant culture, so the
+		/// decimal separator is always a period, whatever the current culture.
 		/// </summary>
 		public static float GetAttributeAsSingle(this XmlElement element, string attribute, float defaultValue = 0)
 		{
@@ -240,7 +241,7 @@ namespace Turbine.Xml
 			float value = defaultValue;
 			if (!string.IsNullOrEmpty(str))
 			{
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
 					return value;
 			}
 
@@ -256,7 +257,7 @@ namespace Turbine.Xml
 			double value = defaultValue;
 			if (!string.IsNullOrEmpty(str))
 			{
-				if (double.TryParse(str, out value))
+				if (double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
 					return value;
 			}
 
@@ -272,7 +273,7 @@ namespace Turbine.Xml
 			decimal value = defaultValue;
 			if (!string.IsNullOrEmpty(str))
 			{
-				if (decimal.TryParse(str, out value))
+				if (decimal.TryParse(str, NumberStyles.Number, CultureInfo.InvariantCulture, out value))
 					return value;
 			}
 
@@ -317,8 +318,9 @@ namespace Turbine.Xml
 		}
 
 		/// <summary>
-		/// The numeric SetAttribute overloads format with the current culture, so values are read
-		/// back reliably only under the same culture.
+		/// The integer SetAttribute overloads format with the current culture, so values are read
+		/// back reliably only under the same culture; float, double and decimal use the invariant
+		/// culture.
 		/// </summary>
 		public static void SetAttribute(this XmlElement element, string attribute, sbyte value)
 		{
@@ -380,21 +382,21 @@ namespace Turbine.Xml
 		{
 			Argument.IsNotNull(element, nameof(element));
 
-			element.SetAttribute(attribute, value.ToString());
+			element.SetAttribute(attribute, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public static void SetAttribute(this XmlElement element, string attribute, double value)
 		{
 			Argument.IsNotNull(element, nameof(element));
 
-			element.SetAttribute(attribute, value.ToString());
+			element.SetAttribute(attribute, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public static void SetAttribute(this XmlElement element, string attribute, decimal value)
 		{
 			Argument.IsNotNull(element, nameof(element));
 
-			element.SetAttribute(attribute, value.ToString());
+			element.SetAttribute(attribute, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public static void SetAttribute(this XmlElement element, string attribute, bool value)
@@ -487,7 +489,7 @@ namespace Turbine.Xml
 			// Exact float comparison: a value that differs from the default only by rounding is
 			// still written.
 			if (value != defaultValue)
-				element.SetAttribute(attribute, value.ToString());
+				element.SetAttribute(attribute, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public static void SetNonDefaultAttribute(this XmlElement element, string attribute, double value, double defaultValue = 0)
@@ -495,7 +497,7 @@ namespace Turbine.Xml
 			Argument.IsNotNull(element, nameof(element));
 
 			if (value != defaultValue)
-				element.SetAttribute(attribute, value.ToString());
+				element.SetAttribute(attribute, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public static void SetNonDefaultAttribute(this XmlElement element, string attribute, decimal value, decimal defaultValue = 0)
@@ -503,7 +505,7 @@ namespace Turbine.Xml
 			Argument.IsNotNull(element, nameof(element));
 
 			if (value != defaultValue)
-				element.SetAttribute(attribute, value.ToString());
+				element.SetAttribute(attribute, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public static void SetNonDefaultAttribute(this XmlElement element, string attribute, bool value, bool defaultValue = false)

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Xml;
 using Turbine;
+using Turbine.Assets.Xml.AssetVariantFilterProperties;
 using Turbine.DependencyInjection;
 using Turbine.Devices;
 using Turbine.Devices.Xml;
@@ -59,6 +62,26 @@ namespace Game.Tests.Turbine.Framework
                 Assert.Equal(0, type.MinValue);
                 Assert.Equal(5, type.MaxValue);
                 Assert.True(type.IsRating);
+            }
+        }
+
+        [Fact]
+        public void FractionalAttributes_ReadTheSameWhereTheDecimalMarkIsAComma()
+        {
+            var document = new XmlDocument();
+            document.LoadXml("<AspectRatio Min=\"1.2\" Max=\"1.78\" />");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var ratio = new AspectRatioAssetVariantFilterPropertyXmlFormat().Read(null, document.DocumentElement);
+
+                Assert.Equal(1.2f, ratio.Min);
+                Assert.Equal(1.78f, ratio.Max);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
     }
