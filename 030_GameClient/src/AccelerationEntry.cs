@@ -132,8 +132,8 @@ public class AccelerationEntry : NotificationObject, IListViewItem
         yield return new WaitForEndOfFrame();
         ScrollRect scrollRect = ParentListView.gameObject.GetComponent<ScrollRect>();
         // The first entry maps to the top (1) and the last to the bottom (0). Example: index 1 of
-        // 5 gives 1 - 1/4 = 0.75. A list with only one entry divides 0 by 0.
-        float verticalNormalizedScroll = 1.0f - ((float)AccelerationModel.Accelerators.IndexOf(this)/(float)(AccelerationModel.Accelerators.Count - 1));
+        // 5 gives 1 - 1/4 = 0.75. A list with only one entry scrolls to the top.
+        float verticalNormalizedScroll = AccelerationModel.Accelerators.Count > 1 ? 1.0f - ((float)AccelerationModel.Accelerators.IndexOf(this)/(float)(AccelerationModel.Accelerators.Count - 1)) : 1.0f;
         scrollRect.normalizedPosition = new Vector2(0.0f, verticalNormalizedScroll);
     }
 
