@@ -63,6 +63,16 @@ public class ArmyPanelManager : NotificationMonoBehaviour
         TrapCapacity_PropertyChanged(this, null);
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        MyMarchesCache.Current.OnMarchesUpdated -= MyMarchesCache_OnMarchesUpdated;
+        if (drivenTrapCapacityProperty != null)
+        {
+            drivenTrapCapacityProperty.PropertyChanged -= TrapCapacity_PropertyChanged;
+        }
+    }
+
     private void UpdateMarchTitle()
     {
         MarchesTitle = string.Format(LocalizationService.Current.Get("TIMERS_MARCHESACTIVE"), MarchesActive, MarchesMax);
