@@ -24,9 +24,13 @@ public class AssetCache<T> where T : Object
 	/// </summary>
 	private readonly IDictionary<string, IPromise<T>> loadPromisesByName = new Dictionary<string, IPromise<T>>();
 	/// <summary>
-	/// Keyed by bundle name for unloads, but UnloadAssetDeferred looks it up by asset name.
+	/// Keyed by bundle name for bundle unloads.
 	/// </summary>
 	private readonly IDictionary<string, IPromise> unloadPromisesByName = new Dictionary<string, IPromise>();
+	/// <summary>
+	/// Keyed by asset name for asset removals that have not yet run.
+	/// </summary>
+	private readonly IDictionary<string, IPromise> assetUnloadPromisesByName = new Dictionary<string, IPromise>();
 	/// <summary>
 	/// Loads per bundle; counting happens only when UnloadUnusedBundles is true.
 	/// </summary>
@@ -97,7 +101,7 @@ public class AssetCache<T> where T : Object
 				return Promise.Success;
 			}
 			IPromise pendingUnloadTask;
-			if (this.unloadPromisesByName.TryGetValue(assetName, out pendingUnloadTask))
+			if (this.assetUnloadPromisesByName.TryGetValue(assetName, out pendingUnloadTask))
 			{
 				return pendingUnloadTask;
 			}
@@ -106,14 +110,26 @@ public class AssetCache<T> where T : Object
 			{
 				throw new KeyNotFoundException(string.Format("Error: Asset not mapped to bundle: {0}", assetName));
 			}
-			return
-				Deferred.Start(this.unityScheduler, delegate() { this.UnloadAssetFromCache(assetName, bundleName); })
+			pendingUnloadTask =
+				Deferred.Start(this.unityScheduler, delegate()
+				{
+					this.UnloadAssetFromCache(assetName, bundleName);
+					lock (this.lockObject)
+					{
+						this.assetUnloadPromisesByName.Remove(assetName);
+					}
+				})
 				.Delay(this.delayBeforeBundleUnloadIfUnused)
 				.ThenWaitFor(() => UnloadAssetBundleIfUnusedPreStep(bundleName))
 				.Catch(ex =>
 			{
 					LogManager.Current.GetLogger("AssetCache").Error("{0}", ex);
 				});
+			if (this.prefabToBundleMap.ContainsKey(assetName))
+			{
+				this.assetUnloadPromisesByName[assetName] = pendingUnloadTask;
+			}
+			return pendingUnloadTask;
 		}
 	}
 
