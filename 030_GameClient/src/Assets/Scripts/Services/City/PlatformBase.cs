@@ -84,6 +84,8 @@ namespace Assets.Scripts.Services.City
         {
             destroyed = true;
             GetComponent<ClickHandlerNoDrag>().SelectMeOnPointerUpChanged -= SelectMeOnPointerUpChanged;
+            if (BuildingEntry != null)
+                BuildingEntry.PropertyChanged -= BuildingPropertyChanged;
         }
 
         public virtual void Start()
