@@ -17,6 +17,7 @@ namespace Assets.Scripts.UI.CombatTest
         public GameObject ScrollEntryPrefab;
 
         IList<AssetBrowserEntry> m_entries = new List<AssetBrowserEntry>();
+        Dictionary<GameObject, GameObject> m_previews = new Dictionary<GameObject, GameObject>();
         int createdEntries;
         [SerializeField]
         private ToolManager m_toolManager;
@@ -69,13 +70,21 @@ namespace Assets.Scripts.UI.CombatTest
 
                 Button button = child.GetComponent<Button>();
                 string s = ScrollEntries[entryCount].Name;
-                // A listener is added on every configure and never removed, so a reused entry
-                // accumulates handlers from earlier lists. s is a per-iteration copy, so each
-                // handler keeps its own name.
+                // Listeners from earlier lists are cleared before the current one is added.
+                // s is a per-iteration copy, so each handler keeps its own name.
+                button.onClick.RemoveAllListeners();
                 button.onClick.AddListener(delegate
                 {
                     m_toolManager.AssetSelected(s);
                 });
+
+                GameObject oldPreview;
+                if (m_previews.TryGetValue(child, out oldPreview))
+                {
+                    if (oldPreview != null)
+                        Destroy(oldPreview);
+                    m_previews.Remove(child);
+                }
 
                 var deferredAsset = AssetBundleUtils.FetchAssetDeferred<GameObject>(ScrollEntries[entryCount].PrefabName)
                     .Then((GameObject fetched) =>
@@ -85,6 +94,10 @@ namespace Assets.Scripts.UI.CombatTest
                         // is expected to provide.
                         instance.transform.parent = child.transform.GetChild(2);
                         instance.transform.localPosition = CenterAndScaleObject(instance);
+                        GameObject previous;
+                        if (m_previews.TryGetValue(child, out previous) && previous != null)
+                            Destroy(previous);
+                        m_previews[child] = instance;
                     });
 
                 child.SetActive(true);
