@@ -293,7 +293,7 @@ namespace Assets.TestData.User.TelroZa.Scripts
                                 {
                                     Stream stream = response.GetResponseStream();
 
-                                    while (stream.Read(Buffer, 0, Buffer.Length) == Buffer.Length)
+                                    while (stream.Read(Buffer, 0, Buffer.Length) > 0)
                                     {
                                     }
 
@@ -305,8 +305,15 @@ namespace Assets.TestData.User.TelroZa.Scripts
                                 }
                             };
 
-                            WebResponse webResponse = webRequest.GetResponse();
-                            asyncResponseCallback(webResponse);
+                            try
+                            {
+                                WebResponse webResponse = webRequest.GetResponse();
+                                asyncResponseCallback(webResponse);
+                            }
+                            catch (Exception exc)
+                            {
+                                deferred.Fail(exc);
+                            }
                         }); 
 
                     return deferred.Promise;
@@ -344,7 +351,7 @@ namespace Assets.TestData.User.TelroZa.Scripts
                     string testUrl = string.Format("http://localhost:{0}/{1}", WebServer.Port, TargetSize);
                     return WebRequestFactory.Create(testUrl).GetResponseStreamDeferred().Then(stream => 
                     {
-                        while (stream.Read(Buffer, 0, Buffer.Length) == Buffer.Length)
+                        while (stream.Read(Buffer, 0, Buffer.Length) > 0)
                         {
                         }
                     })
