@@ -73,9 +73,9 @@ namespace Assets.TestData.User.TelroZa.Scripts
 
             var resourceDatabaseFilename = "AssetBundles.dat";
                 
-            // Turns an archive segment such as ".apk/" into ".apk!" so the path names an entry
+            // Turns an archive segment such as ".apk/" into ".apk!/" so the path names an entry
             // inside the package, and normalises backslashes to forward slashes.
-            var containerUrl = archivePathsRegex.Replace(StreamingAssetUrl, ".$1!").Replace('\\', '/');
+            var containerUrl = archivePathsRegex.Replace(StreamingAssetUrl, ".$1!/").Replace('\\', '/');
             // The lengths differ only when the regex matched, so only package paths get the jar
             // URL scheme.
             if(StreamingAssetUrl.Length != containerUrl.Length)
