@@ -20,7 +20,7 @@ public class AvatarMeshBoxScale : MonoBehaviour
             canvasScale.z = 1 / canvasScale.z;
 
             transform.localScale = canvasScale;
-            gameObject.SetActive(false);
+            enabled = false;
         }
     }
 }
