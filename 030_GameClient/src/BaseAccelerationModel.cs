@@ -205,6 +205,8 @@ public class BaseAccelerationModel : NotificationObject, IInitializable
     /// </summary>
     protected void SelectDefaultEntry()
     {
+        if (SelectedEntry != null)
+            SelectedEntry.IsSelected = false;
         SelectedEntry = null;
         // Reset so that smallestUnit only reflects the entries chosen in this pass.
         smallestUnit = int.MaxValue;
@@ -279,6 +281,8 @@ public class BaseAccelerationModel : NotificationObject, IInitializable
         
         // Selecting the entry that is already selected clears the selection, so this acts as a
         // toggle.
+        if (SelectedEntry != null)
+            SelectedEntry.IsSelected = false;
         if (target == SelectedEntry)
             SelectedEntry = null;
         else
