@@ -125,7 +125,7 @@ public class BoostEntryItem : DisposableNotificationObject, IListViewItem
 				cta,
 				null,
 				null,
-				()=> ApplySetBoostTimeForGoldDeferred(args,activeBoost,boostModel,activeBoostModelEntry,goldCost),
+				()=> ApplySetBoostTimeForGoldDeferred(args,activeBoost,boostModel,activeBoostModelEntry,goldCost).Then(() => deferred.Succeed()),
 				()=> deferred.Fail(new System.OperationCanceledException()),
 				PanelType.ConfirmDialog);
 			return deferred.Promise;
