@@ -223,7 +223,8 @@ public class BoostHarvestSelection : NotificationObject, IInitializable
         {
             // If the current building cannot take a boost, selection moves to the next one,
             // wrapping to zero after the last.
-            SelectedBuildingIndex = (SelectedBuildingIndex + 1) % BuildingList.Count;
+            if (BuildingList.Count > 0)
+                SelectedBuildingIndex = (SelectedBuildingIndex + 1) % BuildingList.Count;
             return;
         }
 
@@ -272,7 +273,8 @@ public class BoostHarvestSelection : NotificationObject, IInitializable
     {
         if (!CanUseBoost())
         {
-            SelectedBuildingIndex = (SelectedBuildingIndex + 1) % BuildingList.Count;
+            if (BuildingList.Count > 0)
+                SelectedBuildingIndex = (SelectedBuildingIndex + 1) % BuildingList.Count;
             return;
         }
 
