@@ -47,6 +47,7 @@ public class BoostModel : NotificationObject, IInitializeService
 	{
 		if(DateTime.Compare(nextExpiry, DateTimeService.Current.UtcNow) <= 0)
 		{
+			nextExpiry = DateTime.MaxValue;
 			inventoryCache.ExpireBagCache(ReservedDataID.BoostBag);
 		}
 	}
@@ -103,6 +104,8 @@ public class BoostModel : NotificationObject, IInitializeService
 			{
 				didChange = true;
 				itemEntry.UpdateFromCache(item);
+				if(itemEntry.IsActive && DateTime.Compare(itemEntry.EndTime, nextExpiry) < 0)
+					nextExpiry = itemEntry.EndTime;
 
 				if(itemEntry.DID.Equals(ReservedDataID.BoostPeaceShield))
 					UpdatePeaceShieldNotification(itemEntry);
@@ -115,8 +118,8 @@ public class BoostModel : NotificationObject, IInitializeService
 					continue;
 				}
 
-				// nextExpiry is only moved later, never earlier, and only for new active entries.
-				if(entry.IsActive && DateTime.Compare(entry.EndTime, nextExpiry) > 0)
+				// nextExpiry is only moved earlier here; Update resets it once it has passed.
+				if(entry.IsActive && DateTime.Compare(entry.EndTime, nextExpiry) < 0)
 					nextExpiry = entry.EndTime;
 				boostMap.Add(itemDef, entry);
 

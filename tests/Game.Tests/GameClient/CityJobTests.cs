@@ -341,6 +341,32 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
+        public void A_boost_that_ends_has_the_boost_bag_fetched_again_once()
+        {
+            var boost = DataID.GetOrCreate("boost_Production");
+            game.LoadStaticTable<BoostTable>(("boost_Production", new { Slot = 1 }));
+            InventoryMaintainers.ConfigureMaintainers();
+            var boosts = game.Get<BoostModel>();
+            boosts.Initialize();
+            var running = new InventoryItem { id = 60, item_def = boost, quantity = 1, is_buff = true, last_used = Now, buff_end_time = DateTime.UtcNow.AddMilliseconds(300) };
+            Have(("boosts", running));
+            game.Server.Handler = r => (200, Answer(("boosts", running)));
+            System.Threading.Thread.Sleep(400);
+
+            // Two frames after the boost ended, each followed by the boost panel reading the bag.
+            var cache = game.Get<InventoryCache>();
+            for (int frame = 0; frame < 2; frame++)
+            {
+                boosts.Update(this, EventArgs.Empty);
+                Assert.True(cache.GetItemsDeferred((long)ReservedDataID.BoostBag).Settle().IsSucceeded);
+            }
+
+            var request = Assert.Single(game.Server.Requests);
+            Assert.Equal("GET", request.Method);
+            Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}", request.Path);
+        }
+
+        [Fact]
         public void Maesters_tower_built_as_the_game_builds_a_fixed_building_counts_as_a_researcher()
         {
             // A fixed building is built in slot -1 (BuildingSelectionService.SelectedPlatformSlot for a platform
