@@ -16,7 +16,7 @@ public class BuildingCapacityColor : Turbine.Unity.NotificationMonoBehaviour
         set
         {
             // Value is clamped to 0..1 first so the index below stays inside Colors.
-            SetProperty(ref fullness, Mathf.Clamp01(value), "Capacity");
+            SetProperty(ref fullness, Mathf.Clamp01(value), "Fullness");
             // Maps fullness to a colour band; with 3 colours, 0.6 gives index floor(1.2) = 1 and
             // only 1.0 reaches the last.
             int idx = Mathf.FloorToInt(Fullness * (Colors.Length - 1));
