@@ -161,9 +161,14 @@ public class CharacterTextDialog : PanelViewMenuBase, IInitializable
 
     private void FetchAndShowNewAsset()
     {
+        string requestedAssetId = CharText.AddedAssetId;
         AssetBundleUtils
-            .FetchAssetDeferred<GameObject>(CharText.AddedAssetId)
+            .FetchAssetDeferred<GameObject>(requestedAssetId)
             .Then( loadedAsset => {
+            if (CharText == null || CharText.AddedAssetId != requestedAssetId)
+            {
+                return;
+            }
             if (loadedAsset == null)
             {
                 log.Error("Failed to load {0}", CharText.AddedAssetId);
@@ -177,6 +182,10 @@ public class CharacterTextDialog : PanelViewMenuBase, IInitializable
             assetParent.gameObject.SetActive(true);
         }).Catch( ex => {
             log.Error("{0}", ex);
+            if (CharText == null || CharText.AddedAssetId != requestedAssetId)
+            {
+                return;
+            }
             assetParent.gameObject.SetActive(false);
         });
     }
