@@ -126,6 +126,7 @@ public class CityDefensePanelView : PanelView
 		
 		// Lock and unlock share CameraLockReason, so this removes only this panel's lock.
 		cityCamera.LockCameraControl(CameraLockReason, false);
+		cityCamera.ToggleUIElements(true);
 	}
 	
 	private void SlideAndLockCamera()
