@@ -65,7 +65,7 @@ public class CombatTestSceneMainUI: MonoBehaviour
             {
                 // Convert.ToInt32 throws on non-numeric text; an empty field comes through as 0,
                 // which removes the troop.
-                TroopAmountChanged(textLabel.text, Convert.ToInt32(amountInput.text));
+                TroopAmountChanged(textLabel.text, string.IsNullOrEmpty(amountInput.text) ? 0 : Convert.ToInt32(amountInput.text));
             });
 
             m_uiTroopSelectLabels.Add(textLabel);
