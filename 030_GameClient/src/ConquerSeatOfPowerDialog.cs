@@ -159,7 +159,7 @@ public class ConquerSeatOfPowerDialog : NotificationMonoBehaviour, GameShared.II
     {
         // Requires SeatMetadata to be set; a node with no metadata leaves it null. Equal counts
         // pass, e.g. 50 followers against a requirement of 50.
-        if (this.playerFollowers >= this.seatMetadata.RequiredAllegianceSize)
+        if (this.seatMetadata != null && this.playerFollowers >= this.seatMetadata.RequiredAllegianceSize)
         {
             return true;
         }
