@@ -5,6 +5,7 @@ using UnityEngine;
 /// </summary>
 public class DeactivateParticleSystemAfterDuration : MonoBehaviour
 {
+    [SerializeField]
     private float duration = 0f;
 
     // Update is called once per frame
