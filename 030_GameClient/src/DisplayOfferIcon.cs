@@ -128,6 +128,13 @@ public class DisplayOfferIcon : NotificationMonoBehaviour {
 				256, 256,
 				ActivityUtils.GetSolidTextureFormat())
 				.Then(tex => {
+					if (this == null || displayData != this.StoreDisplayData) {
+						if (tex != null) {
+							UnityEngine.Object.Destroy(tex);
+						}
+						return;
+					}
+					DestroyCurrentImages();
 					this.IconImage = tex;
 				});
 		yield return null;
