@@ -331,7 +331,7 @@ public class EditProfileManager : NotificationMonoBehaviour {
 		get {
 			if(renameAndCloseCommand == null) {
 				renameAndCloseCommand = new PromiseCommand(
-					arg => RenameDeferred(),
+					arg => RenameAndCloseDeferred(),
 					arg => CanRename()
 				);
 			}
