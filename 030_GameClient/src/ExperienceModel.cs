@@ -177,6 +177,7 @@ public class ExperienceModel : NotificationObject, IDisposable
         if (TargetXP != DisplayXP && !updating)
         {
             updating = true;
+            ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update -= UnityTaskScheduler_UpdateExperience;
             ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update += UnityTaskScheduler_UpdateExperience;
         }
     }
@@ -227,9 +228,9 @@ public class ExperienceModel : NotificationObject, IDisposable
         // cast truncates fractional XP.
         long diff = (long) Mathf.Max(1, (rate * Time.deltaTime));
         long clampValue = targetXP.XPEarned;
-        // If the display's fraction exceeds the target's, the target is on a later level. The
-        // clamp then allows filling to the end of the current level so the roll-over can happen.
-        if (DisplayXP.XPPercentage > TargetXP.XPPercentage)
+        // If the target is on a later level, or the display's fraction exceeds the target's, the
+        // clamp allows filling to the end of the current level so the roll-over can happen.
+        if (DisplayXP.XPPercentage > TargetXP.XPPercentage || TargetXP.Level > DisplayXP.Level)
         {
             clampValue = DisplayXP.XPToLevel;
         }
