@@ -55,11 +55,18 @@ public class ExperiencePool : NotificationMonoBehaviour
 
     public void TriggerLevelParticles()
     {
-        // Nothing is spawned while the object is inactive. Unlike RequestGainParticles, a null
-        // return is not checked here.
+        // Nothing is spawned while the object is inactive. As in RequestGainParticles, a null
+        // return is checked here.
         if (this.gameObject.activeInHierarchy)
         {
             GameObject particles = xpParticles.RequestObject(levelPrefab);
+
+            if (particles == null)
+            {
+                this.Logger.Warn("NULL 'particles' GameObject in ExperiencePool, early out");
+                return;
+            }
+
             particles.transform.position = this.transform.position;
             particles.SetActive(true);
         }
