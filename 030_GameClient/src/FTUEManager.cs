@@ -181,13 +181,13 @@ public class FTUEManager : NotificationMonoBehaviour
 
     public GameObject GetRegisteredGameObject(string name)
     {
-        GameObject go;
-        if (!this.GOMapping.TryGetValue(name, out go))
+        GameObject go = null;
+        if (name == null || !this.GOMapping.TryGetValue(name, out go))
         {
             this.Log.Error(string.Format("Failed to find a gameobject named {0} ", name));
         }
-        // After logging a missing name, the indexer still throws KeyNotFoundException.
-        return this.GOMapping[name];
+        // After logging a missing name, null is returned.
+        return go;
     }
 
     public void SetMode(FTUEMode mode)
