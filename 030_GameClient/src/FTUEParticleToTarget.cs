@@ -117,9 +117,9 @@ public class FTUEParticleToTarget : MonoBehaviour
 
         CheckParticleCreated( currentParticleCount );
 
-        if ( previousCount != currentParticleCount)
+        if ( particles == null || previousCount != currentParticleCount)
         {
-            // The buffer is sized again only when the live count changes.
+            // The buffer is allocated on first use and sized again when the live count changes.
             particles = new ParticleSystem.Particle[currentParticleCount];
         }
 

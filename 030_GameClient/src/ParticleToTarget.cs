@@ -123,9 +123,9 @@ public class ParticleToTarget : MonoBehaviour
 
 		CheckParticleCreated(currentParticleCount);
 
-		// The buffer is reallocated only when the count changes, to avoid an allocation every
-		// step.
-		if (prevCount != currentParticleCount)
+		// The buffer is allocated on first use and reallocated only when the count changes, to
+		// avoid an allocation every step.
+		if (particles == null || prevCount != currentParticleCount)
 			particles = new ParticleSystem.Particle[currentParticleCount];
 
 		pSys.GetParticles(particles);
