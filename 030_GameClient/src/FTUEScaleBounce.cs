@@ -50,10 +50,8 @@ public class FTUEScaleBounce : MonoBehaviour
         }
         rectTransform.localScale = currentScale;
 
-        // The switch compares normalised time against bounceTime. When bounceTime is below 1, a
-        // leg ends before the lerp completes; when it is above 1, the scale holds at the end value
-        // until the switch.
-        if (time > bounceTime)
+        // The switch compares normalised time against 1, so each leg ends once the lerp completes.
+        if (time > 1f)
         {
             direction = !direction;
             time = 0;
