@@ -19,7 +19,8 @@ public class FTUEStagePlayVideo : FTUEStageBase
 
     public override void Initialize( FTUEStage stage )
 	{
-        // Base Initialize is not called here, so DID and delay keep their default values.
+        // Base Initialize sets DID and delay from the stage.
+        base.Initialize( stage );
         this.videoName = stage.GameObjectName;
         this.autoAdvance = false;
 	}
