@@ -19,7 +19,7 @@ using CraftingServiceClient;
         #region Forge
         private IPromise Forge(bool isInstant)
         {
-            // returnPromise is never resolved here, so the pending branch below always runs.
+            // returnPromise settles when the forge request completes; the sync below runs only while it is pending.
             Deferred returnPromise = new Deferred();
             CraftingService craftingService = ServiceProvider.Current.GetRequiredService<CraftingService>();
             IUnityTaskScheduler unityTaskScheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
@@ -110,11 +110,13 @@ using CraftingServiceClient;
                 }
 
                
+                returnPromise.Succeed();
             }).Catch(ex =>
             {
                 // On a failed start the crafting panel is closed.
                 ServiceProvider.Current.GetRequiredService<PanelViewService>()
                     .PanelViewStack.PopPanel();
+                returnPromise.Fail(ex);
             });
             
             // The returned flag becomes the equipment slot's slotted state, so a submit that takes
