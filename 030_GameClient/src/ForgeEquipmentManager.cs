@@ -49,10 +49,17 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 		this.RecipeList = new NotifyList<ForgeRecipeEntry>();
 		InventoryCache requiredService = ServiceProvider.Current.GetRequiredService<InventoryCache>();
-		// Subscribed here but never removed in this class, so the handler keeps running while the
+		// Subscribed here and removed in OnDestroy, so the handler keeps running while the
 		// panel is disabled.
 		requiredService.InventoryUpdated += new EventHandler<InventoryUpdatedEventArgs>(this.HandleInventoryUpdate);
 		base.RaisePropertyChanged("EquipmentSlotList");
+	}
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		InventoryCache requiredService = ServiceProvider.Current.GetRequiredService<InventoryCache>();
+		requiredService.InventoryUpdated -= new EventHandler<InventoryUpdatedEventArgs>(this.HandleInventoryUpdate);
 	}
 
 	// Token: 0x1700033D RID: 829
@@ -239,8 +246,8 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 				{
 					this.ItemInProgress = null;
 				}
-				// Raised even when the item becomes null; the getter below then throws, since it
-				// dereferences both fields.
+				// Raised even when the item becomes null; the getter below then returns an empty
+				// string.
 				base.RaisePropertyChanged("FormattedNameAndQuality");
 			}
 		}
@@ -267,6 +274,10 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 	{
 		get
 		{
+			if (this.ItemInProgress == null || this.InventoryItemInProgress == null)
+			{
+				return string.Empty;
+			}
 			return ItemModel.Current.FormattedNameAndQuality(this.ItemInProgress.Name, this.InventoryItemInProgress.level);
 		}
 	}
