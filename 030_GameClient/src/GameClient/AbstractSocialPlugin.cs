@@ -183,7 +183,7 @@ namespace GameClient
 
 		/// <summary>
 		/// The returned promise succeeds once the login attempt finishes, whatever its result, so
-		/// the command can re-enable; declining the confirmation never completes it.
+		/// the command can re-enable; declining the confirmation completes it as well.
 		/// </summary>
 		IPromise BindAccount()
 		{
@@ -225,7 +225,11 @@ namespace GameClient
 						deferred.Succeed();
 					});
 				},
-				null, PanelType.ConfirmDialog);
+				delegate
+				{
+					deferred.Succeed();
+				},
+				PanelType.ConfirmDialog);
 			return deferred.Promise;
 		}
 
