@@ -96,7 +96,7 @@ namespace GameClient.Allegiance
 		public int Level
 		{
 			get { return level; }
-			set { SetProperty(ref level, value, "level"); }
+			set { SetProperty(ref level, value, "Level"); }
 		}
 		
 		public int Tier
