@@ -50,6 +50,7 @@ namespace GameClient.Allegiance
 			set
 			{
 				SetProperty(ref playerInfo, value, "PlayerInfo");
+				UpdateAllSlots();
 			}
 		}
 		
