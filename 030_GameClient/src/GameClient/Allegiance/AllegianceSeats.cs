@@ -66,7 +66,7 @@ namespace GameClient.Allegiance
 
                     // Check if this player owns a title at this seat of power
                     if (seatOfPowerObject.Titles == null)
-                        return GameShared.DataID.Invalid;
+                        continue;
 
                     // Ownership is checked per seat before titles, so an owner title at an earlier
                     // seat beats a held title.
