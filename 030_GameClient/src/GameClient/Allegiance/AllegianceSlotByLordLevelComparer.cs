@@ -24,7 +24,7 @@ namespace GameClient.Allegiance
             // Put locked slots at the bottom, then empty slots just above them. 
             if (a.SlotType == GameClient.SlotType.Locked)
             {
-                return 1;
+                return b.SlotType == GameClient.SlotType.Locked ? 0 : 1;
             }
 
             if (b.SlotType == GameClient.SlotType.Locked)
@@ -35,7 +35,7 @@ namespace GameClient.Allegiance
             // An empty Guid counts as an unfilled slot, like a null player.
             if (a.AllegiancePlayer == null || a.AllegiancePlayer.PlayerID == Guid.Empty)
             {
-                return 1;
+                return (b.AllegiancePlayer == null || b.AllegiancePlayer.PlayerID == Guid.Empty) ? 0 : 1;
             }
 
             if (b.AllegiancePlayer == null || b.AllegiancePlayer.PlayerID == Guid.Empty)
