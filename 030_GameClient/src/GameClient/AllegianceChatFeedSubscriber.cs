@@ -134,7 +134,7 @@ namespace GameClient
 
             // My liege's feed goes to the upper room and my own feed to the lower room; any other
             // liege's feed is dropped.
-            if (myPlayer.Bannermen.Liege != null && myPlayer.Bannermen.Liege.LiegeID == liegeId)
+            if (myPlayer.Bannermen != null && myPlayer.Bannermen.Liege != null && myPlayer.Bannermen.Liege.PlayerID == liegeId)
             {
                 eventDispatcher = UpperRoomEventDispatcher;
             }
@@ -217,12 +217,16 @@ namespace GameClient
                 if ((localPlayer.Bannermen == null) // Query allegiance for it if we don't have an allegiance
                 || (localPlayer.Bannermen.Liege == null || localPlayer.Bannermen.Liege.PlayerID != feedLiegeId))
                 {
-                    // Otherwise the allegiance is reloaded before fetching history. This also
-                    // happens when the liege already matches, but then nothing is fetched.
+                    // Otherwise the allegiance is reloaded before fetching history. When the
+                    // liege already matches, history is fetched at once.
                     AllegianceModel.Current.GetMyAllegianceDeferred().Then(() =>
                         {
                             ServiceProvider.Current.GetRequiredService<FeedService>().GetEventsByCountDeferred(this, feedId, feedName, MessagesToRequest);
                         });
+                }
+                else
+                {
+                    ServiceProvider.Current.GetRequiredService<FeedService>().GetEventsByCountDeferred(this, feedId, feedName, MessagesToRequest);
                 }
             }
         }
