@@ -21,8 +21,8 @@ namespace GameClient
 
             // The up tree exists only when this player has a liege, meaning LiegeID is not empty.
             UpTreeAvailable = AllegianceModel.Current.MyAllegiance != null && AllegianceModel.Current.MyAllegiance.LiegeID != Guid.Empty;
-            // Throws if MyAllegiance is null, although the line above allows for null.
-            DownTreeAvailable = AllegianceModel.Current.MyAllegiance.Followers > 0;
+            // The down tree exists only when this player has followers.
+            DownTreeAvailable = AllegianceModel.Current.MyAllegiance != null && AllegianceModel.Current.MyAllegiance.Followers > 0;
 
             // The up-tree tab counts as showing only if it was available before this update.
             bool currentlyShowingUpTree = startedWithUpTree && currentTabPanelOptions.panelType == PanelType.UpTreeLiegeChat;
