@@ -169,11 +169,17 @@ namespace GameClient
             {
                 if (AllegianceModel.Current.SelectedAllegiance.Seats == null)
                 {
-                    AllegianceModel.Current.GetAllegianceSeatsOfPowerDeferred(AllegianceModel.Current.SelectedAllegiance).Then(seats =>
+                    AllegianceModel.Current.GetAllegianceSeatsOfPowerDeferred(AllegianceModel.Current.SelectedAllegiance).Then(ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>(), seats =>
                     {
-                        // Runs when the deferred call completes. If that happens after this method
-                        // returns, the value is lost and the node keeps no title.
-                        title = seats.GetTitleOwnedByPlayer(player.PlayerID);
+                        // Runs on the main thread when the deferred call completes and applies the
+                        // title to the node directly.
+                        var seatTitle = seats.GetTitleOwnedByPlayer(player.PlayerID);
+                        if (seatTitle != DataID.Invalid)
+                        {
+                            var seatTitleData = StaticDataProvider.Get<TitleMetadataTable>().Get(seatTitle);
+                            PlayerTitle = player.PlayerAvatar.UsesFemaleTitles ? LocalizationService.Current.Get(seatTitleData.FriendlyFemaleName, true) : LocalizationService.Current.Get(seatTitleData.FriendlyMaleName, true);
+                            PlayerTitleSprite = seatTitleData.IconSmall;
+                        }
                     });
                 }
                 else
