@@ -45,17 +45,20 @@ namespace GameClient
             sceneBeginTime = DateTimeService.Current.UtcNow;
             // The exception is caught so a failure in one frame's stats is logged and not raised
             // into the scheduler's update loop.
-            scheduler.Update += (a, b) =>
+            scheduler.Update -= OnUpdate;
+            scheduler.Update += OnUpdate;
+        }
+
+        private void OnUpdate(object sender, EventArgs args)
+        {
+            try
             {
-                try
-                {
-                    Update();
-                }
-                catch (Exception exc)
-                {
-                    Log.Error("{0}", exc);
-                }
-            };
+                Update();
+            }
+            catch (Exception exc)
+            {
+                Log.Error("{0}", exc);
+            }
         }
 
         /// <summary>
@@ -396,6 +399,7 @@ namespace GameClient
                 {
                     scheduler.Paused -= OnPaused;
                     scheduler.Unpaused -= OnUnpaused;
+                    scheduler.Update -= OnUpdate;
                 }
             }
             catch(Exception ex) {
