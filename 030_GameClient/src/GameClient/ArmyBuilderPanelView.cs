@@ -747,14 +747,14 @@ namespace GameClient
             ResourceSharedData resourceData = StaticDataProvider.Get<ResourcesSharedDataTable>().Get(mapObject.TypeID);
             long resourceWeight = resourceData.GetResourceWeight();
             // Total weight on the node, not a unit count, while ResourceAmountCanCarry is in
-            // units; the stop test compares the two as they stand.
+            // units; the carried units are converted to weight before comparing.
             long resourceAvailableWeight = quantifiedNode.Quantity * resourceWeight;
 
             // Walks from the end of the list, which holds the lowest tiers, so lower-tier troops
             // are sent first on gathering trips.
             for (int i = troopList.Count - 1; i >= 0; --i)
             {
-                if (quantityTotal == maxQuantityTotal || ResourceAmountCanCarry >= resourceAvailableWeight)
+                if (quantityTotal == maxQuantityTotal || ResourceAmountCanCarry * resourceWeight >= resourceAvailableWeight)
                 {
                     break;
                 }
@@ -777,7 +777,7 @@ namespace GameClient
                     continue;
                 }
                 
-                long remainderAmount = resourceAvailableWeight - ResourceAmountCanCarry;
+                long remainderAmount = resourceAvailableWeight - ResourceAmountCanCarry * resourceWeight;
                 TroopDef troopData = (TroopDef)troopList[i].TroopEntry.TroopStaticData;
                 // Rounds up so the last troop covers any leftover fraction, for example 1001 over
                 // a load of 100 gives 11 troops. Rows that are not TroopDef throw on this cast.
