@@ -91,7 +91,7 @@ namespace GameClient
             {
                 // Reads troopEntry.Count, so TroopEntry must be set before Quantity is assigned;
                 // UpdateTroopEntry sets it first.
-                int fixedValue = Mathf.Clamp(value, 0, troopEntry.Count);
+                int fixedValue = Mathf.Clamp(value, 0, troopEntry != null ? troopEntry.Count : 0);
                 SetProperty(ref quantity, fixedValue, nameof(Quantity));
                 this.IncrementCommand.SafeUpdate();
             }
