@@ -122,6 +122,9 @@ public class ArmyModelEntry : NotificationObject
 	{
 		TroopList.Clear();
 		CombatClassMapping.Clear();
+		TroopMap.Clear();
+		TroopCount = 0;
+		TroopUpkeep = 0f;
 	}
 
 	/// <summary>
@@ -152,7 +155,7 @@ public class ArmyModelEntry : NotificationObject
 				CombatClassMapping[troopDef.CombatClass].Remove(entry);
 				TroopList.Remove(troopDID);
 			}
-			else if(newTotal == 0)
+			else if(!TroopList.ContainsKey(troopDID))
 			{
 				AddToCombatClassList(entry);
 				TroopList.Add(troopDID, entry.Count);
