@@ -117,7 +117,8 @@ namespace GameClient
         {
             if (args.BagType == ReservedDataID.BuilderBag)
             {
-                UpdateBuildersFromCache(args.BagContents);
+                // The event holds only the changed items, so the whole bag is read from the cache.
+                UpdateBuildersFromCache(((InventoryCache)sender).GetItems(ReservedDataID.BuilderBag));
             }
         }
 
@@ -128,6 +129,7 @@ namespace GameClient
         /// </summary>
         private void UpdateBuildersFromCache(IList<InventoryItem> builderBag)
         {
+            builderEntries.Clear();
             for (int i = 0; i < builderBag.Count; ++i)
             {
                 InventoryItem item = builderBag[i];
@@ -138,8 +140,7 @@ namespace GameClient
                     AddNewBuilderInProgress(builderModelEntry);
                 }
 
-                // Overwrites any previous entry for the slot; slots absent from this bag keep
-                // their old entry.
+                // The map is cleared above, so only slots present in this bag keep an entry.
                 builderEntries[item.slot] = builderModelEntry;
 
                 if (!builderModelEntry.IsOwned)

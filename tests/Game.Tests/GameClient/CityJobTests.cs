@@ -129,6 +129,25 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
+        public void A_temporary_builder_that_runs_out_leaves_the_builder_list_and_the_permanent_one_stays_owned()
+        {
+            // BuilderModel (internal, as RoninGame registers it) hears the cache's update; the server answers with the
+            // changed items only: the expired builder, deleted.
+            game.LoadStaticTable<GameConstantTable>(("ExpectedMaxBuilders", new { Value = 2 }));
+            object builders = Activator.CreateInstance(typeof(BuildingModel).Assembly.GetType("GameClient.BuilderModel"), game.Get<InventoryCache>());
+            T Read<T>(string property) => (T)builders.GetType().GetProperty(property).GetValue(builders);
+            var temporary = new InventoryItem { id = 2, item_def = ReservedDataID.BuilderTemporary, quantity = 1, slot = 1 };
+            Have(("builder", new InventoryItem { id = 1, item_def = ReservedDataID.BuilderPermanent, quantity = 1 }), ("builder", temporary));
+            Assert.False(Read<bool>("CanAddBuilder"));
+
+            Have(("builder", new InventoryItem(temporary) { is_deleted = true }));
+
+            Assert.Equal(1, Read<int>("NumBuildersOwned"));
+            Assert.True(Read<IEnumerable<global::GameClient.BuilderModelEntry>>("BuilderList").Single(b => b.Slot == 0).IsOwned);
+            Assert.True(Read<bool>("CanAddBuilder"));
+        }
+
+        [Fact]
         public void Research_posts_the_tech_and_rank_and_the_research_model_shows_it_researching()
         {
             // ResearchDetailPanelView (a scene view) calls ResearchService.ResearchDeferred; the answer goes to the
