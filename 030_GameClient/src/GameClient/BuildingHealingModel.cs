@@ -48,7 +48,7 @@ namespace GameClient
 
 		public static readonly IBindingTarget StartTimeUtcProperty = PropertyBindingTarget.Register<BuildingHealingModel>( "StartTimeUtc" );
 		/// <summary>
-		/// This setter raises no change notification, unlike the setters below.
+		/// This setter raises a change notification, like the setters below.
 		/// </summary>
 		public DateTime StartTimeUtc
 		{
@@ -58,7 +58,7 @@ namespace GameClient
 			}
 			set
 			{
-				startTimeUtc = value;
+				SetProperty( ref startTimeUtc, value, "StartTimeUtc" );
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace GameClient
 			}
 			set
 			{
-				finishTimeUtc = value;
+				SetProperty( ref finishTimeUtc, value, "FinishTimeUtc" );
 			}
 		}
 
