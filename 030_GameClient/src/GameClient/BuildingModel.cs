@@ -339,7 +339,7 @@ namespace GameClient
         /// <summary> Handles notification of building upgrades from the building entries </summary>
         private void OnBuildingProductionModelChanged(BuildingProductionModel oldModel, BuildingProductionModel newModel)
         {
-            if (null != oldModel && null == newModel)
+            if (null != oldModel && null == newModel && BuildingUpgraded != null)
             {
                 BuildingUpgraded(oldModel.BuildingModelEntry);
             }

@@ -94,7 +94,7 @@ namespace Game.Tests.GameClient
         global::GameClient.BuildingModelEntry HaveBarracks(InventoryItem barracks, bool upgrading = false)
         {
             game.Get<BuildingModel>().Initialize();
-            // The game always listens (TutorialTriggerService, MarchHUDTable); the model raises it unchecked.
+            // The game always listens (TutorialTriggerService, MarchHUDTable).
             game.Get<BuildingModel>().BuildingUpgraded += upgraded => { };
             Have(("buildingExternal", barracks), ("builder", new InventoryItem { id = 1, item_def = ReservedDataID.BuilderPermanent, quantity = 1, producing_id = upgrading ? 77 : 0 }));
             return game.Get<BuildingModel>().GetOrCreateBuildingEntryFromSlot(3);
