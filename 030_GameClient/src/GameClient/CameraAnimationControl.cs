@@ -129,14 +129,16 @@ namespace GameClient {
                 return;
             }
 
+			float lerpStep = float.IsInfinity(currentRate) ? 1f : currentLerpValue;
+
 			if(targetPosition != null) {
 				// currentLerpValue is applied to the current position each frame, so motion eases
 				// out rather than moving linearly.
-				translator.Position = translator.ClampToBounds (controlData.SceneBounds, Vector3.Lerp(translator.Position, targetPosition.Value, currentLerpValue));
+				translator.Position = translator.ClampToBounds (controlData.SceneBounds, Vector3.Lerp(translator.Position, targetPosition.Value, lerpStep));
 			}
 
 			if(targetZoom != null)  {
-				zoomer.CurrentZoom = Mathf.Lerp(zoomer.CurrentZoom, targetZoom.Value, currentLerpValue);
+				zoomer.CurrentZoom = Mathf.Lerp(zoomer.CurrentZoom, targetZoom.Value, lerpStep);
 			}
 			
 			// Example: a 2 second duration gives a rate of 0.5, ending after about 2 seconds.
