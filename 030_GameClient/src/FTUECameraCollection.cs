@@ -36,7 +36,9 @@ public class FTUECameraCollection
 
 	public void UnregisterCamera(FTUECameraDirector cameraDirector)
 	{
-		// Keeps the key and stores null, so GetCamera then returns null for that mode.
-		gameModeToCameraType[cameraDirector.FTUEMode] = null;
+		// Keeps the key and stores null, so GetCamera then returns null for that mode; a newer
+		// director that replaced this one stays registered.
+		if (ReferenceEquals(GetCamera(cameraDirector.FTUEMode), cameraDirector))
+			gameModeToCameraType[cameraDirector.FTUEMode] = null;
 	}
 }

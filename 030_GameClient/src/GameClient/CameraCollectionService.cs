@@ -64,8 +64,8 @@ namespace GameClient
         }
 
         /// <summary>
-        /// Removes by mode and type, not by instance, so it also removes a newer director that
-        /// replaced this one.
+        /// Removes only this instance, so a newer director that replaced this one stays
+        /// registered.
         /// </summary>
         public void UnregisterCamera(AbstractCameraDirector cameraDirector)
         {
@@ -76,7 +76,7 @@ namespace GameClient
             Type cameraType = cameraDirector.GetType();
 
             AbstractCameraDirector camera;
-            if (!cameras.TryGetValue(cameraType, out camera))
+            if (!cameras.TryGetValue(cameraType, out camera) || !ReferenceEquals(camera, cameraDirector))
                 return;
 
             cameras.Remove(cameraType);
