@@ -255,11 +255,6 @@ namespace GameClient
 
       pointerPreviousPoint = InputHandler.FocusPosition;
       hasMetDeltaThreshold = true;
-
-      if (OnCameraMove != null)
-      {
-        OnCameraMove(moveVelocity);
-      }
     }
 
     private void OnPointerHeld()
