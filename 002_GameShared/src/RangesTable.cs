@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 
@@ -53,17 +54,17 @@ namespace GameShared
                     Dictionary<int, float> ranges = new Dictionary<int, float>();
                     
                     // then go through all columns
-                    for (int c = COLUMN_DATA_START; c < colCount-1; c++)
+                    for (int c = COLUMN_DATA_START; c < colCount; c++)
                     {
                         // Column keys come from row 1 and must parse as integers; a blank key
                         // skips its column.
-                        if (data[1, c] == null)
+                        if (data[0, c] == null)
                         {
                             continue;
                         }
                         
                         // A blank or non-numeric cell under a key throws, as does a repeated key.
-                        ranges.Add(int.Parse(data[1, c]), float.Parse(data[r, c]));
+                        ranges.Add(int.Parse(data[0, c]), float.Parse(data[r, c], CultureInfo.InvariantCulture));
                     }
                     
                     // A repeated depth throws, even across worksheets.

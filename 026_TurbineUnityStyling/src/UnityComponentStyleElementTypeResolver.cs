@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 
 namespace Turbine.Unity.Styling
 {
@@ -67,6 +68,10 @@ namespace Turbine.Unity.Styling
 
         public Type ResolveElementType(string elementName)
         {
+            if (componentTypes == null)
+            {
+                return null;
+            }
             componentTypes.TryGetValue(elementName, out var type);
             return type;
         }

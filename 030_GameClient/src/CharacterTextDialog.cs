@@ -1,4 +1,5 @@
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.UI;
 using Turbine.Bindings;
 using Turbine.Collections;
@@ -160,9 +161,14 @@ public class CharacterTextDialog : PanelViewMenuBase, IInitializable
 
     private void FetchAndShowNewAsset()
     {
+        string requestedAssetId = CharText.AddedAssetId;
         AssetBundleUtils
-            .FetchAssetDeferred<GameObject>(CharText.AddedAssetId)
+            .FetchAssetDeferred<GameObject>(requestedAssetId)
             .Then( loadedAsset => {
+            if (CharText == null || CharText.AddedAssetId != requestedAssetId)
+            {
+                return;
+            }
             if (loadedAsset == null)
             {
                 log.Error("Failed to load {0}", CharText.AddedAssetId);
@@ -176,6 +182,10 @@ public class CharacterTextDialog : PanelViewMenuBase, IInitializable
             assetParent.gameObject.SetActive(true);
         }).Catch( ex => {
             log.Error("{0}", ex);
+            if (CharText == null || CharText.AddedAssetId != requestedAssetId)
+            {
+                return;
+            }
             assetParent.gameObject.SetActive(false);
         });
     }

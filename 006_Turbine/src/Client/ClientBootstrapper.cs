@@ -20,6 +20,7 @@ namespace Turbine.Client {
 	using Turbine.Threading.Tasks;
 	using Turbine.Unity;
 	using UnityEngine;
+	using ILogger = Turbine.Logging.ILogger;
 
 	public class ClientBootstrapper {
 		private static readonly ProfileRegionId InitializeProfileRegion = ProfileRegionId.Create<ClientBootstrapper>("Initialization");
@@ -964,7 +965,7 @@ namespace Turbine.Client {
 		/// replacement appends "!", which is the jar: URL separator between the archive and its
 		/// inner path. For example, "/data/app.apk/assets" becomes "/data/app.apk!/assets".
 		/// </summary>
-		private static readonly Regex archivePathsRegex = new Regex(@"\.(jar|apk|zip)(?:$|/)");
+		private static readonly Regex archivePathsRegex = new Regex(@"\.(jar|apk|zip)(?=$|/)");
 		private string GetLocalFileUri(string path) {
 			var uri = ClientBootstrapper.archivePathsRegex.Replace(path, ".$1!")
 				.Replace('\\', '/');

@@ -3,6 +3,7 @@ using GameShared.Map;
 using Turbine;
 using Turbine.Logging;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnityEngine.EventSystems;
 
 namespace GameClient
@@ -254,11 +255,6 @@ namespace GameClient
 
       pointerPreviousPoint = InputHandler.FocusPosition;
       hasMetDeltaThreshold = true;
-
-      if (OnCameraMove != null)
-      {
-        OnCameraMove(moveVelocity);
-      }
     }
 
     private void OnPointerHeld()

@@ -94,7 +94,7 @@ namespace Game.Tests.GameClient
         global::GameClient.BuildingModelEntry HaveBarracks(InventoryItem barracks, bool upgrading = false)
         {
             game.Get<BuildingModel>().Initialize();
-            // The game always listens (TutorialTriggerService, MarchHUDTable); the model raises it unchecked.
+            // The game always listens (TutorialTriggerService, MarchHUDTable).
             game.Get<BuildingModel>().BuildingUpgraded += upgraded => { };
             Have(("buildingExternal", barracks), ("builder", new InventoryItem { id = 1, item_def = ReservedDataID.BuilderPermanent, quantity = 1, producing_id = upgrading ? 77 : 0 }));
             return game.Get<BuildingModel>().GetOrCreateBuildingEntryFromSlot(3);
@@ -126,6 +126,25 @@ namespace Game.Tests.GameClient
             Assert.Equal(Barracks, placed.BuildingDID);
             Assert.Equal(77, placed.IID);
             Assert.True(placed.IsUpgrading);
+        }
+
+        [Fact]
+        public void A_temporary_builder_that_runs_out_leaves_the_builder_list_and_the_permanent_one_stays_owned()
+        {
+            // BuilderModel (internal, as RoninGame registers it) hears the cache's update; the server answers with the
+            // changed items only: the expired builder, deleted.
+            game.LoadStaticTable<GameConstantTable>(("ExpectedMaxBuilders", new { Value = 2 }));
+            object builders = Activator.CreateInstance(typeof(BuildingModel).Assembly.GetType("GameClient.BuilderModel"), game.Get<InventoryCache>());
+            T Read<T>(string property) => (T)builders.GetType().GetProperty(property).GetValue(builders);
+            var temporary = new InventoryItem { id = 2, item_def = ReservedDataID.BuilderTemporary, quantity = 1, slot = 1 };
+            Have(("builder", new InventoryItem { id = 1, item_def = ReservedDataID.BuilderPermanent, quantity = 1 }), ("builder", temporary));
+            Assert.False(Read<bool>("CanAddBuilder"));
+
+            Have(("builder", new InventoryItem(temporary) { is_deleted = true }));
+
+            Assert.Equal(1, Read<int>("NumBuildersOwned"));
+            Assert.True(Read<IEnumerable<global::GameClient.BuilderModelEntry>>("BuilderList").Single(b => b.Slot == 0).IsOwned);
+            Assert.True(Read<bool>("CanAddBuilder"));
         }
 
         [Fact]
@@ -338,6 +357,32 @@ namespace Game.Tests.GameClient
             Assert.Equal(item.ID, (long)JObject.Parse(request.Body)["item_def"]);
             Assert.True(boosts.TryGetItemOfType(boost, out var running));
             Assert.True(running.IsActive);
+        }
+
+        [Fact]
+        public void A_boost_that_ends_has_the_boost_bag_fetched_again_once()
+        {
+            var boost = DataID.GetOrCreate("boost_Production");
+            game.LoadStaticTable<BoostTable>(("boost_Production", new { Slot = 1 }));
+            InventoryMaintainers.ConfigureMaintainers();
+            var boosts = game.Get<BoostModel>();
+            boosts.Initialize();
+            var running = new InventoryItem { id = 60, item_def = boost, quantity = 1, is_buff = true, last_used = Now, buff_end_time = DateTime.UtcNow.AddMilliseconds(300) };
+            Have(("boosts", running));
+            game.Server.Handler = r => (200, Answer(("boosts", running)));
+            System.Threading.Thread.Sleep(400);
+
+            // Two frames after the boost ended, each followed by the boost panel reading the bag.
+            var cache = game.Get<InventoryCache>();
+            for (int frame = 0; frame < 2; frame++)
+            {
+                boosts.Update(this, EventArgs.Empty);
+                Assert.True(cache.GetItemsDeferred((long)ReservedDataID.BoostBag).Settle().IsSucceeded);
+            }
+
+            var request = Assert.Single(game.Server.Requests);
+            Assert.Equal("GET", request.Method);
+            Assert.Equal($"/v1/player/{game.Account.Token.PlayerId}", request.Path);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using Turbine.Logging;
 using Turbine.Threading.Tasks;
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 using UnitySceneManager = UnityEngine.SceneManagement.SceneManager;
 
 namespace Turbine.Game.Scenes
@@ -84,7 +85,7 @@ namespace Turbine.Game.Scenes
 
             // Descriptions are compared by reference, so an equal-looking new instance for the
             // active scene still triggers a reload.
-            if (this.ActiveScene == sceneDescription)
+            if (this.ActiveScene == sceneDescription && !this.IsSceneChanging)
             {
                 return;
             }
@@ -124,6 +125,14 @@ namespace Turbine.Game.Scenes
             {
                 SceneDescription sceneDescription = this.PendingScene;
                 bool shouldSkipSceneChange = false;
+
+                // A request for the active scene made during a change cancels that change, so the
+                // active scene is kept as it is rather than loaded again.
+                if (sceneDescription == this.ActiveScene)
+                {
+                    this.PendingScene = null;
+                    break;
+                }
 
                 SceneChangeEventArgs sceneChangeEventArgs = new SceneChangeEventArgs(this.ActiveScene, sceneDescription);
 

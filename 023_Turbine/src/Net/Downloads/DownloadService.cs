@@ -9,6 +9,7 @@ using Turbine.Logging;
 using Turbine.Threading.Tasks;
 
 using UnityEngine;
+using ILogger = Turbine.Logging.ILogger;
 // ReSharper disable CheckNamespace
 
 namespace Turbine.Net.Downloads
@@ -321,7 +322,11 @@ namespace Turbine.Net.Downloads
 					// A failed start is reported through the normal completion path and its slot
 					// is released.
 					downloadRequest.EndDownload(exception);
-					FinishDownload(downloadRequest);
+
+					if (this.activeDownloads.Contains(downloadRequest))
+					{
+						FinishDownload(downloadRequest);
+					}
 				}
 			}
 		}
