@@ -44,8 +44,8 @@ namespace GameClient {
 
         private void UpdateLOD(float zoomDelta) {
             var zoom = cameraDirector.ZoomControl;
-            // alpha is 1 at min zoom and 0 at max, so bounds move from far to close as zoom rises.
-            var alpha = 1f - (zoom.CurrentZoom - zoom.MinFreeZoom) / (zoom.MaxFreeZoom - zoom.MinFreeZoom);
+            // alpha is 0 at min zoom and 1 at max, so bounds move from close to far as zoom rises.
+            var alpha = (zoom.CurrentZoom - zoom.MinFreeZoom) / (zoom.MaxFreeZoom - zoom.MinFreeZoom);
             
             // the camera bounds transition between the two values, we could have more controls than just open/close if needed
             cameraDirector.SetBounds(new Rect(
