@@ -268,7 +268,7 @@ namespace GameClient
 				{
 					this.log.Error("Failed to request history for liege chat: {0}", ex);
 				}),
-				this.feedService.RequestHistoryDeferred(LiegeChatSubscriber.ChatCategory, this.allegianceChatSubscriber).Catch(ex =>
+				this.feedService.RequestHistoryDeferred(AllegianceChatSubscriber.ChatCategory, this.allegianceChatSubscriber).Catch(ex =>
 				{
 					this.log.Error("Failed to request history for allegiance chat: {0}", ex);
 				}));
