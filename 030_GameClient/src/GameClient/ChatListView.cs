@@ -98,7 +98,7 @@ namespace GameClient
                 {
                     // When non-item views sort first, the list is empty when the index never
                     // advanced past them.
-                    _noItemsNotification.SetActive(currentItemIndex == GetParentTransform().childCount);
+                    _noItemsNotification.SetActive(numGeneratedChildren == 0);
                 }
                 else
                 {
