@@ -322,7 +322,7 @@ namespace GameClient
                 LastChatEntry = chatEntry;
             }
 
-            if (TryCombineMessage(KingdomChatEntries, data))
+            if (TryCombineMessage(KingdomChatEntries, data) || chatEntry == null)
             {
                 return;
             }
@@ -344,7 +344,7 @@ namespace GameClient
                 LastChatEntry = chatEntry;
             }
 
-            if (TryCombineMessage(AllegianceChatLowerEntries, data))
+            if (TryCombineMessage(AllegianceChatLowerEntries, data) || chatEntry == null)
             {
                 return;
             }
@@ -364,7 +364,7 @@ namespace GameClient
                 LastChatEntry = chatEntry;
             }
 
-            if (TryCombineMessage(AllegianceChatUpperEntries, data))
+            if (TryCombineMessage(AllegianceChatUpperEntries, data) || chatEntry == null)
             {
                 return;
             }
@@ -384,7 +384,7 @@ namespace GameClient
                 LastChatEntry = chatEntry;
             }
 
-            if (TryCombineMessage(FullAllegianceChatEntries, data))
+            if (TryCombineMessage(FullAllegianceChatEntries, data) || chatEntry == null)
             {
                 return;
             }
@@ -400,7 +400,7 @@ namespace GameClient
             PlayerMetadata metadata = new PlayerMetadata();
 
             // Only senders listed in the event metadata produce an entry. Any other message is
-            // logged and this returns null, which callers still add to the list unless it merges.
+            // logged and this returns null, which callers do not add to the list.
             if (data.Metadata != null && data.Metadata.Owners.TryGetValue(data.Sender, out metadata))
             {
                 var chatEntry = new ChatMessage
