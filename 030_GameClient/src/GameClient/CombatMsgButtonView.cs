@@ -23,10 +23,11 @@ namespace GameClient
             set
             {
                 // Subscribes only when the value actually changes. A previous message is not
-                // unsubscribed, and assigning null throws here before Refresh runs.
+                // unsubscribed, and assigning null skips subscribing and clears the view.
                 if (this.SetProperty(ref this.message, value))
                 {
-                    this.Message.MessageUpdated += Message_MessageUpdated;
+                    if (this.Message != null)
+                        this.Message.MessageUpdated += Message_MessageUpdated;
                     this.Refresh();
                 }
             }
