@@ -71,6 +71,7 @@ namespace GameClient
 
             // Refresh is deferred to the next post-render of the active camera so it uses the
             // camera's final position for the frame.
+            Camera.onPostRender -= this.onPostRender;
             Camera.onPostRender += this.onPostRender;
         }
 
@@ -78,6 +79,7 @@ namespace GameClient
         {
             if (!gameObject.activeInHierarchy) return;
 
+            Camera.onPostRender -= this.onPostRender;
             Camera.onPostRender += this.onPostRender;
         }
 
