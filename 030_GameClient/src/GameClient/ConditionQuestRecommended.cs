@@ -9,8 +9,9 @@ namespace GameClient
         {
             var questDid = DataID.GetOrCreate(parameters[0]);
 
-            // Compares with parameters[0]. There is no null check on the recommended quest here.
-            return QuestModel.Current.CurrentRecommendedQuest.QuestDID == questDid;
+            // Compares with parameters[0]. Returns false when there is no recommended quest.
+            var recommendedQuest = QuestModel.Current.CurrentRecommendedQuest;
+            return recommendedQuest != null && recommendedQuest.QuestDID == questDid;
         }
     }
 }
