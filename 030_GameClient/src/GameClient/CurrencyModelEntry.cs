@@ -303,10 +303,10 @@ namespace GameClient
 			TotalIncome = (int)((1f + BonusMultiplier) * propModel.GetValueForProperty(CurrencyPropMap.Income_Total));
 
 			// Set percentage values for progress bars
-			PercentVIP = BonusVIP / BonusMultiplier;
-			PercentResearch = BonusResearch / BonusMultiplier;
-			PercentItem = BonusItem / BonusMultiplier;
-			PercentAbility = BonusAbility / BonusMultiplier;
+			PercentVIP = BonusMultiplier != 0 ? BonusVIP / BonusMultiplier : 0;
+			PercentResearch = BonusMultiplier != 0 ? BonusResearch / BonusMultiplier : 0;
+			PercentItem = BonusMultiplier != 0 ? BonusItem / BonusMultiplier : 0;
+			PercentAbility = BonusMultiplier != 0 ? BonusAbility / BonusMultiplier : 0;
 		}
 
 		/// <summary>
