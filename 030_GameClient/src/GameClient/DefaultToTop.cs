@@ -13,6 +13,10 @@ namespace GameClient
         {
             tween = GetComponent<PositionTween>();
             StartCoroutine("EndOfFrameDelay");
+        }
+
+        private void ScrollToTop()
+        {
             Vector3 posTarget = transform.localPosition;
 
             RectTransform parentTransform = transform.parent.transform as RectTransform; // we need the rectTransform for the height
@@ -36,6 +40,7 @@ namespace GameClient
         private IEnumerator EndOfFrameDelay()
         {
             yield return new WaitForEndOfFrame();
+            ScrollToTop();
         }
     }
 }
