@@ -248,6 +248,9 @@ namespace GameClient
                 using (BinaryWriter writer = new BinaryWriter(outputStream, Encoding.UTF8)) {
                     UInt32 num_events = 0;
                     foreach (CachedEventWrapper event_wrapper in EventCachingUtils.GetCachedEvents()) {
+                        if (queuedGuids.Contains(event_wrapper.Id)) {
+                            continue;
+                        }
                         if (0 != maxEventsPerCall && num_events >= maxEventsPerCall) {
                             break;
                         }
