@@ -258,9 +258,9 @@ namespace GameClient
 
 		void Update()
 		{
-			// Troops move only while spawn is set. Townsfolk move unless they are paused at a
-			// WaitPoint.
-			if ((isTroop && spawn) || (!isTroop && !waiting))
+			// Troops move only while spawn is set. Both troops and townsfolk stay put while they
+			// are paused at a WaitPoint.
+			if ((isTroop && spawn && !waiting) || (!isTroop && !waiting))
 			{
 				WalkerAction();
 			}
@@ -398,6 +398,7 @@ namespace GameClient
 		void Despawn()
 		{
 			spawn = false;
+			waiting = false;
 			transform.position = startPath.WayPoints[0].WayPointTransform.position;
 			DisableSprites();
 			activePath = startPath;
