@@ -8,9 +8,19 @@ namespace GameClient {
         [SerializeField]
         private GameObject bubbleObject = null;
 
+        private GameCameraDirector cityCamera = null;
+
         private void Start() {
             // Shows or hides the bubble object whenever the city camera toggles UI elements.
-            CameraCollectionService.Current.GetCamera<GameCameraDirector>(eGameMode.City).ToggleUIElementsAction += SetVisibility;
+            cityCamera = CameraCollectionService.Current.GetCamera<GameCameraDirector>(eGameMode.City);
+            cityCamera.ToggleUIElementsAction += SetVisibility;
+        }
+
+        private void OnDestroy() {
+            if (cityCamera != null) {
+                cityCamera.ToggleUIElementsAction -= SetVisibility;
+                cityCamera = null;
+            }
         }
 
         private void SetVisibility(bool visible) {
