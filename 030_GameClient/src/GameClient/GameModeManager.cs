@@ -294,6 +294,7 @@ namespace GameClient
                             "Attempting to transition to game mode [{0}] but we're already transitioning to [{1}]",
                             gameMode,
                             UnderwayTransition);
+                        UnderwayTransition = gameMode;
                         Guard.State.IsNotNull(this.gameModeConfigurations, "No game modes available.");
 
                         Guard.State.IsTrue(this.gameModeConfigurations.TryGetValue(gameMode, out gameModeConfig),
@@ -354,7 +355,10 @@ namespace GameClient
                     {
                         // Rethrowing keeps the promise in a failed state after the underway flag
                         // has been reset.
-                        UnderwayTransition = eGameMode.Invalid;
+                        if (UnderwayTransition == gameMode)
+                        {
+                            UnderwayTransition = eGameMode.Invalid;
+                        }
 
                         throw exception;
                     });
