@@ -110,7 +110,7 @@ namespace GameClient
 
             ResourceClientData resourceClientData;
             // When the node type is not in the client table, NodeType keeps its old value and
-            // resourceClientData stays null, which the resource lookup below then uses.
+            // resourceClientData stays null, so the resource lookup below is skipped.
             if (resourcesDataTable.TryGet(this.Message.EventData.GatherNode.NodeType, out resourceClientData))
                 this.NodeType = LocalizationService.Current.Get(resourceClientData.FriendlyName);
 
@@ -121,18 +121,18 @@ namespace GameClient
             ResourcesSharedDataTable resourcesSharedDataTable = StaticDataProvider.Get<ResourcesSharedDataTable>();
             LootItem lootToRemove = null;
             // Indexes the loot by the current player's id, so only this player's share is shown.
-            if (this.Message.EventData.Loot[playerID] != null)
+            if (this.Message.EventData.Loot.ContainsKey(playerID) && this.Message.EventData.Loot[playerID] != null)
             {
                 // Works on a copy so the message's own loot list is not changed when the resource
                 // entry is taken out.
                 List<LootItem> lootFromGather = new List<LootItem>(this.Message.EventData.Loot[playerID]);
-                ResourceSharedData resourceSharedData = resourcesSharedDataTable.Get(resourceClientData.DID);
+                ResourceSharedData resourceSharedData = resourceClientData != null ? resourcesSharedDataTable.Get(resourceClientData.DID) : null;
                 foreach (var loot in lootFromGather)
                 {
                     // The first loot entry matching the node's resource item is shown as the
                     // gathered amount and removed from the extra loot list; if none matches, all
                     // loot stays in the list.
-                    if (loot.ItemDef == resourceSharedData.ResourceItem)
+                    if (resourceSharedData != null && loot.ItemDef == resourceSharedData.ResourceItem)
                     {
                         this.ResourceType = StaticDataProvider.Get<ItemTable>().Get(loot.ItemDef).Name;
                         this.GatheredResourceAmount = loot.Quantity;
