@@ -103,6 +103,8 @@ namespace GameClient
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            ServiceProvider.Current.GetRequiredService<AdvancedTeleportModel>().OnAdvancedTeleportModeActiveChanged -= AdvancedTeleportModel_OnAdvancedTeleportModeActiveChanged;
+            PanelViewService.Current.PanelViewQueue.PropertyChanged -= PanelViewQueue_PropertyChanged;
             // The Application.isPlaying check skips unsubscribing when not in play mode.
             if (this.cameraDirector != null && Application.isPlaying)
             {
