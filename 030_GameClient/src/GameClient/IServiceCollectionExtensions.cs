@@ -187,7 +187,10 @@ namespace GameClient
 				// The one instance is registered under its own type, its direct base type and
 				// ItemType, so each resolves to the same object.
 				serviceCollection.AddSingleton(item, instance);
-				serviceCollection.AddSingleton(item.BaseType, instance);
+				if (item.BaseType != typeof(GameShared.ItemType))
+				{
+					serviceCollection.AddSingleton(item.BaseType, instance);
+				}
 				serviceCollection.AddSingleton(typeof(GameShared.ItemType), instance);
 			}
 			return serviceCollection;
