@@ -128,7 +128,7 @@ namespace GameClient
                 BodyText = LocalizablePurchaseText;
                 // This needs a store entry for the item's DID. Without one, StoreItem is null
                 // here.
-                TotalCost = this.StoreItem.Cost;
+                TotalCost = this.StoreItem != null ? this.StoreItem.Cost : 0;
             }
         }
 
