@@ -59,7 +59,7 @@ namespace GameClient
             int currentItemIndex = 0;
             if (nonItemViewsSortToTop)
             {
-                currentItemIndex = transform.childCount;
+                currentItemIndex = GetParentTransform().childCount;
             }
 
             int numGeneratedChildren = 0;

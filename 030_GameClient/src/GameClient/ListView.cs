@@ -190,9 +190,10 @@ namespace GameClient
             {
                 // Starting at the existing child count puts the first item view after the non-item
                 // children.
-                index = transform.childCount;
+                index = GetParentTransform().childCount;
             }
 
+            int startIndex = index;
             int count = 0;
             IEnumerator enumerator = ItemsSource.GetEnumerator();
             // Disposes the enumerator when it implements IDisposable, even if the coroutine is
@@ -230,9 +231,9 @@ namespace GameClient
             {
                 if(nonItemViewsSortToTop)
                 {
-                    // If index still equals the child count, no view was inserted after the
+                    // If index still equals its starting value, no view was inserted after the
                     // non-item children, so the list is empty.
-                    _noItemsNotification.SetActive(index == GetParentTransform().childCount);
+                    _noItemsNotification.SetActive(index == startIndex);
                 }
                 else
                 {

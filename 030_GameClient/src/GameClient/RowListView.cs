@@ -60,8 +60,9 @@ namespace GameClient
                 int index = 0;
                 if(nonItemViewsSortToTop)
                 {
-                    index = transform.childCount;
+                    index = GetParentTransform().childCount;
                 }
+                int startIndex = index;
 
                 int count = 0;
                 int currentRow = 0;
@@ -143,7 +144,7 @@ namespace GameClient
                 {
                     if (nonItemViewsSortToTop)
                     {
-                        _noItemsNotification.SetActive(index == transform.childCount);
+                        _noItemsNotification.SetActive(index == startIndex);
                     }
                     else
                     {

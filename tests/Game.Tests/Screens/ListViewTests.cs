@@ -121,6 +121,25 @@ namespace Game.Tests.Screens
         }
 
         [Fact]
+        public void WithItsOwnViewsOnTop_TheRowsFollowThemInTheParent_AndTheEmptyNoticeHides()
+        {
+            // As a panel lays it out: the rows go under a content object that starts with a header.
+            var content = new GameObject("Content");
+            new GameObject("Header").transform.SetParent(content.transform);
+            var empty = new GameObject("Empty");
+            SetSerializedField(listView, "Parent", content);
+            SetSerializedField(listView, "nonItemViewsSortToTop", true);
+            SetSerializedField(listView, "_noItemsNotification", empty);
+
+            listView.ItemsSource = new[] { new Entry("Archers"), new Entry("Cavalry") };
+
+            Assert.Equal(new[] { "Header", "Row", "Row" }, Enumerable.Range(0, 3).Select(i => content.transform.GetChild(i).name));
+            Assert.False(empty.activeSelf);
+            UnityObject.Destroy(content);
+            UnityObject.Destroy(empty);
+        }
+
+        [Fact]
         public void AChangeOfAnObservableSource_RebuildsTheListOnTheUnityThread_ReusingItsViews()
         {
             var entries = new ObservableCollection<Entry> { new Entry("Archers"), new Entry("Cavalry") };
