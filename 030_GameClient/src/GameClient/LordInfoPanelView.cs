@@ -42,6 +42,7 @@ namespace GameClient
 		private void LoadHistorical(PlayerInfo info)
 		{
 			PlayerModel playerModel = PlayerModel.Current;
+			playerModel.SelectedPlayerUpdatedEvent += RefreshBindings;
 			// Reselecting the player already shown is skipped.
 			if(info.PlayerId == playerModel.SelectedPlayer.PlayerId)
 			{
