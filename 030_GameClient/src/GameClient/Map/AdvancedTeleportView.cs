@@ -144,7 +144,13 @@ namespace GameClient.Map
           return Promise.Success;
         }
 
-        return InstantiateKeepPreviewDeferred().Then(() =>
+        // A failed load is not reused, so a later call tries again.
+        if (pendingInstantiation != null && !pendingInstantiation.IsFailed)
+        {
+          return pendingInstantiation;
+        }
+
+        pendingInstantiation = InstantiateKeepPreviewDeferred().Then(() =>
         {
           // Set before the overlays and buttons are built, so a later call returns Promise.Success
           // instead of instantiating them again.
@@ -152,6 +158,7 @@ namespace GameClient.Map
           InstantiateTileOverlays();
           InstantiateButtons();
         });
+        return pendingInstantiation;
       }
     }
 
@@ -260,6 +267,7 @@ namespace GameClient.Map
 
     private bool isActive;
     private bool arePrefabsInstantiated;
+    private IPromise pendingInstantiation;
     private object thisLock = new object();
 
     private IPromise SetUIActiveDeferred(bool active)
@@ -424,6 +432,7 @@ namespace GameClient.Map
     private void OnDisable()
     {
       mapSearchCache.Updated -= OnMapUpdated;
+      PanelViewService.Current.PanelViewStack.PropertyChanged -= OnPanelPushed;
     }
 
     private void SetUpKeepPreview(GameObject keepPrefab)
