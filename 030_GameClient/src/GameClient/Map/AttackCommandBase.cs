@@ -103,7 +103,14 @@ namespace GameClient.Map
             }) 
             .ThenWaitFor(am.GetCanAttackPromise(marchType))
             .ThenWaitFor<AttackError>(() => { return this.CanAttackDeferred(selection); })
-                .Then(this.Scheduler, this.ShowArmyBuilder)
+                .Then(this.Scheduler, (AttackError error) =>
+                {
+                    if (error != AttackError.NoError)
+                    {
+                        throw new GameException<AttackError>(error, null);
+                    }
+                    this.ShowArmyBuilder();
+                })
             .Catch<AggregateException>((AggregateException exception) =>
             {
                 this.HandleException(exception.InnerException);
