@@ -65,9 +65,10 @@ namespace GameClient.Map
 
             string bannerString = metaData.Allegiance.Banner;
             // An empty allegiance banner falls back to the default player banner, and the game
-            // object is not reactivated on this path.
+            // object is reactivated on this path too.
             if (string.IsNullOrEmpty(bannerString))
             {
+                gameObject.SetActive(true);
                 this.BannerInfo.SetBannerDataFromDescription( StaticDataProvider.Get<BannerHouseTable>().GetDefaultPlayerBanner() );
                 return;
             }
