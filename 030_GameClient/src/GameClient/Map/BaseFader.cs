@@ -20,7 +20,8 @@ namespace GameClient.Map
       get { return controller; }
       set
       {
-        // Reassigning rebinds: Init first unsubscribes from the controller now held.
+        // Reassigning rebinds: handlers are removed from the controller now held before switching.
+        Unregister();
         controller = value;
         Init();
       }
