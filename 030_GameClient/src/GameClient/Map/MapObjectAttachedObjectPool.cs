@@ -72,8 +72,14 @@ namespace GameClient.Map
                 })
                 .Then((prefab) =>
                 {
-                    // The entry is added after the request, so two attaches for the same object
-                    // that are both waiting on loading will make Add throw on the second.
+                    // Two attaches for the same object may both be waiting on loading; the later
+                    // one gets the attachment the earlier one made.
+                    GameObject existingObject;
+                    if (displayedObjectsByMapObject.TryGetValue(mapObject.InstanceID, out existingObject))
+                    {
+                        return existingObject;
+                    }
+
                     var disabledObject = objectPool.RequestObject(prefab);
 
                     // Mark that this object is being displayed as an attachment.
