@@ -114,8 +114,18 @@ namespace GameClient.Map
 				return;
 			}
 
-			// Both owner and allegiance are reset to Guid.Empty, even when another tracked march
-			// is waiting at the same node.
+			// If another tracked march is waiting at the same node, ownership passes to it.
+			MarchMapObjectCache marchCache = Turbine.ServiceProviderExtensions.GetRequiredService<MarchMapObjectCache> (Turbine.ServiceProvider.Current);
+			foreach (KeyValuePair<long, long> entry in knownMarchesOwningResourceNodes) {
+				MarchMapObject otherMarch;
+				if (entry.Value == targetResourceInstanceID && marchCache.TryGetMarch (entry.Key, out otherMarch)) {
+					targetResource.Owner = otherMarch.MarchData.ownerId;
+					targetResource.AllegianceId = GetAllegianceLeader (otherMarch);
+					return;
+				}
+			}
+
+			// Otherwise both owner and allegiance are reset to Guid.Empty.
 			targetResource.Owner = Guid.Empty;
 			targetResource.AllegianceId = Guid.Empty;
 		}
