@@ -203,9 +203,9 @@ namespace GameClient.Map
           return;
         }
 
-        // Time runs forward while below the target and backward otherwise, so one curve serves
-        // both directions.
-        elapsedFadeTime += Time.deltaTime * ((fadeStatus.CurrentFade < desiredFade) ? 1.0f : -1.0f);
+        // Time runs forward toward a higher target and backward toward a lower one, so one curve
+        // serves both directions.
+        elapsedFadeTime += Time.deltaTime * ((desiredFade > 0.0f) ? 1.0f : -1.0f);
         UpdateCurrentFade();
       }
       catch (System.Exception ex)

@@ -216,7 +216,7 @@ namespace GameClient.Map
 
 				// Time moves forward toward a higher target and backward toward a lower one, so
 				// one curve serves both directions.
-				elapsedFadeTime += Time.deltaTime * (currentFade < desiredFade ? 1 : -1);
+				elapsedFadeTime += Time.deltaTime * (desiredFade > 0 ? 1 : -1);
 				UpdateCurrentFade();
 			}
 			catch (Exception ex)
