@@ -168,7 +168,7 @@ namespace GameClient.Map
 
 		public override void SetRelationshipStatus( PlayerMetadata md, IMapObject mapObj)
 		{
-			if( this.SoPNode == null || md == null ) { return; }
+			if( this.SoPNode == null ) { return; }
 
 			// An empty owner guid means nobody holds the seat, so it can be neither mine nor an
 			// ally's.
@@ -178,6 +178,9 @@ namespace GameClient.Map
 				this.IsAlly = false;
 				return;
 			}
+
+			if( md == null ) { ServiceProvider.Current.GetRequiredService<MapObjectMetadataCache>().TryGetOwnerMetadata( this.SoPNode.Owner, out md ); }
+			if( md == null ) { return; }
 
 			this.IsMe = (this.SoPNode.Owner == PlayerModel.Current.MyPlayer.PlayerId);
 
