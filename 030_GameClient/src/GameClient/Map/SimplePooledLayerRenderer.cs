@@ -233,8 +233,14 @@ namespace GameClient.Map
 
         private IPromise CompleteShowObject(IMapObject mapObject, GameObject loadedObject)
         {
-            // Add throws if the object is already present, for example when two LoadAndShow calls
-            // for it overlap before either finishes.
+            // When two LoadAndShow calls for the object overlap, the later instance goes back to
+            // the pool.
+            if (loadedObjects.ContainsKey(mapObject) || pendingRemoval.ContainsKey(mapObject))
+            {
+                ReturnObject(loadedObject);
+                return Promise.Success;
+            }
+
             loadedObjects.Add(mapObject, loadedObject);
 
             return AttachLoadedObject(mapObject, loadedObject);
