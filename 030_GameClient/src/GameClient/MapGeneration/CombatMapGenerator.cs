@@ -94,6 +94,7 @@ namespace GameClient.MapGeneration
             }
 
             IMapGenerationInputs inputs = PrepareInputsForGeneration();
+            OnStarted();
             
             // start map generation in separate thread
             m_mapGenThread = new Thread(() => this.GenerateMapInternal(inputs));
