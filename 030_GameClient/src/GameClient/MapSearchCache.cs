@@ -211,9 +211,8 @@ namespace GameClient
         .Catch((Exception ex) =>
         {
           HandleInitialLoadException(ex);
-          // Defaults are applied, but the rethrow leaves the promise failed, so searches chained
-          // on it fail too.
-          throw ex;
+          // Defaults are applied and the error is handled here, so searches chained on it can
+          // still run.
         });
     }
 
@@ -303,6 +302,7 @@ namespace GameClient
         // Example: last request 0.2 s ago gives a 0.3 s wait, so requests stay at least 0.5 s
         // apart.
         float waitTime = (float) (GracePeriod.TotalSeconds - (now - lastRequestTime).TotalSeconds);
+        cacheDirty = true;
         Scheduler.StartCoroutine(WaitThenUpdateCache(waitTime));
       }
     }
