@@ -32,12 +32,11 @@ namespace GameClient
 				// detached after it arrives rather than leaking.
 				if (value == null)
 				{
-					// The comparison uses the old march's id, so assigning a different march
-					// object while one is held with the current id falls through and changes
-					// nothing.
+					// The comparison uses the incoming march's id, so assigning a march with
+					// the same id as the one held falls through and changes nothing.
 					loadingPromise = loadingPromise.Then(() => ClearMarchingState());
 				}
-				else if (march == null || (previousMarchId != march.MarchData.id))
+				else if (march == null || (previousMarchId != value.MarchData.id))
 				{
 					march = value;
 					previousMarchId = march.MarchData.id;
