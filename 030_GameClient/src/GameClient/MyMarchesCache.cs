@@ -224,6 +224,7 @@ namespace GameClient
             // A march present in the previous list but missing now also counts as removed, so the
             // army bag is expired and returning troops show up. This relies on reference equality
             // unless the response type overrides Equals.
+            if (null != myPreviousMarches)
             foreach (GameShared.Map.MarchResponseObject march in myPreviousMarches)
             {
                 if (!MyActiveMarches.Contains(march))
