@@ -119,6 +119,9 @@ namespace GameClient {
             try {
                 base.OnDestroy();
                 NodeFinderService.Current.PropertyChanged -= NodeFinder_PropertyChanged;
+                NodeFinderService.Current.OnSearchStarted.RemoveListener(OnSearchStarted);
+                NodeFinderService.Current.OnSearchStopped.RemoveListener(OnSearchStopped);
+                NodeFinderService.Current.OnUpdate.RemoveListener(OnNodeFinderUpdate);
             }
             catch { }
         }
