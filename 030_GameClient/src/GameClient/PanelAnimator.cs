@@ -73,6 +73,9 @@ namespace GameClient {
             else {
                 //Setup the deferred which will be completed when the animation
                 //has completed or if it's interupted.
+                if (_animating) {
+                    FinishAnimation();
+                }
                 cachedDeferred = new Deferred();
                 if (showAnimationDirection == AnimationDirection.Forward) {
                     StartAnimation(showAnimation, 0, showSpeed, showAnimationDirection);
@@ -92,6 +95,9 @@ namespace GameClient {
             else {
                 //Setup the deferred which will be completed when the animation
                 //has completed or if it's interupted.
+                if (_animating) {
+                    FinishAnimation();
+                }
                 cachedDeferred = new Deferred();
                 if (hideAnimationDirection == AnimationDirection.Forward) {
                     StartAnimation(hideAnimation, 0, hideSpeed, hideAnimationDirection);

@@ -152,5 +152,28 @@ namespace Game.Tests.Screens
             UnityPlayerLoop.RunFrame();
             Assert.False(stack.PushPanelPromisePending);
         }
+
+        [Fact]
+        public void APanelPoppedWhileItAnimatesIn_StillFinishesItsPush()
+        {
+            // The panel animates in and out over half a second (PanelAnimator with its clips).
+            var prefab = panelService.prefabDictionary[PanelType.BuildingInfo];
+            prefab.AddComponent<Animation>();
+            var animator = prefab.AddComponent<PanelAnimator>();
+            foreach (var clip in new[] { "showAnimation", "hideAnimation" })
+                typeof(PanelAnimator).GetField(clip, BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(animator, new AnimationClip { name = clip, length = 0.5f });
+
+            var pushed = stack.PushPanelDeferred(new PanelOptions { panelType = PanelType.BuildingInfo });
+            UnityPlayerLoop.RunFrame(0.1f);
+            Assert.True(pushed.IsPending);
+            stack.PopPanel();
+            for (int i = 0; i < 10; i++)
+                UnityPlayerLoop.RunFrame(0.1f);
+
+            Assert.True(pushed.IsSucceeded);
+            Assert.False(stack.PushPanelPromisePending);
+            Assert.False(pushed.Result.IsShowing || pushed.Result.gameObject.activeSelf);
+        }
     }
 }
