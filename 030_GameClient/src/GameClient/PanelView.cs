@@ -72,6 +72,9 @@ namespace GameClient {
                     });
                 }
                 else {
+                    if (Transitioner != null) {
+                        Transitioner.ForceComplete();
+                    }
                     gameObject.SetActive(true);
                     if (onDidShow != null) {
                         onDidShow();
