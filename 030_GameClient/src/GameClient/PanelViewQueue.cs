@@ -150,9 +150,12 @@ namespace GameClient
                                     .Then((panelView) => {
                                             UIEventManager.Unblock(this);
                                             // Another enqueue of the same type in flight at the
-                                            // same time could already have added it, and then this
-                                            // Add throws.
-                                            panelDictionary.Add(panelType, panelView);
+                                            // same time could already have added it, and then the
+                                            // cached view is kept.
+                                            if (!panelDictionary.ContainsKey(panelType))
+                                            {
+                                                panelDictionary.Add(panelType, panelView);
+                                            }
                                             panelOptionsQueue.Enqueue(panelOptions);
                                             StartQueue();
                                         })
