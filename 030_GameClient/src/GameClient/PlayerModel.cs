@@ -52,7 +52,7 @@ namespace GameClient
       // plain read can raise the change event and start an alliance lookup.
       get
       {
-        if (selectedPlayer == null)
+        if (selectedPlayer == null && MyPlayer != null)
           SelectedPlayer = MyPlayer;
         return selectedPlayer;
       }
@@ -66,8 +66,9 @@ namespace GameClient
           SelectedPlayerUpdatedEvent();
 
         // This re-reads SelectedPlayer, so a null value falls back to MyPlayer; if MyPlayer is
-        // also null, this line throws.
-        ServiceProvider.Current.GetService<Allegiance.AllegianceModel>().SelectAllegianceDeferred(SelectedPlayer.PlayerId);
+        // also null, no lookup starts.
+        if (SelectedPlayer != null)
+          ServiceProvider.Current.GetService<Allegiance.AllegianceModel>().SelectAllegianceDeferred(SelectedPlayer.PlayerId);
       }
     }
     /// <summary>
