@@ -96,7 +96,11 @@ namespace GameClient
             IList<DataID> availableBuildingsForSlotType;
             // A fixed platform allows only its one named building; all others take every building
             // allowed for their type.
-            if (ReservedDataID.BuildingBagFixed.Equals(this.platformCache.PlatformType))
+            if (this.platformCache == null)
+            {
+                availableBuildingsForSlotType = new List<DataID>();
+            }
+            else if (ReservedDataID.BuildingBagFixed.Equals(this.platformCache.PlatformType))
             {
                 availableBuildingsForSlotType = new List<DataID>();
                 availableBuildingsForSlotType.Add(DataID.GetOrCreate((this.platformCache as Assets.Scripts.Services.City.PlatformFixed).BuildingName));
