@@ -47,9 +47,9 @@ namespace GameClient
 
         private long CalculateGoldCost()
         {
-            // The cost is rounded up to whole gold. For example, 2.5 times 3 is 7.5, which becomes
-            // 8.
-            return (long)Math.Ceiling(ItemStaticData.GoldConversion * ItemStaticData.GoldConversionExponent);
+            // The cost is rounded up to whole gold. For example, 2.5 to the power of 2 is 6.25, which
+            // becomes 7.
+            return (long)Math.Ceiling(Math.Pow((double)ItemStaticData.GoldConversion, (double)ItemStaticData.GoldConversionExponent));
         }
 
         protected void UpdateInventory(InventoryResponse inventoryResponse)
