@@ -190,8 +190,8 @@ namespace GameClient
 
 		public static int CalculateBuffEnlargeFormula(double value, double buff)
 		{
-			// Multiplies by the buff itself, not by buff + 1: value 200 with buff 0.25 gives 50.
-			return (int)(value * Math.Max(MINIMUM_BUFF_VALUE, buff));
+			// Multiplies by buff + 1, with the buff clamped to -0.9: value 200 with buff 0.25 gives 250.
+			return (int)(value * (Math.Max(MINIMUM_BUFF_VALUE, buff) + 1));
 		}
 
 		#region IResyncable
