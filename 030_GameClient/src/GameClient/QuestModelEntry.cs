@@ -42,7 +42,7 @@ namespace GameClient
         {
             get { return hasGottenDetails; }
             private set {
-                this.SetProperty(ref hasGottenDetails, value, "HasGottenRewards");
+                this.SetProperty(ref hasGottenDetails, value, "HasGottenDetails");
             }
         }
         private bool hasGottenDetails = false;
@@ -230,6 +230,7 @@ namespace GameClient
         #endregion
 
         private readonly bool isBoolean;
+        private int serverTargetValue;
         private const string craftingStat = "gearmaxlevel";
 
         #region Edit Time Constructor
@@ -286,7 +287,7 @@ namespace GameClient
             {
                 GameModeManager.Current.GameModeTransitionComplete -= GameModeManager_GameModeTransitionComplete;
                 PanelViewService.Current.PanelViewStack.PropertyChanged -= PanelViewStack_PropertyChanged;
-                PanelViewService.Current.PanelViewStack.PropertyChanged -= FeedbackStack_PropertyChanged;
+                PanelViewService.Current.FeedbackStack.PropertyChanged -= FeedbackStack_PropertyChanged;
 
                 ClaimQuestDeferred( 1, "quest_panel" );
             }
@@ -317,7 +318,7 @@ namespace GameClient
             // retrying.
             if( args.PropertyName == "CurrentPanelType" && ((PanelViewStack)sender).CurrentPanelType == LinearWorldPanelCatalog.NullPanelType )
             {
-                PanelViewService.Current.PanelViewStack.PropertyChanged -= FeedbackStack_PropertyChanged;
+                PanelViewService.Current.FeedbackStack.PropertyChanged -= FeedbackStack_PropertyChanged;
                 this.AutoClaim();
             }
         }
@@ -347,7 +348,7 @@ namespace GameClient
             }
 
             // Make sure we actually got a legit value
-            if( craftedItem.RequiredLordLevel.HasValue && !(craftedItem.RequiredLordLevel < this.TargetValue ) )
+            if( craftedItem.RequiredLordLevel.HasValue && !(craftedItem.RequiredLordLevel < this.serverTargetValue ) )
             {
                 // The crafted item's required lord level becomes the progress value once it is at
                 // or above the target. Lower levels leave progress unchanged.
@@ -447,6 +448,7 @@ namespace GameClient
             }
 
             this.TargetValue = questObject.TargetValue;
+            this.serverTargetValue = questObject.TargetValue;
 
             int value = questObject.CurrentValue;
 
@@ -793,16 +795,18 @@ namespace GameClient
 
             QuestModelEntry other = (QuestModelEntry)obj;
 
-            // Sorts by category priority, then by quest priority. Equal quest priority returns 1,
-            // so this method never reports two entries as equal.
+            // Sorts by category priority, then by quest priority. Entries with equal priorities
+            // compare as equal.
             if (this.CategoryData.Priority < other.CategoryData.Priority)
                 return -1;
             else if (this.CategoryData.Priority > other.CategoryData.Priority)
                 return 1;
             else if (this.QuestData.Priority < other.QuestData.Priority)
                 return -1;
-            else
+            else if (this.QuestData.Priority > other.QuestData.Priority)
                 return 1;
+            else
+                return 0;
         }
 
         #endregion
