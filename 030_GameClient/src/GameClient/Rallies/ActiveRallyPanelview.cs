@@ -116,9 +116,9 @@ namespace GameClient.Rallies
             {
                 if (rally.OwnerMarch == null)
                 {
-                    // This stops at the first rally without an owner march, so no rally after it
-                    // in the list is processed.
-                    break;
+                    // This skips a rally without an owner march; rallies after it in the list
+                    // are still processed.
+                    continue;
                 }
 
                 switch (rally.OwnerMarch.March.state)
