@@ -365,7 +365,7 @@ namespace GameClient.Rallies
 
     /// <summary>
     /// Inside the combat map the camera pans to the centre of the target. From anywhere else the
-    /// scene switches to the combat map at the player's home, not at the target.
+    /// scene switches to the combat map at the centre of the target.
     /// </summary>
     void GoTo(MapRect target)
     {
@@ -378,7 +378,7 @@ namespace GameClient.Rallies
       }
       else
       {
-        SceneTransitionVisualManager.Instance.TransitionScenesDeferred(eGameMode.CombatMap, PlayerModel.Current.MapHome.location);
+        SceneTransitionVisualManager.Instance.TransitionScenesDeferred(eGameMode.CombatMap, target);
       }
 
       PanelViewService.Current.PanelViewStack.ClearPanels();
