@@ -245,6 +245,19 @@ namespace GameClient.Rallies
                     createdRally.Dirty = true;
                 }
             }
+
+            foreach (long rallyDestroyedID in existingRalliesDestroyed)
+            {
+                Rally destroyedRally = GetRally(rallyDestroyedID);
+                if (destroyedRally != null && ActiveRallies.Remove(destroyedRally))
+                {
+                    ActiveRallyCount--;
+                    if (RallyDestroyed != null)
+                    {
+                        RallyDestroyed(destroyedRally);
+                    }
+                }
+            }
         }
 
         /// <summary>
