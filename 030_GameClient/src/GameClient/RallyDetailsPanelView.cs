@@ -41,6 +41,12 @@ namespace GameClient
 			ServiceProvider.Current.GetRequiredService<RallyModel>().RallyDestroyed += RallyModel_RallyDestroyed;
 		}
 
+		protected override void OnDestroy()
+		{
+			ServiceProvider.Current.GetRequiredService<RallyModel>().RallyDestroyed -= RallyModel_RallyDestroyed;
+			base.OnDestroy();
+		}
+
 		/// <summary>
 		/// Only closes the panel while it is shown, and only when the destroyed rally has the same
 		/// owner march as the one displayed.
