@@ -369,8 +369,9 @@ namespace GameClient {
 
             // Setup event listener for triggering checks
             if (BuildingModel.Current.GetOrCreateBuildingEntryFromDataID(ReservedDataID.Castle).Level >= highLevelPrompt) {
-                // Added on each qualifying raise and never removed, so the handler can be attached
-                // more than once.
+                // Removed before adding on each qualifying raise, so the handler is attached at
+                // most once.
+                GameModeManager.Current.GameModeTransitionComplete -= TriggerAppRatingOnSceneChange;
                 GameModeManager.Current.GameModeTransitionComplete += TriggerAppRatingOnSceneChange;
             }
         }
