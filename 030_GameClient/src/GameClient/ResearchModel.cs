@@ -254,6 +254,8 @@ namespace GameClient
 				}
 				techCategoryToEntries.Add(current.DID, notifyList);
 			}
+			RaisePropertyChanged("FirstResearchInProgress");
+			IsResearching = (ResearchInProgress.Count > 0);
 		}
 
 		/// <summary>
