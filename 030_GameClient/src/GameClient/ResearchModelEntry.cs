@@ -160,6 +160,7 @@ namespace GameClient
 				updatePromise = null;
 				if (ResearchInProgress != null)
 				{
+					ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update -= Update;
 					ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update += Update;
 					return;
 				}
