@@ -1534,6 +1534,7 @@ namespace GameClient
             {
                 // Any failed requirement disconnects with a shared message.
                 this.Disconnect("Error retrieving city requirement data.", true, exception);
+                throw exception;
             });
         }
 
@@ -1636,6 +1637,7 @@ namespace GameClient
             }).Catch(exc =>
             {
                 this.Log.Error("Failed to load game mode: {0}", mode);
+                throw exc;
             });
         }
 
