@@ -122,7 +122,7 @@ namespace GameClient
                 }
 
                 // Make sure we have the minimum number of rows
-                currentRow++;
+                currentRow = (count + ItemsPerRow - 1) / ItemsPerRow;
                 while(currentRow < minimumItemViews)
                 {
                     if(rowLists.Count <= currentRow)
