@@ -216,9 +216,8 @@ namespace GameClient
 		{
 			TroopLookupService ts = Turbine.ServiceProvider.Current.GetService<TroopLookupService>();
 
-			// The Details fields are read whenever the owner is found, so this branch assumes
-			// Details is present when Metadata names the target.
-			if (EventData.Metadata != null && EventData.Metadata.Owners.ContainsKey(EventData.Target))
+			// The Details fields are read only when the owner is found and Details is present.
+			if (EventData.Metadata != null && EventData.Details != null && EventData.Metadata.Owners.ContainsKey(EventData.Target))
 				TroopInfo.UpdateData(EventData.Metadata.Owners[EventData.Target], EventData.Details.Defenders, EventData.Details.TotalDefenders, EventData.Target, (float)EventData.Details.DefenderVariance);
 			else
 				TroopInfo.ClearData();
@@ -309,10 +308,9 @@ namespace GameClient
 				switch (EventData.ErrorCode)
 				{
 					case "ERROR_NO_DEST_NODE":											
-						// Unlike the other known codes this breaks out of the switch and returns
-						// false, so the details are still shown under the failure title.
+						// Like the other known codes this returns true, so only the error is shown.
 						ErrorString = LocalizationService.Current.Get("SCOUT_REPORT_FAIL_NO_DEST_NODE");						
-						break;
+						return true;
 					case "ERROR_ALLIED":
 						ErrorString = LocalizationService.Current.Get("SCOUT_REPORT_FAIL_ALLIED");
 						return true;
