@@ -130,13 +130,14 @@ namespace GameClient
             
             // get new owner
             PlayerMetadata newOwner;
-            // A miss is only logged. newOwner stays null and the dereference below throws, which
-            // includes the case where Owner is Guid.Empty and the seat was abdicated.
+            // A miss is only logged and newOwner stays null, which includes the case where
+            // Owner is Guid.Empty and the seat was abdicated.
             if(!message.EventData.MetaData.Owners.TryGetValue(message.EventData.Owner, out newOwner))
             {
                 logger.Error("Couldn't get new owner of SoP! Owner: {0}", message.EventData.Owner);
             }
-            NewOwnerBanner = new BannerDesc(newOwner.Player.banner);
+            if (newOwner != null)
+                NewOwnerBanner = new BannerDesc(newOwner.Player.banner);
             
             // get previous owner
             PlayerMetadata previousOwner = null;
@@ -154,9 +155,9 @@ namespace GameClient
             // get title metadata
             TitleMetadata titleMetadata = (GameShared.StaticDataProvider.Get<TitleMetadataTable>()).Get((long)Metadata.OwnerTitle);
 
-            Avatar avatarInfo = newOwner.Player.AvatarDescription;
+            Avatar avatarInfo = newOwner != null ? newOwner.Player.AvatarDescription : default(Avatar);
             // get localized titles            
-            string titleString = avatarInfo.UsesFemaleTitles ? LocalizationService.Current.Get(titleMetadata.FriendlyFemaleName) : LocalizationService.Current.Get(titleMetadata.FriendlyMaleName);
+            string titleString = (newOwner != null && avatarInfo.UsesFemaleTitles) ? LocalizationService.Current.Get(titleMetadata.FriendlyFemaleName) : LocalizationService.Current.Get(titleMetadata.FriendlyMaleName);
                         
             // submit localized title name
             string locTitle = LocalizationService.Current.Get("SEAT_CHANGED_MESSAGE_SEAT_TITLE");
@@ -193,7 +194,7 @@ namespace GameClient
             else
             {
                 HasNewOwner = true;
-                NewOwnerName = newOwner.Player.Name;
+                NewOwnerName = newOwner != null ? newOwner.Player.Name : string.Empty;
             }
 
             if (message.EventData.PreviousOwner.Equals(Guid.Empty))
