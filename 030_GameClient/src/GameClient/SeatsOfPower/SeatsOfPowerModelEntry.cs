@@ -419,14 +419,16 @@ namespace GameClient.SeatsOfPower
             OwnerIID = seatObject.Owner.PlayerID;
             AllegianceID = seatObject.Owner.AllegianceID;
 
+            AllegianceLeader = false;
+            OwnedByVassal = false;
+
             // Relation flags are worked out only for seats someone else owns. Here an owner id
             // equal to the allegiance id marks that owner as the allegiance leader.
             if (OwnedByMe == false)
             {
                 if (AllegianceID == OwnerIID)
                 {
-                    // Never reset to false in this class, so once set it stays set for this entry
-                    // across later owner changes.
+                    // Set only for a leader owner; cleared above for every other owner.
                     AllegianceLeader = true;
                 }
 
@@ -487,6 +489,8 @@ namespace GameClient.SeatsOfPower
             OwnerIID = Guid.Empty;
             AllegianceID = Guid.Empty;
             OwnerMetadata = null;
+            AllegianceLeader = false;
+            OwnedByVassal = false;
 
             OwnerName = LocalizationService.Current.Get(SoPStaticData.OwnerName);
             OwnerTag = string.Empty;
@@ -704,8 +708,8 @@ namespace GameClient.SeatsOfPower
                 return;
             }
 
-            // Passes the owner's player id as the allegiance to select.
-            Guid allegianceSelect = ownerIID;
+            // Passes the owner's allegiance id as the allegiance to select.
+            Guid allegianceSelect = AllegianceID;
 
             AllegianceModel.Current.SelectAllegianceDeferred(allegianceSelect, false);
 
