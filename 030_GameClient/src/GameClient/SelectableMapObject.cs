@@ -17,13 +17,13 @@ namespace GameClient
         private float MovementThreshold = 0.15f;
         
         /// <summary>
-        /// Screen.dpi can return 0 when it is unknown; the threshold would then be 0 and no click
-        /// would count as a tap.
+        /// Screen.dpi can return 0 when it is unknown; 160 dpi is then used so that clicks still
+        /// count as taps.
         /// </summary>
         private void Awake()
         {
             // Scaling movement threshold with DPI
-            MovementThreshold *= Screen.dpi;
+            MovementThreshold *= Screen.dpi > 0f ? Screen.dpi : 160f;
         }
 
         /// <summary>
