@@ -29,15 +29,15 @@ namespace GameClient
 			}
 			int intus;
 			float floatus;
-			if(float.TryParse(arguments[2], out floatus))
-			{
-				PlayerPrefs.SetFloat(arguments[1],floatus);
-			}
-			// The int check decides the final write: "5" is stored as float then int, while "2.5"
-			// is stored as float then string under the same key.
+			// Exactly one write per key: "5" is stored as int, "2.5" as float, and anything
+			// else as string.
 			if(int.TryParse(arguments[2], out intus))
 			{
 				PlayerPrefs.SetInt(arguments[1], intus);
+			}
+			else if(float.TryParse(arguments[2], out floatus))
+			{
+				PlayerPrefs.SetFloat(arguments[1],floatus);
 			}
 			else
 			{
