@@ -53,10 +53,9 @@ namespace GameClient
 		{
 			Title = LocalizationService.Current.Get ("NO_COMBAT");
 			ResultText = LocalizationService.Current.Get ("PLAYER_SHIELDED");
-			// Assumes both sides have an Allegiance. A null one throws here before base.Refresh
-			// runs.
-			DefenderBanner = new BannerDesc(message.Defender.Allegiance.Banner);
-			AttackerBanner = new BannerDesc(message.Attacker.Allegiance.Banner);
+			// A side without player data or an Allegiance gets an empty banner.
+			DefenderBanner = (message.Defender != null && message.Defender.Allegiance != null) ? new BannerDesc(message.Defender.Allegiance.Banner) : default(BannerDesc);
+			AttackerBanner = (message.Attacker != null && message.Attacker.Allegiance != null) ? new BannerDesc(message.Attacker.Allegiance.Banner) : default(BannerDesc);
 		}
 	}
 }
