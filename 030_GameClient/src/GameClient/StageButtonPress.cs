@@ -57,8 +57,8 @@ namespace GameClient
                 clickHandler = button.gameObject.AddComponent<ClickHandlerNoDrag>();
             }
             
-            // The listener goes on Button.onClick. The handler's OnClickedWithoutDrag is only ever
-            // unsubscribed.
+            // The listener goes on the handler's OnClickedWithoutDrag, so a drag does not count
+            // as a press.
             onClickAction = delegate
             {
                 finish();
@@ -66,7 +66,7 @@ namespace GameClient
                 // call finish again.
                 Cleanup();
             };
-            cachedButton.onClick.AddListener(onClickAction);
+            clickHandler.OnClickedWithoutDrag.AddListener(onClickAction);
         }
 
         /// <inheritdoc />
