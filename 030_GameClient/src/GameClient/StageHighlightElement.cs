@@ -141,6 +141,7 @@ namespace GameClient
 
                 if (highlightPanel != null)
                 {
+                    highlightPanel.OnHide -= OnHighlightHide;
                     highlightPanel.Hide();
                 }
 
