@@ -106,6 +106,16 @@ namespace GameClient
 
 		}
 
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			var inventoryCache = ServiceProvider.Current.GetService<InventoryCache>();
+			if (inventoryCache != null)
+			{
+				inventoryCache.InventoryUpdated -= HandleInventoryUpdate;
+			}
+		}
+
 		bool CanUseStamina50Item()
 		{
 			return (stamina50Quantity > 0);
