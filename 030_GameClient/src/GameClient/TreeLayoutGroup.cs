@@ -255,6 +255,7 @@ namespace GameClient
             // A disabled group shows no lines; a zero count hides the whole pool.
             linesUsed = 0;
             DisableUnusedLines();
+            base.OnDisable();
         }
 
         /// <summary>
@@ -308,8 +309,8 @@ namespace GameClient
             }
 
             // Rows are counted from 1 by the largest row, so the maximum row number is the row
-            // count. With no elements this gives 1.
-            this.MaxRows = maxRow + 1;
+            // count. With no elements this gives 0.
+            this.MaxRows = maxRow;
         }
 
         /// <summary>
