@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Turbine.Logging;
 
@@ -13,10 +14,10 @@ namespace GameClient.Tutorial
     {
         public void Run(string[] parameters, Action finish)
         {
-            // The parameters are the world x and z as floats. float.Parse uses the current
-            // culture, so a decimal comma or point may be read differently.
-            float x = float.Parse(parameters[0]);
-            float z = float.Parse(parameters[1]);
+            // The parameters are the world x and z as floats. They are parsed with the invariant
+            // culture, so a decimal point is expected regardless of the client locale.
+            float x = float.Parse(parameters[0], CultureInfo.InvariantCulture);
+            float z = float.Parse(parameters[1], CultureInfo.InvariantCulture);
 
             GameCameraDirector director = (GameCameraDirector)CameraCollectionService.Current.GetActiveCamera<GameCameraDirector>();
             // The focus point is on the ground plane (y = 0). The stage finishes only when the
