@@ -40,9 +40,14 @@ namespace GameClient.Tutorial
                 }
                 else
                 {
-                    // If no object has this tag, target is null, and GetCameraFromElement reads
-                    // element.layer on that null object.
+                    // If no object has this tag, target is null, and the stage finishes without
+                    // highlighting anything.
                     GameObject target = GameObject.FindGameObjectWithTag(elementTag);
+                    if (target == null)
+                    {
+                        finish();
+                        return;
+                    }
 
                     Camera cameraToUse = GetCameraFromElement(target);
 
