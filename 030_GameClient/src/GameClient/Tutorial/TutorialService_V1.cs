@@ -364,7 +364,11 @@ namespace GameClient.Tutorial
 
                 if (activeTutorial == null)
                 {
-                    activeTutorial = MonoBehaviourHost.Instance.StartCoroutine(TutorialSequenceCoroutine(currentSequence));
+                    var started = MonoBehaviourHost.Instance.StartCoroutine(TutorialSequenceCoroutine(currentSequence));
+                    if (currentSequence != null)
+                    {
+                        activeTutorial = started;
+                    }
                 }
             };
 
@@ -387,6 +391,7 @@ namespace GameClient.Tutorial
             // have we already done it?
             if (IsTutorialComplete(currentSequence))
             {
+                Cleanup();
                 InvokeOnCompleteTutorial(currentSequence.DID);
                 yield break;
             }
@@ -394,6 +399,7 @@ namespace GameClient.Tutorial
             // is it on cooldown?
             if (IsTutorialOnCooldown(currentSequence))
             {
+                Cleanup();
                 InvokeOnCompleteTutorial(currentSequence.DID);
                 yield break;
             }
