@@ -149,8 +149,8 @@ namespace GameClient.UI
             // The extra tolerance fades by 10% each frame; 2 drops below 0.01 after about 51
             // frames.
             stickiness = stickiness * 0.9f;
-            // Nothing is animated while the position is exactly 0.
-            if(scrollToDefault && ScrollRect.verticalNormalizedPosition != 0)
+            // Nothing is animated while the position is exactly the default position.
+            if(scrollToDefault && ScrollRect.verticalNormalizedPosition != defaultScrollPosition)
             {
                 // Uses the ScrollRect's elasticity as the smoothing time.
                 ScrollRect.verticalNormalizedPosition = Mathf.SmoothDamp(
