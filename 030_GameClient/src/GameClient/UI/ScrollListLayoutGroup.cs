@@ -440,10 +440,9 @@ namespace GameClient.UI
 
 			int index = hintIndex;
 			int safetyCounter = 0;
-			// Walking from the hint is capped at 50 steps. A jump of more than 50 rows in one pass
-			// stops short and logs an error, so the visible range can lag behind until the next
-			// scroll.
-			int safetyMax = MinInternalArraySize;
+			// Walking from the hint is capped at one step per row (and never below 50), which is
+			// enough to reach any row in one pass.
+			int safetyMax = Mathf.Max(Controller.Count + 1, MinInternalArraySize);
 
 			while (index >= 0 && index < Controller.Count && safetyCounter < safetyMax)
 			{
