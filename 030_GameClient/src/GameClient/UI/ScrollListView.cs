@@ -106,6 +106,7 @@ namespace GameClient.UI
 			{
 				if (itemSource != null)
 				{
+					ClearViews();
 					itemSource.OnIndexAdded.RemoveListener(OnIndexAdded);
 					ItemSource.OnIndexRemoved.RemoveListener(OnIndexRemoved);
 					itemSource.OnAssignedNewSourceList.RemoveListener(OnListSourceChanged);
@@ -116,6 +117,7 @@ namespace GameClient.UI
 					itemSource.OnIndexAdded.AddListener(OnIndexAdded);
 					ItemSource.OnIndexRemoved.AddListener(OnIndexRemoved);
 					itemSource.OnAssignedNewSourceList.AddListener(OnListSourceChanged);
+					InitializeNewContent();
 				}
 			}
 		}
@@ -186,6 +188,9 @@ namespace GameClient.UI
 
 			if (itemSource != null)
 			{
+				itemSource.OnAssignedNewSourceList.RemoveListener(OnListSourceChanged);
+				itemSource.OnIndexAdded.RemoveListener(OnIndexAdded);
+				ItemSource.OnIndexRemoved.RemoveListener(OnIndexRemoved);
 				itemSource.OnAssignedNewSourceList.AddListener(OnListSourceChanged);
 				itemSource.OnIndexAdded.AddListener(OnIndexAdded);
 				ItemSource.OnIndexRemoved.AddListener(OnIndexRemoved);
@@ -228,6 +233,7 @@ namespace GameClient.UI
 				if (dirtySizeList.Count > 0)
 				{
 					UpdateDirtySizeRects();
+					RefreshContentSizeAndVisibility();
 				}
 			}
 		}
