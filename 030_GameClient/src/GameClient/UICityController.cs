@@ -25,7 +25,9 @@ namespace GameClient
             // Only changes to the top panel matter; any other property change is ignored.
             if(e.PropertyName == "CurrentPanelType")
             {
-                if (((PanelViewStack)sender).CurrentPanelType != PanelType.None)
+                if (((PanelViewStack)sender).CurrentPanelType != PanelType.None
+                    || PanelViewService.Current.PanelViewStack.CurrentPanelType != PanelType.None
+                    || PanelViewService.Current.FeedbackStack.CurrentPanelType != PanelType.None)
                 {
                     OnHideAction();
                 }
