@@ -39,6 +39,8 @@ namespace GameClient
 
 		void OnEnable()
 		{
+			if (rectTransform == null)
+				rectTransform = GetComponent<RectTransform>();
 			// A zero target skips the initial snap. Update still positions the marker on the next
 			// frame.
 			if (_target != Vector3.zero)
