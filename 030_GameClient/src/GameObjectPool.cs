@@ -390,6 +390,8 @@ public class GameObjectPool : DisposableObject {
                 }
                 destructor(instances[i]);
                 instances.RemoveAt(i);
+                InUseCount = Math.Min(InUseCount, instances.Count);
+                DesiredCount = Math.Min(DesiredCount, instances.Count);
             }
 
             instances.Clear();
