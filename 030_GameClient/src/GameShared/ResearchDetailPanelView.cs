@@ -108,8 +108,8 @@ namespace GameShared
 			ResearcherModel.Current.OnNumResearchersChange += OnActiveResearchersChange;
 
 			InventoryCache inventoryCache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
-			// This subscription is not guarded like the one above, so each Initialize adds one
-			// more handler.
+			// Guarded like the one above so a reused panel keeps a single handler.
+			inventoryCache.InventoryUpdated -= HandleInventoryUpdate;
 			inventoryCache.InventoryUpdated += HandleInventoryUpdate;
 		}
 
