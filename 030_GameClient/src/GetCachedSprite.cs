@@ -32,7 +32,7 @@ public class GetCachedSprite : MonoBehaviour
 				return;
 			}
 
-			if (!string.IsNullOrEmpty(SpriteName))
+			if (isActiveAndEnabled && !string.IsNullOrEmpty(SpriteName))
 			{
 				ServiceProvider.Current.GetRequiredService<GameClient.SpriteCache>().ReleaseSprite(SpriteName);
 			}
