@@ -50,8 +50,8 @@ public class GetCoordinates : MonoBehaviour
 		}
 
 		// See if we need to update the coordinates
-		Vector2 camTransform = this.mapCameraController.transform.position - this.cachedCamPosition;
-		if (Mathf.Abs(camTransform.x) < 0.05f && Mathf.Abs(camTransform.y) < 0.05f)
+		Vector3 camTransform = this.mapCameraController.transform.position - this.cachedCamPosition;
+		if (Mathf.Abs(camTransform.x) < 0.05f && Mathf.Abs(camTransform.z) < 0.05f)
 		{
 			return;
 		}
