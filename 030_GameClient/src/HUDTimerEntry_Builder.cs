@@ -73,6 +73,13 @@ public class HUDTimerEntry_Builder : HUDTimerEntry
         HandleInventoryUpdate();
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        InventoryCache inventoryCache = Turbine.ServiceProviderExtensions.GetRequiredService<InventoryCache>(Turbine.ServiceProvider.Current);
+        inventoryCache.InventoryUpdated -= InventoryCache_InventoryUpdate;
+    }
+
     private void InventoryCache_InventoryUpdate(object sender, InventoryUpdatedEventArgs args)
     {
         // Only changes to the builder bag affect this entry.
@@ -179,7 +186,7 @@ public class HUDTimerEntry_Builder : HUDTimerEntry
 
         // An owned builder with no building assigned, or no seconds left, counts as idle even if
         // the other value says otherwise.
-        if (SecondsRemaining == 0 || BuilderEntry.ModelEntry == null)
+        if (BuilderEntry.SecondsRemaining == 0 || BuilderEntry.ModelEntry == null)
         {
             if (BuilderEntry.IsPermanent)
             {

@@ -41,6 +41,14 @@ public class HUDTimerEntry_Healing : HUDTimerEntry
         this.UpdateMedicTent();
 		this.UpdateWoundedTroops();
 	}
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+        ServiceProvider.Current
+            .GetRequiredService<InventoryCache>()
+            .InventoryUpdated -= InventoryCache_InventoryUpdate;
+	}
 	
 	private void InventoryCache_InventoryUpdate(object sender, InventoryUpdatedEventArgs args)
     {

@@ -136,6 +136,21 @@ public class HUDTimerEntry_Researcher : HUDTimerEntry
 		
 		this.UpdateMaesterTower();
 	}
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+        ServiceProvider.Current
+            .GetRequiredService<InventoryCache>()
+            .InventoryUpdated -= InventoryCache_InventoryUpdate;
+		// The per-frame pollers and the entry's handler go too, so nothing calls into the destroyed tile.
+		ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update -= this.IUnityTaskScheduler_Update;
+		ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update -= this.IUnityTaskScheduler_UpdateTemporaryTimeRemaining;
+		if (this.ResearcherEntry != null)
+		{
+			this.ResearcherEntry.PropertyChanged -= ResearcherEntry_PropertyChanged;
+		}
+	}
 	
 	private void InventoryCache_InventoryUpdate(object sender, InventoryUpdatedEventArgs args)
     {

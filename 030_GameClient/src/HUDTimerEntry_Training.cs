@@ -80,6 +80,14 @@ public class HUDTimerEntry_Training : HUDTimerEntry
 
         this.UpdateBuildingModel();
     }
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+        ServiceProvider.Current
+            .GetRequiredService<InventoryCache>()
+            .InventoryUpdated -= InventoryCache_InventoryUpdate;
+	}
 	
 	private void InventoryCache_InventoryUpdate(object sender, InventoryUpdatedEventArgs args)
     {

@@ -148,6 +148,24 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
+        public void A_builder_upgrading_the_barracks_shows_on_its_HUD_tile_as_working()
+        {
+            // The city HUD's builder tile shows its slot's entry of BuilderModel's list (bound in the scene).
+            game.LoadStaticTable<GameConstantTable>(("ExpectedMaxBuilders", new { Value = 2 }));
+            object builders = Activator.CreateInstance(typeof(BuildingModel).Assembly.GetType("GameClient.BuilderModel"), game.Get<InventoryCache>());
+            HaveBarracks(new InventoryItem { id = 77, item_def = Barracks, quantity = 1, slot = 3, level = 1, in_progress = Timer(300) }, upgrading: true);
+            var hud = new UnityEngine.GameObject("BuilderTimer");
+            hud.SetActive(false);
+            var tile = hud.AddComponent<global::HUDTimerEntry_Builder>();
+
+            tile.BuilderEntry = ((IEnumerable<global::GameClient.BuilderModelEntry>)builders.GetType().GetProperty("BuilderList").GetValue(builders)).Single(b => b.Slot == 0);
+            UnityEngine.Object.DestroyImmediate(hud);
+
+            Assert.False(tile.IsIdle);
+            Assert.NotEqual("BUILDER_INACTIVE", tile.Text);
+        }
+
+        [Fact]
         public void Research_posts_the_tech_and_rank_and_the_research_model_shows_it_researching()
         {
             // ResearchDetailPanelView (a scene view) calls ResearchService.ResearchDeferred; the answer goes to the
