@@ -85,6 +85,14 @@ public class HUDTimerEntry_Forge : HUDTimerEntry
         // bag rather than waiting for the first inventory event.
         this.UpdateBuildingModel();
     }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        ServiceProvider.Current
+            .GetRequiredService<InventoryCache>()
+            .InventoryUpdated -= InventoryCache_InventoryUpdate;
+    }
     
     private void HandleInventoryUpdate()
     {
@@ -144,7 +152,7 @@ public class HUDTimerEntry_Forge : HUDTimerEntry
             this.Text = LocalizationService.Current.Get("SMITH_INACTIVE");
             this.IsIdle = true;
         }
-        else if (this.CraftingModel.CanCollect || this.SecondsRemaining <= 0)
+        else if (this.CraftingModel.CanCollect || this.CraftingModel.SecondsRemaining <= 0)
         {
             this.Text = ItemModel.Current.FormattedNameAndQuality(this.ItemInProgress.Name, this.inventoryItemInProgress.level);
             this.IsIdle = true;
