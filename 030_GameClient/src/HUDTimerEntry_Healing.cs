@@ -79,9 +79,10 @@ public class HUDTimerEntry_Healing : HUDTimerEntry
 	{
 		this.tentEntries = ServiceProvider.Current.GetRequiredService <BuildingModel>().GetBuildingEntriesForDID(ReservedDataID.MedicTent);
 
-        // With no tents the previous Model and flags are kept, and the state is not re-derived.
+        // With no tents the Model is cleared, which re-derives the state and hides the tile.
         if (this.tentEntries.Count == 0)
         {
+            this.Model = null;
             return;
         }
 
@@ -105,7 +106,7 @@ public class HUDTimerEntry_Healing : HUDTimerEntry
 	public override void UpdateActivityState()
 	{
 		// Only tent 0 decides the level check, matching the model taken from it.
-		this.Hidden = this.Model == null || this.tentEntries == null || this.tentEntries[0].Level <= 0 || (!this.haveWoundedTroops && !this.Model.IsHealing) || this.allTentsUpgrading;
+		this.Hidden = this.Model == null || this.tentEntries == null || this.tentEntries.Count == 0 || this.tentEntries[0].Level <= 0 || (!this.haveWoundedTroops && !this.Model.IsHealing) || this.allTentsUpgrading;
 
 		if (this.Hidden)
 		{
