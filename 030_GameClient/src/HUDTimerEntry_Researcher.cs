@@ -185,7 +185,7 @@ public class HUDTimerEntry_Researcher : HUDTimerEntry
 		}
 		
 		// The research entry is resolved lazily because it may not be loaded yet when the ID
-		// arrives. If the lookup fails the entry stays null and the next line dereferences it.
+		// arrives. If the lookup fails the entry stays null and this frame is skipped.
 		if(this.ResearchInProgressEntry == null)
 		{
             if (ResearchModel.Current == null)
@@ -195,6 +195,10 @@ public class HUDTimerEntry_Researcher : HUDTimerEntry
             ResearchModelEntry tResearchModelEntry;
             ResearchModel.Current.TryGetResearchEntry(this.ResearchInProgressIID, out tResearchModelEntry);
             this.ResearchInProgressEntry = tResearchModelEntry;
+            if (this.ResearchInProgressEntry == null)
+            {
+                return;
+            }
 		}
 		this.SecondsRemaining = this.ResearchInProgressEntry.TimeRemaining;
 	}
