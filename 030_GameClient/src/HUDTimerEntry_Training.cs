@@ -103,7 +103,7 @@ public class HUDTimerEntry_Training : HUDTimerEntry
 	{
 		this.Hidden = this.BldgEntry == null || this.BldgEntry.Level <= 0;
         // InProgress is computed before the branches and is read later by PerformHUDTimerAction.
-        this.InProgress = this.TrainingModel != null && !this.CanCollect;
+        this.InProgress = this.TrainingModel != null && this.TrainingModel.NumberTraining > 0 && !this.CanCollect;
 
 		if (this.Hidden)
 		{
@@ -186,9 +186,9 @@ public class HUDTimerEntry_Training : HUDTimerEntry
                 .PanelViewStack
                 .PushPanelDeferred(opts);
 		}
-		// Not chained to the branches above, so with the countdown at 0 the training panel is also
-		// pushed after an upgrade or acceleration panel.
-		if (this.secondsRemaining <= 0)
+		// Chained to the branches above, so with the countdown at 0 the training panel is pushed
+		// only when no upgrade or acceleration panel was.
+		else if (this.secondsRemaining <= 0)
 		{
 			
 			// open train panel
