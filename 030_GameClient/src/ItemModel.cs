@@ -413,10 +413,9 @@ public class ItemModelEntry : NotificationObject, IComparable<ItemModelEntry>
     #region IComparer< ItemModelEntry > Members
     public int CompareTo(ItemModelEntry other)
     {
-        // Invalid entries sort after all valid ones; two invalid entries compare as 1 both ways,
-        // so their order is not stable.
+        // Invalid entries sort after all valid ones; two invalid entries compare as equal.
         if( DID.Equals( DataID.Invalid ) )
-            return 1;
+            return other.DID.Equals( DataID.Invalid ) ? 0 : 1;
         else if( other.DID.Equals( DataID.Invalid ) )
             return -1;
         else if( ItemStaticData.SortPriority < other.ItemStaticData.SortPriority )
