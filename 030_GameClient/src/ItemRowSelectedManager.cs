@@ -45,7 +45,7 @@ public class ItemRowSelectedManager : NotificationMonoBehaviour
         set
         {
             int clampedValue = value;
-            Mathf.Clamp(clampedValue, MinQuantity, MaxQuantity);
+            clampedValue = (int)Mathf.Clamp(clampedValue, MinQuantity, MaxQuantity);
 
             if (SetProperty(ref quantity, clampedValue))
             {
