@@ -29,7 +29,7 @@ public class ItemUseDialog : NotificationObject, IInitializable
             // throws here.
             SetProperty(ref item, value, "Item");
             UpdateBodyText();
-            this.HeaderText = this.Item.ItemStaticData.Name;
+            this.HeaderText = LocalizationService.Current.Get(this.Item.ItemStaticData.Name);
         }
     }
 
