@@ -112,7 +112,7 @@ public class KingdomMapVisualizer : MonoBehaviour {
 						// During a fade they keep their current state.
 						if(curr_alpha_kingdom == 1)
 							dict_landblocks[keys[i]].m_ArmyPrefab.SetActive(true);
-						else if(curr_alpha_kingdom == 0 && curr_alpha_territory == 1)
+						else if(curr_alpha_kingdom == 0)
 							dict_landblocks[keys[i]].m_ArmyPrefab.SetActive(false);
 					}
 				}
