@@ -204,7 +204,7 @@ public partial class MapPin : PanelView, IDragHandler, IPointerDownHandler, IPoi
 			// still runs.
 			CanvasGroup.alpha = 0f;
 			if(colliderComponent != null) {
-				colliderComponent.enabled = true;
+				colliderComponent.enabled = false;
 			}
 			if(onDidHide != null) {
 				onDidHide();
