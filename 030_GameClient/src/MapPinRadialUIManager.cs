@@ -91,6 +91,10 @@ public class MapPinRadialUIManager : MonoBehaviour {
 
 	private void OnDestroy() {
 		current = null;
+		if (cameraDirector != null) {
+			cameraDirector.ZoomControl.OnCameraZoom -= new CameraZoomControl.CameraZoomDelegate(OnZoomChanged);
+			cameraDirector.AnimationControl.OnAnimUpdate -= UpdateLOD;
+		}
 	}
 
 	private void OnDisable() {
