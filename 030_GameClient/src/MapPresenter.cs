@@ -498,6 +498,11 @@ public class MapPresenter : MonoBehaviour
 
     private void CheckIfInitialLoadFinished()
     {
+        if (moveToInitialHomeListener.Promise.IsPending || hasDirtyLayers)
+        {
+            return;
+        }
+
         var isLoadComplete = true;
         foreach (var layerType in renderersByLayer.Keys)
         {
