@@ -30,8 +30,8 @@ public class MapTerrainSelector : MonoBehaviour, IPointerClickHandler
 
     public void Awake()
     {
-        // At 320 dpi the threshold becomes 48 pixels.
-        MovementThreshold *= Screen.dpi;
+        // At 320 dpi the threshold becomes 48 pixels. An unknown dpi (0) counts as 160.
+        MovementThreshold *= Screen.dpi > 0f ? Screen.dpi : 160f;
 
         advancedTeleportModel = ServiceProvider.Current.GetRequiredService<AdvancedTeleportModel>();
         mapSelectionModel = ServiceProvider.Current.GetRequiredService<MapSelectionModel>();
