@@ -69,8 +69,7 @@ public class NpcRenderer : InterruptibleMultiStepRenderer {
     }
 
     /// <summary>
-    /// Returns true for any tracked ID even if the object has no Monster component, in which case
-    /// monster is null.
+    /// Returns false for an untracked ID and for an object without a Monster component.
     /// </summary>
     public bool TryGetNPCByID(long nodeID, out Monster monster) {
         GameObject outGameObj;
@@ -80,7 +79,7 @@ public class NpcRenderer : InterruptibleMultiStepRenderer {
             return false;
         }
         monster = outGameObj.GetComponent<Monster>();
-        return true;
+        return monster != null;
     }
 
     protected override string GetPrefabName(IMapObject mapObject) {
