@@ -22,7 +22,9 @@ public class PawnsPoseManager : MonoBehaviour
     private Transform combatTransform;
     // The Veterancy VFX in the current Race Combat vfx game object statics scripts will have the Veterancy VFX following the SceneObject-Root, but we don't want that.
     // So resetTimer is going to make it so after the resetTimer has expired it will destroy the .
+    [SerializeField]
     private float m_combat_TransitionVFXDelay;
+    [SerializeField]
     private float m_combat_duration;
 
     [Header("Attack"), SerializeField]
