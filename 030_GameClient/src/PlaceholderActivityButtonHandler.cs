@@ -170,6 +170,12 @@ public class PlaceholderActivityButtonHandler : NotificationMonoBehaviour
         ActivityUtils.BeginLoadingTextureFromUrl(iconUrl, 256, 256, ActivityUtils.GetSolidTextureFormat())
                      .Then(taskScheduler, tex =>
                            {
+                               if (TopActivity != activity)
+                               {
+                                   Destroy(tex);
+                                   return;
+                               }
+                               DestroyCurrentImages();
                                buttonImage.texture = tex;
                                // The button becomes visible only after a texture has arrived; a
                                // failed load leaves it hidden.
