@@ -17,6 +17,8 @@ public class PlacementToolUI : MonoBehaviour
     Material m_assetPreviewMaterial = null;
     ///<summary>The current preview of an asset that is being built</summary>
     private GameObject m_assetPreview;
+    ///<summary>Counts preview requests so that only the latest load creates a preview</summary>
+    private int m_previewRequest = 0;
     ///<summary>
     /// This is so that tiles such as Adventure are visible above the ground floor.
     ///</summary>
@@ -83,8 +85,8 @@ public class PlacementToolUI : MonoBehaviour
     /// <param name="asset">Asset to be changed</param>
     public void SelectedAssetChanged(DataID asset)
     {
-        // The old preview is destroyed before the new one is requested, so only one preview exists
-        // unless several loads finish out of order.
+        // The old preview is destroyed before the new one is requested, and only the latest load
+        // creates a preview, so only one preview exists.
         TurnOffAssetPlacementPreview();
         InstantiatePreview(asset);
     }
@@ -96,12 +98,17 @@ public class PlacementToolUI : MonoBehaviour
     private void InstantiatePreview(DataID selectedAsset)
     {
         var prefabName = StaticDataProvider.Get<MapObjectMetadataTable>().GetByID(selectedAsset).PrefabName.Name;
+        int request = ++m_previewRequest;
 
         // The prefab loads asynchronously, so the preview and footprint appear only once the load
         // completes.
         AssetBundleUtils.FetchAssetDeferred<GameObject>(prefabName)
             .Then(loadedPrefab => 
             {
+                if (request != m_previewRequest)
+                {
+                    return;
+                }
                 m_assetPreview = Instantiate(loadedPrefab) as GameObject;
                 m_assetPreview.name = "Asset Preview";
                 // The scale is reset to 1 so the preview matches map units whatever scale the
