@@ -56,8 +56,8 @@ public static class PlayerPrefsExtensions // Only to be used with Unity Native P
 
     public static void SetDateTime(string i_key, DateTime i_value)
     {
-        // The u format writes the value as given with a Z suffix and drops fractions of a second.
-        PlayerPrefs.SetString(i_key, i_value.ToString("u"));
+        // Local values are converted to UTC first; the u format writes a Z suffix and drops fractions of a second.
+        PlayerPrefs.SetString(i_key, (i_value.Kind == DateTimeKind.Local ? i_value.ToUniversalTime() : i_value).ToString("u"));
     }
     #endregion // DateTime
 

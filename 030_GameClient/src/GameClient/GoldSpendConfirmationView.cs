@@ -15,7 +15,7 @@ namespace GameClient
 			get
 			{
 				if (PlayerPrefs.HasKey (NEXT_TRIGGER_DATE))
-					return PlayerPrefsExtensions.GetDateTime (NEXT_TRIGGER_DATE);
+					return PlayerPrefsExtensions.GetDateTime (NEXT_TRIGGER_DATE).ToLocalTime ();
 				// With nothing stored, the date is the earliest possible one, so the confirmation
 				// is due straight away.
 				return DateTime.MinValue;
