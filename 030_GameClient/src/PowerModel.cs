@@ -108,8 +108,9 @@ public class PowerModel : NotificationObject, IInitializeService, IDisposable
         if (ServerPower != DisplayedPower)
         {
             resyncTimer = resyncDuration;
-            // Adds the handler each time the value differs; repeated changes before the timer
-            // fires can register it more than once.
+            // Restarts the timer each time the value differs; the handler stays registered only
+            // once.
+            unityTaskScheduler.Update -= UpdateResyncTimer;
             unityTaskScheduler.Update += UpdateResyncTimer;
         }
     }
@@ -174,6 +175,7 @@ public class PowerModel : NotificationObject, IInitializeService, IDisposable
         if (ServerPower != DisplayedPower)
         {
             resyncTimer = resyncDuration;
+            unityTaskScheduler.Update -= UpdateResyncTimer;
             unityTaskScheduler.Update += UpdateResyncTimer;
         }
     }
