@@ -36,14 +36,14 @@ public class PvENotificationModel : GameClient.NotificationModel, IPowerNotifica
         {
             MonstersTable monstersTable = StaticDataProvider.Get<MonstersTable>();
             PvEMonsterDef monsterObject = new PvEMonsterDef();
-            // On a miss TryGet may overwrite monsterObject, and the next line then reads
-            // FriendlyName from whatever it holds.
+            // On a miss TryGet may overwrite monsterObject, so FriendlyName is read only
+            // when it holds a value.
             if (!monstersTable.TryGet(pveCombatEvent.NPC, out monsterObject))
             {
                 LogManager.GetLogger<PvENotificationModel>().Error("Monster static data not found for {0}", pveCombatEvent.NPC.Name);
             }
 
-            monsterName = monsterObject.FriendlyName;
+            monsterName = monsterObject != null ? monsterObject.FriendlyName : string.Empty;
 
             TitleText = local.Get("MONSTER_REPORT");
 
