@@ -52,7 +52,7 @@ public class QuestNotificationModel : NotificationModel
             }
 
             long mergedItemCount = 0;
-            for (int i = maxDisplayCount - totalRewardsCount; i < ModelEntry.QuestRewardItems.Count; i++)
+            for (int i = Mathf.Max(0, maxDisplayCount - totalRewardsCount); i < ModelEntry.QuestRewardItems.Count; i++)
             {
                 mergedItemCount += modelEntry.QuestRewardItems[i].Quantity;
             }
