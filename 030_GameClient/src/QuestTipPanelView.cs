@@ -73,8 +73,11 @@ public class QuestTipPanelView : PanelView
                         {
                             // This picks up any recommendation change that SetCurrentTipQuest
                             // ignored while the claim was in progress.
-                            CurrentTipQuest = CurrentRecommendedQuest;
-                            tipBoxPanel.Show();
+                            if (CurrentRecommendedQuest != null)
+                            {
+                                CurrentTipQuest = CurrentRecommendedQuest;
+                                tipBoxPanel.Show();
+                            }
                         });
                     return questClaimPromise;
                 });
