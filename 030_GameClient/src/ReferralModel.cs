@@ -144,7 +144,7 @@ public class ReferralModel : NotificationObject, IDisposable, IInitializeService
 				// Initialize sets; before Initialize runs the field is still null.
 				useInputtedFriendCode = new PromiseCommand(
 					arg => ClaimDeferred(CodeInputField),
-					_ => friendCodeRegex.IsMatch(CodeInputField));
+					_ => friendCodeRegex != null && CodeInputField != null && friendCodeRegex.IsMatch(CodeInputField));
 			}
 			return useInputtedFriendCode;
 		}
