@@ -47,6 +47,7 @@ public class ResourceQuantityTicker : NotificationMonoBehaviour
 					MonoBehaviourHost.Instance.StopCoroutine(quantityTickerRoutine);
 					quantityTickerRoutine = null; 
 				}
+				mapCache.Updated -= MapCache_Updated;
 				return;
 			} 
 			Refresh(); 
@@ -131,12 +132,25 @@ public class ResourceQuantityTicker : NotificationMonoBehaviour
 		mapCache = ServiceProvider.Current.GetRequiredService<GameClient.MapSearchCache>();
 	}
 	
+	void OnEnable()
+	{
+		if (null != CurrentNode)
+		{
+			Refresh();
+		}
+	}
+	
 	void OnDisable()
 	{	
 		if (null != sopEntry) {
 			sopEntry.OnUpdated -= SeatsOfPowerModelEntry_OnUpdated;
 		}
 		mapCache.Updated -= MapCache_Updated;
+		if (null != quantityTickerRoutine)
+		{
+			MonoBehaviourHost.Instance.StopCoroutine(quantityTickerRoutine);
+			quantityTickerRoutine = null;
+		}
 	}
 	
 	void MapCache_Updated (object sender, GameClient.MapSearchCacheUpdatedEventArgs args)
@@ -164,8 +178,8 @@ public class ResourceQuantityTicker : NotificationMonoBehaviour
 			sopEntry = SeatsOfPowerModel.Current.GetOrCreateEntry(seatNode.TypeID);
 			sopEntry.OnUpdated += SeatsOfPowerModelEntry_OnUpdated;
 		}
-		// This subscribes on every Refresh without unsubscribing first, while OnDisable removes it
-		// once.
+		// Any earlier subscription is removed first, so only one handler stays attached.
+		mapCache.Updated -= MapCache_Updated;
 		mapCache.Updated += MapCache_Updated;
 		if (null != CurrentNode)
 		{
