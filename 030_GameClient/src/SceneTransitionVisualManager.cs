@@ -188,7 +188,14 @@ public partial class SceneTransitionVisualManager : MonoBehaviour
         try
         {
             return transitionDeferred()
-                .Catch((ex) => { Log.Error("Error while transitioning: {0}", ex); })
+                .Catch((ex) =>
+                {
+                    Log.Error("Error while transitioning: {0}", ex);
+                    m_SceneTransitionGO.SetActive(false);
+                    gameObject.GetComponent<Animator>().SetBool("Fade", true);
+                    UIEventManager.Unblock(this);
+                    throw ex;
+                })
                 .Always((ex) => { director.LockCameraControl(INPUT_BLOCKER_REASON, false); });
         }
         catch (Exception ex)
