@@ -237,16 +237,18 @@ public partial class SeatsOfPowerKingdomMapManager : PanelView
         NodeToTypeTable table = StaticDataProvider.Get<NodeToTypeTable>();
 
         NodeToType nodeType;
-        // An unrecognised home type clears the home seat without touching the seat list.
+        // An unrecognised home type clears the home seat and removes it from the seat list.
         if (!table.TryGet(home.TypeID, out nodeType))
         {
             // The field may have changed to an unrecognized value.
+            HomeSeat = null;
             homeSeat = null;
             return;
         }
 
         if (nodeType.NodeType == NodeTypes.PlayerKeep)
         {
+            HomeSeat = null;
             homeSeat = null;
         }
 
