@@ -28,9 +28,8 @@ public class StaticDataLoader
             .Then(() =>
             {
                 var typeToFilenames = new Dictionary<Type, string[]>();
-                // Higher priority groups are registered first; a GroupType that appears twice
-                // makes Add throw, which is caught and logged below, and loading is then never
-                // started.
+                // Higher priority groups are registered first; a GroupType that appears again in a
+                // lower priority group is skipped, so the higher priority files are kept.
                 foreach (var groupEntry in staticResourceGroupEntries.OrderByDescending(groupEntry => groupEntry.Priority))
                 {
                     if (groupEntry.GroupType == null)
@@ -45,7 +44,10 @@ public class StaticDataLoader
                         continue;
                     }
                     
-                    typeToFilenames.Add(groupEntry.GroupType, groupEntry.Files);
+                    if (!typeToFilenames.ContainsKey(groupEntry.GroupType))
+                    {
+                        typeToFilenames.Add(groupEntry.GroupType, groupEntry.Files);
+                    }
                 }
 
                 staticDataProvider.BeginLoading(typeToFilenames, automaticallyStartBackgroundLoading);
@@ -99,7 +101,7 @@ public class StaticDataLoader
             return Promise.FromSuccess();
         }
 
-        var loggingFileResourceId = logConfigResource.Files.FirstOrDefault();
+        var loggingFileResourceId = logConfigResource.Files?.FirstOrDefault();
         if(loggingFileResourceId == null)
         {
             return Promise.FromSuccess();
