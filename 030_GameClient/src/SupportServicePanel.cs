@@ -672,7 +672,14 @@ internal class SupportServicePanel : Turbine.Unity.NotificationMonoBehaviour
 		// Converts a Unicode domain to its ASCII (punycode) form before matching, so
 		// internationalised domains can pass the pattern. IdnMapping throws on invalid domain
 		// labels.
-		strIn = Regex.Replace( strIn, "(@)(.+)$", this.DomainMapper );
+		try
+		{
+			strIn = Regex.Replace( strIn, "(@)(.+)$", this.DomainMapper );
+		}
+		catch( ArgumentException )
+		{
+			return false;
+		}
 
 		Match match = Regex.Match( strIn, ValidEmailRegex, RegexOptions.IgnoreCase );
 		return match.Success;

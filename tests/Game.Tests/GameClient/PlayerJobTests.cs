@@ -269,6 +269,17 @@ namespace Game.Tests.GameClient
             Assert.EndsWith("T000001", (string)confirmation.DataContext.GetType().GetProperty("BodyText").GetValue(confirmation.DataContext));
         }
 
+        [Fact]
+        public void Support_ticket_email_whose_domain_has_an_empty_label_cannot_submit_and_does_not_throw()
+        {
+            // The submit button asks CanExecute whenever the email changes; the domain's empty label fails IdnMapping.
+            game.Get<global::GameClient.PlayerModel>();
+            var support = SceneObject("SupportPanel").AddComponent(typeof(global::GameClient.PanelViewService).Assembly.GetType("SupportServicePanel", true));
+            support.GetType().GetProperty("DescriptionText").SetValue(support, "The ravens stopped coming.");
+            support.GetType().GetProperty("EmailText").SetValue(support, "ned@winterfell..example");
+            Assert.False(((global::Turbine.ComponentModel.ICommand)support.GetType().GetProperty("SubmitCommand").GetValue(support)).CanExecute(null));
+        }
+
         ReceivedRequest WaitForRequest()
         {
             Assert.True(SpinWait(() => game.Server.Requests.Count > 0), "no request reached the listener");
