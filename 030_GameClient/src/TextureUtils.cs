@@ -211,6 +211,13 @@ public static class TextureUtils
                 object[] emptyArray = new object[] { };
                 foreach (PropertyInfo member in properties)
                 {
+                    // Skip getters that instantiate per-object copies of shared assets
+                    if ((target is Renderer || target is MeshFilter) &&
+                        (member.Name == "material" || member.Name == "materials" || member.Name == "mesh"))
+                    {
+                        continue;
+                    }
+
                     // Skip indexed properties
                     var indexParams = member.GetIndexParameters();
                     // Indexed properties would need arguments, so only parameterless ones are
@@ -277,8 +284,8 @@ public static class TextureUtils
             if (texture is Cubemap)
             {
                 format = ((Cubemap)texture).format;
-                // Replaces the six-face estimate with 8 bytes per pixel of a single face.
-                this.size = 8 * texture.height * texture.width;
+                // Uses the six-face estimate based on the cubemap's format.
+                this.size = CalculateTextureSizeBytes(texture);
             }
             if (texture is Texture2DArray)
             {
