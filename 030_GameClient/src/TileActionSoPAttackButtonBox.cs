@@ -36,7 +36,7 @@ public class TileActionSoPAttackButtonBox : TileActionButtonBox
 		{
 
 			SeatOfPowerMetadata myMetadata = StaticDataProvider.Get<SeatOfPowerTable>().Get( SelectionData.SelectedMapNode.TypeID );
-			return myMetadata.Enabled;
+			return myMetadata != null && myMetadata.Enabled;
 
 		}
 		
