@@ -172,10 +172,14 @@ public class TimedAction : NotificationMonoBehaviour
 	{
 		yield return new WaitForSeconds( this.Duration );
 
+		Coroutine current = this.mainCoroutine;
 		RunAction();
 
 		// Cleared after the action, so IsRunning stays true while the completion handlers run.
-		this.mainCoroutine = null;
+		if( this.mainCoroutine == current )
+		{
+			this.mainCoroutine = null;
+		}
 	}
 
 	protected virtual void RunAction()
