@@ -53,7 +53,8 @@ public class ToolsMiniMap : MonoBehaviour
         }
         else
         {
-            m_miniMapReticleTransform.localPosition = cameraDirector.TranslationControl.Position;
+            Vector3 cameraPos = cameraDirector.TranslationControl.Position;
+            m_miniMapReticleTransform.localPosition = new Vector3(cameraPos.x, cameraPos.z, 0f);
         }
 
         // NOTE: The '10x' number is because the camera's zoom tops out at 10.
