@@ -134,6 +134,7 @@ public class BuildingAccelerationModel : BaseAccelerationModel
         var scheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
 
         var speedupTargetID = selectionService.SelectedBuilding.IID;
+        var buildingDID = selectionService.SelectedBuilding.BuildingDID;
 
         // The inventory item is captured before the request so analytics can compare the before
         // and after state.
@@ -145,9 +146,9 @@ public class BuildingAccelerationModel : BaseAccelerationModel
             .SpeedupDeferred(selectionService.SelectedBuilding.IID, itemDID, quantity)
             .Then(scheduler, inventoryResponse =>
             {
-                // speedupTargetID was captured before the request, but the building DID is read
-                // again here, so it reflects whatever is selected when the response arrives.
-                AnalyticEventUtils.Speedup(speedupTargetID, selectionService.SelectedBuilding.BuildingDID, itemDID, quantity, inventoryResponse, preRequestItem);
+                // speedupTargetID and the building DID were captured before the request, so they
+                // name the building sped up even if the selection changed.
+                AnalyticEventUtils.Speedup(speedupTargetID, buildingDID, itemDID, quantity, inventoryResponse, preRequestItem);
                 var cache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
                 cache.UpdateInventory(inventoryResponse);
                 // The notification is rescheduled after the inventory update, so it picks up the
@@ -158,7 +159,7 @@ public class BuildingAccelerationModel : BaseAccelerationModel
             })
             .Catch(ex =>
             {
-                this.Log.Error("Failed to speedup building [{0}] with [{1}] of [{2}]! \n{3}", selectionService.SelectedBuilding.IID, quantity, itemDID.Name, ex);
+                this.Log.Error("Failed to speedup building [{0}] with [{1}] of [{2}]! \n{3}", speedupTargetID, quantity, itemDID.Name, ex);
                 CommonErrorHandler.Handle(ex);
             });
     }

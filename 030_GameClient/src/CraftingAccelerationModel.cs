@@ -88,6 +88,7 @@ public class CraftingAccelerationModel : BaseAccelerationModel
         // the building IID instead.
         var speedupTargetID = selectionService.SelectedBuilding.CraftingModel.ProductionTarget;
         var buildingIID = selectionService.SelectedBuilding.IID;
+        var itemCraftingDID = selectionService.SelectedBuilding.CraftingModel.ItemCrafting.DID;
 
         ServiceProvider.Current.GetRequiredService<InventoryCache>().TryGetItem(speedupTargetID, out preRequestItem);
 
@@ -96,7 +97,7 @@ public class CraftingAccelerationModel : BaseAccelerationModel
         return req.SpeedupDeferred(selectionService.SelectedBuilding.CraftingModel.ProductionTarget, itemDID, quantity)
             .Then(scheduler, inventoryResponse =>
             {
-                AnalyticEventUtils.Speedup(speedupTargetID, selectionService.SelectedBuilding.CraftingModel.ItemCrafting.DID, itemDID, quantity, inventoryResponse, preRequestItem);
+                AnalyticEventUtils.Speedup(speedupTargetID, itemCraftingDID, itemDID, quantity, inventoryResponse, preRequestItem);
 
                 var cache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
                 cache.UpdateInventory(inventoryResponse);
@@ -104,7 +105,7 @@ public class CraftingAccelerationModel : BaseAccelerationModel
             })
             .Catch(exc =>
             {
-                this.Log.Error("Failed to speedup crafting [{0}] with [{1}] of [{2}]! \n{3}", selectionService.SelectedBuilding.CraftingModel.ProductionTarget, quantity, itemDID.Name, exc);
+                this.Log.Error("Failed to speedup crafting [{0}] with [{1}] of [{2}]! \n{3}", speedupTargetID, quantity, itemDID.Name, exc);
                 CommonErrorHandler.Handle(exc);
             }).Then(() =>
             {

@@ -110,6 +110,7 @@ public class TrainingAccelerationModel : BaseAccelerationModel
 		// Captured before the request so the notification update targets the building that was
 		// sped up, even if the selection changes before the reply.
 		var buildingIID = selectionService.SelectedBuilding.IID;
+		var unitTrainingDID = selectionService.SelectedBuilding.TrainingModel.UnitTraining.DID;
 
 		GameShared.InventoryItem preRequestItem;
 		var myInventory = ServiceProvider.Current.GetRequiredService<InventoryCache>();
@@ -121,7 +122,7 @@ public class TrainingAccelerationModel : BaseAccelerationModel
 			.Then( scheduler, inventoryResponse =>
 			{
 
-				AnalyticEventUtils.Speedup(speedupTargetID, selectionService.SelectedBuilding.TrainingModel.UnitTraining.DID, itemDID, quantity, inventoryResponse, preRequestItem);
+				AnalyticEventUtils.Speedup(speedupTargetID, unitTrainingDID, itemDID, quantity, inventoryResponse, preRequestItem);
 				
 				var inv = ServiceProvider.Current.GetRequiredService<InventoryCache>();
 				// Applies the server's inventory reply before the notification update.
@@ -132,7 +133,7 @@ public class TrainingAccelerationModel : BaseAccelerationModel
 			.Catch( exc =>
 			{
 				Log.Error("Failed to speedup troop [{0}] with [{1}] of [{2}]! \n{3}", 
-						selectionService.SelectedBuilding.TrainingModel.ProductionTarget, quantity, itemDID.Name, exc);
+						speedupTargetID, quantity, itemDID.Name, exc);
 				// A failed request is logged and handled here, so callers never see the exception
 				// through the returned promise.
 				CommonErrorHandler.Handle(exc);

@@ -106,6 +106,7 @@ public class TrapTrainingAccelerationModel : BaseAccelerationModel
 		// Captured before the request so the notification update goes to the building that was
 		// sped up.
 		var buildingIID = selectionService.SelectedBuilding.IID;
+		var unitTrainingDID = selectionService.SelectedBuilding.TrainingModel.UnitTraining.DID;
 		
 		GameShared.InventoryItem preRequestItem;
 		var myInventory = ServiceProvider.Current.GetRequiredService<InventoryCache>();
@@ -115,7 +116,7 @@ public class TrapTrainingAccelerationModel : BaseAccelerationModel
 		return troopService.SpeedupDeferred(selectionService.SelectedBuilding.TrainingModel.ProductionTarget, itemDID, quantity)
 			.Then( scheduler, inventoryResponse =>
 			{
-				AnalyticEventUtils.Speedup(selectionService.SelectedBuilding.TrainingModel.ProductionTarget, selectionService.SelectedBuilding.TrainingModel.UnitTraining.DID, itemDID, quantity, inventoryResponse, preRequestItem);
+				AnalyticEventUtils.Speedup(speedupTargetID, unitTrainingDID, itemDID, quantity, inventoryResponse, preRequestItem);
 
 				var inv = ServiceProvider.Current.GetRequiredService<InventoryCache>();
 				inv.UpdateInventory(inventoryResponse, GameShared.InventoryUpdateType.OTHER);
@@ -125,7 +126,7 @@ public class TrapTrainingAccelerationModel : BaseAccelerationModel
 				.Catch( exc =>
 				{
 					Log.Error("Failed to speedup troop [{0}] with [{1}] of [{2}]! \n{3}", 
-						selectionService.SelectedBuilding.TrainingModel.ProductionTarget, quantity, itemDID.Name, exc);
+						speedupTargetID, quantity, itemDID.Name, exc);
 					// Failures are logged and handled here and not passed on to the caller.
 					CommonErrorHandler.Handle(exc);
 				} );

@@ -311,6 +311,37 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
+        public void Speed_up_training_applies_the_answer_when_the_barracks_is_deselected_while_the_request_is_out()
+        {
+            // The training acceleration panel (initialized with the barracks' training) runs UseAccelerator for an item;
+            // the player taps away before the answer comes.
+            var speedup = DataID.GetOrCreate("item_Speedup_Troop_5m");
+            game.LoadStaticTable<ItemTable>(("item_Speedup_Troop_5m", new { ItemType = "Speedup", DefaultBag = ReservedDataID.ItemBag }));
+            var items = game.Get<ItemModel>();
+            items.Initialize();
+            var platform = new UnityEngine.GameObject("Platform3");
+            platform.AddComponent<global::GameClient.ClickHandlerNoDrag>();
+            var slotted = platform.AddComponent<global::GameClient.PlatformSlotted>();
+            typeof(global::GameClient.PlatformSlotted).GetProperty("BuildingEntry").SetValue(slotted, game.Get<BuildingModel>().GetOrCreateBuildingEntryFromSlot(3));
+            var selection = game.Get<BuildingSelectionService>();
+            selection.SelectedPlatform = slotted;
+            var training = new InventoryItem { id = 501, item_def = Spearmen, quantity = 25, in_progress = Timer(900) };
+            Have((Barracks.ID + "_training", training), ("item", new InventoryItem { id = 40, item_def = speedup, quantity = 2 }));
+            var entry = HaveBarracks(new InventoryItem { id = 77, item_def = Barracks, quantity = 1, slot = 3, level = 1, producing_id = 501 });
+            game.Server.Handler = r => { selection.SelectedPlatform = null; return (200, Answer((Barracks.ID + "_training", new InventoryItem(training) { in_progress = Timer(600) }),
+                ("item", new InventoryItem { id = 40, item_def = speedup, quantity = 1 }))); };
+            var model = new TrainingAccelerationModel();
+            model.Initialize(entry.TrainingModel, null);
+
+            var promise = model.UseAccelerator(speedup, 1, null).Settle();
+            UnityEngine.Object.DestroyImmediate(platform);
+
+            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
+            Assert.True(items.TryGetItemEntry(speedup, out var left));
+            Assert.Equal(1, left.Quantity);
+        }
+
+        [Fact]
         public void Finish_now_with_gold_patches_the_finish_target_with_its_cost_and_the_building_is_done_a_level_up()
         {
             // The building panel's finish-now button runs BuildingModelEntry.FinishNowDeferred.
