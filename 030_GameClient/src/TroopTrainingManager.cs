@@ -78,8 +78,8 @@ public class TroopTrainingManager : NotificationMonoBehaviour, IInitializable
         set
         {
             SetProperty(ref currentPosition, value);
-            // A negative position leaves the current focus untouched.
-            if (CurrentPosition < 0)
+            // A negative or out-of-range position leaves the current focus untouched.
+            if (CurrentPosition < 0 || CurrentPosition >= TroopList.Count)
                 return;
 
             FocusTroop = TroopList[CurrentPosition].CombatUnit;
