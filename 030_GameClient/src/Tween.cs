@@ -32,9 +32,10 @@ public class Tween
 		get { return delay; }
 		set
 		{
-			// A zero delay clears Wait but leaves the old delay field unchanged.
+			// A zero delay clears Wait and resets the delay field.
 			if (value == 0)
 			{
+				delay = 0;
 				Wait = null;
 			}
 			else if (value != Delay)
