@@ -37,6 +37,13 @@ public class UpdateTargetTextureFromMapping : MonoBehaviour {
 		}
 	}
 
+	private void OnDestroy()
+	{
+		if(null != lookupService){
+			lookupService.TextureMapped -= OnTextureMapped;
+		}
+	}
+
 	private void UpdateTexture( Texture texture )
 	{
 		Renderer rendererToUpdate = GetComponent<Renderer>();
