@@ -215,13 +215,15 @@ public class WallStateMonitor : NotificationMonoBehaviour
 			if(activeThreshold.Promise == null)
 			{
 				// A promise to retrieve/instantiate the prefab.
+				DamageThresholdPrefab fetchingThreshold = activeThreshold;
 				activeThreshold.Promise = AssetBundleUtils
 					.FetchAssetDeferred<GameObject>(activeThreshold.prefabAssetName)
 					.Then((go)=>{
-						// The callback reads activeThreshold when it runs, which may no longer be
-						// the threshold that started the fetch.
-						activeThreshold.instantiatedPrefab = Instantiate(go, transform);
-						activeThreshold.Promise = null;
+						// The callback uses the threshold that started the fetch, which may no
+						// longer be the active one.
+						fetchingThreshold.instantiatedPrefab = Instantiate(go, transform);
+						fetchingThreshold.instantiatedPrefab.SetActive(fetchingThreshold == activeThreshold);
+						fetchingThreshold.Promise = null;
 					});
 			}
 		}
