@@ -110,11 +110,13 @@ public class WoundedTroopEntry : NotificationObject, IComparable{
 	public int CompareTo(object obj)
 	{
 		WoundedTroopEntry casted = obj as WoundedTroopEntry;
-		// Higher HealingPriority sorts first. Equal priorities return 1 both ways, so their order
+		// Higher HealingPriority sorts first. Equal priorities compare as equal, so their order
 		// is unspecified.
 		if (TroopStaticData.HealingPriority > casted.TroopStaticData.HealingPriority)
 			return -1;
-		return 1;
+		if (TroopStaticData.HealingPriority < casted.TroopStaticData.HealingPriority)
+			return 1;
+		return 0;
 	}
 		
 }
