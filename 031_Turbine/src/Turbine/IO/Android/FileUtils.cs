@@ -25,14 +25,14 @@ namespace Turbine.IO.Android
 
         public FileUtils(ILogManager logManager = null)
         {
-            // logManager defaults to null, but it is dereferenced here, so callers must pass one.
-            log = logManager.GetLogger<FileUtils>();
+            // logManager defaults to null, in which case nothing is logged.
+            log = logManager?.GetLogger<FileUtils>();
             nativeFileUtils = new AndroidJavaClass("com.turbine.io.FileUtils");
         }
 
         public void ReadAllBytes(string path, byte[] buffer, int offset, int count)
         {
-            log.Trace("ReadAllBytes: {0}", path);
+            log?.Trace("ReadAllBytes: {0}", path);
 
             var allBytes = AndroidUtils.Invoke("ReadAllBytes", () =>
            {
