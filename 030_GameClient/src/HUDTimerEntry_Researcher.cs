@@ -136,6 +136,21 @@ public class HUDTimerEntry_Researcher : HUDTimerEntry
 		
 		this.UpdateMaesterTower();
 	}
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+        ServiceProvider.Current
+            .GetRequiredService<InventoryCache>()
+            .InventoryUpdated -= InventoryCache_InventoryUpdate;
+		// The per-frame pollers and the entry's handler go too, so nothing calls into the destroyed tile.
+		ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update -= this.IUnityTaskScheduler_Update;
+		ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update -= this.IUnityTaskScheduler_UpdateTemporaryTimeRemaining;
+		if (this.ResearcherEntry != null)
+		{
+			this.ResearcherEntry.PropertyChanged -= ResearcherEntry_PropertyChanged;
+		}
+	}
 	
 	private void InventoryCache_InventoryUpdate(object sender, InventoryUpdatedEventArgs args)
     {
@@ -170,7 +185,7 @@ public class HUDTimerEntry_Researcher : HUDTimerEntry
 		}
 		
 		// The research entry is resolved lazily because it may not be loaded yet when the ID
-		// arrives. If the lookup fails the entry stays null and the next line dereferences it.
+		// arrives. If the lookup fails the entry stays null and this frame is skipped.
 		if(this.ResearchInProgressEntry == null)
 		{
             if (ResearchModel.Current == null)
@@ -180,6 +195,10 @@ public class HUDTimerEntry_Researcher : HUDTimerEntry
             ResearchModelEntry tResearchModelEntry;
             ResearchModel.Current.TryGetResearchEntry(this.ResearchInProgressIID, out tResearchModelEntry);
             this.ResearchInProgressEntry = tResearchModelEntry;
+            if (this.ResearchInProgressEntry == null)
+            {
+                return;
+            }
 		}
 		this.SecondsRemaining = this.ResearchInProgressEntry.TimeRemaining;
 	}

@@ -59,7 +59,7 @@ namespace GameClient
             int currentItemIndex = 0;
             if (nonItemViewsSortToTop)
             {
-                currentItemIndex = transform.childCount;
+                currentItemIndex = GetParentTransform().childCount;
             }
 
             int numGeneratedChildren = 0;
@@ -98,7 +98,7 @@ namespace GameClient
                 {
                     // When non-item views sort first, the list is empty when the index never
                     // advanced past them.
-                    _noItemsNotification.SetActive(currentItemIndex == GetParentTransform().childCount);
+                    _noItemsNotification.SetActive(numGeneratedChildren == 0);
                 }
                 else
                 {

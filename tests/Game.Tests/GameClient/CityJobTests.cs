@@ -148,6 +148,24 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
+        public void A_builder_upgrading_the_barracks_shows_on_its_HUD_tile_as_working()
+        {
+            // The city HUD's builder tile shows its slot's entry of BuilderModel's list (bound in the scene).
+            game.LoadStaticTable<GameConstantTable>(("ExpectedMaxBuilders", new { Value = 2 }));
+            object builders = Activator.CreateInstance(typeof(BuildingModel).Assembly.GetType("GameClient.BuilderModel"), game.Get<InventoryCache>());
+            HaveBarracks(new InventoryItem { id = 77, item_def = Barracks, quantity = 1, slot = 3, level = 1, in_progress = Timer(300) }, upgrading: true);
+            var hud = new UnityEngine.GameObject("BuilderTimer");
+            hud.SetActive(false);
+            var tile = hud.AddComponent<global::HUDTimerEntry_Builder>();
+
+            tile.BuilderEntry = ((IEnumerable<global::GameClient.BuilderModelEntry>)builders.GetType().GetProperty("BuilderList").GetValue(builders)).Single(b => b.Slot == 0);
+            UnityEngine.Object.DestroyImmediate(hud);
+
+            Assert.False(tile.IsIdle);
+            Assert.NotEqual("BUILDER_INACTIVE", tile.Text);
+        }
+
+        [Fact]
         public void Research_posts_the_tech_and_rank_and_the_research_model_shows_it_researching()
         {
             // ResearchDetailPanelView (a scene view) calls ResearchService.ResearchDeferred; the answer goes to the
@@ -288,6 +306,37 @@ namespace Game.Tests.GameClient
             Assert.Equal(speedup.ID, (long)body["item_def"]);
             Assert.Equal(2, (int)body["item_amount"]);
             Assert.InRange(entry.ProductionModel.SecondsRemaining, 1, 300);
+            Assert.True(items.TryGetItemEntry(speedup, out var left));
+            Assert.Equal(1, left.Quantity);
+        }
+
+        [Fact]
+        public void Speed_up_training_applies_the_answer_when_the_barracks_is_deselected_while_the_request_is_out()
+        {
+            // The training acceleration panel (initialized with the barracks' training) runs UseAccelerator for an item;
+            // the player taps away before the answer comes.
+            var speedup = DataID.GetOrCreate("item_Speedup_Troop_5m");
+            game.LoadStaticTable<ItemTable>(("item_Speedup_Troop_5m", new { ItemType = "Speedup", DefaultBag = ReservedDataID.ItemBag }));
+            var items = game.Get<ItemModel>();
+            items.Initialize();
+            var platform = new UnityEngine.GameObject("Platform3");
+            platform.AddComponent<global::GameClient.ClickHandlerNoDrag>();
+            var slotted = platform.AddComponent<global::GameClient.PlatformSlotted>();
+            typeof(global::GameClient.PlatformSlotted).GetProperty("BuildingEntry").SetValue(slotted, game.Get<BuildingModel>().GetOrCreateBuildingEntryFromSlot(3));
+            var selection = game.Get<BuildingSelectionService>();
+            selection.SelectedPlatform = slotted;
+            var training = new InventoryItem { id = 501, item_def = Spearmen, quantity = 25, in_progress = Timer(900) };
+            Have((Barracks.ID + "_training", training), ("item", new InventoryItem { id = 40, item_def = speedup, quantity = 2 }));
+            var entry = HaveBarracks(new InventoryItem { id = 77, item_def = Barracks, quantity = 1, slot = 3, level = 1, producing_id = 501 });
+            game.Server.Handler = r => { selection.SelectedPlatform = null; return (200, Answer((Barracks.ID + "_training", new InventoryItem(training) { in_progress = Timer(600) }),
+                ("item", new InventoryItem { id = 40, item_def = speedup, quantity = 1 }))); };
+            var model = new TrainingAccelerationModel();
+            model.Initialize(entry.TrainingModel, null);
+
+            var promise = model.UseAccelerator(speedup, 1, null).Settle();
+            UnityEngine.Object.DestroyImmediate(platform);
+
+            Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
             Assert.True(items.TryGetItemEntry(speedup, out var left));
             Assert.Equal(1, left.Quantity);
         }
