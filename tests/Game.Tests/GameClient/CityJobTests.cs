@@ -91,6 +91,17 @@ namespace Game.Tests.GameClient
 
         /// <summary>The barracks in slot 3 and the permanent builder (building it when upgrading): the barracks' entry in
         /// the building model.</summary>
+        // Slot 3's platform, joined to its entry as PlatformSlotted.Start joins it, and selected.
+        UnityEngine.GameObject SelectPlatform3()
+        {
+            var platform = new UnityEngine.GameObject("Platform3");
+            platform.AddComponent<global::GameClient.ClickHandlerNoDrag>();
+            var slotted = platform.AddComponent<global::GameClient.PlatformSlotted>();
+            typeof(global::GameClient.PlatformSlotted).GetProperty("BuildingEntry").SetValue(slotted, game.Get<BuildingModel>().GetOrCreateBuildingEntryFromSlot(3));
+            game.Get<BuildingSelectionService>().SelectedPlatform = slotted;
+            return platform;
+        }
+
         global::GameClient.BuildingModelEntry HaveBarracks(InventoryItem barracks, bool upgrading = false)
         {
             game.Get<BuildingModel>().Initialize();
@@ -257,11 +268,7 @@ namespace Game.Tests.GameClient
             // to the inventory cache; the building panel's cancel runs BuildingModel.CancelConstructionDeferred on the
             // selected platform: slot 3's, joined to its entry as PlatformSlotted.Start joins it (without the scene's
             // progress bars) and selected while empty, as a building whose prefab is not loaded refuses selection.
-            var platform = new UnityEngine.GameObject("Platform3");
-            platform.AddComponent<global::GameClient.ClickHandlerNoDrag>();
-            var slotted = platform.AddComponent<global::GameClient.PlatformSlotted>();
-            typeof(global::GameClient.PlatformSlotted).GetProperty("BuildingEntry").SetValue(slotted, game.Get<BuildingModel>().GetOrCreateBuildingEntryFromSlot(3));
-            game.Get<BuildingSelectionService>().SelectedPlatform = slotted;
+            var platform = SelectPlatform3();
             game.LoadStaticTable<GameConstantTable>(("CancelBuildingConstructionRefundMult", new { Value = 0.5 }));
             var barracks = new InventoryItem { id = 77, item_def = Barracks, quantity = 1, slot = 3, level = 1 };
             var entry = HaveBarracks(barracks);
@@ -319,12 +326,8 @@ namespace Game.Tests.GameClient
             game.LoadStaticTable<ItemTable>(("item_Speedup_Troop_5m", new { ItemType = "Speedup", DefaultBag = ReservedDataID.ItemBag }));
             var items = game.Get<ItemModel>();
             items.Initialize();
-            var platform = new UnityEngine.GameObject("Platform3");
-            platform.AddComponent<global::GameClient.ClickHandlerNoDrag>();
-            var slotted = platform.AddComponent<global::GameClient.PlatformSlotted>();
-            typeof(global::GameClient.PlatformSlotted).GetProperty("BuildingEntry").SetValue(slotted, game.Get<BuildingModel>().GetOrCreateBuildingEntryFromSlot(3));
+            var platform = SelectPlatform3();
             var selection = game.Get<BuildingSelectionService>();
-            selection.SelectedPlatform = slotted;
             var training = new InventoryItem { id = 501, item_def = Spearmen, quantity = 25, in_progress = Timer(900) };
             Have((Barracks.ID + "_training", training), ("item", new InventoryItem { id = 40, item_def = speedup, quantity = 2 }));
             var entry = HaveBarracks(new InventoryItem { id = 77, item_def = Barracks, quantity = 1, slot = 3, level = 1, producing_id = 501 });
