@@ -1,5 +1,5 @@
 // Stands in for the game's inventory store on its servers: each player's bags (named by the reserved bag names of
-// 002_GameShared/src/ReservedDataID.cs, e.g. buildingFixed, wallet, army) holding items in the form the client reads
+// src/GameShared/ReservedDataID.cs, e.g. buildingFixed, wallet, army) holding items in the form the client reads
 // (GameShared.InventoryItem), item ids issued here. Answers are the client's InventoryResponse:
 // {"owners":{"<player id>":{"<bag>":[items]}}}, holding the bags asked for or the items a call changed. Also what the
 // job families share: stacks of one item def per bag (currencies, troops, items), what a request says was paid, the

@@ -29,7 +29,7 @@ Options:
   --port N          run the GameServer stand-in on port N (0 = a free one) instead of 47810, the port the shipped
                     ClientBootstrapperConfiguration.xml names; the game then reads a copy of StreamingAssets
                     (./StreamingAssets-N) whose configuration names that port
-  --root DIR        the project folder holding 030_GameClient (default: found from the working directory)
+  --root DIR        the project folder holding src/Assets (default: found from the working directory)
 Lines typed on standard input go to the game's admin console (try: help, player info, inventory log, pref ...).
 Player lines: /quit (close the game), /pause and /resume (the app goes to and comes back from background).";
 
@@ -70,10 +70,10 @@ Player lines: /quit (close the game), /pause and /resume (the app goes to and co
             root = root != null ? Path.GetFullPath(root) : FindRoot();
             if (root == null)
             {
-                Console.Error.WriteLine("[player] can't find 030_GameClient/src/Assets above the working directory or the program; give --root.");
+                Console.Error.WriteLine("[player] can't find src/Assets above the working directory or the program; give --root.");
                 return 2;
             }
-            string assets = Path.Combine(root, "030_GameClient", "src", "Assets");
+            string assets = Path.Combine(root, "src", "Assets");
             persistent = Path.GetFullPath(persistent ?? Path.Combine(Directory.GetCurrentDirectory(), "persistent"));
             if (fresh && Directory.Exists(persistent)) Directory.Delete(persistent, true);
 
@@ -192,7 +192,7 @@ Player lines: /quit (close the game), /pause and /resume (the app goes to and co
             foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
             {
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                    if (Directory.Exists(Path.Combine(dir.FullName, "030_GameClient", "src", "Assets"))) return dir.FullName;
+                    if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets"))) return dir.FullName;
             }
             return null;
         }

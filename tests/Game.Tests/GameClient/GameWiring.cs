@@ -33,7 +33,7 @@ namespace Game.Tests.GameClient
         readonly StaticData staticData = new StaticData();
 
         // The game's own Resources folder (its built-in localization), found as Unity finds it.
-        static readonly string GameResources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(ThisFile()), "..", "..", "..", "030_GameClient", "src", "Assets", "Resources"));
+        static readonly string GameResources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(ThisFile()), "..", "..", "..", "src", "Assets", "Resources"));
         static string ThisFile([CallerFilePath] string path = "") => path;
 
         public GameHarness(Action<IServiceCollection> models = null)

@@ -21,7 +21,7 @@ namespace Game.Tests.GameClient
 {
     /// <summary>
     /// The editor tool's map generation: the generator's own entry builds the inputs from the
-    /// tool's input components, generates the terrain with part 004 on a worker thread, and
+    /// tool's input components, generates the terrain with ToolsShared.MapGeneration on a worker thread, and
     /// SaveMap writes the chunks and the layer metadata under Assets/SharedData.
     /// </summary>
     [Collection(UnityPlayerCollection.Name)]

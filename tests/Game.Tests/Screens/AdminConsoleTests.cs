@@ -13,7 +13,7 @@ using UnityObject = UnityEngine.Object;
 namespace Game.Tests.Screens
 {
     /// <summary>
-    /// 030_GameClient: the admin console of the overlay scene. A typed line goes from the console's
+    /// GameClient: the admin console of the overlay scene. A typed line goes from the console's
     /// InputField through AdminInputBox to the TopLevelAdminCommand named by its first word; the
     /// console writes the command's answer and status on top of its log label.
     /// </summary>

@@ -19,7 +19,7 @@ using UnityObject = UnityEngine.Object;
 namespace Game.Tests.Screens
 {
     /// <summary>
-    /// 030_GameClient: a ListView builds one view per entry of its ItemsSource from its item view
+    /// GameClient: a ListView builds one view per entry of its ItemsSource from its item view
     /// generator's template and binds each view to its entry; an observable source rebuilds the list
     /// on the Unity thread when it changes.
     /// </summary>

@@ -15,7 +15,7 @@ using UnityObject = UnityEngine.Object;
 namespace Game.Tests.Screens
 {
     /// <summary>
-    /// 030_GameClient: the city UI's PanelViewStack opens a panel through the PanelViewService, which
+    /// GameClient: the city UI's PanelViewStack opens a panel through the PanelViewService, which
     /// creates it from the panel's configured prefab (static data PanelConfigTable) under the stack;
     /// the stack shows the panel on top and hides the default panel, and a pop brings the default
     /// panel back and keeps the popped panel hidden for reuse.

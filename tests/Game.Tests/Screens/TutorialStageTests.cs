@@ -13,7 +13,7 @@ using UnityObject = UnityEngine.Object;
 namespace Game.Tests.Screens
 {
     /// <summary>
-    /// 030_GameClient: a tutorial stage (a TutorialStageTable row) runs as the command its type
+    /// GameClient: a tutorial stage (a TutorialStageTable row) runs as the command its type
     /// names, as TutorialService_V1 creates and polls it: the stage stays Running until its
     /// condition is met and is then Finished; a stage that cannot start is Failed, which ends the
     /// sequence.

@@ -102,8 +102,8 @@ namespace Game.Tests.Start
         {
             foreach (string start in new[] { AppContext.BaseDirectory, Path.GetDirectoryName(source) })
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                    if (Directory.Exists(Path.Combine(dir.FullName, "030_GameClient", "src", "Assets"))) return dir.FullName;
-            throw new DirectoryNotFoundException("030_GameClient above " + AppContext.BaseDirectory);
+                    if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets"))) return dir.FullName;
+            throw new DirectoryNotFoundException("src/Assets above " + AppContext.BaseDirectory);
         }
     }
 }

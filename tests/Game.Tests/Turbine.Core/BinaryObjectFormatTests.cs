@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Core
 {
     /// <summary>
-    /// 005_Turbine: binary object formats, which the resource databases and static data are
+    /// Turbine.IO: binary object formats, which the resource databases and static data are
     /// written and read with.
     /// </summary>
     public class BinaryObjectFormatTests

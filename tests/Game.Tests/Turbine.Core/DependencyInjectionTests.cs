@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Core
 {
     /// <summary>
-    /// 005_Turbine: the container the game registers its services in (BasicServiceCollection
+    /// Turbine.DependencyInjection: the container the game registers its services in (BasicServiceCollection
     /// filled by the AddSingleton/AddTransient extensions, resolved by BasicServiceProvider).
     /// </summary>
     public class DependencyInjectionTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Core
 {
     /// <summary>
-    /// 005_Turbine: deferreds and the promises they complete, which the game's services return
+    /// Turbine.Threading.Deferrable: deferreds and the promises they complete, which the game's services return
     /// for every asynchronous job.
     /// </summary>
     public class PromiseTests

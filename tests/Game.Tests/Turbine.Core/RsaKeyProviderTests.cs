@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Core
 {
     /// <summary>
-    /// 005_Turbine: the named RSA key that is the player's anonymous identity at login.
+    /// Turbine.Security.Cryptography: the named RSA key that is the player's anonymous identity at login.
     /// </summary>
     public class RsaKeyProviderTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Framework
 {
     /// <summary>
-    /// 011_TurbineIOCompression: reading an entry out of a zip ("jar") by a "jar:archive!/entry" path.
+    /// Turbine.IO.Compression: reading an entry out of a zip ("jar") by a "jar:archive!/entry" path.
     /// </summary>
     public class JarTests : IDisposable
     {

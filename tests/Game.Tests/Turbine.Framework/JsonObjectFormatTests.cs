@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Framework
 {
     /// <summary>
-    /// 012_Turbine: a JSON object format writes an object graph to a stream and reads it back, the nested
+    /// Turbine.Json: a JSON object format writes an object graph to a stream and reads it back, the nested
     /// items going through the resolving format that the format's own services register.
     /// </summary>
     public class JsonObjectFormatTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Framework
 {
     /// <summary>
-    /// 009_TurbineBindings: a binding made from a path on a source keeps its target property in step with
+    /// Turbine.Bindings: a binding made from a path on a source keeps its target property in step with
     /// the source while it is set, and stops once it is cleared.
     /// </summary>
     public class PropertyBindingTests

@@ -21,7 +21,7 @@ using MonoBehaviourHost = global::Turbine.Unity.MonoBehaviourHost;
 namespace Game.Tests.Turbine.Framework
 {
     /// <summary>
-    /// 028_TurbineWebUtils: the REST client against a listener on 127.0.0.1. It reaches a service by the
+    /// Turbine.WebUtils: the REST client against a listener on 127.0.0.1. It reaches a service by the
     /// name the service locator knows, retries server errors (5xx) by its retry policy, waiting between
     /// attempts on the Unity frame loop, and fails at once on other errors with the problem the server
     /// sent. The retry wait runs on the stand-in's frame loop, so these share the Unity player collection.

@@ -14,7 +14,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Framework
 {
     /// <summary>
-    /// 029_Turbine: the resolving XML format, wired as the client's XML formats wire it, writes objects
+    /// Turbine.Xml: the resolving XML format, wired as the client's XML formats wire it, writes objects
     /// and reads them back, choosing the format by the instance's type and then by the element's name.
     /// </summary>
     public class XmlObjectFormatTests

@@ -25,7 +25,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Resources
 {
     /// <summary>
-    /// 006_Turbine Client/: the client bootstrapper as the game wires it. It reads its configuration from
+    /// Turbine.Client: the client bootstrapper as the game wires it. It reads its configuration from
     /// StreamingAssets, then fetches the buildmap, the environment and both resource databases from the
     /// bootstrap server named there (a listener on 127.0.0.1 that the test starts).
     /// </summary>

@@ -18,7 +18,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Resources
 {
     /// <summary>
-    /// 019_TurbineResources: the resource manager and the residency manager making a resource of the
+    /// Turbine.Resources: the resource manager and the residency manager making a resource of the
     /// database resident through each provider the bootstrapper builds (loose files, a jar/apk, the web).
     /// </summary>
     public class ResourceManagerTests : IDisposable

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests.Turbine.Resources
 {
     /// <summary>
-    /// 022_TurbineStaticResources: the static data database the client bootstrapper downloads and
+    /// Turbine.StaticResources: the static data database the client bootstrapper downloads and
     /// pours into the game's resource database (entries for the data files, group entries for the tables).
     /// </summary>
     public class StaticResourceDatabaseTests

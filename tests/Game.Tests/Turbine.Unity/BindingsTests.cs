@@ -39,7 +39,7 @@ namespace Game.Tests.Turbine.Unity
     }
 
     /// <summary>
-    /// 024_TurbineUnity: the Bindings component turns its binding descriptions into live bindings from a
+    /// Turbine.Unity.Bindings: the Bindings component turns its binding descriptions into live bindings from a
     /// source (a component, or the data context) to a property of a target component.
     /// </summary>
     [Collection(UnityPlayerCollection.Name)]

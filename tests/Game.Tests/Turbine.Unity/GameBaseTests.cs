@@ -13,7 +13,7 @@ using UnityObject = UnityEngine.Object;
 namespace Game.Tests.Turbine.Unity
 {
     /// <summary>
-    /// 010_Turbine: a game starts as the Bootstrap scene starts RoninGame: a GameComponent on a game object,
+    /// Turbine.Game: a game starts as the Bootstrap scene starts RoninGame: a GameComponent on a game object,
     /// started by the player loop, creates the game, which builds its services and runs its
     /// [InitializationMethod]s by Order, waiting for the promises they return.
     /// </summary>

@@ -11,7 +11,7 @@ using UnityEnvironment = global::Turbine.Unity.UnityEnvironment;
 namespace Game.Tests.Turbine.Unity
 {
     /// <summary>
-    /// 025_TurbineUnityNLog: AddNLog().WithXmlConfiguration as RoninGame.ConfigureLogging calls it, with a
+    /// Turbine.Unity.NLog: AddNLog().WithXmlConfiguration as RoninGame.ConfigureLogging calls it, with a
     /// configuration that uses the Unity layout renderers; the game's loggers write through NLog.
     /// </summary>
     [Collection(UnityPlayerCollection.Name)]

@@ -16,7 +16,7 @@ namespace Game.Tests.Turbine.Unity
     }
 
     /// <summary>
-    /// 026_TurbineUnityStyling: a StyleSheets component holds a style sheet; each rule's selector picks
+    /// Turbine.Unity.Styling: a StyleSheets component holds a style sheet; each rule's selector picks
     /// components below it, and the style system (wired as RoninGame.InitializeStyleSystem wires it)
     /// applies the rule's definitions to them over the next frames. A child selector tried on the
     /// scene's root object (which has no parent) simply does not match.

@@ -9,7 +9,7 @@ using MonoBehaviourHost = global::Turbine.Unity.MonoBehaviourHost;
 namespace Game.Tests.Turbine.Unity
 {
     /// <summary>
-    /// 023_Turbine: the game's IUnityTaskScheduler (as GameBase creates it) brings work from other threads
+    /// Turbine.Threading.Tasks: the game's IUnityTaskScheduler (as GameBase creates it) brings work from other threads
     /// onto the Unity thread and forwards the player's update and pause to the services that listen.
     /// </summary>
     [Collection(UnityPlayerCollection.Name)]
