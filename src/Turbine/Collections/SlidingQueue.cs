@@ -152,12 +152,12 @@ namespace Turbine.Collections
 
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return (IEnumerator)baseQueue.GetEnumerator();
+			return baseQueue.GetEnumerator();
 		}
 
 		public IEnumerator<T> GetEnumerator()
 		{
-			return (IEnumerator<T>)baseQueue.GetEnumerator();
+			return baseQueue.GetEnumerator();
 		}
 	}
 }
