@@ -48,24 +48,24 @@ namespace Turbine.ComponentModel
 			{
 				case NotifyCollectionChangedAction.Add:
 					// An insert at or before the index shifts the watched item.
-					isMatch = e.NewStartingIndex <= Index && ((ICollection)e.NewItems).Count > 0;
+					isMatch = e.NewStartingIndex <= Index && e.NewItems.Count > 0;
 					break;
 				case NotifyCollectionChangedAction.Move:
 					int min = Math.Min(e.NewStartingIndex, e.OldStartingIndex);
 					// Spans from the lower index to the higher index plus the moved count; moving
 					// 1 item from 2 to 5 matches indexes 2 to 5.
-					int max = Math.Max(e.NewStartingIndex, e.OldStartingIndex) + ((ICollection)e.NewItems).Count;
+					int max = Math.Max(e.NewStartingIndex, e.OldStartingIndex) + e.NewItems.Count;
 					isMatch = min <= Index && Index < max;
 					break;
 				case NotifyCollectionChangedAction.Remove:
 					// A removal at or before the index shifts the watched item.
-					isMatch = e.OldStartingIndex <= Index && ((ICollection)e.OldItems).Count > 0;
+					isMatch = e.OldStartingIndex <= Index && e.OldItems.Count > 0;
 					break;
 				case NotifyCollectionChangedAction.Replace:
-					if (((ICollection)e.OldItems).Count == ((ICollection)e.NewItems).Count)
+					if (e.OldItems.Count == e.NewItems.Count)
 					{
 						// Same-size replace matches only inside the replaced range.
-						isMatch = e.NewStartingIndex <= Index && Index < e.NewStartingIndex + ((ICollection)e.NewItems).Count;
+						isMatch = e.NewStartingIndex <= Index && Index < e.NewStartingIndex + e.NewItems.Count;
 					}
 					else
 					{
