@@ -54,7 +54,7 @@ namespace Turbine.Json {
 			jObject["$type"] = targetType.GetQualifiedNameAndAssemblyName();
 
 			// Use the specialized writer to write the instance.
-			((IJsonObjectWriter) jsonObjectFormat).Write(
+			jsonObjectFormat.Write(
 				context: context,
 				jObject: jObject,
 				instance: instance);
