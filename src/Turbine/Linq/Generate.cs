@@ -15,7 +15,7 @@ namespace Turbine.Linq
 
         public static IEnumerable<T> Create<T, TImplementation>(int count) where TImplementation : T, new()
         {
-            return Create<T>(count, () => (T)Activator.CreateInstance<TImplementation>());
+            return Create<T>(count, () => Activator.CreateInstance<TImplementation>());
         }
 
         public static IEnumerable<T> Create<T>(int count, Func<T> factory)
