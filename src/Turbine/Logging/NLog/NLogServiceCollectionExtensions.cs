@@ -22,7 +22,7 @@ namespace Turbine.Logging.NLog
             ConfigurationItemFactory.Default.RegisterItemsFromAssembly(typeof(NLogLogManager).Assembly);
 
             var logManager = new NLogLogManager();
-            serviceCollection.AddLogManager((ILogManager)logManager);
+            serviceCollection.AddLogManager(logManager);
             return logManager;
         }
     }
