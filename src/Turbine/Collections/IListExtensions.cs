@@ -276,21 +276,21 @@ namespace Turbine.Collections
 				return;
 			}
 
-			int near = list.Count - 1;
+			int last = list.Count - 1;
 			int end = index + count;
 			// Each step moves the last element into the hole and drops the last slot, until every
 			// hole is filled or no element beyond the removed range is left to move.
-			while (index < end && near >= end)
+			while (index < end && last >= end)
 			{
-				list[index] = list[near];
-				list.RemoveAt(near);
+				list[index] = list[last];
+				list.RemoveAt(last);
 				index++;
-				near--;
+				last--;
 			}
 
-			while (index < end && near >= index)
+			while (index < end && last >= index)
 			{
-				list.RemoveAt(near--);
+				list.RemoveAt(last--);
 			}
 		}
 
