@@ -63,10 +63,10 @@ namespace GameShared
             ICombatUnit selected = CombatUnits[troopIDs[0]];
             for(int i = 0; i < troopIDs.Count; ++i)
             {
-                ICombatUnit woomba = CombatUnits[troopIDs[i]];
-                if (woomba.Tier > selected.Tier)
+                ICombatUnit unit = CombatUnits[troopIDs[i]];
+                if (unit.Tier > selected.Tier)
                 {
-                    selected = woomba;
+                    selected = unit;
                 }
             }
 
