@@ -518,20 +518,20 @@ namespace GameShared
 		protected string FindStaticDataDirectory(string startingDir, string searchDir = null)
 		{
 			searchDir = searchDir ?? Path.Combine("Assets", "StaticData");
-			var currenTity = startingDir;
-			var currentContentRoot = Path.Combine(currenTity, searchDir);
+			var currentPath = startingDir;
+			var currentContentRoot = Path.Combine(currentPath, searchDir);
 
 			// Walks up from startingDir one parent at a time until searchDir exists below it, and
 			// throws once the root is passed.
 			while (!Directory.Exists(currentContentRoot))
 			{
-				var currentDir = Directory.GetParent(currenTity);
+				var currentDir = Directory.GetParent(currentPath);
 				if (currentDir == null)
 				{
 					throw new Exception(string.Format("Unable to find [{0}] walking up the tree from starting directory [{1}]", searchDir, startingDir));
 				}
-				currenTity = currentDir.FullName;
-				currentContentRoot = Path.Combine(currenTity, searchDir);
+				currentPath = currentDir.FullName;
+				currentContentRoot = Path.Combine(currentPath, searchDir);
 			}
 
 			return currentContentRoot;
