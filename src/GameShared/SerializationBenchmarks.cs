@@ -202,16 +202,16 @@ namespace GameShared
 
 				System.Text.StringBuilder builder = new System.Text.StringBuilder ();
 
-				string spaceTeam = "{0,-17} | {1,13} | {2,15}\n";
-				builder.AppendFormat(spaceTeam, "Type", "SerializeTime", "DeserializeTime");
+				string rowFormat = "{0,-17} | {1,13} | {2,15}\n";
+				builder.AppendFormat(rowFormat, "Type", "SerializeTime", "DeserializeTime");
 
 				builder.AppendFormat ("==================|===============|================\n");
-				builder.AppendFormat (spaceTeam, "Avro Binary", avroBinSerializeTime, avroBinDeserializeTime);
-				builder.AppendFormat (spaceTeam,"Avro Json", avroNormalJsonSerializeTime, avroNormalJsonDeserializeTime);
-				builder.AppendFormat (spaceTeam,"Avro Tagged Json", avroTaggedJsonSerializeTime, avroTaggedJsonDeserializeTime);
-				builder.AppendFormat (spaceTeam,"Avro Pretty Json", avroPrettyJsonSerializeTime, avroPrettyJsonDeserializeTime);
-				builder.AppendFormat (spaceTeam,"Newtonsoft", newtonsoftSerializeTime, newtonsoftDeserializeTime);
-				builder.AppendFormat (spaceTeam,"Newtonsoft RTTI", newtonsoftRttiSerializeTime, newtonsoftRttiDeserializeTime);
+				builder.AppendFormat (rowFormat, "Avro Binary", avroBinSerializeTime, avroBinDeserializeTime);
+				builder.AppendFormat (rowFormat,"Avro Json", avroNormalJsonSerializeTime, avroNormalJsonDeserializeTime);
+				builder.AppendFormat (rowFormat,"Avro Tagged Json", avroTaggedJsonSerializeTime, avroTaggedJsonDeserializeTime);
+				builder.AppendFormat (rowFormat,"Avro Pretty Json", avroPrettyJsonSerializeTime, avroPrettyJsonDeserializeTime);
+				builder.AppendFormat (rowFormat,"Newtonsoft", newtonsoftSerializeTime, newtonsoftDeserializeTime);
+				builder.AppendFormat (rowFormat,"Newtonsoft RTTI", newtonsoftRttiSerializeTime, newtonsoftRttiDeserializeTime);
 
 
 				return builder.ToString ();
