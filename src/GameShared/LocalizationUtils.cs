@@ -21,16 +21,16 @@ namespace GameShared
 			var items = s.Split( separator1, StringSplitOptions.RemoveEmptyEntries );
 			for ( int i = 0; i < items.Length; ++i )
 			{
-				var room = items[i].Split( separator2, StringSplitOptions.None );
+				var pair = items[i].Split( separator2, StringSplitOptions.None );
 				try
 				{
 					// A duplicate key or an entry without a value part throws here; it is logged
 					// and the entry skipped, so the first value wins.
-					dict.Add( StringLookup.Current.GetString( room[0] ), StringLookup.Current.GetString( room[1] ) );
+					dict.Add( StringLookup.Current.GetString( pair[0] ), StringLookup.Current.GetString( pair[1] ) );
 				}
 				catch ( Exception e )
 				{
-					log.Error( "{0} is a duplicate key in the string dictionary. {1}", room[0], e.Message );
+					log.Error( "{0} is a duplicate key in the string dictionary. {1}", pair[0], e.Message );
 				}
 			}
 			return dict;
