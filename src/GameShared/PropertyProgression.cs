@@ -62,8 +62,7 @@ namespace GameShared
 				if (m_progressionInstance == null)
 				{
 					ProgressionTable ProgTable = StaticDataProvider.Get<ProgressionTable>();
-					// The cast throws if the table entry is not an IProgression.
-					m_progressionInstance = (IProgression)ProgTable.Get(Progression);
+					m_progressionInstance = ProgTable.Get(Progression);
 				}
 				return m_progressionInstance;
 			}

@@ -190,7 +190,7 @@ namespace GameShared
                     newStr[newStrPos++] = fieldName[dirtyPos];
                     if(ShouldAddSpaceNext(fieldName, dirtyPos))
                     {
-                        newStr[newStrPos++] = (char)(' ');
+                        newStr[newStrPos++] = ' ';
                     }
                 }
                 dirtyPos++;

@@ -94,7 +94,7 @@ namespace GameShared
 		{
 			foreach (var value in Objects)
 			{
-				StaticDataObject obj = (StaticDataObject) value.Value;
+				StaticDataObject obj = value.Value;
 				obj.Verify(ec.Call(String.Format("Verify {0}", obj.DID.Name)));
 			}
 		}

@@ -18,7 +18,7 @@ namespace GameShared
             
             WorksheetUtils.GetColumnHeaderNames(typeof(TutorialModule_V1), columnNames, null);
             
-            WorksheetReader reader = WorksheetReader.Create(i_worksheets, sequence.MainSheet, columnNames, (Dictionary<string, string>)null, true);
+            WorksheetReader reader = WorksheetReader.Create(i_worksheets, sequence.MainSheet, columnNames, null, true);
             ReadObjects<TutorialModule_V1>(reader, ec, AddObject);
 
             PostProc(ec);
@@ -43,7 +43,7 @@ namespace GameShared
 
             WorksheetUtils.GetColumnHeaderNames(typeof(TutorialModule_V1), columnNames, null);
 
-            WorksheetReader reader = WorksheetReader.Create(i_worksheets, sequence.MainSheet, columnNames, (Dictionary<string, string>)null, true);
+            WorksheetReader reader = WorksheetReader.Create(i_worksheets, sequence.MainSheet, columnNames, null, true);
             ReadObjects<TutorialModule_V1>(reader, ec, AddObject);
 
             PostProc(ec);
