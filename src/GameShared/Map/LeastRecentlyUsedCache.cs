@@ -66,7 +66,7 @@ namespace GameShared.Map
 
     public IEnumerator<T> GetEnumerator()
     {
-      return (IEnumerator<T>)objects.GetEnumerator();
+      return objects.GetEnumerator();
     }
 
     public bool Remove(T item)

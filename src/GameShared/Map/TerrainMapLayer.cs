@@ -135,7 +135,7 @@ namespace GameShared.Map
                         if(!m_chunkCache.TryGetCached(chunkOrigin, out chunk))
                             continue;
 
-                        IMapObject terrainTile = (IMapObject)chunk.GetTile(prospectiveCoord);
+                        IMapObject terrainTile = chunk.GetTile(prospectiveCoord);
                         listToFill.Add(terrainTile);
                     }
                 }
