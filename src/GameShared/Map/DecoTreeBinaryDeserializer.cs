@@ -155,8 +155,7 @@ namespace GameShared.Map
                     throw new InvalidOperationException(string.Format("No known deserialization for Reference ID Type: {0}", referenceIDType));
 			}
 
-			HierarchicalRStarReferenceLeaf leaf = new HierarchicalRStarReferenceLeaf(rect, refID);
-			return leaf;
+			return new HierarchicalRStarReferenceLeaf(rect, refID);
 		}
 
         /// <summary>
@@ -175,8 +174,7 @@ namespace GameShared.Map
 			}
 
 			DecoObject obj = new DecoObject(typeID, rect);
-			HierarchicalRStarDirectLeaf<IMapObject> leaf = new HierarchicalRStarDirectLeaf<IMapObject>(obj);
-			return leaf;
+			return new HierarchicalRStarDirectLeaf<IMapObject>(obj);
 		}
 
         /// <summary>

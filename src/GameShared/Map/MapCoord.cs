@@ -143,8 +143,7 @@ namespace GameShared.Map
         float width = maxX - minX;
         float height = maxY - minY;
 
-        MapRect mapRect = new MapRect(minX, minY, width, height);
-        return mapRect;
+        return new MapRect(minX, minY, width, height);
     }
   }
 }

@@ -428,8 +428,7 @@ namespace GameShared.Map
                 {
                     // Reading this before a successful MoveNext throws, because the node is still
                     // null.
-                    T data = m_currentNode.GetLeafData<T>(m_currentIndex);
-                    return data;
+                    return m_currentNode.GetLeafData<T>(m_currentIndex);
                 }
             }
 
@@ -522,8 +521,7 @@ namespace GameShared.Map
                 RStarTreeNode root = tree.GetRoot();
                 if (root == null) { throw new ArgumentNullException("Tree has null root?!"); }
 
-                RStarTreeNode firstLeaf = FindFirstLeaf(root);
-                return firstLeaf;
+                return FindFirstLeaf(root);
             }
 
             private RStarTreeNode FindFirstLeaf(RStarTreeNode node)

@@ -204,8 +204,7 @@ namespace GameShared.Map
 
         protected bool RemoveWithoutResize(IRStarTreeData node)
         {
-            bool removed = m_children.Remove(node);
-            return removed;
+            return m_children.Remove(node);
         }
 
         protected void RemoveAt(int index)
@@ -444,8 +443,7 @@ namespace GameShared.Map
 
             List<IRStarTreeData> sortedList;
             int bestIndex = DetermineSplitIndex(bestAxis, out sortedList);
-            RStarTreeNode newNode = SplitAt(sortedList, bestIndex);
-            return newNode;
+            return SplitAt(sortedList, bestIndex);
         }
 
         private Axis DetermineSplitAxis()
