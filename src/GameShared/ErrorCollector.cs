@@ -134,8 +134,7 @@ namespace GameShared
 
         public static ErrorCollector CreateRoot( string filePath )
         {
-            ErrorCollector ec = new ErrorCollector( string.Format( "Processing {0}", filePath ) );
-            return ec;
+            return new ErrorCollector( string.Format( "Processing {0}", filePath ) );
         }
     }
 }

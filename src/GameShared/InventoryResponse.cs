@@ -90,8 +90,7 @@ namespace GameShared
 			}
 
 			//Get item in slot
-			InventoryItem item = bag.Where(invItem => invItem.slot == slot).FirstOrDefault();
-			return item;
+			return bag.Where(invItem => invItem.slot == slot).FirstOrDefault();
 		}
 
 		public override bool Equals( object obj )

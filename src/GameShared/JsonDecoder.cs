@@ -66,8 +66,7 @@ namespace GameShared
 			if (!m_reader.Read ()) {
 				throw new Exception("Tried to read but the stream ended!\n{0}" + GetDebugLog());
 			}
-			ReaderState result = ReaderState.Create (m_reader);
-			return result;
+			return ReaderState.Create (m_reader);
 		}
 
 		/// <summary>

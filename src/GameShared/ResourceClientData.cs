@@ -49,8 +49,7 @@ namespace GameShared
 		{
 			try
 			{
-				string path = PathsByPrefab[prefab];
-				return path;
+				return PathsByPrefab[prefab];
 			}
 			catch (Exception e)
 			{

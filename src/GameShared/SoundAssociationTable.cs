@@ -29,8 +29,7 @@ namespace GameShared
             if (soundAssociation.SoundProperties.ContainsKey(key))
             {
                 SoundTable soundTable = StaticDataProvider.Get<SoundTable>();
-                Sound sound = soundTable.GetSound(soundAssociation.SoundProperties[key]);
-                return sound;
+                return soundTable.GetSound(soundAssociation.SoundProperties[key]);
             }
 
             return null;

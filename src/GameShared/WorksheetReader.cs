@@ -93,8 +93,7 @@ namespace GameShared
 			var optionalHeadersStr = new Dictionary<string, string>();
 			WorksheetUtils.GetColumnHeaderNames(typeof(T), headersStr, optionalHeadersStr);
 
-			var reader = Create(worksheets,obj.MainSheet,headersStr,optionalHeadersStr);
-			return reader;
+			return Create(worksheets,obj.MainSheet,headersStr,optionalHeadersStr);
 		}
 
 		public string GetCurrentRowName()
@@ -375,8 +374,7 @@ namespace GameShared
 				throw new Exception (string.Format ("Error! column header pattern {0} was not formatted properly. Must be bracketed by {{ }}", header));
 			}
 			var pattern = m.Groups [1].Value;
-			var regex = new Regex (pattern);
-			return regex;
+			return new Regex (pattern);
 		}
 
 		/// <summary>
