@@ -13,12 +13,12 @@ namespace GameShared
         
         public override void ImportWorksheets(IWorksheetImportManager importManager, Dictionary<string, string[,]> i_worksheets, ErrorCollector ec)
         {
-            TutorialModule_V1 sequence = new TutorialModule_V1();
+            TutorialModule_V1 module = new TutorialModule_V1();
             HashSet<string> columnNames = new HashSet<string>();
             
             WorksheetUtils.GetColumnHeaderNames(typeof(TutorialModule_V1), columnNames, null);
             
-            WorksheetReader reader = WorksheetReader.Create(i_worksheets, sequence.MainSheet, columnNames, null, true);
+            WorksheetReader reader = WorksheetReader.Create(i_worksheets, module.MainSheet, columnNames, null, true);
             ReadObjects<TutorialModule_V1>(reader, ec, AddObject);
 
             PostProc(ec);
@@ -38,12 +38,12 @@ namespace GameShared
 
         public override void ImportWorksheets(IWorksheetImportManager importManager, Dictionary<string, string[,]> i_worksheets, ErrorCollector ec)
         {
-            TutorialModule_V1 sequence = new TutorialModule_V1();
+            TutorialModule_V1 module = new TutorialModule_V1();
             HashSet<string> columnNames = new HashSet<string>();
 
             WorksheetUtils.GetColumnHeaderNames(typeof(TutorialModule_V1), columnNames, null);
 
-            WorksheetReader reader = WorksheetReader.Create(i_worksheets, sequence.MainSheet, columnNames, null, true);
+            WorksheetReader reader = WorksheetReader.Create(i_worksheets, module.MainSheet, columnNames, null, true);
             ReadObjects<TutorialModule_V1>(reader, ec, AddObject);
 
             PostProc(ec);
