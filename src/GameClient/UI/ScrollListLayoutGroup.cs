@@ -524,7 +524,7 @@ namespace GameClient.UI
 				// The inset is the start padding, plus the sizes of all earlier rows, plus one
 				// spacing per earlier row. For example, with padding 5, index 2, prior sizes 50+60
 				// and spacing 10, the inset is 5+110+20=135.
-				insetFromParentEdge += (float)cumulativeSizes[index - 1] + (((float)index) * spacing);
+				insetFromParentEdge += cumulativeSizes[index - 1] + (index * spacing);
 			}
 			return insetFromParentEdge;
 		}
@@ -780,9 +780,9 @@ namespace GameClient.UI
 				float previousHeight = 0f;
 				if (i > 0)
 				{
-					previousHeight = (float)cumulativeSizes[i - 1];
+					previousHeight = cumulativeSizes[i - 1];
 				}
-				cumulativeSizes[i] = previousHeight + (float)sizes[i];
+				cumulativeSizes[i] = previousHeight + sizes[i];
 			}
 			ScrollListViewHolder viewHolder = null;
 			// Indexes of visible holders after the removed row drop by one. The holder for the

@@ -38,7 +38,7 @@ namespace GameClient.UI
 				pooledT.gameObject.SetActive(true);
 				return pooledT;
 			}
-			RectTransform newT = (RectTransform)Instantiate(viewPrefab, viewParent);
+			RectTransform newT = Instantiate(viewPrefab, viewParent);
 			newT.gameObject.SetActive(true);
 			return newT;
 		}
