@@ -68,7 +68,7 @@ namespace GameClient.Map
 				gameModeManager.GameModeTransitionStart -= UpdateForGameModeTransition;
 			}
 
-			MonoBehaviourHost host = MonoBehaviourHost.Instance as MonoBehaviourHost;
+			MonoBehaviourHost host = MonoBehaviourHost.Instance;
 			if(null != host)
 			{
 				if (initializeMapPresenterRoutine != null)

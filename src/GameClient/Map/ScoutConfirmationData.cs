@@ -124,7 +124,7 @@ namespace GameClient.Map
 		{
 			var selectionModel = ServiceProvider.Current.GetRequiredService<MapSelectionModel>();
 			// A scout march sends an empty troop list toward the center of the selected rect.
-			var marchRequest  = new MarchServiceClient.CreateMarchRequest(MarchType, new System.Collections.Generic.List<MarchServiceClient.MarchingTroopData>(), (long?)null, (MapCoord?)selectionModel.CurrentSelection.SelectedMapRect.Value.Center,(long)ReservedDataID.MapMarkerScout);
+			var marchRequest  = new MarchServiceClient.CreateMarchRequest(MarchType, new System.Collections.Generic.List<MarchServiceClient.MarchingTroopData>(), null, (MapCoord?)selectionModel.CurrentSelection.SelectedMapRect.Value.Center,(long)ReservedDataID.MapMarkerScout);
 			CreateMarchUtils.Instance.CreateMarchOrRally(marchRequest, selectionModel.CurrentSelection);
 		}
 
