@@ -77,7 +77,7 @@ namespace GameClient.SeatsOfPower
             // that table must be loaded first.
             float requestGracePeriod = StaticDataProvider.Get<GameConstantTable>().Get(DataID.GetOrCreate(requestGracePeriodConstantName)).Value;
             requestDelayWait = new WaitForSeconds(requestGracePeriod);
-            maxRequestSize = (int)((GameConstantTable)StaticDataProvider.Get<GameConstantTable>()).Get(DataID.GetOrCreate(requestMaxSizeConstantName)).Value;
+            maxRequestSize = (int)StaticDataProvider.Get<GameConstantTable>().Get(DataID.GetOrCreate(requestMaxSizeConstantName)).Value;
 
             updateDelayWait = new WaitForSeconds(SeatsOfPowerModel.updateDelay);
         }
