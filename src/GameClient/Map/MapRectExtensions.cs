@@ -10,14 +10,12 @@ namespace GameClient.Map
         /// </summary>
         public static MapRect ToMapRect(this Rect rect)
         {
-            var mapRect = new MapRect(rect.x, rect.y, rect.width, rect.height);
-            return mapRect; 
+            return new MapRect(rect.x, rect.y, rect.width, rect.height);
         }
 
         public static Rect ToRect(this MapRect rect)
         {
-            var untRect = new Rect(rect.X, rect.Y, rect.Width, rect.Height);
-            return untRect;  
+            return new Rect(rect.X, rect.Y, rect.Width, rect.Height);
         }
 
         public static bool Contains(this MapRect rectA, MapRect rectB)

@@ -39,8 +39,7 @@ namespace GameClient.Map
                     }
                 }
 
-                TerrainChunk chunk = new TerrainChunk(area, tiles);
-                return chunk;
+                return new TerrainChunk(area, tiles);
             }
         }
 
