@@ -24,9 +24,7 @@ namespace GameClient.PushNotifications
 
         protected override IList<GamePushNotification> GetNotifications()
         {
-            List<GamePushNotification> temp = new List<GamePushNotification>();
-
-            return temp; 
+            return new List<GamePushNotification>();
         }
 
         public override void Schedule(GamePushNotification notification)

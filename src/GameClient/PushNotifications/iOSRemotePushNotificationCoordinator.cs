@@ -23,9 +23,7 @@ namespace GameClient.PushNotifications
 
          protected override IList<GamePushNotification> GetNotifications()
         {
-            List<GamePushNotification> temp = new List<GamePushNotification>();
-
-            return temp; 
+            return new List<GamePushNotification>();
         }
 
         protected override void Register()
