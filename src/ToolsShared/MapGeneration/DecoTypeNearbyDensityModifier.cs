@@ -35,8 +35,7 @@ namespace ToolsShared.MapGeneration
             // If no relevant object is in range, the minimum multiplier is returned.
             if (closestObject == null) { return GetMinMultiplier(inputs); }
 
-            float multiplier = GetDensityMultiplierForObject(inputs, tileCoord, closestObject, DecoGenUtils.GetObjectMetadata(closestObject.TypeID), GetDesiredDistanceApart(inputs));
-            return multiplier;
+            return GetDensityMultiplierForObject(inputs, tileCoord, closestObject, DecoGenUtils.GetObjectMetadata(closestObject.TypeID), GetDesiredDistanceApart(inputs));
         }
 
         private float GetDensityMultiplierForObject(DecoGenerationInputs inputs, MapCoord centerCoord, IMapObject nearbyObject, DecoObjectMetadata objectMetadata, float desiredDistance)

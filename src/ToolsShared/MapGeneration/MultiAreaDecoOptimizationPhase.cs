@@ -102,8 +102,7 @@ namespace ToolsShared.MapGeneration
                 gradientsPromises.Add(gradientPromise);
             }
             
-            var allGradientPromisesDone = Deferred.WhenAll(gradientsPromises);
-            return allGradientPromisesDone;
+            return Deferred.WhenAll(gradientsPromises);
         }
 
         private void FinishPass(DecoGenerationInputs inputs, IDictionary<IMapObject, MapCoord> totalGradients)

@@ -39,9 +39,7 @@ namespace ToolsShared.MapGeneration
             // Search reach scales with the desired gap plus this object's radius: gap 4, radius 1,
             // multiplier 2 gives 10. Matches beyond it add no cost or gradient.
             float searchRadius = (GetDesiredDistance() + objectMetadata.MinRadius) * GetSearchRadiusMultiplier();
-            var closestObject = objectFinder.GetClosestRelevantObjectInArea(inputs, decoObject.Extents.Center, searchRadius);
-
-            return closestObject;
+            return objectFinder.GetClosestRelevantObjectInArea(inputs, decoObject.Extents.Center, searchRadius);
         }
 
         protected override float GetCost(IMapObject decoObject, DecoObjectMetadata objectMetadata, DecoGenerationInputs inputs)

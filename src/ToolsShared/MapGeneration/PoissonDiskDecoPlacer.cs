@@ -57,9 +57,7 @@ namespace ToolsShared.MapGeneration
             }
 
             // start the main loop
-            IEnumerable<MapCoord> result = FindPlacesForObjects(placerState, inputs);
-
-            return result;
+            return FindPlacesForObjects(placerState, inputs);
         }
 
         private PoissonDiskPlacerState InitAvailableCoords(DecoGenerationInputs inputs)

@@ -43,8 +43,7 @@ namespace ToolsShared.MapGeneration
 
             // Derivative of (2 - h)^2, i.e. 2h - 4; e.g. h = 0.5 gives -3, so subtracting it
             // raises the height.
-            float dif = 2 * terrainVal - 4;
-            return dif;
+            return 2 * terrainVal - 4;
         }
     }
 }

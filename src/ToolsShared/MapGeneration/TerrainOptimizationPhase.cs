@@ -201,8 +201,7 @@ namespace ToolsShared.MapGeneration
         ITerrainLayerMapGenSettings GetLayerSettings(IMapGenerationInputs inputs)
         {
             IMapGenerationSettings settings = inputs.Settings;
-            var terrainSettings = settings.GetLayerSettings<ITerrainLayerMapGenSettings>();
-            return terrainSettings;
+            return settings.GetLayerSettings<ITerrainLayerMapGenSettings>();
         }
 
         bool AreConstraintsSatisfiedByCosts(IMapGenerationInputs inputs, ITerrainGenerationState state, IList<float> computedCosts)

@@ -26,8 +26,7 @@ namespace ToolsShared.MapGeneration
             }
             DecoTypeMetadata metadata = DecoGenUtils.GetTypeMetadata(inputs);
             TerrainType terrain = terrainData.GetTerrain(tileCoord);
-            float multiplier = metadata.GetDensity(terrain);
-            return multiplier;
+            return metadata.GetDensity(terrain);
         }
     }
 }
