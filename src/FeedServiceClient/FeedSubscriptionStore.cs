@@ -104,8 +104,7 @@ namespace FeedServiceClient
             {
                 get
                 {
-                    IFeedSubscriber current = Current;
-                    return current;
+                    return Current;
                 }
             }
 
