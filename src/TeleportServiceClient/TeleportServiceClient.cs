@@ -94,8 +94,7 @@ namespace TeleportServiceClient {
 				{
 				    // HandleTeleportError always throws, so this never returns; the promise is
 				    // rejected with the mapped status.
-				    TeleportStatus test = HandleTeleportError (ex);
-					return test;
+					return HandleTeleportError (ex);
 				});
 		}
 
