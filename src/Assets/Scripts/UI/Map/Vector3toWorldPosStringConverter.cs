@@ -31,8 +31,7 @@ namespace Assets.Scripts.UI.Map
                 return Vector3.zero;
             }
 
-            string pos = string.Format("X: {0}, Y: {1}",position.Value.x, position.Value.z);
-            return pos;
+            return string.Format("X: {0}, Y: {1}",position.Value.x, position.Value.z);
         }
 
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
