@@ -47,7 +47,7 @@ namespace FeedServiceClient
 
                 // 304 means no new events since the last request. It succeeds without notifying
                 // the broker, so there are no begin or completed callbacks.
-                if (response.StatusCode == 304)
+                if (response.StatusCode == FeedService.CommandFeedNotModified)
                 {
                     log.Trace("Feed not modified");
                     return Promise.Success;
