@@ -57,7 +57,7 @@ namespace Assets.TestData.User.TelroZa.Scripts {
     /// One 10 MiB buffer reused for every entry; each entry overwrites it from position 0, and an
     /// entry larger than the buffer makes the stream grow.
     /// </summary>
-    private MemoryStream memoryStream = new MemoryStream(10 * 1048576);
+    private MemoryStream memoryStream = new MemoryStream(10 * Benchmark.Mb);
 
     public TestJarWebRequestPerformance() {
     }
