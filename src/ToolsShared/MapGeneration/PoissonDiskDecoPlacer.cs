@@ -305,12 +305,9 @@ namespace ToolsShared.MapGeneration
             }
         }
 
-        /// <summary>
-        /// The parameter is a column index, despite its name.
-        /// </summary>
-        private void DecreaseWeight(PoissonDiskPlacerState placerState, int row)
+        private void DecreaseWeight(PoissonDiskPlacerState placerState, int column)
         {
-            placerState.RemainingWeightPerColumn[row]--;
+            placerState.RemainingWeightPerColumn[column]--;
             placerState.TotalRemainingWeightX--;
         }
 
