@@ -458,14 +458,13 @@ namespace Assets.Scripts {
         }
 
         void ShowArmyBuilder() {
-            MapSelectionData mapSelectionData = SelectionData;
             // A camp march request goes in with a copy of the selection, so later selection
             // changes don't alter the pending march.
             var createPanelParams = new PanelOptions {
                 panelType = PanelType.ArmyBuilder,
                 ModelInitArg = new ArmyBuilderPanelView.ArmyBuilderInitializationData(
                 new CreateMarchRequest("camp", null, null, null, 0L), 
-                new MapSelectionData(mapSelectionData))
+                new MapSelectionData(SelectionData))
             };
             var panelService = ServiceProvider.Current.GetRequiredService<PanelViewService>();
             panelService.PanelViewStack.PushPanelDeferred(createPanelParams);
