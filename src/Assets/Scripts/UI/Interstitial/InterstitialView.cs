@@ -246,13 +246,13 @@ namespace Assets.Scripts.UI.Interstitial
 
             // The splash screen loads at 512x512 and the subject and icon at 256x256. The subject
             // uses the transparent format so it can overlay the splash.
-            ActivityUtils.BeginLoadingTextureFromUrl(displayData.AssociatedActivity.SplashScreenUrl, 512, 512,
+            ActivityUtils.BeginLoadingTextureFromUrl(displayData.AssociatedActivity.SplashScreenUrl, ActivityUtils.SplashScreenWidth, ActivityUtils.SplashScreenHeight,
                                                      ActivityUtils.GetSolidTextureFormat()).Then(tex => { ScreenImage = tex; });
 
-            ActivityUtils.BeginLoadingTextureFromUrl(displayData.AssociatedActivity.SplashSubjectUrl, 256, 256,
+            ActivityUtils.BeginLoadingTextureFromUrl(displayData.AssociatedActivity.SplashSubjectUrl, ActivityUtils.SplashSubjectWidth, ActivityUtils.SplashSubjectHeight,
                                                      ActivityUtils.GetTransparentTextureFormat()).Then(tex => { SubjectImage = tex; });
 
-            ActivityUtils.BeginLoadingTextureFromUrl(displayData.AssociatedActivity.Icon, 256, 256, ActivityUtils.GetSolidTextureFormat()).Then(tex =>
+            ActivityUtils.BeginLoadingTextureFromUrl(displayData.AssociatedActivity.Icon, ActivityUtils.IconWidth, ActivityUtils.IconHeight, ActivityUtils.GetSolidTextureFormat()).Then(tex =>
                                                                                                                                                 { IconImage = tex; });
 
             // Cleanup waits one more frame after the loads start.
