@@ -14,7 +14,6 @@ namespace ServiceClients
 	{
 		public override bool CanConvert (Type objectType)
 		{
-			var type = objectType.GetTypeInfo();
 			return objectType == typeof(Dictionary<string, Dictionary<string, string>>);
 		}
 		public override object ReadJson (JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
