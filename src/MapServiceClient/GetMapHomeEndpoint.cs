@@ -101,7 +101,7 @@ namespace MapServiceClient
             get
             {
                 long id = 0;
-                bool b = long.TryParse(_nodeDef, out id);
+                long.TryParse(_nodeDef, out id);
                 return id;
             }
         }
