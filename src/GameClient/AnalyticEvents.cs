@@ -463,7 +463,7 @@ namespace GameClient
 			StringBuilder buffer = new StringBuilder();
 			
 
-			buffer.Append(AnalyticEventUtils.CommonDataToString((ICommonEventData) this));
+			buffer.Append(AnalyticEventUtils.CommonDataToString(this));
 
 			buffer.AppendLine("offer_defname=[" + offer_defname+"]" + "\n");
 
@@ -1367,7 +1367,7 @@ namespace GameClient //PlayerRenamed
 			StringBuilder buffer = new StringBuilder();
 			
 
-			buffer.Append(AnalyticEventUtils.CommonDataToString((ICommonEventData) this));
+			buffer.Append(AnalyticEventUtils.CommonDataToString(this));
 
 			// The label text includes a space before "=", so a search for "old_playername=" will
 			// not match this line.

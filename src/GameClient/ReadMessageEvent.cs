@@ -327,55 +327,55 @@ namespace GameClient {
         case 0:
           // Reference-type fields are returned as they are, so a null string comes back as null
           // and the serializer decides whether the schema allows it.
-          return (object) this.user_id;
+          return this.user_id;
         case 1:
-          return (object) this.client_timestamp;
+          return this.client_timestamp;
         case 2:
-          return (object) this.keep_level;
+          return this.keep_level;
         case 3:
-          return (object) this.lord_level;
+          return this.lord_level;
         case 4:
-          return (object) this.player_power;
+          return this.player_power;
         case 5:
-          return (object) this.player_vip_level;
+          return this.player_vip_level;
         case 6:
-          return (object) this.vip_active;
+          return this.vip_active;
         case 7:
-          return (object) this.loc_x;
+          return this.loc_x;
         case 8:
-          return (object) this.loc_y;
+          return this.loc_y;
         case 9:
-          return (object) this.loc_k;
+          return this.loc_k;
         case 10:
-          return (object) this.leige_id;
+          return this.leige_id;
         case 11:
-          return (object) this.allegiance_id;
+          return this.allegiance_id;
         case 12:
-          return (object) this.dedupe_index;
+          return this.dedupe_index;
         case 13:
-          return (object) this.sop_name;
+          return this.sop_name;
         case 14:
-          return (object) this.data_version;
+          return this.data_version;
         case 15:
-          return (object) this.build_version;
+          return this.build_version;
         case 16:
-          return (object) this.EventName;
+          return this.EventName;
         case 17:
-          return (object) this.content_key;
+          return this.content_key;
         case 18:
-          return (object) this.msg_type;
+          return this.msg_type;
         case 19:
-          return (object) this.category;
+          return this.category;
         case 20:
           // A null created_ts is returned as a null object, which matches the null branch of its
           // union.
-          return (object) this.created_ts;
+          return this.created_ts;
         case 21:
-          return (object) this.was_unread;
+          return this.was_unread;
         default:
           // Any position outside 0 to 21 means the schema and this switch have drifted apart, so
           // it throws instead of returning a default.
-          throw new AvroRuntimeException("Bad index " + (object) fieldPos + " in Get()");
+          throw new AvroRuntimeException("Bad index " + fieldPos + " in Get()");
       }
     }
 
@@ -458,7 +458,7 @@ namespace GameClient {
           this.was_unread = (bool) fieldValue;
           break;
         default:
-          throw new AvroRuntimeException("Bad index " + (object) fieldPos + " in Put()");
+          throw new AvroRuntimeException("Bad index " + fieldPos + " in Put()");
       }
     }
 
@@ -471,11 +471,11 @@ namespace GameClient {
       result.Append(AnalyticEventUtils.CommonDataToString(this));
       // AppendLine adds its own line break after the embedded newline, so each field is followed
       // by a blank line in the output.
-      result.AppendLine(string.Format("content_key=[{0}]\n", (object)content_key));
-      result.AppendLine(string.Format("msg_type=[{0}]\n", (object)msg_type));
-      result.AppendLine(string.Format("category=[{0}]\n", (object)category));
-      result.AppendLine(string.Format("created_ts=[{0}]\n", (object)created_ts));
-      result.AppendLine(string.Format("was_unread=[{0}]\n", (object)was_unread));
+      result.AppendLine(string.Format("content_key=[{0}]\n", content_key));
+      result.AppendLine(string.Format("msg_type=[{0}]\n", msg_type));
+      result.AppendLine(string.Format("category=[{0}]\n", category));
+      result.AppendLine(string.Format("created_ts=[{0}]\n", created_ts));
+      result.AppendLine(string.Format("was_unread=[{0}]\n", was_unread));
 
       return result.ToString();
     }

@@ -558,89 +558,89 @@ namespace GameClient {
       switch (fieldPos)
       {
         case 0:
-          return (object) this.user_id;
+          return this.user_id;
         case 1:
-          return (object) this.client_timestamp;
+          return this.client_timestamp;
         case 2:
-          return (object) this.keep_level;
+          return this.keep_level;
         case 3:
-          return (object) this.lord_level;
+          return this.lord_level;
         case 4:
-          return (object) this.player_power;
+          return this.player_power;
         case 5:
-          return (object) this.player_vip_level;
+          return this.player_vip_level;
         case 6:
-          return (object) this.vip_active;
+          return this.vip_active;
         case 7:
-          return (object) this.loc_x;
+          return this.loc_x;
         case 8:
-          return (object) this.loc_y;
+          return this.loc_y;
         case 9:
-          return (object) this.loc_k;
+          return this.loc_k;
         case 10:
-          return (object) this.leige_id;
+          return this.leige_id;
         case 11:
-          return (object) this.allegiance_id;
+          return this.allegiance_id;
         case 12:
-          return (object) this.dedupe_index;
+          return this.dedupe_index;
         case 13:
-          return (object) this.sop_name;
+          return this.sop_name;
         case 14:
-          return (object) this.data_version;
+          return this.data_version;
         case 15:
-          return (object) this.build_version;
+          return this.build_version;
         case 16:
-          return (object) this.EventName;
+          return this.EventName;
         case 17:
-          return (object) this.research_iid;
+          return this.research_iid;
         case 18:
-          return (object) this.research_defname;
+          return this.research_defname;
         case 19:
-          return (object) this.research_rank;
+          return this.research_rank;
         case 20:
-          return (object) this.research_category;
+          return this.research_category;
         case 21:
-          return (object) this.research_new_value;
+          return this.research_new_value;
         case 22:
-          return (object) this.research_start_time;
+          return this.research_start_time;
         case 23:
-          return (object) this.research_finish_time;
+          return this.research_finish_time;
         case 24:
-          return (object) this.seconds_rushed;
+          return this.seconds_rushed;
         case 25:
           // The schema does not allow null for the map fields, so research_boosts, cost_item and
           // paid_item need a dictionary (even an empty one) before writing.
-          return (object) this.research_boosts;
+          return this.research_boosts;
         case 26:
-          return (object) this.cost_curr_food;
+          return this.cost_curr_food;
         case 27:
-          return (object) this.cost_curr_wood;
+          return this.cost_curr_wood;
         case 28:
-          return (object) this.cost_curr_stone;
+          return this.cost_curr_stone;
         case 29:
-          return (object) this.cost_curr_iron;
+          return this.cost_curr_iron;
         case 30:
-          return (object) this.cost_curr_gold;
+          return this.cost_curr_gold;
         case 31:
-          return (object) this.cost_item;
+          return this.cost_item;
         case 32:
-          return (object) this.paid_curr_food;
+          return this.paid_curr_food;
         case 33:
-          return (object) this.paid_curr_wood;
+          return this.paid_curr_wood;
         case 34:
-          return (object) this.paid_curr_stone;
+          return this.paid_curr_stone;
         case 35:
-          return (object) this.paid_curr_iron;
+          return this.paid_curr_iron;
         case 36:
-          return (object) this.paid_curr_freegold;
+          return this.paid_curr_freegold;
         case 37:
-          return (object) this.paid_curr_paidgold;
+          return this.paid_curr_paidgold;
         case 38:
-          return (object) this.paid_item;
+          return this.paid_item;
         default:
           // Any position outside 0 to 38 means the schema and this switch are out of step, so it
           // throws.
-          throw new AvroRuntimeException("Bad index " + (object) fieldPos + " in Get()");
+          throw new AvroRuntimeException("Bad index " + fieldPos + " in Get()");
       }
     }
 
@@ -773,7 +773,7 @@ namespace GameClient {
           this.paid_item = (Dictionary<string, int>) fieldValue;
           break;
         default:
-          throw new AvroRuntimeException("Bad index " + (object) fieldPos + " in Put()");
+          throw new AvroRuntimeException("Bad index " + fieldPos + " in Put()");
       }
     }
 
@@ -786,19 +786,19 @@ namespace GameClient {
       StringBuilder result = new StringBuilder();
 
       result.Append(AnalyticEventUtils.CommonDataToString(this));
-      result.AppendFormat("research_iid=[{0}]\n", (object) research_iid);
+      result.AppendFormat("research_iid=[{0}]\n", research_iid);
       // Some labels here use a line break instead of the =[...] form; anything parsing this log
       // text has to allow for both shapes.
-      result.AppendFormat("research_defname\n{0}\n", (object) research_defname);
-      result.AppendFormat("research_rank\n{0}\n", (object) research_rank);
-      result.AppendFormat("research_category=[{0}]\n", (object) research_category);
-      result.AppendFormat("research_new_value=[{0}]\n", (object) research_new_value);
-      result.AppendFormat("research_start_time\n{0}\n", (object) research_start_time);
-      result.AppendFormat("research_finish_time=[{0}]\n", (object) research_finish_time);
-      result.AppendFormat("seconds_rushed=[{0}]\n", (object) seconds_rushed);
+      result.AppendFormat("research_defname\n{0}\n", research_defname);
+      result.AppendFormat("research_rank\n{0}\n", research_rank);
+      result.AppendFormat("research_category=[{0}]\n", research_category);
+      result.AppendFormat("research_new_value=[{0}]\n", research_new_value);
+      result.AppendFormat("research_start_time\n{0}\n", research_start_time);
+      result.AppendFormat("research_finish_time=[{0}]\n", research_finish_time);
+      result.AppendFormat("seconds_rushed=[{0}]\n", seconds_rushed);
       // Hands the boosts map to a helper to turn into text; whether a null map is handled there is
       // not visible from this code.
-      result.AppendFormat("research_boosts=[{0}]\n", (object) GameShared.DictionaryExtensions.Stringify<string, float>((IDictionary<string, float>) research_boosts));
+      result.AppendFormat("research_boosts=[{0}]\n", GameShared.DictionaryExtensions.Stringify<string, float>(research_boosts));
       // The cost and payment fields come from the IAnalyticCost helper rather than being listed
       // here, so that block is formatted the same way in every event that has costs.
       result.Append(AnalyticEventUtils.CommonCostDataToString(this));

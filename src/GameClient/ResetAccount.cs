@@ -338,9 +338,9 @@ namespace GameClient {
 		public override string ToString() {
 			StringBuilder result = new StringBuilder();
 			result.Append(AnalyticEventUtils.CommonDataToString(this));
-			result.AppendFormat("panel_name=[{0}]\n", (object)panel_name);
-			result.AppendFormat("bound_status=[{0}]\n", (object)bound_status);
-			result.AppendFormat("reset_account_answer=[{0}]\n", (object)reset_account_answer);
+			result.AppendFormat("panel_name=[{0}]\n", panel_name);
+			result.AppendFormat("bound_status=[{0}]\n", bound_status);
+			result.AppendFormat("reset_account_answer=[{0}]\n", reset_account_answer);
 			
 			return result.ToString();
 		}

@@ -714,7 +714,7 @@ namespace GameClient
 			builder.AppendFormat("trained_finish_time=[{0}]\n", this.trained_finish_time);
 			builder.AppendFormat("seconds_rushed=[{0}]\n", this.seconds_rushed);
 			// Stringify is called on held_trooptraps with no null check.
-			builder.AppendFormat("held_trooptraps\n{0}\n", ((IDictionary<string, int>)this.held_trooptraps).Stringify<string, int>());
+			builder.AppendFormat("held_trooptraps\n{0}\n", this.held_trooptraps.Stringify<string, int>());
 			builder.AppendFormat("buff_training_time=[{0}]\n", this.buff_training_time);
 			// The cost and paid fields are not listed above because this shared helper prints
 			// them.
