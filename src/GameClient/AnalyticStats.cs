@@ -388,7 +388,7 @@ namespace GameClient
             // Keeps the peak allocated memory seen in this window, not the value at send time.
             var memoryUsed = Profiler.GetTotalAllocatedMemory();
             if (memoryUsed > mostMemoryUsed)
-                mostMemoryUsed = (long)memoryUsed;
+                mostMemoryUsed = memoryUsed;
         }
 
         public void Dispose() {

@@ -45,7 +45,7 @@ namespace GameClient {
             // Reuses the panel on top of the stack instead of pushing a second copy; this needs a
             // Bindings component on it, otherwise the push goes ahead.
             if (panelStack.CurrentPanelType == PanelOptions.panelType) {
-                PanelView showingPanel = PanelViewService.Current.GetShowingPanel(PanelOptions.panelType) as PanelView;
+                PanelView showingPanel = PanelViewService.Current.GetShowingPanel(PanelOptions.panelType);
                 Bindings pBindings = showingPanel.GetComponent<Bindings>();
                 if (pBindings != null) {
                     pBindings.DataContext = PanelOptions.DataContext;

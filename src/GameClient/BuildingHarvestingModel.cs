@@ -23,7 +23,7 @@ namespace GameClient
 		public BuildingHarvestingModel( InventoryItem item, Building buildingData )
 		{
 			this.BuildingID = item.id;
-			this.CurrencyDID = (DataID)buildingData.CurrencyTypeProduced;
+			this.CurrencyDID = buildingData.CurrencyTypeProduced;
 			// This setter also sets BonusCurrencyProductionPerHour through CurrEntry. If
 			// CurrencyDID is Invalid, CurrEntry stays null and this throws.
 			this.CurrencyProductionPerHour = buildingData.GetCurrencyProductionRateForLevel( item.level );

@@ -430,7 +430,7 @@ namespace GameClient {
 
             BuildingDID = DataID.Invalid;
             Level = -1;
-            IID = (long)0;
+            IID = 0;
             LastUse = DateTime.MinValue;
             ProductionModel = null;
             TrainingModel = null;

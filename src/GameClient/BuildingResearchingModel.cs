@@ -164,7 +164,7 @@ namespace GameClient
 			// The continuation runs on the Unity scheduler because it touches panels, selection
 			// and caches.
 			return researchService.FinishDeferred((long)toFinish.DataID, toFinish.FinishNowCost)
-				.Then(scheduler, (Action<InventoryResponse>)(inventoryResponse =>
+				.Then(scheduler, inventoryResponse =>
 			{
 				try
 				{
@@ -210,7 +210,7 @@ namespace GameClient
 				}
 				else
 					ResearcherModel.Current.UpdateNumResearchers();
-			}))
+			})
 				.Catch((Exception exc) =>
 				{
 					Log.Error("Failed to finish research on a [{0}] training by time [{1}]! \n{2}",

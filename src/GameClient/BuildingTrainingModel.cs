@@ -160,7 +160,7 @@ namespace GameClient
 
 			var scheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
 			collectingTroopPromise = troopService.CollectTroopsDeferred(buildingModelEntry.IID, this.ProductionTarget)
-				.Then(scheduler, (Action<InventoryResponse>)(inventoryResponse =>
+				.Then(scheduler, inventoryResponse =>
 				{
 					// Clearing the training model first detaches this model from the building
 					// before rewards and notifications run.
@@ -183,7 +183,7 @@ namespace GameClient
 					// Inventory is updated before the upgrade check so the check sees the
 					// collected troops.
 					buildingModelEntry.UpdateCanUpgrade();
-				}))
+				})
 				.Catch((Exception exc) =>
 				{
 					Log.Error("Unable to collect troops from [{0}]! \n{1}",
@@ -252,7 +252,7 @@ namespace GameClient
 			}
 			
 			troopService.FinishDeferred(ProductionTarget, goldCost)
-				.Then(scheduler, (Action<InventoryResponse>)(inventoryResponse =>
+				.Then(scheduler, inventoryResponse =>
 				{
 					try
 					{
@@ -293,7 +293,7 @@ namespace GameClient
 							Log.Error("Failed to reschedule notification: {0}", ex);
 						}
 					}
-				}))
+				})
 				.Catch((Exception exc) =>
 				{
 					Log.Error("Failed to 'finish now' on [{0}] training by time [{1}]! \n{2}",

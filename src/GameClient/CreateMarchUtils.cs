@@ -256,7 +256,7 @@ namespace GameClient
         {
             var selectedNode = selectionData.SelectedMapNode;
 
-            MarchService.CreateRallyDeferred(createRallyRequest as CreateRallyRequest)
+            MarchService.CreateRallyDeferred(createRallyRequest)
                 .Then(TaskScheduler, delegate(CreateMarchResponse result)
                 {
                     try

@@ -173,19 +173,19 @@ namespace GameClient
             // even if the call fails.
             paperDollModelEntry.showNotification = true;
 
-            return craftingService.EquipDeferred(slot, ID).Then(scheduler, (Action<InventoryResponse>)((inventoryResponse) =>
+            return craftingService.EquipDeferred(slot, ID).Then(scheduler, (inventoryResponse) =>
             {
                 InventoryCache cache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
                 // A full update rather than a partial merge, since the reply covers all bags
                 // affected by the swap.
                 cache.UpdateInventory(inventoryResponse, InventoryUpdateType.Full);
-            })).Catch((Action<Exception>) ((exc) =>
+            }).Catch((exc) =>
             {
                 LogManager.GetLogger<EquipmentModelEntry>().Error("Unable to equip [{0}] into slot [{1}]!\n{2}", EquipmentStaticData.Name, slot, exc);
                 // The failure is logged and handled here; callers chaining on the returned promise
                 // do not need to report it again.
                 CommonErrorHandler.Handle(exc);
-            }));
+            });
         }
 
         /// <summary>
@@ -204,15 +204,15 @@ namespace GameClient
             var paperDollModelEntry = paperDollModel.GetOrCreatePaperDollModelEntryBySlotDID(EquipmentStaticData.EquipmentSlot);
             paperDollModelEntry.showNotification = true;
 
-            return craftingService.UnEquipDeferred(slot).Then(scheduler, (Action<InventoryResponse>)((inventoryResponse) =>
+            return craftingService.UnEquipDeferred(slot).Then(scheduler, (inventoryResponse) =>
             {
                 InventoryCache cache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
                 cache.UpdateInventory(inventoryResponse, InventoryUpdateType.Full);
-            })).Catch((Action<Exception>)((exc) =>
+            }).Catch((exc) =>
             {
                 LogManager.GetLogger<EquipmentModelEntry>().Error("Unable to unequip slot [{0}]! \n{1}", slot, exc);
                 CommonErrorHandler.Handle(exc);
-            }));
+            });
         }
 
         public ICommand OpenUpgradeCommand

@@ -306,7 +306,7 @@ namespace GameClient
                     // not leave a stale pending entry.
                     createPanelPromises.Remove(panelType);
 
-                    GameObject instance = GameObject.Instantiate(prefab) as GameObject;
+                    GameObject instance = GameObject.Instantiate(prefab);
                     
                     Transform parentTransform = GetParentTransform(trans, panelConfig);
                     // Passing false keeps local values, and the resets below then stretch the

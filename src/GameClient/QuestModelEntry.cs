@@ -497,7 +497,7 @@ namespace GameClient
             {
                 // Items whose default bag is the wallet bag are listed as currency rewards.
                 // Everything else is listed as an item reward.
-                if (itemTable.Get((long)item.Def).DefaultBag == ReservedDataID.WalletBag)
+                if (itemTable.Get(item.Def).DefaultBag == ReservedDataID.WalletBag)
                 {
                     this.questRewardCurrencies.Add(new RewardCurrency(item));
                 }

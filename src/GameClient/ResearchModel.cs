@@ -133,7 +133,7 @@ namespace GameClient
 				// progress.
 				if (finishResearchNow == null)
 				{
-					finishResearchNow = new PromiseCommand((Func<object, IPromise>)((object arg) => FirstResearchInProgress.MaestersTower.ResearchingModel.FinishResearchNow(FirstResearchInProgress, false)));
+					finishResearchNow = new PromiseCommand((object arg) => FirstResearchInProgress.MaestersTower.ResearchingModel.FinishResearchNow(FirstResearchInProgress, false));
 				}
 				return finishResearchNow;
 			}
@@ -276,7 +276,7 @@ namespace GameClient
 		public IPromise GetResearchDeferred()
 		{
 			ResearchService requiredService = ServiceProvider.Current.GetRequiredService<ResearchService>();
-			return requiredService.GetDeferred().Then(scheduler, (Action<InventoryResponse>)delegate (InventoryResponse response)
+			return requiredService.GetDeferred().Then(scheduler, delegate (InventoryResponse response)
 			{
 				InventoryCache requiredService2 = ServiceProvider.Current.GetRequiredService<InventoryCache>();
 				requiredService2.UpdateInventory(response, InventoryUpdateType.LocalSimulation);

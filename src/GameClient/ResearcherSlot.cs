@@ -179,7 +179,7 @@ namespace GameClient
 				
 				// slotToItem is read with the same index, so it must hold at least as many entries
 				// as SlotToResearcher.
-				Item = (Item)StaticDataProvider.Get<ItemTable>().Get(ResearcherModel.Current.slotToItem[index]);
+				Item = StaticDataProvider.Get<ItemTable>().Get(ResearcherModel.Current.slotToItem[index]);
 
 				StoreItem = StaticDataProvider.Get<StoreItemTable>().GetEntryForItemDID(ResearcherModel.Current.slotToItem[index]);
 			}

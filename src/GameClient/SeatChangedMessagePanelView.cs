@@ -169,7 +169,7 @@ namespace GameClient
             // if there isn't position metadata for the seat, default to bounds of the server
             GameShared.Map.MapRect bounds;
             // With no rect for the seat, Rect and Location keep their earlier values.
-            if (sopTab.TryGetRect((long)message.EventData.SeatID.ID, out bounds))
+            if (sopTab.TryGetRect(message.EventData.SeatID.ID, out bounds))
             {
                 Rect = bounds;
                 Location = new Vector2(bounds.Position.x, bounds.Position.y);

@@ -255,7 +255,7 @@ namespace GameClient
             // The seat's place on the map comes from the translated seat table; a seat without
             // one cannot be travelled to.
             GameShared.Map.MapRect bounds;
-            seatMapRectKnown = StaticDataProvider.Get<SeatOfPowerTranslatedDataTable>().TryGetRect((long)SeatStaticData.DID.ID, out bounds);
+            seatMapRectKnown = StaticDataProvider.Get<SeatOfPowerTranslatedDataTable>().TryGetRect(SeatStaticData.DID.ID, out bounds);
             if (seatMapRectKnown) {
                 SeatMapRect = bounds;
                 SeatMapCoordCenter = bounds.Center;

@@ -45,7 +45,7 @@ namespace GameClient
 
             // The camera is captured once, so the lock is released on this same director even if
             // the active camera changes during the transition.
-            GameCameraDirector activeCamera = (GameCameraDirector)CameraCollectionService.Current.GetActiveCamera<GameCameraDirector>();
+            GameCameraDirector activeCamera = CameraCollectionService.Current.GetActiveCamera<GameCameraDirector>();
             // Input is locked for the whole transition so camera moves cannot fight it.
             activeCamera.LockCameraControl(INPUT_IGNORE_REASON, true);
 
