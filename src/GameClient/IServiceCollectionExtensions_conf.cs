@@ -26,8 +26,8 @@ namespace GameClient
 		private static JsonSerializer CreateJsonSerializer(IServiceProvider sp)
 		{
 			// Throws when JsonSerializerSettings is not registered.
-			JsonSerializerSettings requiredService = Turbine.ServiceProviderExtensions.GetRequiredService<JsonSerializerSettings>(sp);
-			return JsonSerializer.Create(requiredService);
+			JsonSerializerSettings settings = Turbine.ServiceProviderExtensions.GetRequiredService<JsonSerializerSettings>(sp);
+			return JsonSerializer.Create(settings);
 		}
 
 		private static void ConfigureWebSocket(WebSocketOptions options)
