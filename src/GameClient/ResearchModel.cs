@@ -275,11 +275,11 @@ namespace GameClient
 		/// </summary>
 		public IPromise GetResearchDeferred()
 		{
-			ResearchService requiredService = ServiceProvider.Current.GetRequiredService<ResearchService>();
-			return requiredService.GetDeferred().Then(scheduler, delegate (InventoryResponse response)
+			ResearchService researchService = ServiceProvider.Current.GetRequiredService<ResearchService>();
+			return researchService.GetDeferred().Then(scheduler, delegate (InventoryResponse response)
 			{
-				InventoryCache requiredService2 = ServiceProvider.Current.GetRequiredService<InventoryCache>();
-				requiredService2.UpdateInventory(response, InventoryUpdateType.LocalSimulation);
+				InventoryCache inventoryCache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
+				inventoryCache.UpdateInventory(response, InventoryUpdateType.LocalSimulation);
 			});
 		}
 
@@ -293,9 +293,9 @@ namespace GameClient
 			ResearchInProgress.Clear();
 			foreach (NotifyList<ResearchModelEntry> current in techCategoryToEntries.Values)
 			{
-				for (int num = 0; num < current.Count; num++)
+				for (int i = 0; i < current.Count; i++)
 				{
-					ResearchModelEntry researchModelEntry = current[num];
+					ResearchModelEntry researchModelEntry = current[i];
 					InventoryItem inventoryItem;
 					if (dictionary.TryGetValue(researchModelEntry.DataID, out inventoryItem))
 					{
@@ -321,17 +321,17 @@ namespace GameClient
 		/// </summary>
 		private void AddNewResearchInProgress(ResearchModelEntry entry)
 		{
-			bool flag = false;
+			bool inserted = false;
 			for (int i = 0; i < ResearchInProgress.Count; i++)
 			{
 				if (entry.ResearchInProgress.finish_time < ResearchInProgress[i].ResearchInProgress.finish_time)
 				{
-					flag = true;
+					inserted = true;
 					ResearchInProgress.Insert(i, entry);
 					break;
 				}
 			}
-			if (!flag)
+			if (!inserted)
 			{
 				ResearchInProgress.Add(entry);
 			}
