@@ -107,9 +107,9 @@ namespace GameClient
 		protected void InitializeResearchers(InventoryCache inventoryCache)
 		{
 			ReadOnlyCollection<InventoryItem> items = inventoryCache.GetItems(ReservedDataID.ResearcherBag);
-			ReadOnlyCollection<InventoryItem> items2 = inventoryCache.GetItems(ReservedDataID.BuildingBagFixed);
+			ReadOnlyCollection<InventoryItem> buildingItems = inventoryCache.GetItems(ReservedDataID.BuildingBagFixed);
 			ResearcherModelEntry researcherModelEntry;
-			foreach (InventoryItem current in items2)
+			foreach (InventoryItem current in buildingItems)
 			{
 				if (current.item_def != ReservedDataID.MaestersTower.ID)
 				{
@@ -125,20 +125,20 @@ namespace GameClient
 				// Add throws if the same item id appears twice.
 				iidToResearcher.Add(current.id, researcherModelEntry);
 			}
-			foreach (InventoryItem current2 in items)
+			foreach (InventoryItem researcherItem in items)
 			{
 				// A slot that was offered for purchase stops being offered once its researcher has
-				// time left. current2.slot must be 0 to 2 or the indexer throws.
-				if (object.ReferenceEquals(NextAvailableToPurchase, SlotToResearcher[current2.slot]) && current2.buff_end_time >= DateTimeService.Current.UtcNow)
+				// time left. researcherItem.slot must be 0 to 2 or the indexer throws.
+				if (object.ReferenceEquals(NextAvailableToPurchase, SlotToResearcher[researcherItem.slot]) && researcherItem.buff_end_time >= DateTimeService.Current.UtcNow)
 				{
 					NextAvailableToPurchase = null;
 				}
 				researcherModelEntry = new ResearcherModelEntry();
-				researcherModelEntry.UpdateFromInventoryItem(current2);
-				SlotToResearcher[current2.slot].OnIsUnlockedChanged -= ResearcherModelEntry_IsUnlockedChanged;
+				researcherModelEntry.UpdateFromInventoryItem(researcherItem);
+				SlotToResearcher[researcherItem.slot].OnIsUnlockedChanged -= ResearcherModelEntry_IsUnlockedChanged;
 				researcherModelEntry.OnIsUnlockedChanged += ResearcherModelEntry_IsUnlockedChanged;
-				SlotToResearcher[current2.slot] = researcherModelEntry;
-				iidToResearcher.Add(current2.id, researcherModelEntry);
+				SlotToResearcher[researcherItem.slot] = researcherModelEntry;
+				iidToResearcher.Add(researcherItem.id, researcherModelEntry);
 			}
 			UpdateNumResearchers();
 		}
@@ -248,14 +248,14 @@ namespace GameClient
 		public void UpdateNumResearchers()
 		{
 			ResearcherModelEntry researcherModelEntry = null;
-			int num = 0;
+			int researcherCount = 0;
 			foreach (ResearcherModelEntry current in iidToResearcher.Values)
 			{
 				// Counts researchers whose time has not yet run out and keeps the one ending
 				// soonest as NextExpiringResearcher.
 				if (current.EndTime > DateTimeService.Current.UtcNow)
 				{
-					num++;
+					researcherCount++;
 					if (researcherModelEntry == null)
 					{
 						researcherModelEntry = current;
@@ -270,10 +270,10 @@ namespace GameClient
 				// it would be counted twice.
 				if (current.DataID == ReservedDataID.MaestersTower)
 				{
-					num++;
+					researcherCount++;
 				}
 			}
-			NumResearchers = num;
+			NumResearchers = researcherCount;
 			NextExpiringResearcher = researcherModelEntry;
 			// Shown when in-progress research fills or exceeds all three slots, whatever the
 			// number of unlocked researchers.
@@ -310,13 +310,13 @@ namespace GameClient
 			UpdateAvailablePurchases();
 			// IndexOf returns -1 when NextAvailableToPurchase is null, which is when no
 			// purchasable slot was ever found.
-			int num = slotToResearcher.IndexOf(NextAvailableToPurchase);
-			if (num == -1)
+			int slotIndex = slotToResearcher.IndexOf(NextAvailableToPurchase);
+			if (slotIndex == -1)
 			{
 				Log.Error("Attempted to show purchase researcher dialog when user cannot purchase any more researchers");
 				return Promise<bool>.FromValue(false);
 			}
-			DataID dataID = slotToItem[num];
+			DataID dataID = slotToItem[slotIndex];
 			ItemTable itemTable = StaticDataProvider.Get<ItemTable>();
 			Item item = itemTable.Get(dataID);
 			return DialogUtils.ItemUseOrPurchaseDialogDeferred(item, "RESEARCHER_UPSELL_HEADER", "RESEARCHER_UPSELL_BUY_DIALOG", "RESEARCHER_UPSELL_USE_DIALOG");
