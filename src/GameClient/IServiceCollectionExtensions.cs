@@ -29,8 +29,8 @@ namespace GameClient
 			AnalyticsManager analyticsManager = new AnalyticsManager();
 			if (configure != null)
 			{
-				AnalyticsManagerOptionsProxy obj = new AnalyticsManagerOptionsProxy(analyticsManager);
-				configure(obj);
+				AnalyticsManagerOptionsProxy optionsProxy = new AnalyticsManagerOptionsProxy(analyticsManager);
+				configure(optionsProxy);
 			}
 			serviceCollection.AddSingleton(delegate(IServiceProvider sp)
 			{
@@ -132,10 +132,10 @@ namespace GameClient
 			// friend-code and default branches are skipped.
 			if (PlayerPrefs.HasKey("profile"))
 			{
-				string @string = PlayerPrefs.GetString("profile");
-				if (PlayerPrefs.HasKey(@string))
+				string profile = PlayerPrefs.GetString("profile");
+				if (PlayerPrefs.HasKey(profile))
 				{
-					options.KeyName = PlayerPrefs.GetString(@string);
+					options.KeyName = PlayerPrefs.GetString(profile);
 					return;
 				}
 			}
@@ -144,19 +144,19 @@ namespace GameClient
 				options.FriendCode = PlayerPrefs.GetString("FriendCodPref");
 				// Counts uses per friend code, so each use gets a fresh key name; the first time
 				// the stored int is 0, giving the key name suffix 0.
-				int @int = PlayerPrefs.GetInt(options.FriendCode);
-				PlayerPrefs.SetInt(options.FriendCode, @int + 1);
+				int useCount = PlayerPrefs.GetInt(options.FriendCode);
+				PlayerPrefs.SetInt(options.FriendCode, useCount + 1);
 				// The friend code pref is consumed on first read and does not apply on the next
 				// start.
 				PlayerPrefs.DeleteKey("FriendCodPref");
-				options.KeyName = string.Format("{0}{1}{2}", "FriendCodeKeyName", options.FriendCode, @int);
+				options.KeyName = string.Format("{0}{1}{2}", "FriendCodeKeyName", options.FriendCode, useCount);
 				PlayerPrefs.SetString("TemporaryKeyName", options.KeyName);
 			}
 			else if (PlayerPrefs.HasKey("KeyNameToUse"))
 			{
-				string string2 = PlayerPrefs.GetString("KeyNameToUse");
+				string storedKeyName = PlayerPrefs.GetString("KeyNameToUse");
 				// An empty stored key name falls back to the default.
-				options.KeyName = (string.IsNullOrEmpty(string2) ? "GoTConquest" : string2);
+				options.KeyName = (string.IsNullOrEmpty(storedKeyName) ? "GoTConquest" : storedKeyName);
 			}
 			else
 			{
