@@ -70,9 +70,9 @@ namespace GameClient
 				{
 					item.SendEvent(@event);
 				}
-				catch (Exception arg2)
+				catch (Exception ex)
 				{
-					Log.Error("{0}", arg2);
+					Log.Error("{0}", ex);
 				}
 			}
 		}
