@@ -477,10 +477,10 @@ namespace GameClient
         {
             // Distance is measured from the player's home, not from the camera or area of
             // interest.
-            MapCoord homeTenturiVertex = PlayerModel.Current.MapHome.location.Center;
+            MapCoord homeCenter = PlayerModel.Current.MapHome.location.Center;
             MapRect extentsA = nodeA.Extents;
-            float squaredDistanceA = GameShared.Map.MapCoordUtils.GetDistSquared(extentsA.Center, homeTenturiVertex);
-            return squaredDistanceA.CompareTo(MapCoordUtils.GetDistSquared(nodeB.Extents.Center, homeTenturiVertex));
+            float squaredDistanceA = GameShared.Map.MapCoordUtils.GetDistSquared(extentsA.Center, homeCenter);
+            return squaredDistanceA.CompareTo(MapCoordUtils.GetDistSquared(nodeB.Extents.Center, homeCenter));
         }
 
         private void AddPotentialNodes(IEnumerable<IMapObject> nodes)
