@@ -38,8 +38,7 @@ namespace GameClient
         {
             get
             {
-                bool loggedIn = m_gameCenterLinked;
-                return loggedIn;
+                return m_gameCenterLinked;
             }
         }
 

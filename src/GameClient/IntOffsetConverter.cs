@@ -24,9 +24,7 @@ namespace GameClient
 				return 0;
 			}
 
-			int newValue = System.Convert.ToInt32 (value) + offset;
-
-			return newValue;
+			return System.Convert.ToInt32 (value) + offset;
 		}
 
 		public object ConvertBack (object value, Type targetType, object parameter, CultureInfo culture)

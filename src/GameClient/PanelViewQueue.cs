@@ -335,8 +335,7 @@ namespace GameClient
 
         protected bool CanClosePanel()
         {
-            bool result = currentPanelType != PanelType.Empty;
-            return result;
+            return currentPanelType != PanelType.Empty;
         }
     }
 }

@@ -24,8 +24,7 @@ namespace GameClient
             {
                 return Promise<string>.FromException(new System.ArgumentException(string.Format("Unable to get an entry for {0} from the resource database",assetName)));
             }
-            IPromise<string> path = resourceInfo.GetResidentPathDeferred().Then(File.ReadAllText);
-            return path;
+            return resourceInfo.GetResidentPathDeferred().Then(File.ReadAllText);
         }
 
         /// <summary>

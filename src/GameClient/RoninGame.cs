@@ -1831,8 +1831,7 @@ namespace GameClient
             string replaceString = @"$1";
 
             Regex regex = new Regex(findString);
-            string result = regex.Replace(input, replaceString);
-            return result;
+            return regex.Replace(input, replaceString);
         }
 
         /// <summary>

@@ -53,8 +53,7 @@ namespace GameClient
 				return inst;
 			}
 
-			GameObject instance = InstantiateItemView(template, parent);
-			return instance;
+			return InstantiateItemView(template, parent);
 		}
 
 		public override bool IsItemMatchForGameObject(object item, GameObject gameObjectInstance)
