@@ -106,26 +106,26 @@ namespace GameClient
 
 		protected void InitializeResearchers(InventoryCache inventoryCache)
 		{
-			ReadOnlyCollection<InventoryItem> items = inventoryCache.GetItems(ReservedDataID.ResearcherBag);
+			ReadOnlyCollection<InventoryItem> researcherItems = inventoryCache.GetItems(ReservedDataID.ResearcherBag);
 			ReadOnlyCollection<InventoryItem> buildingItems = inventoryCache.GetItems(ReservedDataID.BuildingBagFixed);
 			ResearcherModelEntry researcherModelEntry;
-			foreach (InventoryItem current in buildingItems)
+			foreach (InventoryItem buildingItem in buildingItems)
 			{
-				if (current.item_def != ReservedDataID.MaestersTower.ID)
+				if (buildingItem.item_def != ReservedDataID.MaestersTower.ID)
 				{
 					continue;
 				}
 				researcherModelEntry = new ResearcherModelEntry();
-				researcherModelEntry.UpdateFromInventoryItem(current);
+				researcherModelEntry.UpdateFromInventoryItem(buildingItem);
 				// Unhooks the placeholder or old entry before replacing it, so unlock events from
 				// entries no longer in a slot do not recount researchers.
 				SlotToResearcher[0].OnIsUnlockedChanged -= ResearcherModelEntry_IsUnlockedChanged;
 				researcherModelEntry.OnIsUnlockedChanged += ResearcherModelEntry_IsUnlockedChanged;
 				SlotToResearcher[0] = researcherModelEntry;
 				// Add throws if the same item id appears twice.
-				iidToResearcher.Add(current.id, researcherModelEntry);
+				iidToResearcher.Add(buildingItem.id, researcherModelEntry);
 			}
-			foreach (InventoryItem researcherItem in items)
+			foreach (InventoryItem researcherItem in researcherItems)
 			{
 				// A slot that was offered for purchase stops being offered once its researcher has
 				// time left. researcherItem.slot must be 0 to 2 or the indexer throws.
