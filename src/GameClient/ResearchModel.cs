@@ -193,7 +193,7 @@ namespace GameClient
 		/// </summary>
 		private Dictionary<DataID, InventoryItem> CreateItemDictionary(IEnumerable<InventoryItem> items)
 		{
-			Dictionary<DataID, InventoryItem> dictionary = new Dictionary<DataID, InventoryItem>();
+			Dictionary<DataID, InventoryItem> itemsByDataID = new Dictionary<DataID, InventoryItem>();
 			foreach (InventoryItem item in items)
 			{
 				DataID dataIDByID = DataIDService.Current.GetDataIDByID(item.item_def);
@@ -203,10 +203,10 @@ namespace GameClient
 				}
 				else
 				{
-					dictionary[dataIDByID] = item;
+					itemsByDataID[dataIDByID] = item;
 				}
 			}
-			return dictionary;
+			return itemsByDataID;
 		}
 
 		/// <summary>
@@ -216,16 +216,16 @@ namespace GameClient
 		private void InitializeResearch(InventoryCache inventoryCache)
 		{
 			Guard.State.IsTrue(techCategoryToEntries.Count == 0, "InitializeResearch called on already-constructed ResearchModel");
-			Dictionary<DataID, InventoryItem> dictionary = CreateItemDictionary(inventoryCache.GetItems(ReservedDataID.ResearchBag));
+			Dictionary<DataID, InventoryItem> itemsByDataID = CreateItemDictionary(inventoryCache.GetItems(ReservedDataID.ResearchBag));
 			TechCategoryTable techCategoryTable = StaticDataProvider.Get<TechCategoryTable>();
 			ResearchInProgress.Clear();
-			foreach (TechCategory current in techCategoryTable.Values)
+			foreach (TechCategory category in techCategoryTable.Values)
 			{
 				NotifyList<ResearchModelEntry> notifyList = new NotifyList<ResearchModelEntry>();
 				IList<Tech> techs = new List<Tech>();
 				// Categories with no techs in the tech table get no entry in
 				// techCategoryToEntries, so TryGetResearch returns false for them.
-				if (!techTable.TryGetTech(current.DID, out techs))
+				if (!techTable.TryGetTech(category.DID, out techs))
 				{
 					continue;
 				}
@@ -237,7 +237,7 @@ namespace GameClient
 					InventoryItem itemData = new InventoryItem();
 					// TryGetValue sets itemData to null on a miss, so the new InventoryItem above
 					// is never used; a null item resets the entry to level 0.
-					dictionary.TryGetValue(tech.DID, out itemData);
+					itemsByDataID.TryGetValue(tech.DID, out itemData);
 					entry.UpdateFromInventoryItem(itemData);
 					notifyList.Add(entry);
 					techToEntry.Add(tech.DID, entry);
@@ -252,7 +252,7 @@ namespace GameClient
 						AddNewResearchInProgress(entry);
 					}
 				}
-				techCategoryToEntries.Add(current.DID, notifyList);
+				techCategoryToEntries.Add(category.DID, notifyList);
 			}
 			RaisePropertyChanged("FirstResearchInProgress");
 			IsResearching = (ResearchInProgress.Count > 0);
@@ -289,15 +289,15 @@ namespace GameClient
 		/// </summary>
 		private void UpdateResearch(IList<InventoryItem> inventoryItems)
 		{
-			Dictionary<DataID, InventoryItem> dictionary = CreateItemDictionary(inventoryItems);
+			Dictionary<DataID, InventoryItem> itemsByDataID = CreateItemDictionary(inventoryItems);
 			ResearchInProgress.Clear();
-			foreach (NotifyList<ResearchModelEntry> current in techCategoryToEntries.Values)
+			foreach (NotifyList<ResearchModelEntry> entries in techCategoryToEntries.Values)
 			{
-				for (int i = 0; i < current.Count; i++)
+				for (int i = 0; i < entries.Count; i++)
 				{
-					ResearchModelEntry researchModelEntry = current[i];
+					ResearchModelEntry researchModelEntry = entries[i];
 					InventoryItem inventoryItem;
-					if (dictionary.TryGetValue(researchModelEntry.DataID, out inventoryItem))
+					if (itemsByDataID.TryGetValue(researchModelEntry.DataID, out inventoryItem))
 					{
 						researchModelEntry.UpdateFromInventoryItem(inventoryItem);
 						techToEntry[researchModelEntry.DataID] = researchModelEntry;
