@@ -231,13 +231,13 @@ namespace GameClient
 		public bool GotTime(int sec)
 		{
 			RefreshResearchers();
-			foreach (ResearcherModelEntry current in SlotToResearcher)
+			foreach (ResearcherModelEntry researcher in SlotToResearcher)
 			{
-				if (current.DataID == ReservedDataID.MaestersTower && !current.IsResearching)
+				if (researcher.DataID == ReservedDataID.MaestersTower && !researcher.IsResearching)
 				{
 					return true;
 				}
-				if (!current.IsResearching && (double)sec < current.EndTime.Subtract(DateTimeService.Current.UtcNow).TotalSeconds)
+				if (!researcher.IsResearching && (double)sec < researcher.EndTime.Subtract(DateTimeService.Current.UtcNow).TotalSeconds)
 				{
 					return true;
 				}
@@ -249,26 +249,26 @@ namespace GameClient
 		{
 			ResearcherModelEntry researcherModelEntry = null;
 			int researcherCount = 0;
-			foreach (ResearcherModelEntry current in iidToResearcher.Values)
+			foreach (ResearcherModelEntry researcher in iidToResearcher.Values)
 			{
 				// Counts researchers whose time has not yet run out and keeps the one ending
 				// soonest as NextExpiringResearcher.
-				if (current.EndTime > DateTimeService.Current.UtcNow)
+				if (researcher.EndTime > DateTimeService.Current.UtcNow)
 				{
 					researcherCount++;
 					if (researcherModelEntry == null)
 					{
-						researcherModelEntry = current;
+						researcherModelEntry = researcher;
 						continue;
 					}
-					if (current.EndTime < researcherModelEntry.EndTime)
+					if (researcher.EndTime < researcherModelEntry.EndTime)
 					{
-						researcherModelEntry = current;
+						researcherModelEntry = researcher;
 					}
 				}
 				// The tower counts regardless of end time; if its EndTime were also in the future
 				// it would be counted twice.
-				if (current.DataID == ReservedDataID.MaestersTower)
+				if (researcher.DataID == ReservedDataID.MaestersTower)
 				{
 					researcherCount++;
 				}
