@@ -484,13 +484,13 @@ namespace GameClient
 			stringBuilder.AppendLine(string.Format("get_and_use =[{0}]\n", this.get_and_use));
 			// Prints one line for each map entry, for example "cost_items =[k]=>[3]". An empty map
 			// prints nothing. A null cost_items or paid_items throws NullReferenceException here.
-			foreach (KeyValuePair<string, int> current in this.cost_items)
+			foreach (KeyValuePair<string, int> costItem in this.cost_items)
 			{
-				stringBuilder.AppendLine(string.Format("cost_items =[{0}]=>[{1}]\n", current.Key, current.Value));
+				stringBuilder.AppendLine(string.Format("cost_items =[{0}]=>[{1}]\n", costItem.Key, costItem.Value));
 			}
-			foreach (KeyValuePair<string, int> current2 in this.paid_items)
+			foreach (KeyValuePair<string, int> paidItem in this.paid_items)
 			{
-				stringBuilder.AppendLine(string.Format("paid_items =[{0}]=>[{1}]\n", current2.Key, current2.Value));
+				stringBuilder.AppendLine(string.Format("paid_items =[{0}]=>[{1}]\n", paidItem.Key, paidItem.Value));
 			}
 			stringBuilder.AppendLine(string.Format("cost_curr_gold =[{0}]\n", this.cost_curr_gold));
 			stringBuilder.AppendLine(string.Format("paid_curr_gold =[{0}]\n", this.paid_curr_gold));
