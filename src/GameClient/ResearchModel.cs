@@ -196,14 +196,14 @@ namespace GameClient
 			Dictionary<DataID, InventoryItem> itemsByDataID = new Dictionary<DataID, InventoryItem>();
 			foreach (InventoryItem item in items)
 			{
-				DataID dataIDByID = DataIDService.Current.GetDataIDByID(item.item_def);
-				if (dataIDByID == DataID.Invalid)
+				DataID dataID = DataIDService.Current.GetDataIDByID(item.item_def);
+				if (dataID == DataID.Invalid)
 				{
 					Log.Error($"CreateItemDictionary got an invalid DataId when trying to look up {item.item_def}");
 				}
 				else
 				{
-					itemsByDataID[dataIDByID] = item;
+					itemsByDataID[dataID] = item;
 				}
 			}
 			return itemsByDataID;
