@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
-namespace Game.Tests.FirstCommit
+namespace Game.Tests.Turbine.Net
 {
     /// <summary>
     /// An httpbin-style echo service on 127.0.0.1 (a free port), answering the paths the functional

@@ -5,7 +5,7 @@ using Turbine.DependencyInjection;
 using Turbine.Net;
 using Turbine.Net.Android;
 
-namespace Game.Tests.FirstCommit
+namespace Game.Tests.Turbine.Net
 {
     /// <summary>
     /// Runs the first commit's WebRequestFactoryFunctionalTests against the web request factory the game
