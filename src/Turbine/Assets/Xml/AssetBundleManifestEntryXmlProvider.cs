@@ -82,7 +82,7 @@ namespace Turbine.Assets.Xml
             if (resourceDatabaseEntryFilter != null)
             {
                 entries = resourceDatabaseEntryFilter.FilterEntries(
-                    (IServiceProvider)context,
+                    context,
                     entries);
             }
 
