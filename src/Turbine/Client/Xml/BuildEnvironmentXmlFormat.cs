@@ -45,7 +45,7 @@ namespace Turbine.Client.Xml
 			// the shared format, which picks the reader for that element.
 			var deviceMappings = (deviceMappingsElement?.ChildNodes?.OfType<System.Xml.XmlElement>() ?? Enumerable.Empty<System.Xml.XmlElement>())
 				.Where(versionElement => versionElement.LocalName.Equals(DeviceMappingElement))
-				.Select(versionElement => (BuildEnvironmentDeviceMapping)(object)xmlObjectFormat.Read(context, versionElement))
+				.Select(versionElement => (BuildEnvironmentDeviceMapping)xmlObjectFormat.Read(context, versionElement))
 				.ToList()
 			;
 

@@ -45,7 +45,7 @@ namespace Turbine.Client.Xml
 			// through the shared format.
 			instance.Versions = (versionsElement?.ChildNodes?.OfType<System.Xml.XmlElement>() ?? Enumerable.Empty<System.Xml.XmlElement>())
 				.Where(versionElement => versionElement.LocalName.Equals(VersionElement))
-				.Select(versionElement => (BuildMapVersion)(object)xmlObjectFormat.Read(context, versionElement))
+				.Select(versionElement => (BuildMapVersion)xmlObjectFormat.Read(context, versionElement))
 				.ToList()
 			;
 			var environmentsElement = element.ChildNodes.OfType<System.Xml.XmlElement>()
@@ -56,7 +56,7 @@ namespace Turbine.Client.Xml
 			// are skipped.
 			instance.Environments = (environmentsElement?.ChildNodes?.OfType<System.Xml.XmlElement>() ?? Enumerable.Empty<System.Xml.XmlElement>())
 				.Where(environmentElement => environmentElement.LocalName.Equals(EnvironmentElement) || environmentElement.LocalName.Equals(EnvironmentAlternateElement))
-				.Select(environmentElement => (BuildMapEnvironment)(object)xmlObjectFormat.Read(context, environmentElement))
+				.Select(environmentElement => (BuildMapEnvironment)xmlObjectFormat.Read(context, environmentElement))
 				.ToList()
 			;
 			return instance;
