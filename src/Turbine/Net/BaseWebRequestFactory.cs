@@ -53,7 +53,7 @@ namespace Turbine.Net {
                     // Headers are added, not replaced, so a key already present gets an extra
                     // value.
                     if(this.Options.DefaultHeaders != null)
-                        foreach(var key in ((IEnumerable)this.Options.DefaultHeaders.Keys).Cast<string>())
+                        foreach(var key in this.Options.DefaultHeaders.Keys.Cast<string>())
                             webRequest.Headers.Add(key, this.Options.DefaultHeaders[key]);
                 }
             }
