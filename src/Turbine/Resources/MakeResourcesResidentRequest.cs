@@ -50,7 +50,7 @@ namespace Turbine.Resources {
 			// 150 bytes and 1 unsized.
 			var totalResources = resources.Count();
 			// Sizes are widened to long before summing.
-			var totalBytes = resources.OfType<IResourceMetadataWithSize>().Sum(rmd => (long)rmd.Size);
+			var totalBytes = resources.OfType<IResourceMetadataWithSize>().Sum(rmd => rmd.Size);
 			var totalResourcesWithoutSizes = resources.Where(rmd => !(rmd is IResourceMetadataWithSize)).Count();
 			return new MakeResourcesResidentProgress(totalResources, totalBytes, totalResourcesWithoutSizes);
 		}

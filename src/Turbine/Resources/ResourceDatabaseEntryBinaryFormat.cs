@@ -18,7 +18,7 @@ namespace Turbine.Resources
 		protected abstract ResourceDatabaseEntry CreateDatabaseEntry();
 
 		public ResourceDatabaseEntryBinaryFormat()
-			: base((Action<IServiceCollection>)null, Encoding.ASCII)
+			: base(null, Encoding.ASCII)
 		{
 		}
 

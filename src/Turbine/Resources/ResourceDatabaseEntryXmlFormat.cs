@@ -167,7 +167,7 @@ namespace Turbine.Resources
 		{
 			// A null list writes nothing, so reading it back gives null again.
 			if (ids != null)
-				element.SetNonDefaultAttribute(attributeName, String.Join(",", ids.Select(x => x.Value).ToArray()), (string) null);
+				element.SetNonDefaultAttribute(attributeName, String.Join(",", ids.Select(x => x.Value).ToArray()), null);
 		}
 	}
 }

@@ -57,7 +57,7 @@ namespace Turbine.Resources
 		: BinaryObjectFormat<ResourceDatabaseMetadata>
 	{
 		public ResourceDatabaseMetadataBinaryFormat()
-			: base((Action<IServiceCollection>)null, (Encoding)null)
+			: base(null, null)
 		{
 		}
 

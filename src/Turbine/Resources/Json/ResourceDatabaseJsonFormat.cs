@@ -52,7 +52,7 @@ namespace Turbine.Resources.Json
         {
             // The cast picks the constructor overload that takes an ILogManager, since a bare null
             // would be ambiguous between overloads.
-            return new ResourceDatabase((ILogManager)null);
+            return new ResourceDatabase(null);
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Turbine.Resources.Xml
 		/// Initialises a new instance of the <see cref="ResourceDatabaseEntryXmlFormat"/> class.
 		/// </summary>
 		public ResourceDatabaseEntryXmlFormat()
-			: base((Action<IServiceCollection>) null)
+			: base(null)
 		{
 		}
 	}

@@ -60,7 +60,7 @@ namespace Turbine.Resources.Xml
 		/// </summary>
 		protected virtual ResourceDatabase CreateResourceDatabase()
 		{
-			return new ResourceDatabase((ILogManager) null);
+			return new ResourceDatabase(null);
 		}
 
 		/// <summary>
