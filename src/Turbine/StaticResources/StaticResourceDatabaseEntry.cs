@@ -162,7 +162,7 @@ namespace Turbine.StaticResources
         public bool Equals(StaticResourceDatabaseEntry compare)
         {
             return compare != null
-                && base.Equals((ResourceDatabaseEntry)compare)
+                && base.Equals(compare)
                 && object.Equals(SourcePath, compare.SourcePath)
                 && object.Equals(Sha1, compare.Sha1);
         }

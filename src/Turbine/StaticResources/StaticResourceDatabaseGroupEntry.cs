@@ -144,7 +144,7 @@ namespace Turbine.StaticResources
         public bool Equals(StaticResourceDatabaseGroupEntry compare)
         {
             return compare != null
-                && base.Equals((ResourceDatabaseEntry)compare)
+                && base.Equals(compare)
                 && object.Equals(GroupType, compare.GroupType)
                 && object.Equals(Files, compare.Files)
                 && object.Equals(Priority, compare.Priority);
