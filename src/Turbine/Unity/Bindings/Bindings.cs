@@ -85,7 +85,7 @@ namespace Turbine.Unity.Bindings
             // Switching to Inherited resets the context to Undefined so it is taken from the
             // hierarchy; any other source type starts from null until a component or service is
             // chosen.
-            DataContext = newValue == DataContextSourceType.Inherited ? (object)BindingValue.Undefined : null;
+            DataContext = newValue == DataContextSourceType.Inherited ? BindingValue.Undefined : null;
             // Clearing the name also runs ServiceTypeName's setter, which assigns DataContext
             // again: Undefined for an empty name.
             ServiceTypeName = null;

@@ -26,7 +26,7 @@ namespace Turbine.Unity.Bindings
             get
             {
                 // This can incur a performance penalty each call, in which case the call should be cached locally.
-                var logManager = ((IServiceProvider)ServiceProvider.Current)?.GetService<ILogManager>() ?? LogManager.Current ?? LogManager<NullLogger>.Instance;
+                var logManager = ServiceProvider.Current?.GetService<ILogManager>() ?? LogManager.Current ?? LogManager<NullLogger>.Instance;
                 return logManager?.GetLogger<ComponentPropertyBindingTarget>();
             }
         }

@@ -670,7 +670,7 @@ namespace Turbine.Unity.Styling
             // is used directly.
             if (selectors.Count != 1)
             {
-                outerSelector = new SelectorList(((IList<ISelector>)selectors).ToReadOnlyList());
+                outerSelector = new SelectorList(selectors.ToReadOnlyList());
             }
             else
             {

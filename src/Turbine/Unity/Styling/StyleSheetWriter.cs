@@ -93,7 +93,7 @@ namespace Turbine.Unity.Styling
             {
                 StyleRule styleRule = styleSheet.Rules[i];
 
-                Write((IStyleRule)styleRule);
+                Write(styleRule);
 
                 int newLinesToWrite;
 

@@ -31,7 +31,7 @@ namespace Turbine.Unity.UI.Bindings
             new UnityEventProperty<Single>(typeof(Slider), "value", o => ((Slider)o).onValueChanged),
 
             new UnityEventProperty<String>(typeof(InputField), "text", o => ((InputField)o).onValueChanged, value => value ?? String.Empty),
-            new UnityEventProperty<String>(typeof(UnityEngine.UI.Text), "text", null, value => { return value == null || (value is String && ((String)value).Length == 0) ? (object)UnityUIAccessorProvider.SingleSpace : (object)value; }),
+            new UnityEventProperty<String>(typeof(UnityEngine.UI.Text), "text", null, value => { return value == null || (value is String && ((String)value).Length == 0) ? UnityUIAccessorProvider.SingleSpace : value; }),
         };
 
         private struct UnityEventProperty<T> : IUnityPropertyAccessorFactory
