@@ -121,9 +121,7 @@ namespace Turbine.Net
 				SupportedCompression = System.Net.DecompressionMethods.GZip | System.Net.DecompressionMethods.Deflate,
 			};
 
-			var webRequestFactory = new WebRequestFactory(options);
-
-			return webRequestFactory;
+			return new WebRequestFactory(options);
 		}
 
 		/// <summary>
