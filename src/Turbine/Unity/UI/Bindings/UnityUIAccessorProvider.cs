@@ -90,8 +90,7 @@ namespace Turbine.Unity.UI.Bindings
             {
                 if (Owner.EventAccessor != null)
                 {
-                    IChangeToken token = new UnityEventChangeToken<T>(Owner.EventAccessor(source));
-                    return token;
+                    return new UnityEventChangeToken<T>(Owner.EventAccessor(source));
                 }
                 else
                     return ChangeToken.Never;
