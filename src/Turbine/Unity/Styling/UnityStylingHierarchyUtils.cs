@@ -78,11 +78,11 @@ namespace Turbine.Unity.Styling
 
             while (transform != null)
             {
-                var styleSheets1 = lookup.GetComponent<StyleSheets>(transform);
+                var currentStyleSheets = lookup.GetComponent<StyleSheets>(transform);
 
-                if (styleSheets1 != null)
+                if (currentStyleSheets != null)
                 {
-                    totalStyleSheets += styleSheets1.LoadedStyleSheets.Count;
+                    totalStyleSheets += currentStyleSheets.LoadedStyleSheets.Count;
                 }
 
                 transform = transform.parent;
