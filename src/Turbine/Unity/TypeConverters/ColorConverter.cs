@@ -212,9 +212,9 @@ namespace Turbine.Unity.TypeConverters
 					var floatConverter = TypeDescriptor.GetConverter(typeof(float));
 					// Channels are clamped to 0-1 before scaling to a byte, so values out of range
 					// cannot wrap. For example, 1.2 becomes 255.
-					components = new[] { converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.r, 0.0f, 1.0f) * 255.0f)), converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.g, 0.0f, 1.0f) * 255.0f)), converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.b, 0.0f, 1.0f) * 255.0f)), floatConverter.ConvertToString(context, culture, Mathf.Clamp(color.a, 0.0f, 1.0f)) };
+					components = new[] { converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.r, 0.0f, 1.0f) * DenormalizedByteMultiplier)), converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.g, 0.0f, 1.0f) * DenormalizedByteMultiplier)), converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.b, 0.0f, 1.0f) * DenormalizedByteMultiplier)), floatConverter.ConvertToString(context, culture, Mathf.Clamp(color.a, 0.0f, 1.0f)) };
 				} else {
-					components = new[] { converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.r, 0.0f, 1.0f) * 255.0f)), converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.g, 0.0f, 1.0f) * 255.0f)), converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.b, 0.0f, 1.0f) * 255.0f)) };
+					components = new[] { converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.r, 0.0f, 1.0f) * DenormalizedByteMultiplier)), converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.g, 0.0f, 1.0f) * DenormalizedByteMultiplier)), converter.ConvertToString(context, culture, (byte)(Mathf.Clamp(color.b, 0.0f, 1.0f) * DenormalizedByteMultiplier)) };
 				}
 
 				var rgbFormat = (components.Length == 4) ? "rgba" : "rgb";
