@@ -1130,7 +1130,7 @@ namespace Turbine.Client {
 								this.WebRequestFactory,
 								ClientBootstrapperResourcePathFormatter.Default,
 								tempDirectory,
-								262144,
+								Turbine.Resources.ResourceProviders.Web.WebResourceProvider.DefaultDownloadBufferSize,
 								this.LogManager);
 
 							// The static web provider serves only static entries and never
@@ -1147,7 +1147,7 @@ namespace Turbine.Client {
 							this.WebRequestFactory,
 							ClientBootstrapperResourcePathFormatter.Default,
 							tempDirectory,
-							262144,
+							Turbine.Resources.ResourceProviders.Web.WebResourceProvider.DefaultDownloadBufferSize,
 							this.LogManager);
 
 						remoteResourceProviders.Add(remoteResourceProvider);
