@@ -71,10 +71,10 @@ namespace Turbine.Bindings
             var sourceRootBinding = rootBinding as SingleSourceDataBinding;
             if (sourceRootBinding != null)
             {
-                var sourceBindingSource = source as BindingBase;
-                if (sourceBindingSource != null)
+                var sourceBinding = source as BindingBase;
+                if (sourceBinding != null)
                 {
-                    sourceRootBinding.SetBinding(SingleSourceDataBinding.SourceProperty, sourceBindingSource);
+                    sourceRootBinding.SetBinding(SingleSourceDataBinding.SourceProperty, sourceBinding);
                 }
                 else
                 {
