@@ -251,10 +251,10 @@ namespace Turbine.Resources
                 Logger.Trace("[{0,3}] Background request created.", queuedRequest.RequestId);
             }
 
-            var requestRequest = request as MakeResourcesResidentRequest;
-            if (requestRequest != null)
+            var resourcesRequest = request as MakeResourcesResidentRequest;
+            if (resourcesRequest != null)
             {
-                queuedRequest = new ResourcesRequestState(requestRequest, Logger);
+                queuedRequest = new ResourcesRequestState(resourcesRequest, Logger);
                 Logger.Trace("[{0,3}] Request created.", queuedRequest.RequestId);
             }
 
