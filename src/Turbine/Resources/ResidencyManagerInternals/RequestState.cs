@@ -293,10 +293,10 @@ namespace Turbine.Resources.ResidencyManagerInternals
 			// Background requests sort before all others, which puts them at the front of the
 			// queue and serves them last.
 			bool isBackgroundRequestState = x is BackgroundRequestState;
-			bool isRequestStateBackgroundRequestState = y is BackgroundRequestState;
+			bool isOtherBackgroundRequestState = y is BackgroundRequestState;
 
 			int result;
-			result = isRequestStateBackgroundRequestState.CompareTo(isBackgroundRequestState);
+			result = isOtherBackgroundRequestState.CompareTo(isBackgroundRequestState);
 			if (result != 0) return result;
 
 			if (!isBackgroundRequestState)
@@ -304,10 +304,10 @@ namespace Turbine.Resources.ResidencyManagerInternals
 				// Any request that is not a BackgroundRequestState is assumed to be a
 				// ResourcesRequestState. Another subclass would throw InvalidCastException here.
 				var resourcesRequestState = (ResourcesRequestState)x;
-				var requestStateResourcesRequestState = (ResourcesRequestState)y;
+				var otherResourcesRequestState = (ResourcesRequestState)y;
 
 				// Higher priority sorts later, nearer the tail, so it is served first.
-				result = resourcesRequestState.Request.Priority.CompareTo(requestStateResourcesRequestState.Request.Priority);
+				result = resourcesRequestState.Request.Priority.CompareTo(otherResourcesRequestState.Request.Priority);
 				if (result != 0) return result;
 			}
 
