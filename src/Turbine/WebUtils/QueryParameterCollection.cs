@@ -117,7 +117,7 @@ namespace Turbine.WebUtils
 
         #endregion
 
-        #region Stringword Methods
+        #region Add Methods
 
         /// <summary>
         /// Adds a key with no value to the result string.
