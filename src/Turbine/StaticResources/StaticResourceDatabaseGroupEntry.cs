@@ -20,10 +20,7 @@ namespace Turbine.StaticResources
 
         private string[] orderedFiles;
 
-        /// <summary>
-        /// Despite its name, this field holds Priority.
-        /// </summary>
-        private int totalsize;
+        private int priority;
 
         /// <summary>
         /// Gets or sets the type of the group.
@@ -69,11 +66,11 @@ namespace Turbine.StaticResources
         {
             get
             {
-                return totalsize;
+                return priority;
             }
             set
             {
-                totalsize = value;
+                priority = value;
             }
         }
 
