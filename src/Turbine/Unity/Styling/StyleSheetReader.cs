@@ -925,10 +925,10 @@ namespace Turbine.Unity.Styling
 			if (!this.IsNumberStart(next))
 				return false;
 
-			// readSign really means "started with a digit". In that case digits after a '.' are
+			// When the number started with a digit, digits after a '.' are
 			// optional, so "5" and "5." both succeed. When the number starts with a sign or '.',
 			// at least one digit is required.
-			bool readSign = char.IsDigit(next);
+			bool startedWithDigit = char.IsDigit(next);
 			bool readFraction = next == '.';
 
 			int c = this.PeekChar();
@@ -938,7 +938,7 @@ namespace Turbine.Unity.Styling
 				readFraction = true;
 			}
 
-			if (!this.ReadDigits(!readSign))
+			if (!this.ReadDigits(!startedWithDigit))
 				return false;
 
 			c = this.PeekChar();
