@@ -115,9 +115,9 @@ public class LiegeHierarchyList : NotificationMonoBehaviour
     /// </summary>
     public void SetParent(LiegeHierarchyList.AllegianceHierarchyNode parentNode)
     {
-      this.Parent = (AbstractHierarchyNode) parentNode;
+      this.Parent = parentNode;
       this.HasParent = true;
-      parentNode.Children.Add((AbstractHierarchyNode) this);
+      parentNode.Children.Add(this);
       parentNode.HasParent = false;
     }
 
@@ -182,11 +182,11 @@ public class LiegeHierarchyList : NotificationMonoBehaviour
     List<LiegeHierarchyList.AllegianceHierarchyNode> nodeList = new List<LiegeHierarchyList.AllegianceHierarchyNode>();
     // The list is published only from the callback, after the whole chain has been walked, so
     // bindings never see a half-built chain.
-    this.GenerateListOfElements(this.CurrentAllegiance, nodeList, (Action) (() =>
+    this.GenerateListOfElements(this.CurrentAllegiance, nodeList, () =>
     {
       this.ElementCount = nodeList.Count;
-      this.RootElements = new NotifyList<LiegeHierarchyList.AllegianceHierarchyNode>((IList<LiegeHierarchyList.AllegianceHierarchyNode>) nodeList);
-    }));
+      this.RootElements = new NotifyList<LiegeHierarchyList.AllegianceHierarchyNode>(nodeList);
+    });
   }
 
   /// <summary>
@@ -197,13 +197,13 @@ public class LiegeHierarchyList : NotificationMonoBehaviour
   private void GenerateListOfElements(AllegiancePlayer liege, List<LiegeHierarchyList.AllegianceHierarchyNode> nodeList, Action callback)
   {
     // Every exit path must call callback, because the caller publishes results only from it.
-    Turbine.Guard.State.IsNotNull((object) callback, "GenerateListOfElements Requires a Callback parameter");
+    Turbine.Guard.State.IsNotNull(callback, "GenerateListOfElements Requires a Callback parameter");
     if (liege == null)
     {
       callback();
       return;
     }
-    LiegeHierarchyList.AllegianceHierarchyNode hierarchyNode1 = new LiegeHierarchyList.AllegianceHierarchyNode(liege, (LiegeHierarchyList.AllegianceHierarchyNode) null);
+    LiegeHierarchyList.AllegianceHierarchyNode hierarchyNode1 = new LiegeHierarchyList.AllegianceHierarchyNode(liege, null);
     if (nodeList.Count > 0)
     {
       LiegeHierarchyList.AllegianceHierarchyNode hierarchyNode2 = nodeList[0];
@@ -215,12 +215,12 @@ public class LiegeHierarchyList : NotificationMonoBehaviour
     if (liege.LiegeID.Equals(Guid.Empty))
       callback();
     else
-      liege.GetBannermenDeferred().Then((Action<AllegiancePlayerBannermen>) (bannermen =>
+      liege.GetBannermenDeferred().Then(bannermen =>
       {
         if (bannermen.Liege != null)
           this.GenerateListOfElements(bannermen.Liege, nodeList, callback);
         else
           callback();
-      }));
+      });
   }
 }
