@@ -187,7 +187,7 @@ public class BaseAccelerationModel : NotificationObject, IInitializable
     protected void AddAccelerationEntry (Item item, List<AccelerationEntry> list)
     {
         AccelerationEntry accEntry = new AccelerationEntry ();
-        accEntry.ItemEntry = ServiceProvider.Current.GetRequiredService<ItemModel>().GetOrCreateItemEntry (((StaticDataObject)item).DID, 0, 0);
+        accEntry.ItemEntry = ServiceProvider.Current.GetRequiredService<ItemModel>().GetOrCreateItemEntry (item.DID, 0, 0);
         accEntry.AccelerationModel = this;
 
         // Items the player does not own are never added.

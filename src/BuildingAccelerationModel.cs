@@ -113,7 +113,7 @@ public class BuildingAccelerationModel : BaseAccelerationModel
         for (int i = 0; i < items.Count; i++)
         {
             if (items[i].ItemStaticData.SpeedupType.Equals(ReservedDataID.SpeedupType_Building))
-                this.AddAccelerationEntry(items[i].ItemStaticData, this.Accelerators as List<AccelerationEntry>);
+                this.AddAccelerationEntry(items[i].ItemStaticData, this.Accelerators);
         }
 
         // Sorted ascending by speed-up amount, so the smallest item is listed first.

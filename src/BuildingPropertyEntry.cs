@@ -146,7 +146,7 @@ using GameClient.UI;
             LocalizationService loc = LocalizationService.Current;
             ProgressionTable prT = StaticDataProvider.Get<ProgressionTable>();
             IProgression<string> bldgModestr = prT.Get<string>(unlockStringProgression);
-            string stringDid = ((IProgression)bldgModestr).Get(Level - 1).ToString();
+            string stringDid = bldgModestr.Get(Level - 1).ToString();
             Properties.Add(loc.Get(stringDid, true));
         }
 

@@ -98,8 +98,8 @@ public class CameraFollowMapObject : NotificationMonoBehaviour, IPointerClickHan
 			
 			// Map y is placed on world z, and the camera's own y is kept because the coordinate's
 			// y stays 0.
-			coordPosition.x = (float)CurrentCoord.Value.x;
-			coordPosition.z = (float)CurrentCoord.Value.y;
+			coordPosition.x = CurrentCoord.Value.x;
+			coordPosition.z = CurrentCoord.Value.y;
 
 			// The lerp starts from last frame's result, so the approach eases in; at 60 fps the
 			// first frame covers about 1.7% of the distance.

@@ -216,7 +216,7 @@ public class CityDefensePanelView : PanelView
 	
 	public CityDefenseState DefenseState
 	{
-		get { return (CityDefenseState)defenseState; }
+		get { return defenseState; }
 		set
 		{
 			// Description, colour and status text depend on the state, so they are raised with it,
@@ -244,43 +244,43 @@ public class CityDefensePanelView : PanelView
 	
 	public bool IsDamaged
 	{
-		get { return (bool)isDamaged; }
+		get { return isDamaged; }
 		set { this.SetProperty(ref isDamaged, value, "IsDamaged"); }
 	}
 	
 	public bool IsRepairing
 	{
-		get { return (bool)isRepairing; }
+		get { return isRepairing; }
 		set { this.SetProperty(ref isRepairing, value, "IsRepairing"); }
 	}
 	
 	public int ExtinguishCost
 	{
-		get { return (int)extinguishCost; }
+		get { return extinguishCost; }
 		set { this.SetProperty(ref extinguishCost, value, "ExtinguishCost"); }
 	}	
 	
 	public int RepairAmount
 	{
-		get { return (int)repairAmount; }
+		get { return repairAmount; }
 		set { this.SetProperty(ref repairAmount, value, "RepairAmount"); }
 	}
 	
 	public float BurnDamage
 	{
-		get { return (float)burnDamage; }
+		get { return burnDamage; }
 		set { this.SetProperty(ref burnDamage, value, "BurnDamage"); }
 	}
 
 	public int BurnTime
 	{
-		get { return (int)burnTime; }
+		get { return burnTime; }
 		set { this.SetProperty(ref burnTime, value, "BurnTime"); }
 	}
 
 	public int RepairCooldown
     {
-		get { return (int)repairCooldown; }
+		get { return repairCooldown; }
 		set { this.SetProperty(ref repairCooldown, value, "RepairCooldown"); }
 	}
 

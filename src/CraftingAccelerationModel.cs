@@ -65,7 +65,7 @@ public class CraftingAccelerationModel : BaseAccelerationModel
         for (int i = 0; i < items.Count; i++)
         {
             if (items[i].ItemStaticData.SpeedupType.Equals(ReservedDataID.SpeedupType_Crafting))
-                this.AddAccelerationEntry(items[i].ItemStaticData, this.Accelerators as List<AccelerationEntry>);
+                this.AddAccelerationEntry(items[i].ItemStaticData, this.Accelerators);
         }
 
         this.Accelerators.Sort((x, y) => x.ItemEntry.ItemStaticData.SpeedupAmount.CompareTo(y.ItemEntry.ItemStaticData.SpeedupAmount));

@@ -181,7 +181,7 @@ public abstract class HUDTimerEntry : Turbine.Unity.NotificationMonoBehaviour
         // Runs every frame. Example: with a start 30 s ago and a 120 s span, the fill is 0.25. The
         // value goes past 1 after the finish, and when start equals finish it divides by zero and
         // gives NaN or infinity.
-        FillPercentage = (float)(((((TimeSpan)(DateTimeService.Current.UtcNow - StartTimeUtc)).TotalSeconds) / (FinishTimeUtc - StartTimeUtc).TotalSeconds));
+        FillPercentage = (float)((((DateTimeService.Current.UtcNow - StartTimeUtc).TotalSeconds) / (FinishTimeUtc - StartTimeUtc).TotalSeconds));
 
         // Throttles RefreshTimers to at most once per second of game time.
         if (timeOfNextUpdate >= Time.time)

@@ -128,7 +128,7 @@ public class HUDTimerEntry_Builder : HUDTimerEntry
             case BuilderState.TemporaryIdle:
                 // Truncated to whole seconds; once this reaches zero or below, the setter marks
                 // the builder unowned.
-                TemporaryTimeRemaining = (int)((TimeSpan)(BuilderEntry.TempBuilderEndTime - DateTimeService.Current.UtcNow)).TotalSeconds;
+                TemporaryTimeRemaining = (int)(BuilderEntry.TempBuilderEndTime - DateTimeService.Current.UtcNow).TotalSeconds;
                 break;
             case BuilderState.Active:
                 this.SecondsRemaining = this.BuilderEntry.SecondsRemaining;

@@ -63,7 +63,7 @@ public class HealingAccelerationModel : BaseAccelerationModel
         for (int i = 0; i < items.Count; i++)
         {
             if (items[i].ItemStaticData.SpeedupType.Equals(ReservedDataID.SpeedupType_Healing))
-                this.AddAccelerationEntry(items[i].ItemStaticData, this.Accelerators as List<AccelerationEntry>);
+                this.AddAccelerationEntry(items[i].ItemStaticData, this.Accelerators);
         }
 
 

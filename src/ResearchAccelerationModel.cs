@@ -80,7 +80,7 @@ public class ResearchAccelerationModel : BaseAccelerationModel
         for (int i = 0; i < items.Count; i++)
         {
             if (items[i].ItemStaticData.SpeedupType.Equals(ReservedDataID.SpeedupType_Research))
-                this.AddAccelerationEntry(items[i].ItemStaticData, this.Accelerators as List<AccelerationEntry>);
+                this.AddAccelerationEntry(items[i].ItemStaticData, this.Accelerators);
         }
 
         this.Accelerators.Sort((x, y) => x.ItemEntry.ItemStaticData.SpeedupAmount.CompareTo(y.ItemEntry.ItemStaticData.SpeedupAmount));

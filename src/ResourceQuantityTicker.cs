@@ -173,7 +173,7 @@ public class ResourceQuantityTicker : NotificationMonoBehaviour
 		SeatOfPowerNode seatNode;
 		// The cast assumes the quantified node is also an IMapNode. It runs before the null check
 		// below.
-		if (searchCache.TryGetSeatOfPower(((IMapNode)currentNode).InstanceID, out seatNode))
+		if (searchCache.TryGetSeatOfPower(currentNode.InstanceID, out seatNode))
 		{
 			sopEntry = SeatsOfPowerModel.Current.GetOrCreateEntry(seatNode.TypeID);
 			sopEntry.OnUpdated += SeatsOfPowerModelEntry_OnUpdated;

@@ -92,7 +92,7 @@ public partial class SeatOfPowerEntryManager : NotificationObject, IComparable<S
     private void GoToLocation()
     {
         GameShared.Map.MapRect seatRect;
-        if (!StaticDataProvider.Get<SeatOfPowerTranslatedDataTable>().TryGetRect((long)this.SoPData.DID.ID, out seatRect))
+        if (!StaticDataProvider.Get<SeatOfPowerTranslatedDataTable>().TryGetRect(this.SoPData.DID.ID, out seatRect))
         {
             return;
         }

@@ -316,7 +316,7 @@ public partial class SeatsOfPowerKingdomMapManager : PanelView
     private void AddSeat(SeatOfPowerMetadata seat)
     {
         MapRect seatRect;
-        if (!StaticDataProvider.Get<SeatOfPowerTranslatedDataTable>().TryGetRect((long)seat.DID.ID, out seatRect))
+        if (!StaticDataProvider.Get<SeatOfPowerTranslatedDataTable>().TryGetRect(seat.DID.ID, out seatRect))
         {
             return;
         }
