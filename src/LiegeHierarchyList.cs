@@ -203,14 +203,14 @@ public class LiegeHierarchyList : NotificationMonoBehaviour
       callback();
       return;
     }
-    LiegeHierarchyList.AllegianceHierarchyNode hierarchyNode1 = new LiegeHierarchyList.AllegianceHierarchyNode(liege, null);
+    LiegeHierarchyList.AllegianceHierarchyNode liegeNode = new LiegeHierarchyList.AllegianceHierarchyNode(liege, null);
     if (nodeList.Count > 0)
     {
-      LiegeHierarchyList.AllegianceHierarchyNode hierarchyNode2 = nodeList[0];
-      hierarchyNode2.SetParent(hierarchyNode1);
-      nodeList.Remove(hierarchyNode2);
+      LiegeHierarchyList.AllegianceHierarchyNode previousRoot = nodeList[0];
+      previousRoot.SetParent(liegeNode);
+      nodeList.Remove(previousRoot);
     }
-    nodeList.Add(hierarchyNode1);
+    nodeList.Add(liegeNode);
     // An empty LiegeID marks the top of the chain, so no more bannermen are fetched.
     if (liege.LiegeID.Equals(Guid.Empty))
       callback();
