@@ -440,12 +440,12 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 			ItemReqList.Clear();
 			// Cost tables are keyed differently for a new building. In the build panel Level 1
 			// reads the costs stored under 0, while an upgrade to 4 reads those under 4.
-			int num = this.Level;
+			int costLevel = this.Level;
 			if (panelType == PanelType.BuildingBuild)
 			{
-				num--;
+				costLevel--;
 			}
-			items = CurrentSelection.BuildingStaticData.GetUpgradeCostsForLevel(num);
+			items = CurrentSelection.BuildingStaticData.GetUpgradeCostsForLevel(costLevel);
 			for (int j = 0; j < items.Count; j++)
 			{
 				if (ItemReqList.Count <= j)
@@ -471,20 +471,20 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 		{
 			ItemProgression currencyProductionByLevel = CurrentSelection.BuildingStaticData.CurrencyProductionByLevel;
 			RaisePropertyChanged("DisplayCapacity");
-			ProgressionTable requiredService = StaticDataProvider.Get<ProgressionTable>();
+			ProgressionTable progressionTable = StaticDataProvider.Get<ProgressionTable>();
 			if (currencyProductionByLevel != null && currencyProductionByLevel.Progression != GameShared.DataID.Invalid)
 			{
-				int num = (int)StaticDataProvider.Get<GameConstantTable>().Get((long)ReservedDataID.GameConstantHarvestCapacityHours).Value;
-				GameShared.IProgression<long> progression = requiredService.Get<long>(currencyProductionByLevel.Progression);
+				int harvestCapacityHours = (int)StaticDataProvider.Get<GameConstantTable>().Get((long)ReservedDataID.GameConstantHarvestCapacityHours).Value;
+				GameShared.IProgression<long> progression = progressionTable.Get<long>(currencyProductionByLevel.Progression);
 				// Progressions are indexed from zero, hence level - 1. Capacity is the per-level
 				// production times the harvest-hours constant; with 50 per level and 8 hours this
 				// gives 400.
-				Capacity = (int)progression.GetValue(currentLevel - 1) * num;
-				NextCapacity = (int)progression.GetValue(nextLevel - 1) * num;
+				Capacity = (int)progression.GetValue(currentLevel - 1) * harvestCapacityHours;
+				NextCapacity = (int)progression.GetValue(nextLevel - 1) * harvestCapacityHours;
 			}
-			GameShared.IProgression<long> progression2 = requiredService.Get<long>(CurrentSelection.BuildingStaticData.Power);
-			Power = (int)progression2.GetValue(currentLevel - 1);
-			NextPower = (int)progression2.GetValue(nextLevel - 1);
+			GameShared.IProgression<long> powerProgression = progressionTable.Get<long>(CurrentSelection.BuildingStaticData.Power);
+			Power = (int)powerProgression.GetValue(currentLevel - 1);
+			NextPower = (int)powerProgression.GetValue(nextLevel - 1);
 		}
 		catch (Exception e)
 		{
@@ -497,11 +497,11 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 		try
 		{
 			Properties.Clear();
-			PropertyModderTable requiredService = StaticDataProvider.Get<PropertyModderTable>();
-			PropertyModder propertyModder = requiredService.Get(CurrentSelection.BuildingDID);
+			PropertyModderTable propertyModderTable = StaticDataProvider.Get<PropertyModderTable>();
+			PropertyModder propertyModder = propertyModderTable.Get(CurrentSelection.BuildingDID);
 			if (propertyModder != null)
 			{
-				List<PropertyModderEntry> propMods = requiredService.Get(CurrentSelection.BuildingDID).PropMods;
+				List<PropertyModderEntry> propMods = propertyModderTable.Get(CurrentSelection.BuildingDID).PropMods;
 				for (int i = 0; i < propMods.Count; i++)
 				{
 					PropertyBuildingNextDifferential propertyBuildingNextDifferential = new PropertyBuildingNextDifferential();
@@ -509,8 +509,8 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 					propertyBuildingNextDifferential.SetToLevelAmount(propMods[i], currentLevel - 1);
 					// When the capacity row is shown it takes the first stripe, so the property
 					// rows start on the other parity.
-					int num = DisplayCapacity ? 0 : 1;
-					propertyBuildingNextDifferential.HighlightRow = (i % 2 == num);
+					int highlightParity = DisplayCapacity ? 0 : 1;
+					propertyBuildingNextDifferential.HighlightRow = (i % 2 == highlightParity);
 					Properties.Add(propertyBuildingNextDifferential);
 				}
 			}
@@ -1009,7 +1009,7 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 			BuilderModelEntry builderClosestToFinishTime = BuilderModel.Current.GetBuilderClosestToFinishTime();
 			// These are builders owned but not in progress; a positive count means one can be
 			// renewed rather than bought.
-			int num = BuilderModel.Current.NumBuildersOwned - BuilderModel.Current.BuildersInProgress.Count;
+			int idleBuilders = BuilderModel.Current.NumBuildersOwned - BuilderModel.Current.BuildersInProgress.Count;
 			// Order of offers: free finish on the builder closest to done, then renewing an owned
 			// but idle builder, then buying one, then the speed-up timer.
 			if (builderClosestToFinishTime != null && builderClosestToFinishTime.InstantFinish)
@@ -1032,7 +1032,7 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 					Log.Warn("Exception with free finish dialog in buildingUpgradeManager\n{0}", ex);
 				});
 			}
-			else if (num > 0)
+			else if (idleBuilders > 0)
 			{
 				BuilderModel.Current.RenewBuilderTimeDialogDeferred().Then(delegate(bool confirmed)
 				{
@@ -1222,28 +1222,28 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 		BuildingService requiredService = ServiceProviderExtensions.GetRequiredService<BuildingService>(ServiceProvider.Current);
 		return requiredService.CreateDeferred(buildingType, slot, false).Then(TaskScheduler, delegate(InventoryResponse inventoryResponse)
 		{
-			InventoryCache requiredService2 = ServiceProviderExtensions.GetRequiredService<InventoryCache>(ServiceProvider.Current);
-			requiredService2.UpdateInventory(inventoryResponse);
+			InventoryCache inventoryCache = ServiceProviderExtensions.GetRequiredService<InventoryCache>(ServiceProvider.Current);
+			inventoryCache.UpdateInventory(inventoryResponse);
 			if (NotificationService.Current.IsSupported)
 			{
-				GameClient.BuildingModelEntry orCreateBuildingEntryFromSlot = BuildingModel.Current.GetOrCreateBuildingEntryFromSlot(slot);
+				GameClient.BuildingModelEntry buildingEntry = BuildingModel.Current.GetOrCreateBuildingEntryFromSlot(slot);
 				// A freshly created entry may not be filled yet. It is filled from the first item
 				// in the response bag named after the platform type, so the notification gets the
 				// new IID.
-				if (orCreateBuildingEntryFromSlot.ProductionModel == null)
+				if (buildingEntry.ProductionModel == null)
 				{
-					PlayerModel requiredService3 = ServiceProviderExtensions.GetRequiredService<PlayerModel>(ServiceProvider.Current);
-					Guid playerId = requiredService3.MyPlayer.PlayerId;
-					List<InventoryItem> bag2 = inventoryResponse.GetBag(playerId, bag.Name);
-					InventoryItem inventoryItem = (bag2 == null || bag2.Count <= 0) ? null : bag2[0];
+					PlayerModel playerModel = ServiceProviderExtensions.GetRequiredService<PlayerModel>(ServiceProvider.Current);
+					Guid playerId = playerModel.MyPlayer.PlayerId;
+					List<InventoryItem> responseBag = inventoryResponse.GetBag(playerId, bag.Name);
+					InventoryItem inventoryItem = (responseBag == null || responseBag.Count <= 0) ? null : responseBag[0];
 					if (inventoryItem != null)
 					{
-						orCreateBuildingEntryFromSlot.InitializeFromInventoryItem(inventoryItem);
+						buildingEntry.InitializeFromInventoryItem(inventoryItem);
 					}
 				}
 				try
 				{
-					NotificationService.Current.LocalCoordinator.Schedule(new BuildingCompletePushNotification(orCreateBuildingEntryFromSlot.IID));
+					NotificationService.Current.LocalCoordinator.Schedule(new BuildingCompletePushNotification(buildingEntry.IID));
 				}
 				catch (Exception ex)
 				{
@@ -1297,8 +1297,8 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 		BuildingService requiredService = ServiceProviderExtensions.GetRequiredService<BuildingService>(ServiceProvider.Current);
 		return requiredService.CreateInstantDeferred(buildingType, slot, true).Then(TaskScheduler, delegate(InventoryResponse inventoryResponse)
 		{
-			InventoryCache requiredService2 = ServiceProviderExtensions.GetRequiredService<InventoryCache>(ServiceProvider.Current);
-			requiredService2.UpdateInventory(inventoryResponse);
+			InventoryCache inventoryCache = ServiceProviderExtensions.GetRequiredService<InventoryCache>(ServiceProvider.Current);
+			inventoryCache.UpdateInventory(inventoryResponse);
 			AnalyticEventUtils.BuildingConstructionCreate(bag, Mathf.Max(0, slot), InstantCost, Level, inventoryResponse);
 			shouldNullPrefab = false;
 		}).Catch(delegate(Exception ex)
