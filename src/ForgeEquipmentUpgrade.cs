@@ -271,14 +271,14 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 	private void UpdateIngredients()
 	{
 		this.Ingredients.Clear();
-		EquipmentModel requiredService = ServiceProvider.Current.GetRequiredService<EquipmentModel>();
-		requiredService.RefreshEquipment();
+		EquipmentModel equipmentModel = ServiceProvider.Current.GetRequiredService<EquipmentModel>();
+		equipmentModel.RefreshEquipment();
 		// Candidates come only from equipment at the same castle level as the target; a missing
 		// required level falls back to 0.
-		List<EquipmentModelEntry> entriesForLevel = requiredService.GetEntriesForLevel(this.TargetEquipment.EquipmentStaticData.RequiredCastleLevel.GetValueOrDefault());
+		List<EquipmentModelEntry> entriesForLevel = equipmentModel.GetEntriesForLevel(this.TargetEquipment.EquipmentStaticData.RequiredCastleLevel.GetValueOrDefault());
 		for (int i = 0; i < entriesForLevel.Count; i++)
 		{
-			int num = 0;
+			int countAdjustment = 0;
 			// Equipped pieces and pieces of any other level are never offered.
 			if (!entriesForLevel[i].Equipped)
 			{
@@ -292,10 +292,10 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 						{
 							continue;
 						}
-						num = -1;
+						countAdjustment = -1;
 					}
 					ForgeEquipmentUpgradeIngredientEntry forgeEquipmentUpgradeIngredientEntry = new ForgeEquipmentUpgradeIngredientEntry(entriesForLevel[i], this);
-					forgeEquipmentUpgradeIngredientEntry.Count += num;
+					forgeEquipmentUpgradeIngredientEntry.Count += countAdjustment;
 					this.Ingredients.Add(forgeEquipmentUpgradeIngredientEntry);
 				}
 			}
@@ -376,8 +376,8 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 	// Token: 0x0600129E RID: 4766 RVA: 0x0006C9A4 File Offset: 0x0006ABA4
 	private IPromise UpgradeEquipment()
 	{
-		CraftingService requiredService = ServiceProvider.Current.GetRequiredService<CraftingService>();
-		IUnityTaskScheduler requiredService2 = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
+		CraftingService craftingService = ServiceProvider.Current.GetRequiredService<CraftingService>();
+		IUnityTaskScheduler unityTaskScheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
 		LocalizationService current = LocalizationService.Current;
 		// The message is built before the request, from the level the piece has before the
 		// upgrade.
@@ -394,13 +394,13 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 			// command is enabled.
 			this.slottedDIDs.Add(this.SlottedEquipmentEntries[i].Equipment.Equipment.EquipmentDID);
 		}
-		return requiredService.SynthesizeEquipmentDeferred(this.TargetEquipment.EquipmentDID, this.slottedDIDs, this.TargetQuality).Then(requiredService2, delegate(InventoryResponse inventoryResponse)
+		return craftingService.SynthesizeEquipmentDeferred(this.TargetEquipment.EquipmentDID, this.slottedDIDs, this.TargetQuality).Then(unityTaskScheduler, delegate(InventoryResponse inventoryResponse)
 		{
 			DialogUtils.CreateCookie(LocalizationService.Current.Get("EQUIPMENT_FORGE_UPGRADENOTIFICATION_TITLE", true), successMsg, DialogUtils.CookieType.MED, string.Empty);
-			InventoryCache requiredService3 = ServiceProvider.Current.GetRequiredService<InventoryCache>();
+			InventoryCache inventoryCache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
 			// The server response replaces the inventory with absolute values instead of applying
 			// deltas.
-			requiredService3.UpdateInventory(inventoryResponse, InventoryUpdateType.Absolute);
+			inventoryCache.UpdateInventory(inventoryResponse, InventoryUpdateType.Absolute);
 		}).Catch(delegate(Exception exc)
 		{
 			Debug.LogError(string.Format("Failed to upgrade equipment [{0}] to [{1}]! Error: [{2}]", this.TargetEquipment.LocalizedName, this.TargetQuality, exc));
