@@ -171,33 +171,33 @@ public abstract class NamedFeedSubscriber : IMultiNamedFeedSubscriber, INamedFee
 	/// </summary>
 	private void UpdateCachedEvents(FeedEventData eventData)
 	{
-		bool flag = false;
+		bool stored = false;
 		int i = 0;
 		while (i < this.previousEvents.Count)
 		{
 			if (eventData.Id == this.previousEvents[i].Id)
 			{
-				flag = true;
+				stored = true;
 				break;
 			}
 			else
 			{
 				if (this.previousEvents.Count >= this.CachedEventCount)
 				{
-					int num = this.previousEvents.Count - this.CachedEventCount;
-					num++;
-					this.previousEvents.RemoveRange(this.CachedEventCount - 1, num);
+					int excess = this.previousEvents.Count - this.CachedEventCount;
+					excess++;
+					this.previousEvents.RemoveRange(this.CachedEventCount - 1, excess);
 				}
 				if (eventData.Id > this.previousEvents[i].Id)
 				{
 					this.previousEvents.Insert(i, eventData);
-					flag = true;
+					stored = true;
 					break;
 				}
 				i++;
 			}
 		}
-		if (!flag)
+		if (!stored)
 		{
 			this.previousEvents.Add(eventData);
 		}
