@@ -1001,8 +1001,7 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 	{
 		try
 		{
-			bool flag = BuilderModel.Current.CheckBuildersForAvailableTime(BuildTime);
-			if (flag)
+			if (BuilderModel.Current.CheckBuildersForAvailableTime(BuildTime))
 			{
 				return false;
 			}
