@@ -204,7 +204,7 @@ public class ExperienceModel : NotificationObject, IDisposable
 			ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update -= this.UnityTaskScheduler_UpdateExperience;
 
 			// Restarts the countdown before the one-shot server re-check.
-			this.resyncTimer = 8f;
+			this.resyncTimer = resyncDuration;
 			ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update += this.UnityTaskScheduler_UpdateResyncExperience;
 			return;
         }
@@ -246,7 +246,7 @@ public class ExperienceModel : NotificationObject, IDisposable
 		this.resyncTimer -= Time.deltaTime;
 		if (this.resyncTimer <= 0f) 
 		{
-			this.resyncTimer = 8f;
+			this.resyncTimer = resyncDuration;
 			this.GetXPValuesDeferred();
 			ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>().Update -= this.UnityTaskScheduler_UpdateResyncExperience;
 		}

@@ -151,13 +151,13 @@ public class PowerModel : NotificationObject, IInitializeService, IDisposable
         {
             // Spreads modifyAmount over about one second: 600 at 60 fps gives 10 per frame, at
             // least 1 and never more than what remains.
-            modifyThisFrame = (int)Mathf.Clamp((int)(modifyAmount / (1.0f / Time.deltaTime)), 1, amountRemaining);
+            modifyThisFrame = (int)Mathf.Clamp((int)(modifyAmount / (modifyTime / Time.deltaTime)), 1, amountRemaining);
         }
         else
         {
             // Mirror of the positive case: at least -1 each frame, never past the remaining
             // negative amount.
-            modifyThisFrame = (int)Mathf.Clamp((int)(modifyAmount / (1.0f / Time.deltaTime)), amountRemaining, -1.0f);
+            modifyThisFrame = (int)Mathf.Clamp((int)(modifyAmount / (modifyTime / Time.deltaTime)), amountRemaining, -1.0f);
         }
         amountRemaining -= modifyThisFrame;
         DisplayedPower += modifyThisFrame;
