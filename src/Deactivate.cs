@@ -25,7 +25,7 @@ public class Deactivate : MonoBehaviour {
 		set {
 			// Setting active state during teardown or quit is skipped, as the object may already
 			// be gone.
-			if (destroying || quitting || (UnityEngine.Object)gameObject == (UnityEngine.Object)null) { return; }
+			if (destroying || quitting || gameObject == null) { return; }
 			if (UnityEngine.Application.isPlaying)
 			{
 				// With reverse logic a true binding hides the object instead of showing it.
