@@ -168,9 +168,9 @@ using GameClient.UI;
         public void AddProgression(DataID capacityProgression, int multiplier=1)
         {
             ProgressionTable prT = StaticDataProvider.Get<ProgressionTable>();
-            IProgression<long> bldgModestr = prT.Get<long>(capacityProgression);
+            IProgression<long> progression = prT.Get<long>(capacityProgression);
             // For example, a progression value of 50 with a multiplier of 24 shows "1200".
-            long stringDid = bldgModestr.GetValue(Level - 1) * multiplier;
-            Properties.Add(stringDid.ToString());
+            long capacity = progression.GetValue(Level - 1) * multiplier;
+            Properties.Add(capacity.ToString());
         }
 }
