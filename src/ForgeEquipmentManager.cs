@@ -11,12 +11,8 @@ using Turbine.Unity;
 using Turbine.Unity.Bindings;
 using UnityEngine;
 
-// Token: 0x020001F5 RID: 501
 public class ForgeEquipmentManager : NotificationMonoBehaviour
 {
-	// Token: 0x1700033C RID: 828
-	// (get) Token: 0x06001260 RID: 4704 RVA: 0x0006BE36 File Offset: 0x0006A036
-	// (set) Token: 0x06001261 RID: 4705 RVA: 0x0006BE3E File Offset: 0x0006A03E
 	public NotifyList<ForgeEquipmentEntry> EquipmentSlotList
 	{
 		get
@@ -29,7 +25,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x06001262 RID: 4706 RVA: 0x0006BE54 File Offset: 0x0006A054
 	private void Awake()
 	{
 		// The offset lets recipes up to this many levels above the player's level show in the
@@ -62,9 +57,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		requiredService.InventoryUpdated -= new EventHandler<InventoryUpdatedEventArgs>(this.HandleInventoryUpdate);
 	}
 
-	// Token: 0x1700033D RID: 829
-	// (get) Token: 0x06001263 RID: 4707 RVA: 0x0006BF3C File Offset: 0x0006A13C
-	// (set) Token: 0x06001264 RID: 4708 RVA: 0x0006BF44 File Offset: 0x0006A144
 	public EquipmentSlot FocusEquipmentSlot
 	{
 		get
@@ -84,9 +76,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x1700033E RID: 830
-	// (get) Token: 0x06001265 RID: 4709 RVA: 0x0006BFB4 File Offset: 0x0006A1B4
-	// (set) Token: 0x06001266 RID: 4710 RVA: 0x0006BFBC File Offset: 0x0006A1BC
 	public NotifyList<ForgeRecipeEntry> RecipeList
 	{
 		get
@@ -99,7 +88,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x06001267 RID: 4711 RVA: 0x0006BFD4 File Offset: 0x0006A1D4
 	private void OnEnable()
 	{
 		Bindings component = base.GetComponent<Bindings>();
@@ -124,7 +112,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		this.HandleInventoryUpdate(this, null);
 	}
 
-	// Token: 0x06001268 RID: 4712 RVA: 0x0006C04E File Offset: 0x0006A24E
 	private void Update()
 	{
 		// The countdown stops updating once the craft can be collected, so SecondsRemaining keeps
@@ -135,7 +122,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x06001269 RID: 4713 RVA: 0x0006C078 File Offset: 0x0006A278
 	private void UpdateRecipeList()
 	{
 		this.RecipeList.Clear();
@@ -168,9 +154,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		base.RaisePropertyChanged("RecipeList");
 	}
 
-	// Token: 0x1700033F RID: 831
-	// (get) Token: 0x0600126A RID: 4714 RVA: 0x0006C11E File Offset: 0x0006A31E
-	// (set) Token: 0x0600126B RID: 4715 RVA: 0x0006C128 File Offset: 0x0006A328
 	public ForgeEquipmentManager.FilterType FilterMethod
 	{
 		get
@@ -190,9 +173,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x17000340 RID: 832
-	// (get) Token: 0x0600126C RID: 4716 RVA: 0x0006C174 File Offset: 0x0006A374
-	// (set) Token: 0x0600126D RID: 4717 RVA: 0x0006C17C File Offset: 0x0006A37C
 	public BuildingModelEntry ForgeBuilding
 	{
 		get
@@ -205,9 +185,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x17000341 RID: 833
-	// (get) Token: 0x0600126E RID: 4718 RVA: 0x0006C191 File Offset: 0x0006A391
-	// (set) Token: 0x0600126F RID: 4719 RVA: 0x0006C199 File Offset: 0x0006A399
 	public BuildingCraftingModel CraftingModel
 	{
 		get
@@ -220,9 +197,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x17000342 RID: 834
-	// (get) Token: 0x06001270 RID: 4720 RVA: 0x0006C1AE File Offset: 0x0006A3AE
-	// (set) Token: 0x06001271 RID: 4721 RVA: 0x0006C1B6 File Offset: 0x0006A3B6
 	public InventoryItem InventoryItemInProgress
 	{
 		get
@@ -253,9 +227,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x17000343 RID: 835
-	// (get) Token: 0x06001272 RID: 4722 RVA: 0x0006C239 File Offset: 0x0006A439
-	// (set) Token: 0x06001273 RID: 4723 RVA: 0x0006C241 File Offset: 0x0006A441
 	public Item ItemInProgress
 	{
 		get
@@ -268,8 +239,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x17000344 RID: 836
-	// (get) Token: 0x06001274 RID: 4724 RVA: 0x0006C256 File Offset: 0x0006A456
 	public string FormattedNameAndQuality
 	{
 		get
@@ -282,9 +251,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x17000345 RID: 837
-	// (get) Token: 0x06001275 RID: 4725 RVA: 0x0006C278 File Offset: 0x0006A478
-	// (set) Token: 0x06001276 RID: 4726 RVA: 0x0006C280 File Offset: 0x0006A480
 	public int SecondsRemaining
 	{
 		get
@@ -302,9 +268,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x17000346 RID: 838
-	// (get) Token: 0x06001277 RID: 4727 RVA: 0x0006C2A3 File Offset: 0x0006A4A3
-	// (set) Token: 0x06001278 RID: 4728 RVA: 0x0006C2AB File Offset: 0x0006A4AB
 	public int InstantCost
 	{
 		get
@@ -317,8 +280,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x17000347 RID: 839
-	// (get) Token: 0x06001279 RID: 4729 RVA: 0x0006C2C0 File Offset: 0x0006A4C0
 	public ICommand ClaimCraftCommand
 	{
 		get
@@ -338,7 +299,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x0600127A RID: 4730 RVA: 0x0006C2F4 File Offset: 0x0006A4F4
 	private void HandleInventoryUpdate(object sender, InventoryUpdatedEventArgs args)
 	{
 		try
@@ -377,9 +337,6 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x17000348 RID: 840
-	// (get) Token: 0x0600127B RID: 4731 RVA: 0x0006C3E8 File Offset: 0x0006A5E8
-	// (set) Token: 0x0600127C RID: 4732 RVA: 0x0006C3F0 File Offset: 0x0006A5F0
 	public int SelectedFilterIndex
 	{
 		get
@@ -395,56 +352,38 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 		}
 	}
 
-	// Token: 0x04000D49 RID: 3401
 	private NotifyList<ForgeEquipmentEntry> equipmentSlotList;
 
-	// Token: 0x04000D4A RID: 3402
 	private static DataID recipeLordLevelDisplayOffsetDID = DataID.GetOrCreate("RecipeLordLevelDisplayOffset");
 
-	// Token: 0x04000D4B RID: 3403
 	private int recipeLordLevelDisplayOffset;
 
-	// Token: 0x04000D4C RID: 3404
 	private EquipmentSlot focusEquipmentSlot;
 
-	// Token: 0x04000D4D RID: 3405
 	private NotifyList<ForgeRecipeEntry> recipeList;
 
-	// Token: 0x04000D4E RID: 3406
 	private ForgeEquipmentManager.FilterType filterMethod;
 
-	// Token: 0x04000D4F RID: 3407
 	private BuildingModelEntry forgeBuilding;
 
-	// Token: 0x04000D50 RID: 3408
 	private BuildingCraftingModel craftingModel;
 
-	// Token: 0x04000D51 RID: 3409
 	private InventoryItem inventoryItemInProgress;
 
-	// Token: 0x04000D52 RID: 3410
 	private Item itemInProgress;
 
-	// Token: 0x04000D53 RID: 3411
 	private int secondsRemaining;
 
-	// Token: 0x04000D54 RID: 3412
 	private int instantCost;
 
-	// Token: 0x04000D55 RID: 3413
 	private ICommand claimCraftCommand;
 
-	// Token: 0x04000D56 RID: 3414
 	private int selectedFilterIndex;
 
-	// Token: 0x020001F6 RID: 502
 	public enum FilterType
 	{
-		// Token: 0x04000D58 RID: 3416
 		Invalid,
-		// Token: 0x04000D59 RID: 3417
 		ShowAvailable,
-		// Token: 0x04000D5A RID: 3418
 		ShowCraftable
 	}
 }

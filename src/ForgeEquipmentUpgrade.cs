@@ -10,10 +10,8 @@ using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using UnityEngine;
 
-// Token: 0x020001F8 RID: 504
 public class ForgeEquipmentUpgrade : PanelView, IInitializable
 {
-	// Token: 0x0600127E RID: 4734 RVA: 0x0006C44C File Offset: 0x0006A64C
 	public void Initialize(object arg, object panelType)
 	{
 		// The TargetEquipment setter also resets the slots and rebuilds the ingredients before the
@@ -31,7 +29,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x0600127F RID: 4735 RVA: 0x0006C4C8 File Offset: 0x0006A6C8
 	private void OnEnable()
 	{
 		if (this.TargetEquipment != null)
@@ -43,9 +40,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x17000349 RID: 841
-	// (get) Token: 0x06001280 RID: 4736 RVA: 0x0006C4EB File Offset: 0x0006A6EB
-	// (set) Token: 0x06001281 RID: 4737 RVA: 0x0006C4F3 File Offset: 0x0006A6F3
 	public ForgeRecipeEntry RecipeEntry
 	{
 		get
@@ -58,9 +52,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x1700034A RID: 842
-	// (get) Token: 0x06001282 RID: 4738 RVA: 0x0006C508 File Offset: 0x0006A708
-	// (set) Token: 0x06001283 RID: 4739 RVA: 0x0006C510 File Offset: 0x0006A710
 	public EquipmentModelEntry TargetEquipment
 	{
 		get
@@ -83,9 +74,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x1700034B RID: 843
-	// (get) Token: 0x06001284 RID: 4740 RVA: 0x0006C584 File Offset: 0x0006A784
-	// (set) Token: 0x06001285 RID: 4741 RVA: 0x0006C58C File Offset: 0x0006A78C
 	public NotifyList<string> FormattedPropertyValuesAfterUpgrade
 	{
 		get
@@ -98,7 +86,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x06001286 RID: 4742 RVA: 0x0006C5A4 File Offset: 0x0006A7A4
 	private void UpdatePropertyStrings()
 	{
 		this.FormattedPropertyValuesAfterUpgrade.Clear();
@@ -114,8 +101,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x1700034C RID: 844
-	// (get) Token: 0x06001287 RID: 4743 RVA: 0x0006C618 File Offset: 0x0006A818
 	public string CurrentQualityString
 	{
 		get
@@ -125,9 +110,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x1700034D RID: 845
-	// (get) Token: 0x06001288 RID: 4744 RVA: 0x0006C64E File Offset: 0x0006A84E
-	// (set) Token: 0x06001289 RID: 4745 RVA: 0x0006C656 File Offset: 0x0006A856
 	public int TargetQuality
 	{
 		get
@@ -140,9 +122,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x1700034E RID: 846
-	// (get) Token: 0x0600128A RID: 4746 RVA: 0x0006C66B File Offset: 0x0006A86B
-	// (set) Token: 0x0600128B RID: 4747 RVA: 0x0006C673 File Offset: 0x0006A873
 	public int CurrentLevelForQualityRing
 	{
 		get
@@ -155,9 +134,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x1700034F RID: 847
-	// (get) Token: 0x0600128C RID: 4748 RVA: 0x0006C688 File Offset: 0x0006A888
-	// (set) Token: 0x0600128D RID: 4749 RVA: 0x0006C690 File Offset: 0x0006A890
 	public NotifyList<ForgeEquipmentUpgradeSlot> SlottedEquipmentEntries
 	{
 		get
@@ -170,9 +146,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x17000350 RID: 848
-	// (get) Token: 0x0600128E RID: 4750 RVA: 0x0006C6A5 File Offset: 0x0006A8A5
-	// (set) Token: 0x0600128F RID: 4751 RVA: 0x0006C6AD File Offset: 0x0006A8AD
 	public NotifyList<bool> EquipmentSlotted
 	{
 		get
@@ -185,9 +158,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x17000351 RID: 849
-	// (get) Token: 0x06001290 RID: 4752 RVA: 0x0006C6C2 File Offset: 0x0006A8C2
-	// (set) Token: 0x06001291 RID: 4753 RVA: 0x0006C6CA File Offset: 0x0006A8CA
 	public NotifyList<ForgeEquipmentUpgradeIngredientEntry> Ingredients
 	{
 		get
@@ -200,8 +170,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x17000352 RID: 850
-	// (get) Token: 0x06001292 RID: 4754 RVA: 0x0006C6DF File Offset: 0x0006A8DF
 	public List<int> Slots
 	{
 		get
@@ -210,9 +178,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x17000353 RID: 851
-	// (get) Token: 0x06001293 RID: 4755 RVA: 0x0006C6E7 File Offset: 0x0006A8E7
-	// (set) Token: 0x06001294 RID: 4756 RVA: 0x0006C6EF File Offset: 0x0006A8EF
 	public int CurrentSlot
 	{
 		get
@@ -227,9 +192,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x17000354 RID: 852
-	// (get) Token: 0x06001295 RID: 4757 RVA: 0x0006C717 File Offset: 0x0006A917
-	// (set) Token: 0x06001296 RID: 4758 RVA: 0x0006C71F File Offset: 0x0006A91F
 	public bool ShowIngredients
 	{
 		get
@@ -242,7 +204,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x06001297 RID: 4759 RVA: 0x0006C734 File Offset: 0x0006A934
 	private void UpdateSlots()
 	{
 		if (this.SlottedEquipmentEntries == null)
@@ -267,7 +228,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		base.RaisePropertyChanged("EquipmentSlotted");
 	}
 
-	// Token: 0x06001298 RID: 4760 RVA: 0x0006C7B8 File Offset: 0x0006A9B8
 	private void UpdateIngredients()
 	{
 		this.Ingredients.Clear();
@@ -302,7 +262,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x06001299 RID: 4761 RVA: 0x0006C898 File Offset: 0x0006AA98
 	public void SelectEquipment(ForgeEquipmentUpgradeIngredientEntry entry)
 	{
 		ForgeEquipmentUpgradeSlot forgeEquipmentUpgradeSlot = this.SlottedEquipmentEntries[this.CurrentSlot];
@@ -331,8 +290,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		this.CurrentSlot = (this.CurrentSlot + 1) % this.Slots.Count;
 	}
 
-	// Token: 0x17000355 RID: 853
-	// (get) Token: 0x0600129A RID: 4762 RVA: 0x0006C94D File Offset: 0x0006AB4D
 	public ICommand SelectSlotCommand
 	{
 		get
@@ -350,14 +307,11 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x0600129B RID: 4763 RVA: 0x0006C96F File Offset: 0x0006AB6F
 	private void SelectSlot(int slot)
 	{
 		this.CurrentSlot = slot;
 	}
 
-	// Token: 0x17000356 RID: 854
-	// (get) Token: 0x0600129C RID: 4764 RVA: 0x0006C978 File Offset: 0x0006AB78
 	public ICommand UpgradeEquipmentCommand
 	{
 		get
@@ -373,7 +327,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		}
 	}
 
-	// Token: 0x0600129E RID: 4766 RVA: 0x0006C9A4 File Offset: 0x0006ABA4
 	private IPromise UpgradeEquipment()
 	{
 		CraftingService craftingService = ServiceProvider.Current.GetRequiredService<CraftingService>();
@@ -412,7 +365,6 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		});
 	}
 
-	// Token: 0x0600129F RID: 4767 RVA: 0x0006CA8C File Offset: 0x0006AC8C
 	private bool CanUpgradeEquipment()
 	{
 		for (int i = 0; i < this.SlottedEquipmentEntries.Count; i++)
@@ -425,28 +377,20 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		return true;
 	}
 
-	// Token: 0x04000D61 RID: 3425
 	private List<DataID> slottedDIDs = new List<DataID>();
 
-	// Token: 0x04000D62 RID: 3426
 	private ForgeRecipeEntry recipeEntry;
 
-	// Token: 0x04000D63 RID: 3427
 	private EquipmentModelEntry targetEquipment;
 
-	// Token: 0x04000D64 RID: 3428
 	private int targetQuality;
 
-	// Token: 0x04000D65 RID: 3429
 	private int currentLevelForQualityRing;
 
-	// Token: 0x04000D66 RID: 3430
 	private NotifyList<ForgeEquipmentUpgradeSlot> slottedEquipmentEntries;
 
-	// Token: 0x04000D67 RID: 3431
 	private NotifyList<string> formattedPropertyValuesAfterUpgrade = new NotifyList<string>();
 
-	// Token: 0x04000D68 RID: 3432
 	private NotifyList<bool> equipmentSlotted = new NotifyList<bool>
 	{
 		false,
@@ -454,10 +398,8 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		false
 	};
 
-	// Token: 0x04000D69 RID: 3433
 	private NotifyList<ForgeEquipmentUpgradeIngredientEntry> ingredients = new NotifyList<ForgeEquipmentUpgradeIngredientEntry>();
 
-	// Token: 0x04000D6A RID: 3434
 	private List<int> slots = new List<int>
 	{
 		0,
@@ -465,15 +407,11 @@ public class ForgeEquipmentUpgrade : PanelView, IInitializable
 		2
 	};
 
-	// Token: 0x04000D6B RID: 3435
 	private int currentSlot;
 
-	// Token: 0x04000D6C RID: 3436
 	private bool showIngredients;
 
-	// Token: 0x04000D6D RID: 3437
 	private ICommand selectSlotCommand;
 
-	// Token: 0x04000D6E RID: 3438
 	private ICommand upgradeEquipmentCommand;
 }
