@@ -37,11 +37,10 @@ public class ToggleBootMusic : MonoBehaviour {
         {
             AudioSource audioSource = GetComponent<AudioSource>();
 
-            // The variable is the muted state despite its name, so the music plays only when the
-            // type is not muted.
-            bool music = AudioService.IsMuted(AudioType);
+            // The music plays only when the type is not muted.
+            bool muted = AudioService.IsMuted(AudioType);
 
-            if(music == false)
+            if(muted == false)
             {
                 audioSource.Play();
 

@@ -142,11 +142,10 @@ public class ArmyModelEntry : NotificationObject
 			ICombatUnit troopDef = TroopLookupService.GetCombatUnitForID(troopDID);
 
 			TroopEntry entry = GetOrCreateTroopEntry(troopDID, 0);
-			// Despite its name, newTotal holds the count from before this update, and 0 means the
-			// entry was just created.
-			int newTotal = entry.Count;
+			// 0 means the entry was just created.
+			int previousTotal = entry.Count;
 			int currentTotal = (int)currentTroop.quantity;
-			int countChange = Math.Abs(currentTotal - newTotal);
+			int countChange = Math.Abs(currentTotal - previousTotal);
 			entry.Count = (int)currentTroop.quantity;
 
 			//Clean Up
@@ -174,7 +173,7 @@ public class ArmyModelEntry : NotificationObject
 			}
 
 			//Add to count
-			if(newTotal < currentTotal)
+			if(previousTotal < currentTotal)
 			{
 				upkeep += upkeepEntry;
 				count += countChange;
