@@ -184,8 +184,8 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 		{
 			drivenTrapCapacityProperty.PropertyChanged -= OnPropertyChanged;
 		}
-		InventoryCache requiredService = ServiceProviderExtensions.GetRequiredService<InventoryCache>(ServiceProvider.Current);
-		requiredService.InventoryUpdated -= HandleInventoryUpdate;
+		InventoryCache inventoryCache = ServiceProviderExtensions.GetRequiredService<InventoryCache>(ServiceProvider.Current);
+		inventoryCache.InventoryUpdated -= HandleInventoryUpdate;
 	}
 
 	public void Initialize(object arg, object pType)
@@ -210,8 +210,8 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 		panelType = (PanelType)pType;
 		DetermineWhichPropertiesToWatch(buildingModelEntry);
 		CurrentSelection = buildingModelEntry;
-		InventoryCache requiredService = ServiceProviderExtensions.GetRequiredService<InventoryCache>(ServiceProvider.Current);
-		requiredService.InventoryUpdated += HandleInventoryUpdate;
+		InventoryCache inventoryCache = ServiceProviderExtensions.GetRequiredService<InventoryCache>(ServiceProvider.Current);
+		inventoryCache.InventoryUpdated += HandleInventoryUpdate;
 	}
 
 	private void DetermineWhichPropertiesToWatch(GameClient.BuildingModelEntry model)
@@ -532,11 +532,11 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 				// Enum.Parse throws for a name that is not a CombatClass; the catch logs it and
 				// TroopIsUnlocked stays false.
 				CombatClass combatClass = (CombatClass)Enum.Parse(typeof(CombatClass), troopTypeTrained);
-				TroopLookupService requiredService = ServiceProviderExtensions.GetRequiredService<TroopLookupService>(ServiceProvider.Current);
-				IList<DataID> unitIDsForCombatClass = requiredService.GetUnitIDsForCombatClass(combatClass);
+				TroopLookupService troopLookupService = ServiceProviderExtensions.GetRequiredService<TroopLookupService>(ServiceProvider.Current);
+				IList<DataID> unitIDsForCombatClass = troopLookupService.GetUnitIDsForCombatClass(combatClass);
 				for (int i = 0; i < unitIDsForCombatClass.Count; i++)
 				{
-					GameShared.Combat.ICombatUnit combatUnitForID = requiredService.GetCombatUnitForID(unitIDsForCombatClass[i]);
+					GameShared.Combat.ICombatUnit combatUnitForID = troopLookupService.GetCombatUnitForID(unitIDsForCombatClass[i]);
 					// The first unit whose required building level equals the displayed level is
 					// the one shown as unlocked.
 					if (Level == combatUnitForID.RequiredBuildingLevel)
@@ -1104,8 +1104,8 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 		// the call, even after the selection is cleared.
 		long buildingID = CurrentSelection.IID;
 		DataID bag = BuildingSelectionService.SelectedPlatformType;
-		BuildingService requiredService = ServiceProviderExtensions.GetRequiredService<BuildingService>(ServiceProvider.Current);
-		return requiredService.UpgradeDeferred(buildingID, isInstant).Then(TaskScheduler, delegate(InventoryResponse inventoryResponse)
+		BuildingService buildingService = ServiceProviderExtensions.GetRequiredService<BuildingService>(ServiceProvider.Current);
+		return buildingService.UpgradeDeferred(buildingID, isInstant).Then(TaskScheduler, delegate(InventoryResponse inventoryResponse)
 		{
 			// Analytics record zero gold for a normal upgrade.
 			long instantCost = 0L;
@@ -1218,8 +1218,8 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 		DataID bag = BuildingSelectionService.SelectedPlatformType;
 		int slot = (int)BuildingSelectionService.SelectedPlatformSlot;
 		DataID buildingType = CurrentSelection.BuildingDID;
-		BuildingService requiredService = ServiceProviderExtensions.GetRequiredService<BuildingService>(ServiceProvider.Current);
-		return requiredService.CreateDeferred(buildingType, slot, false).Then(TaskScheduler, delegate(InventoryResponse inventoryResponse)
+		BuildingService buildingService = ServiceProviderExtensions.GetRequiredService<BuildingService>(ServiceProvider.Current);
+		return buildingService.CreateDeferred(buildingType, slot, false).Then(TaskScheduler, delegate(InventoryResponse inventoryResponse)
 		{
 			InventoryCache inventoryCache = ServiceProviderExtensions.GetRequiredService<InventoryCache>(ServiceProvider.Current);
 			inventoryCache.UpdateInventory(inventoryResponse);
@@ -1293,8 +1293,8 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 		DataID bag = BuildingSelectionService.SelectedPlatformType;
 		int slot = (int)BuildingSelectionService.SelectedPlatformSlot;
 		DataID buildingType = CurrentSelection.BuildingDID;
-		BuildingService requiredService = ServiceProviderExtensions.GetRequiredService<BuildingService>(ServiceProvider.Current);
-		return requiredService.CreateInstantDeferred(buildingType, slot, true).Then(TaskScheduler, delegate(InventoryResponse inventoryResponse)
+		BuildingService buildingService = ServiceProviderExtensions.GetRequiredService<BuildingService>(ServiceProvider.Current);
+		return buildingService.CreateInstantDeferred(buildingType, slot, true).Then(TaskScheduler, delegate(InventoryResponse inventoryResponse)
 		{
 			InventoryCache inventoryCache = ServiceProviderExtensions.GetRequiredService<InventoryCache>(ServiceProvider.Current);
 			inventoryCache.UpdateInventory(inventoryResponse);
@@ -1342,8 +1342,8 @@ public class BuildingUpgradeManager : NotificationMonoBehaviour, IInitializable
 
 	private IPromise DemolishBuilding()
 	{
-		BuildingService requiredService = ServiceProviderExtensions.GetRequiredService<BuildingService>(ServiceProvider.Current);
-		return requiredService.DemolishDeferred(CurrentSelection.IID).Then(TaskScheduler, delegate(InventoryResponse inventoryResponse)
+		BuildingService buildingService = ServiceProviderExtensions.GetRequiredService<BuildingService>(ServiceProvider.Current);
+		return buildingService.DemolishDeferred(CurrentSelection.IID).Then(TaskScheduler, delegate(InventoryResponse inventoryResponse)
 		{
 			// The XP shown comes from the Power progression at the demolished level. It is read
 			// before the inventory update replaces the building's data.

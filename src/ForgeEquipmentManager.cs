@@ -43,18 +43,18 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 			this.EquipmentSlotList.Add(forgeEquipmentEntry);
 		}
 		this.RecipeList = new NotifyList<ForgeRecipeEntry>();
-		InventoryCache requiredService = ServiceProvider.Current.GetRequiredService<InventoryCache>();
+		InventoryCache inventoryCache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
 		// Subscribed here and removed in OnDestroy, so the handler keeps running while the
 		// panel is disabled.
-		requiredService.InventoryUpdated += new EventHandler<InventoryUpdatedEventArgs>(this.HandleInventoryUpdate);
+		inventoryCache.InventoryUpdated += new EventHandler<InventoryUpdatedEventArgs>(this.HandleInventoryUpdate);
 		base.RaisePropertyChanged("EquipmentSlotList");
 	}
 
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
-		InventoryCache requiredService = ServiceProvider.Current.GetRequiredService<InventoryCache>();
-		requiredService.InventoryUpdated -= new EventHandler<InventoryUpdatedEventArgs>(this.HandleInventoryUpdate);
+		InventoryCache inventoryCache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
+		inventoryCache.InventoryUpdated -= new EventHandler<InventoryUpdatedEventArgs>(this.HandleInventoryUpdate);
 	}
 
 	public EquipmentSlot FocusEquipmentSlot
@@ -303,8 +303,8 @@ public class ForgeEquipmentManager : NotificationMonoBehaviour
 	{
 		try
 		{
-			InventoryCache requiredService = ServiceProvider.Current.GetRequiredService<InventoryCache>();
-			ReadOnlyCollection<InventoryItem> items = requiredService.GetItems((long)ReservedDataID.CraftingBag);
+			InventoryCache inventoryCache = ServiceProvider.Current.GetRequiredService<InventoryCache>();
+			ReadOnlyCollection<InventoryItem> items = inventoryCache.GetItems((long)ReservedDataID.CraftingBag);
 			// Only the first item in the crafting bag is tracked as the running craft.
 			if (items.Count > 0)
 			{

@@ -394,10 +394,10 @@ public class ReferralModel : NotificationObject, IDisposable, IInitializeService
 		SendAnalytic(false, currentPanel, true);
 		PlayerPrefs.SetString("previous_user_id", PlayerModel.Current.MyPlayer.PlayerId.ToString());
 
-		IRsaKeyProvider requiredService = ServiceProvider.Current.GetRequiredService<IRsaKeyProvider>();
+		IRsaKeyProvider rsaKeyProvider = ServiceProvider.Current.GetRequiredService<IRsaKeyProvider>();
 		// Deleting the stored key and profile before the reload makes the next boot start without
 		// the old identity.
-		requiredService.DeleteKey("GoTConquest");
+		rsaKeyProvider.DeleteKey("GoTConquest");
 		PlayerPrefs.DeleteKey("profile");
 		PlayerPrefs.SetString(KeyNameToUse, "GoTConquest");
 		PlayerPrefs.SetInt(HideInterstitial, 0);
@@ -409,8 +409,8 @@ public class ReferralModel : NotificationObject, IDisposable, IInitializeService
 
 	private static void ResetTutorialAndPrefs()
 	{
-		GameClient.Tutorial.TutorialProgressToDisk requiredService = ServiceProvider.Current.GetRequiredService<GameClient.Tutorial.TutorialProgressToDisk>();
-		requiredService.ClearProgress();
+		GameClient.Tutorial.TutorialProgressToDisk tutorialProgress = ServiceProvider.Current.GetRequiredService<GameClient.Tutorial.TutorialProgressToDisk>();
+		tutorialProgress.ClearProgress();
 		PlayerModel.Current.ResetSelectedMapMarker();
 	}
 
