@@ -125,7 +125,7 @@ public class DisplayOfferIcon : NotificationMonoBehaviour {
 		//This will NEVER be a product icon, so just handle it as the largest size, which is 256x256
 		ActivityUtils.BeginLoadingTextureFromUrl(
 				displayData.AssociatedActivity.Icon,
-				256, 256,
+				ActivityUtils.IconWidth, ActivityUtils.IconHeight,
 				ActivityUtils.GetSolidTextureFormat())
 				.Then(tex => {
 					if (this == null || displayData != this.StoreDisplayData) {

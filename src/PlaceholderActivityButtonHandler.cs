@@ -167,7 +167,7 @@ public class PlaceholderActivityButtonHandler : NotificationMonoBehaviour
         DestroyCurrentImages();
 
         var iconUrl = activity.Icon;
-        ActivityUtils.BeginLoadingTextureFromUrl(iconUrl, 256, 256, ActivityUtils.GetSolidTextureFormat())
+        ActivityUtils.BeginLoadingTextureFromUrl(iconUrl, ActivityUtils.IconWidth, ActivityUtils.IconHeight, ActivityUtils.GetSolidTextureFormat())
                      .Then(taskScheduler, tex =>
                            {
                                if (TopActivity != activity)
