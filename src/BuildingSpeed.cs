@@ -86,9 +86,9 @@ public class BuildingSpeed : NotificationMonoBehaviour
         // With the default MinValue harvest time the elapsed hours are huge, so the storage counts
         // as full immediately.
         float hoursToHarvest = (float)(DateTime.Now - LastHarvestTime).TotalHours;
-        float resourceBoard = hoursToHarvest * HarvestModel.CurrencyProductionPerHour;
+        float produced = hoursToHarvest * HarvestModel.CurrencyProductionPerHour;
 
-        if (resourceBoard >= HarvestModel.MaxCapacity)//complete
+        if (produced >= HarvestModel.MaxCapacity)//complete
         {
             Speed = 0;
         }
@@ -98,7 +98,7 @@ public class BuildingSpeed : NotificationMonoBehaviour
 
             // Example: capacity 100, 10 per hour, 40 already produced gives (100−40)/10 = 6 hours,
             // so the recheck runs in 21600 seconds.
-            float hoursUntilFull = (HarvestModel.MaxCapacity - resourceBoard) / HarvestModel.CurrencyProductionPerHour;
+            float hoursUntilFull = (HarvestModel.MaxCapacity - produced) / HarvestModel.CurrencyProductionPerHour;
 
             //Update again when we would be at max harvest
             Invoke("CalculateSpeed", hoursUntilFull * 3600f);
