@@ -240,17 +240,17 @@ public class CombatTestSceneMainUI: MonoBehaviour
 
     private void AddArmyToCombatRequest(bool attacker, System.Guid id, Army army, CombatTestRequest request)
     {
-        DataID[] strings = army.GetUnitIDs().ToArray();
+        DataID[] unitIDs = army.GetUnitIDs().ToArray();
         // Each troop type goes in once at level 1 with its current count from the army.
-        ArmyLoadout[] loadout = new ArmyLoadout[strings.Count()];
-        for (int i = 0; i < strings.Count(); i++)
+        ArmyLoadout[] loadout = new ArmyLoadout[unitIDs.Count()];
+        for (int i = 0; i < unitIDs.Count(); i++)
         {
             int quantity;
-            army.TryGetValue(strings[i], out quantity);
+            army.TryGetValue(unitIDs[i], out quantity);
 
             loadout[i] = new ArmyLoadout()
             {
-                troop_def = strings[i].ID,
+                troop_def = unitIDs[i].ID,
                 level = 1,
                 quantity = quantity
             };
@@ -304,10 +304,10 @@ public class CombatTestSceneMainUI: MonoBehaviour
 
         IList<DataID> troopIDs;
         {
-            TroopLookupService combatClasses = ServiceProvider.Current.GetRequiredService<TroopLookupService>();
+            TroopLookupService troopLookupService = ServiceProvider.Current.GetRequiredService<TroopLookupService>();
             // Parsing ignores case but throws if the name is not a CombatClass value.
             CombatClass cc = (CombatClass)Enum.Parse(typeof(CombatClass), combatClass, true);  // ignorecase
-            troopIDs = combatClasses.GetUnitIDsForCombatClass(cc);
+            troopIDs = troopLookupService.GetUnitIDsForCombatClass(cc);
         }
 
         // Assumes the panel has at least as many rows as the class has troops, or the row lookup
