@@ -129,10 +129,9 @@ namespace GameClient
 
         protected override void LoginFailedFeedback()
         {
-            // The title is read from the BODY key and the message from the HEADER key.
-            String title = LocalizationService.Current.Get("GAME_CENTER_LOGIN_FAILED_BODY", true);
-            String message = LocalizationService.Current.Get("GAME_CENTER_LOGIN_FAILED_HEADER", true);
-            DialogUtils.InfoDialog(title, null, null, null, message);
+            String bodyText = LocalizationService.Current.Get("GAME_CENTER_LOGIN_FAILED_BODY", true);
+            String headerText = LocalizationService.Current.Get("GAME_CENTER_LOGIN_FAILED_HEADER", true);
+            DialogUtils.InfoDialog(bodyText, null, null, null, headerText);
         }
     }
 }
