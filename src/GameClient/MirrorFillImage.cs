@@ -192,29 +192,29 @@ namespace GameClient {
         /// UV rect. Example: mesh x 0..200 and vertex x 50 give 0.25 of the UV width.
         /// </summary>
         private void AddQuad(VertexHelper toFill, Vector3[] newVerts, Vector4 textureExtents, Vector4 meshExtents) {
-            // compute the left, right, top and bottom tex coords easily then duplicate them.
+            // compute the u and v tex coords of each of the four vertices.
             // we might need to handle rotated sprites here, but ATM no sprites are rotated.
-            float left   = Mathf.InverseLerp(meshExtents.x, meshExtents.z, newVerts[0].x);
-            float right  = Mathf.InverseLerp(meshExtents.x, meshExtents.z, newVerts[1].x);
-            float top    = Mathf.InverseLerp(meshExtents.x, meshExtents.z, newVerts[2].x);
-            float bottom = Mathf.InverseLerp(meshExtents.x, meshExtents.z, newVerts[3].x);
+            float u0 = Mathf.InverseLerp(meshExtents.x, meshExtents.z, newVerts[0].x);
+            float u1 = Mathf.InverseLerp(meshExtents.x, meshExtents.z, newVerts[1].x);
+            float u2 = Mathf.InverseLerp(meshExtents.x, meshExtents.z, newVerts[2].x);
+            float u3 = Mathf.InverseLerp(meshExtents.x, meshExtents.z, newVerts[3].x);
 
-            float bottomColor = Mathf.InverseLerp(meshExtents.y, meshExtents.w, newVerts[0].y);
-            float lowerRight  = Mathf.InverseLerp(meshExtents.y, meshExtents.w, newVerts[1].y);
-            float upperRight  = Mathf.InverseLerp(meshExtents.y, meshExtents.w, newVerts[2].y);
-            float topColor    = Mathf.InverseLerp(meshExtents.y, meshExtents.w, newVerts[3].y);
+            float v0 = Mathf.InverseLerp(meshExtents.y, meshExtents.w, newVerts[0].y);
+            float v1 = Mathf.InverseLerp(meshExtents.y, meshExtents.w, newVerts[1].y);
+            float v2 = Mathf.InverseLerp(meshExtents.y, meshExtents.w, newVerts[2].y);
+            float v3 = Mathf.InverseLerp(meshExtents.y, meshExtents.w, newVerts[3].y);
 
-            s_Uv[0].x = Mathf.Lerp( textureExtents.x, textureExtents.z, left  );
-            s_Uv[0].y = Mathf.Lerp( textureExtents.y, textureExtents.w, bottomColor );
+            s_Uv[0].x = Mathf.Lerp( textureExtents.x, textureExtents.z, u0 );
+            s_Uv[0].y = Mathf.Lerp( textureExtents.y, textureExtents.w, v0 );
 
-            s_Uv[1].x = Mathf.Lerp( textureExtents.x, textureExtents.z, right );
-            s_Uv[1].y = Mathf.Lerp( textureExtents.y, textureExtents.w, lowerRight );
+            s_Uv[1].x = Mathf.Lerp( textureExtents.x, textureExtents.z, u1 );
+            s_Uv[1].y = Mathf.Lerp( textureExtents.y, textureExtents.w, v1 );
 
-            s_Uv[2].x = Mathf.Lerp( textureExtents.x, textureExtents.z, top   );
-            s_Uv[2].y = Mathf.Lerp( textureExtents.y, textureExtents.w, upperRight );
+            s_Uv[2].x = Mathf.Lerp( textureExtents.x, textureExtents.z, u2 );
+            s_Uv[2].y = Mathf.Lerp( textureExtents.y, textureExtents.w, v2 );
 
-            s_Uv[3].x = Mathf.Lerp( textureExtents.x, textureExtents.z, bottom  );
-            s_Uv[3].y = Mathf.Lerp( textureExtents.y, textureExtents.w, topColor );
+            s_Uv[3].x = Mathf.Lerp( textureExtents.x, textureExtents.z, u3 );
+            s_Uv[3].y = Mathf.Lerp( textureExtents.y, textureExtents.w, v3 );
 
             AddQuad( toFill, newVerts, color, s_Uv );
         }
