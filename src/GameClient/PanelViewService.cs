@@ -414,8 +414,8 @@ namespace GameClient
         public IPromise PreloadPanelInstancesDeferred()
         {
             Stopwatch panelsLoadStopWatch = new Stopwatch();
-            var scratch = StaticDataProvider.Get<GameShared.PanelConfigTable>();
-			var panelConfigEnum = scratch.Values;
+            var panelConfigTable = StaticDataProvider.Get<GameShared.PanelConfigTable>();
+			var panelConfigEnum = panelConfigTable.Values;
 
 			var instancePromises = new List<IPromise>();
 

@@ -63,9 +63,9 @@ namespace GameClient.Map
         protected override void Awake()
         {
             base.Awake();
-            var battleScene = ServiceProvider.Current.GetRequiredService<CombatMapModel>();
-            var terrain = battleScene.LayeredMap;
-            terrainLayer = terrain.GetLayer(MapLayerType.Terrain);
+            var mapModel = ServiceProvider.Current.GetRequiredService<CombatMapModel>();
+            var layeredMap = mapModel.LayeredMap;
+            terrainLayer = layeredMap.GetLayer(MapLayerType.Terrain);
             temporaryTileList = new List<IMapObject>();
         }
 
