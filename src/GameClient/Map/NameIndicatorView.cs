@@ -140,9 +140,9 @@ namespace GameClient.Map
 			// update at once, not to the cached metadata snapshot.
 			if( this.IsMe )
 			{
-				var stats = PlayerModel.Current.MyPlayer;
-				Bindings.SetBinding(OwnerNameProperty, Binding.Create(stats, "name"));
-				Bindings.SetBinding(PlayerBannerInfoProperty, Binding.Create(stats, "banner", converter: new BannerStringToBannerDesc()));
+				var myPlayer = PlayerModel.Current.MyPlayer;
+				Bindings.SetBinding(OwnerNameProperty, Binding.Create(myPlayer, "name"));
+				Bindings.SetBinding(PlayerBannerInfoProperty, Binding.Create(myPlayer, "banner", converter: new BannerStringToBannerDesc()));
 				Bindings.SetBinding(OwnerLevelProperty, Binding.Create(BuildingModel.Current, "CurrentCastleLevel"));
 				Bindings.SetBinding(AllegianceTagProperty, Binding.Create(AllegianceModel.Current, "MyAllegiance.AllegianceLeader.AllegianceTagNoBracket"));
 				Bindings.SetBinding(AllegianceBannerInfoProperty, Binding.Create(AllegianceModel.Current, "MyAllegiance.AllegianceLeader.BannerDescription"));

@@ -373,8 +373,8 @@ namespace GameClient.Rallies
       {
         var combatCamera = CameraCollectionService.Current.GetCamera<GameCameraDirector>(eGameMode.CombatMap);
         MapCoord pos = target.Center;
-        Vector3 translationControl = new Vector3(pos.x, 0, pos.y);
-        combatCamera.TranslationControl.MoveTo(translationControl);
+        Vector3 targetPosition = new Vector3(pos.x, 0, pos.y);
+        combatCamera.TranslationControl.MoveTo(targetPosition);
       }
       else
       {
