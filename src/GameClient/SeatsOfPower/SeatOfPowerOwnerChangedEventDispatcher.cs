@@ -165,13 +165,13 @@ namespace GameClient.SeatsOfPower
         {
             var allegianceModel = AllegianceModel.Current;
 
-            var myPlayer = allegianceModel.MyAllegiance;
-            if (myPlayer == null)
+            var myAllegiance = allegianceModel.MyAllegiance;
+            if (myAllegiance == null)
                 return Guid.Empty;
 
             // The alliance is identified by its leader's player id, which is what the feed's
             // allegiance ids are compared against.
-            var rootPlayer = myPlayer.AllegianceLeader;
+            var rootPlayer = myAllegiance.AllegianceLeader;
             if (rootPlayer == null)
                 throw new NullReferenceException("Error: No entire allegiance liege when requested by Seat of Power model!");
 

@@ -37,9 +37,9 @@ namespace GameClient.Tutorial
 			Deferred.Start(unityTaskScheduler, () =>
 			{
 				// load prefs for tutorial
-				TutorialSequenceTable_V2 row = StaticDataProvider.Get<TutorialSequenceTable_V2>();
+				TutorialSequenceTable_V2 sequenceTable = StaticDataProvider.Get<TutorialSequenceTable_V2>();
 				Dictionary<DataID, int> loadedData = new Dictionary<DataID, int>();
-				foreach (TutorialSequence seq in row.Values)
+				foreach (TutorialSequence seq in sequenceTable.Values)
 				{
 					// Every sequence in the table gets an entry, with -1 meaning no saved progress
 					// and int.MaxValue meaning complete.
@@ -121,9 +121,9 @@ namespace GameClient.Tutorial
 
 		public void ClearProgress()
 		{
-			TutorialSequenceTable_V2 row = StaticDataProvider.Get<TutorialSequenceTable_V2>();
+			TutorialSequenceTable_V2 sequenceTable = StaticDataProvider.Get<TutorialSequenceTable_V2>();
 			Dictionary<DataID, int> loadedData = new Dictionary<DataID, int>();
-			foreach (TutorialSequence seq in row.Values)
+			foreach (TutorialSequence seq in sequenceTable.Values)
 			{
 				string rowKeyVersion = String.Format(PrefModuleIndexVersion, seq.DID);
 				PlayerPrefs.DeleteKey(rowKeyVersion);
