@@ -265,8 +265,8 @@ namespace GameShared
 		public string GetCurrencySprite()
 		{
 			var itemTable = StaticDataProvider.Get<ItemTable>();
-			var wood = itemTable.Get((long)this.CurrencyTypeProduced);	
-			return wood.Sprite;
+			var currency = itemTable.Get((long)this.CurrencyTypeProduced);	
+			return currency.Sprite;
 		}
 
 		/// <summary>

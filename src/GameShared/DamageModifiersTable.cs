@@ -56,7 +56,7 @@ namespace GameShared
                     
                     DataID id = DataID.GetOrCreate(data[r,0].Trim());
                     
-                    Dictionary<CombatClass, float> ranges = new Dictionary<CombatClass, float>();
+                    Dictionary<CombatClass, float> classModifiers = new Dictionary<CombatClass, float>();
                     
                     // then go through all columns
                     for (int c = COLUMN_DATA_START; c < colCount; c++)
@@ -70,14 +70,14 @@ namespace GameShared
                         
                         // Header names are matched case-insensitively; an unknown name throws and
                         // aborts the whole import.
-                        CombatClass depth = (CombatClass)System.Enum.Parse(typeof(CombatClass), data[0, c].Trim(), true);
+                        CombatClass combatClass = (CombatClass)System.Enum.Parse(typeof(CombatClass), data[0, c].Trim(), true);
                         // A repeated class header in row 0 throws on Add, and so does a blank data
                         // cell under a named header.
-                        ranges.Add(depth, float.Parse(data[r, c], CultureInfo.InvariantCulture));
+                        classModifiers.Add(combatClass, float.Parse(data[r, c], CultureInfo.InvariantCulture));
                     }
                     
                     // Ids are unique across every worksheet given; a repeated id throws.
-                    Modifiers.Add(id, ranges);
+                    Modifiers.Add(id, classModifiers);
                 }
             }
         }
