@@ -154,11 +154,9 @@ namespace GameClient
 
         protected override void LoginFailedFeedback()
         {
-            // The title is read from the BODY key and the message from the HEADER key, as in the
-            // Game Center plugin.
-            String title = LocalizationService.Current.Get("GOOGLE_PLAY_LOGIN_FAILED_BODY", true);
-            String message = LocalizationService.Current.Get("GOOGLE_PLAY_LOGIN_FAILED_HEADER", true);
-            DialogUtils.InfoDialog(title, null, null, null, message);
+            String bodyText = LocalizationService.Current.Get("GOOGLE_PLAY_LOGIN_FAILED_BODY", true);
+            String headerText = LocalizationService.Current.Get("GOOGLE_PLAY_LOGIN_FAILED_HEADER", true);
+            DialogUtils.InfoDialog(bodyText, null, null, null, headerText);
         }
     }
 }
