@@ -10,17 +10,17 @@ namespace ToolsShared.MapGeneration
         {
             // Returns GroundRoad when the tile and every in-bounds option at this corner are
             // Water. Otherwise the choice falls to the highest-type rule.
-            bool isIsland = currentType == TerrainType.Water;
+            bool allWater = currentType == TerrainType.Water;
 
             foreach (KeyValuePair<MapCoord, TerrainType> option in selectionOptions)
             {
                 if (option.Value != TerrainType.Water)
                 {
-                    isIsland = false;
+                    allWater = false;
                     break;
                 }
             }
-            if (isIsland)
+            if (allWater)
                 return TerrainType.GroundRoad;
             return base.SelectTerrainType(currentType, selectionOptions);
         }
