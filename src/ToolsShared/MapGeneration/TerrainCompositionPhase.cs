@@ -66,10 +66,10 @@ namespace ToolsShared.MapGeneration
 
         private INoise MakeNoiseFunc<T>(ITerrainLayerMapGenSettings settings) where T : IPeriodicNoise, new()
         {
-            // A larger average radius gives a lower base frequency. For a radius of 5, period = 1
+            // A larger average radius gives a lower base frequency. For a radius of 5, baseFrequency = 1
             // / (5 * 3.999), which is about 0.05.
-            float period = 1f / (settings.AverageTerrainTypeRadius * MAX_TERRAIN_HEIGHT);
-            return new MultiOctaveNoise<T>(settings.NumNoiseOctaves, period, settings.NoiseLacunarity, settings.NoisePersistence);
+            float baseFrequency = 1f / (settings.AverageTerrainTypeRadius * MAX_TERRAIN_HEIGHT);
+            return new MultiOctaveNoise<T>(settings.NumNoiseOctaves, baseFrequency, settings.NoiseLacunarity, settings.NoisePersistence);
         }
 
         private ITerrainLayerMapGenSettings GetSettings(IMapGenerationInputs inputs)
