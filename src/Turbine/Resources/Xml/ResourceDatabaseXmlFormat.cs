@@ -100,10 +100,10 @@ namespace Turbine.Resources.Xml
 
 			// The holder is given the database before any entry is read, so entry formats
 			// resolving it during reading see the database being built.
-			var fileLoader = context?.GetService<ValueOwner<ResourceDatabase>>();
+			var dbValueOwner = context?.GetService<ValueOwner<ResourceDatabase>>();
 
-			if (fileLoader != null)
-				fileLoader.Value = database;
+			if (dbValueOwner != null)
+				dbValueOwner.Value = database;
 
 			// Unlike the lookups above, this one dereferences the context directly, so reading
 			// needs a non-null context that provides the object format.
