@@ -88,8 +88,8 @@ namespace Turbine.Unity.Styling.BindingSupport
         Guard.State.IsNotNull(styles, "Failed to convert target object to Styles component.");
 
         // Undefined counts as false and removes the class.
-        bool flag = value != Value.Undefined && Convert.ToBoolean(value);
-        if (flag)
+        bool hasClass = value != Value.Undefined && Convert.ToBoolean(value);
+        if (hasClass)
         {
           if (!styles.StyleNames.Contains(ClassName))
           {
