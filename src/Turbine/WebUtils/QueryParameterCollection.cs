@@ -153,11 +153,11 @@ namespace Turbine.WebUtils
                 return;
 
             // Each element's ToString is used, so a null element throws here.
-            IEnumerable<string> strBuilders = from val in value select val.ToString();
+            IEnumerable<string> valueStrings = from val in value select val.ToString();
             // Elements are joined before escaping, so the commas become %2C in the query string,
             // e.g. [1,2,3] gives "1%2C2%2C3".
-            string val0 = string.Join(",", strBuilders.ToArray());
-            Add(key, val0);
+            string joinedValues = string.Join(",", valueStrings.ToArray());
+            Add(key, joinedValues);
         }
 
         #endregion
