@@ -107,8 +107,8 @@ public class WoundedTroopDismissDialog : NotificationObject, IInitializable
 	void DismissTroop()
 	{
 
-		var quantItem = ServiceProvider.Current.GetRequiredService<ArmyModel>();
-		int totalQuantity = quantItem.GetTroopCount (ArmyModel.ArmyGroup.Wounded, Troop.DID);
+		var armyModel = ServiceProvider.Current.GetRequiredService<ArmyModel>();
+		int totalQuantity = armyModel.GetTroopCount (ArmyModel.ArmyGroup.Wounded, Troop.DID);
 		// The analytics event is built before the server call, so it records the wounded total
 		// from before the dismissal.
 		var dismissEvent = AnalyticEventUtils.PrepareTroopTrapDismissEvent(Troop, totalQuantity, Quantity, true);
