@@ -130,10 +130,10 @@ namespace GameShared.Map
       List<T> objectsRemoved = new List<T>();
       for (int i = 0; i < num; i++)
       {
-        T node = objects.First.Value;
-        objectsRemoved.Add(node);
+        T item = objects.First.Value;
+        objectsRemoved.Add(item);
         objects.RemoveFirst();
-        this.objectMapping.Remove(node);
+        this.objectMapping.Remove(item);
       }
       return objectsRemoved;
     }
