@@ -191,8 +191,8 @@ namespace GameShared
 						AddEntryToAssetBundleData(bundlesToAssets, assetBundleName, (string)value);
 					else if (value is DataID)
 					{
-						DataID text = (DataID)value;
-						AddEntryToAssetBundleData(bundlesToAssets, assetBundleName, text.Name);
+						DataID assetID = (DataID)value;
+						AddEntryToAssetBundleData(bundlesToAssets, assetBundleName, assetID.Name);
 					}
 					else
 						throw new Exception("Failed to add entry to asset bundle data. Type " + value.GetType().ToString() + " not supported.");
