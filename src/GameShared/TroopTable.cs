@@ -39,10 +39,10 @@ namespace GameShared
         {
             // Each troop's HealingPriority must be unique across the table; every repeat is
             // logged.
-            HashSet<int> len = new HashSet<int>();
+            HashSet<int> priorities = new HashSet<int>();
             foreach (TroopDef def in Objects.Values)
             {
-                if (!len.Add(def.HealingPriority))
+                if (!priorities.Add(def.HealingPriority))
                 {
                     ec.Add(String.Format("Priority {0} is already assigned", def.HealingPriority));
                 }
