@@ -66,8 +66,8 @@ namespace GameShared
         {
             foreach (var pair in Objects)
             {
-                var offerSchedule = pair.Value;
-                offerSchedule.Verify(ec.Call(string.Format("Verify offer bracket {0}", offerSchedule.DID.Name)));
+                var offerBracket = pair.Value;
+                offerBracket.Verify(ec.Call(string.Format("Verify offer bracket {0}", offerBracket.DID.Name)));
             }
         }
 

@@ -50,7 +50,7 @@ namespace GameShared
                     
                     int tier = int.Parse(data[r,0]);
                     
-                    Dictionary<int, float> ranges = new Dictionary<int, float>();
+                    Dictionary<int, float> bonuses = new Dictionary<int, float>();
                     
                     // then go through all columns
                     for (int c = COLUMN_DATA_START; c < colCount; c++)
@@ -62,11 +62,11 @@ namespace GameShared
                         }
                         
                         // Keys and values must parse; a repeated key throws.
-                        ranges.Add(int.Parse(data[0, c]), float.Parse(data[r, c], CultureInfo.InvariantCulture));
+                        bonuses.Add(int.Parse(data[0, c]), float.Parse(data[r, c], CultureInfo.InvariantCulture));
                     }
                     
                     // A repeated tier throws, even across worksheets.
-                    TierBonus.Add(tier, ranges);
+                    TierBonus.Add(tier, bonuses);
                 }
             }
         }
