@@ -127,17 +127,16 @@ public class IndicatorViewVisibilityController : MonoBehaviour
 
         Camera cam = combatCameraDirector.ActiveCamera;
 
-        // Projects the four viewport corners onto the ground. The variable names don't match the
-        // corners passed in, but encapsulating all four covers the whole view anyway.
-        Vector3 topLeft = CameraDirectorUtils.ProjectViewportToWorldPoint(cam, Vector2.zero);
+        // Projects the four viewport corners onto the ground.
+        Vector3 bottomLeft = CameraDirectorUtils.ProjectViewportToWorldPoint(cam, Vector2.zero);
         Vector3 bottomRight = CameraDirectorUtils.ProjectViewportToWorldPoint(cam, Vector2.right);
-        Vector3 topRight = CameraDirectorUtils.ProjectViewportToWorldPoint(cam, Vector2.up);
-        Vector3 bottomLeft = CameraDirectorUtils.ProjectViewportToWorldPoint(cam, Vector2.one);
+        Vector3 topLeft = CameraDirectorUtils.ProjectViewportToWorldPoint(cam, Vector2.up);
+        Vector3 topRight = CameraDirectorUtils.ProjectViewportToWorldPoint(cam, Vector2.one);
 
-        bounds = new Bounds(topLeft, boundsSize);
+        bounds = new Bounds(bottomLeft, boundsSize);
         bounds.Encapsulate(bottomRight);
+        bounds.Encapsulate(topLeft);
         bounds.Encapsulate(topRight);
-        bounds.Encapsulate(bottomLeft);
 
         foreach (IndicatorFadeTuple tuple in indicatorViews)
         {
