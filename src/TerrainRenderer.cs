@@ -133,15 +133,14 @@ public class TerrainRenderer : InterruptibleMultiStepRenderer
     /// <returns>the dist to pass to GetPoint on the given ray</returns>
     private float GetDistToGround(Ray ray)
     {
-        // This is the ray origin's height, not an angle. Distance = height / cos(angle from
-        // vertical); e.g. height 10 at 60° from vertical gives 20.
-        float theta = ray.origin.y;
+        // Distance = height / cos(angle from vertical); e.g. height 10 at 60° from vertical gives 20.
+        float height = ray.origin.y;
         double horizontalProjection =
             Math.Sqrt(ray.direction.z*ray.direction.z + ray.direction.x*ray.direction.x);
         // Atan of horizontal over vertical gives the angle from vertical. A downward ray has a
         // negative y, which makes the result negative for a camera above ground.
         double incidence = Math.Atan(horizontalProjection/ray.direction.y);
 
-        return (float)(theta/Math.Cos(incidence));
+        return (float)(height/Math.Cos(incidence));
     }
 }
