@@ -47,10 +47,10 @@ namespace ToolsShared.MapGeneration
             }
 
             float dist = (float)Math.Sqrt(distSquared);
-            float lenSquared = (objectMetadata.MinRadius + desiredDistance - dist);
+            float remainingGap = (objectMetadata.MinRadius + desiredDistance - dist);
             // The Lerp factor is the falloff divided by the square of the remaining gap. For
             // example, a falloff of 4 with a gap of 2 gives 1, which is the max multiplier.
-            float multiplier = GetFalloffDistance(inputs) / (lenSquared * lenSquared);
+            float multiplier = GetFalloffDistance(inputs) / (remainingGap * remainingGap);
             return MapGenerationUtils.Lerp(GetMinMultiplier(inputs), GetMaxMultiplier(inputs), multiplier);
         }
 
