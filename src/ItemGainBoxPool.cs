@@ -29,8 +29,8 @@ public class ItemGainBoxPool : MonoBehaviour
         obj.transform.position = startPosition;
         // Resets scale, since a returned box may have finished its scale tween at zero.
         obj.transform.localScale = Vector3.one;
-        ItemGainBox particle = obj.GetComponent<ItemGainBox>();
-        particle.Initialize(item);
+        ItemGainBox box = obj.GetComponent<ItemGainBox>();
+        box.Initialize(item);
     }
 
     private void OnDestroy()

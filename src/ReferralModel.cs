@@ -289,9 +289,9 @@ public class ReferralModel : NotificationObject, IDisposable, IInitializeService
 	{
 		//Show warning about creating account
 		string desc1 = loc.Get("CREATE_ACCOUNT_DESC", true);
-		string openLink = loc.Get("START_NEW_ACCOUNT", true);
+		string title1 = loc.Get("START_NEW_ACCOUNT", true);
 
-		DialogUtils.ConfirmDialog(desc1, null, null, openLink, null, null, null, delegate
+		DialogUtils.ConfirmDialog(desc1, null, null, title1, null, null, null, delegate
 		{
 			if (IsAccoutBound)
 			{

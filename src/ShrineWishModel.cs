@@ -130,11 +130,11 @@ using UnityEngine;
         private void UpdateWishNumbersFromCache()
         {
 
-            int today = PlayerPrefs.GetInt("Shrine_WishDay", -1);
+            int wishDay = PlayerPrefs.GetInt("Shrine_WishDay", -1);
 
             // Only the day of the month (UTC) is compared, so a gap of exactly one or more whole
             // months on the same date does not reset. The -1 default forces a reset on first run.
-            if (today != DateTime.UtcNow.Day)
+            if (wishDay != DateTime.UtcNow.Day)
             {
                 ResetNumbers();
                 PlayerPrefs.SetInt("Shrine_WishDay", DateTime.UtcNow.Day);
