@@ -363,9 +363,9 @@ namespace ToolsShared.MapGeneration
             return totalCostsPromise.Result;
         }
 
-        private bool AreAnyCostsTooHigh(IList<float> costPromises, float maxAllowedCost)
+        private bool AreAnyCostsTooHigh(IList<float> costs, float maxAllowedCost)
         {
-            foreach (var cost in costPromises)
+            foreach (var cost in costs)
             {
                 if (cost > maxAllowedCost)
                 {
