@@ -406,12 +406,12 @@ namespace GameClient
                 return false;
             }
 
-            string maleOverride;
+            string femaleOverride;
             // The "_F" variant is used only when it exists and is not empty; otherwise the base
             // entry stays.
-            if (UseFemaleLocalization && localizedStrings.TryGetValue($"{key}_F", out maleOverride) && maleOverride != string.Empty)
+            if (UseFemaleLocalization && localizedStrings.TryGetValue($"{key}_F", out femaleOverride) && femaleOverride != string.Empty)
             {
-                result = maleOverride;
+                result = femaleOverride;
             }
 
             // Empty translation. Fall back to source
