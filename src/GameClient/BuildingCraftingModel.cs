@@ -320,16 +320,16 @@ namespace GameClient
                                                           0 );
             try
             {
-                int totalBuildTime;
+                int requiredCastleLevel;
                 if ( this.ItemCrafting.HasLevel() )
                 {
-                    // The "total build time" sent to analytics is the item's required castle
-                    // level, or 0 when it has none.
-                    totalBuildTime = this.ItemCrafting.RequiredCastleLevel.Value;
+                    // The target level sent to analytics is the item's required castle level,
+                    // or 0 when it has none.
+                    requiredCastleLevel = this.ItemCrafting.RequiredCastleLevel.Value;
                 }
                 else
                 {
-                    totalBuildTime = 0;
+                    requiredCastleLevel = 0;
                 }
 
                 analyticsEvent = AnalyticEventUtils.PrepareTimerRushedEvent( this.ProductionTarget.ToString(),
@@ -337,7 +337,7 @@ namespace GameClient
                                                                         BuildingCraftingModel.productionType,
                                                                         this.buildingModelEntry.FinishNowCost,
                                                                         this.SecondsRemaining,
-                                                                        totalBuildTime, this.StartTimeUtc );
+                                                                        requiredCastleLevel, this.StartTimeUtc );
             }
             catch ( Exception exc )
             {
