@@ -94,8 +94,8 @@ namespace GameClient
 		/// <summary>
 		/// When a new resync starts show the resync panel
 		/// </summary>
-		/// <param name="response">Response.</param>
-		private void ResyncStart(ResyncService.ResyncRequest response)
+		/// <param name="request">Request.</param>
+		private void ResyncStart(ResyncService.ResyncRequest request)
 		{
 			Show();
 		}
@@ -103,8 +103,8 @@ namespace GameClient
 		/// <summary>
 		/// When a resync is done, hide this panel
 		/// </summary>
-		/// <param name="response">Response.</param>
-		private void ResyncComplete(ResyncService.ResyncRequest response)
+		/// <param name="request">Request.</param>
+		private void ResyncComplete(ResyncService.ResyncRequest request)
 		{
 			Hide();
 		}
