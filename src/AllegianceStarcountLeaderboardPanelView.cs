@@ -22,18 +22,18 @@ public class AllegianceStarcountLeaderboardPanelView : GameClient.PanelView
 	private void Awake()
 	{
 		log = LogManager.Current.GetLogger<AllegianceStarcountLeaderboardPanelView>();
-		foreach (SeatOfPowerMetadata kvSord in StaticDataProvider.Get<SeatOfPowerTable>().Values)
+		foreach (SeatOfPowerMetadata seatMetadata in StaticDataProvider.Get<SeatOfPowerTable>().Values)
 		{
 			try
 			{
-				if (!kvSord.Enabled)
+				if (!seatMetadata.Enabled)
 				{
 					continue;
 				}
 
 				// Only enabled seats are subscribed here, while OnEnable queues requests for every
 				// seat in the table.
-				SeatsOfPowerModelEntry modelEntry = SeatsOfPowerModel.Current.GetOrCreateEntry(kvSord.DID);
+				SeatsOfPowerModelEntry modelEntry = SeatsOfPowerModel.Current.GetOrCreateEntry(seatMetadata.DID);
 				modelEntry.OnUpdated += SeatUpdated;
 				// update seats to show seats already available
 				if (modelEntry.OwnerIID != Guid.Empty)
@@ -50,11 +50,11 @@ public class AllegianceStarcountLeaderboardPanelView : GameClient.PanelView
 	
 	private void OnEnable()
 	{
-		foreach (SeatOfPowerMetadata kvSord in StaticDataProvider.Get<SeatOfPowerTable>().Values)
+		foreach (SeatOfPowerMetadata seatMetadata in StaticDataProvider.Get<SeatOfPowerTable>().Values)
 		{
 			try
 			{
-				SeatsOfPowerModel.Current.AddSeatToBackOfRequestList(kvSord.DID);
+				SeatsOfPowerModel.Current.AddSeatToBackOfRequestList(seatMetadata.DID);
 			}
 			catch (Exception e)
 			{
