@@ -414,16 +414,16 @@ namespace GameShared
             }
 
             long prev = 0;
-            bool first = false;
+            bool hasPrev = false;
             foreach (SparseStepProgressionEntry<T> cur in Entries)
             {
-                if (first)
+                if (hasPrev)
                 {
                     if (cur.Input <= prev)
                         throw new System.Exception(string.Format("SparseStep table entries have to have strictly increasing inputs! Found {0} after {1}", cur.Input, prev));    
                 }
                 prev = cur.Input;
-                first = true;
+                hasPrev = true;
             }
         }
 
