@@ -158,6 +158,7 @@ namespace Turbine.Bindings
             // Falls back to a no-op accessor so later calls never hit null. Default mode comes
             // from the source's attribute, or OneWay if there is none.
             ElementAccessorInternal = BindingSystem.Current.AccessorProvider.GetElementAccessor(Source) ?? Turbine.Reflection.ElementAccessor.Noop;
+            TargetTypeInternal = ElementAccessor.GetElementType(Source, IndexArguments);
 
             var defaultBindingModeAttribute = ElementAccessor.GetAttributes(Source)?.OfType<DefaultBindingModeAttribute>().FirstOrDefault();
             DefaultMode = defaultBindingModeAttribute?.Mode ?? BindingMode.OneWay;

@@ -141,6 +141,7 @@ namespace Turbine.Bindings
             PropertyAccessorInternal = accessorProvider.GetPropertyAccessor(Source, PropertyName, BindingFlags.Instance | BindingFlags.Public) 
                     ?? accessorProvider.GetPropertyAccessor(Source, PropertyName, BindingFlags.Static | BindingFlags.Public) 
                     ?? Turbine.Reflection.PropertyAccessor.Noop;
+            TargetTypeInternal = PropertyAccessor.GetValueType(Source);
 
             // A DefaultBindingModeAttribute on the property overrides the OneWay default.
             var defaultMode = PropertyAccessor.GetAttributes(Source)?.OfType<DefaultBindingModeAttribute>().FirstOrDefault();

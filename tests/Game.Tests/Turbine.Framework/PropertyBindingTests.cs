@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
 using Turbine.Bindings;
 using Turbine.ComponentModel;
 using Xunit;
@@ -13,12 +16,19 @@ namespace Game.Tests.Turbine.Framework
         public class Player : NotificationObject
         {
             private string name;
+            private int level;
             private Player mentor;
 
             public string Name
             {
                 get { return name; }
                 set { SetProperty(ref name, value, nameof(Name)); }
+            }
+
+            public int Level
+            {
+                get { return level; }
+                set { SetProperty(ref level, value, nameof(Level)); }
             }
 
             public Player Mentor
@@ -60,6 +70,20 @@ namespace Game.Tests.Turbine.Framework
             public string Subtitle { get; set; }
         }
 
+        /// <summary>Shows a value as text, and turns text back into the type the binding reports.</summary>
+        public class TextConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return System.Convert.ToString(value, culture);
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return System.Convert.ChangeType(value, targetType, culture);
+            }
+        }
+
         private static readonly IBindingTarget TextProperty = PropertyBindingTarget.Register<Label>(nameof(Label.Text));
         private static readonly IBindingTarget TitleProperty = PropertyBindingTarget.Register<Banner>(nameof(Banner.Title));
         private static readonly IBindingTarget SubtitleProperty = PropertyBindingTarget.Register<Banner>(nameof(Banner.Subtitle));
@@ -80,6 +104,34 @@ namespace Game.Tests.Turbine.Framework
             bindings.SetBinding(TextProperty, null);
             player.Name = "Cid";
             Assert.Null(label.Text);
+        }
+
+        [Fact]
+        public void WritingBackThroughAConverter_GetsTheSourcePropertyType()
+        {
+            var player = new Player { Level = 3 };
+            var label = new Label();
+            var bindings = new BindingsCollection(label);
+            var binding = Binding.Create(player, "Level", BindingMode.TwoWay, new TextConverter());
+            bindings.SetBinding(TextProperty, binding);
+            Assert.Equal("3", label.Text);
+
+            binding.SetValue("4");
+            Assert.Equal(4, player.Level);
+        }
+
+        [Fact]
+        public void WritingBackAnElementThroughAConverter_GetsTheElementType()
+        {
+            var levels = new List<int> { 1, 2, 3 };
+            var label = new Label();
+            var bindings = new BindingsCollection(label);
+            var binding = Binding.Create(levels, "[1]", BindingMode.TwoWay, new TextConverter());
+            bindings.SetBinding(TextProperty, binding);
+            Assert.Equal("2", label.Text);
+
+            binding.SetValue("5");
+            Assert.Equal(5, levels[1]);
         }
 
         [Fact]
