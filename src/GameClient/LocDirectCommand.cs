@@ -20,7 +20,7 @@ namespace GameClient
         /// <summary>
         /// Shared endpoint used by both login and stringexport.
         /// </summary>
-        public const String SERVER = "http://locdir.example:50700/api/v1";
+        public const String SERVER = "https://locdir.example:50700/api/v1";
 
         /// <summary>
         /// Session ID stored by login and read by stringexport; it stays null until a login
