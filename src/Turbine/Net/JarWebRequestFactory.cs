@@ -110,9 +110,13 @@ namespace Turbine.Net {
                 var entry = archive.Entries
                     .Where(e => e.FileName.Equals(JarPathInfo.EntryPath))
                     .FirstOrDefault();
-                if(entry == null)
+                if(entry == null) {
+                    if(!Factory.Options.UseCache)
+                        archive.Dispose();
                     throw new FileWebResponseException(null, $"Jar entry not found: {JarPathInfo.JarPath}, {JarPathInfo.EntryPath}.");
-                return new JarWebResponse(this.RequestUri, entry);
+                }
+                // An archive opened for this request alone is closed with the response.
+                return new JarWebResponse(this.RequestUri, entry, Factory.Options.UseCache ? null : archive);
             }
 
             public IPromise<IWebResponse> GetResponseDeferred() {
@@ -129,18 +133,20 @@ namespace Turbine.Net {
 
         private class JarWebResponse : IWebResponse {
             private ZipEntry ZipEntry { get; set; }
+            private ZipFile OwnedArchive { get; }
 
             public long ContentLength => ZipEntry.UncompressedSize;
             public string ContentType { get; private set; }
             public System.Net.WebHeaderCollection Headers { get; private set; }
             public Uri ResponseUri { get; private set; }
 
-            public JarWebResponse(Uri responseUri, ZipEntry zipEntry) {
+            public JarWebResponse(Uri responseUri, ZipEntry zipEntry, ZipFile ownedArchive) {
                 Guard.Argument.IsNotNull(responseUri, nameof(responseUri));
                 Guard.Argument.IsNotNull(zipEntry, nameof(zipEntry));
 
                 this.ResponseUri = responseUri;
                 this.ZipEntry = zipEntry;
+                this.OwnedArchive = ownedArchive;
                 var extension = Path.GetExtension(this.ZipEntry.FileName);
                 // Derived from the extension with its leading dot kept: "a.png" gives
                 // "application/.png", no extension gives "application/binary".
@@ -162,6 +168,7 @@ namespace Turbine.Net {
             #region Implementation of IDisposable
 
             public void Dispose() {
+                OwnedArchive?.Dispose();
             }
 
             #endregion

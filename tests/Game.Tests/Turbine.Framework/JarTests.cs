@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using Turbine.IO.Compression;
+using Turbine.Net;
 using Xunit;
 
 namespace Game.Tests.Turbine.Framework
@@ -56,6 +57,18 @@ namespace Game.Tests.Turbine.Framework
                 Assert.True(Jar.Exists(index, "jar:" + archivePath + "!/assets/other.txt"));
                 Assert.False(Jar.Exists(index, "jar:" + archivePath + "!/assets"));
             }
+        }
+
+        [Fact]
+        public void UncachedRequest_ReadsTheEntryAndReleasesTheArchiveWithTheResponse()
+        {
+            var factory = new JarWebRequestFactory();
+            using (var response = factory.Create(new Uri("jar:" + archivePath + "!/assets/config.txt")).GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                Assert.Equal("hello from the pack", reader.ReadToEnd());
+
+            // The archive can be opened for sole use only once no request holds it open.
+            File.Open(archivePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]
