@@ -488,20 +488,23 @@ namespace Turbine.Assets
             // Starts empty, so an empty request list counts as all loaded; any missing bundle
             // gives null, and the caller then goes on to the full load path.
             List<AssetBundle> previouslyLoaded = new List<AssetBundle>();
-            foreach (var assetBundleId in requests)
+            lock (loadedAssetBundlesLock)
             {
-                AssetBundle assetBundle;
-                if (!LoadedAssetBundles.TryGetValue(assetBundleId, out assetBundle))
+                foreach (var assetBundleId in requests)
                 {
-                    previouslyLoaded = null;
-                    break;
-                }
+                    AssetBundle assetBundle;
+                    if (!LoadedAssetBundles.TryGetValue(assetBundleId, out assetBundle))
+                    {
+                        previouslyLoaded = null;
+                        break;
+                    }
 
-                if (previouslyLoaded == null)
-                {
-                    previouslyLoaded = new List<AssetBundle>();
+                    if (previouslyLoaded == null)
+                    {
+                        previouslyLoaded = new List<AssetBundle>();
+                    }
+                    previouslyLoaded.Add(assetBundle);
                 }
-                previouslyLoaded.Add(assetBundle);
             }
             return previouslyLoaded;
         }
@@ -757,8 +760,8 @@ namespace Turbine.Assets
                                              // Check which asset bundles are actually loaded.
                                              List<ResourceId> loadedAssetBundlesToUnload;
                                              // This snapshot can go stale: a bundle unloaded by
-                                             // another request between here and the indexer below
-                                             // would make that lookup throw.
+                                             // another request after this point is looked up again
+                                             // under the lock below and skipped.
                                              lock (loadedAssetBundlesLock)
                                              {
                                                  loadedAssetBundlesToUnload = requests.Where(bundleToLoad => loadedAssetBundles.ContainsKey(bundleToLoad)).ToList();
@@ -780,11 +783,19 @@ namespace Turbine.Assets
                                                                                                                             assetBundleId,
                                                                                                                             metadata = ResourceDatabase.GetEntry<AssetBundleResourceDatabaseEntry>(assetBundleId)
                                                                                                                         })
-                                                                                                .Select(data => new
-                                                                                                                {
-                                                                                                                    data,
-                                                                                                                    assetBundle = loadedAssetBundles[data.assetBundleId]
-                                                                                                                })
+                                                                                                .Select(data =>
+                                                                                                        {
+                                                                                                            AssetBundle assetBundle;
+                                                                                                            bool loaded;
+                                                                                                            lock (loadedAssetBundlesLock)
+                                                                                                            {
+                                                                                                                loaded = loadedAssetBundles.TryGetValue(data.assetBundleId, out assetBundle);
+                                                                                                            }
+                                                                                                            return loaded ? new { data, assetBundle } : null;
+                                                                                                        })
+                                                                                                // A bundle another request unloaded since the
+                                                                                                // snapshot is skipped.
+                                                                                                .Where(d => d != null)
                                                                                                 .Select(d => (Func<IPromise>)(() =>
                                                                                                                               {
                                                                                                                                   // Checked before each step, so cancellation stops

@@ -4,6 +4,8 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using Ionic.Zip;
+using Game.Tests.GameClient;
+using Turbine.Assets;
 using Turbine.Net;
 using Turbine.Resources;
 using Turbine.Resources.ResourcePathFormatters;
@@ -13,6 +15,7 @@ using Turbine.Resources.ResourceProviders.Physical;
 using Turbine.Resources.ResourceProviders.Web;
 using Turbine.StaticResources;
 using Turbine.Threading.Deferrable;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Turbine.Resources
@@ -139,6 +142,55 @@ namespace Game.Tests.Turbine.Resources
 
             Assert.True(promise.IsSucceeded, promise.Exception?.ToString());
             Assert.Equal(file, paths["units.json"]);
+        }
+
+        /// <summary>Loads a bundle from its resident file; holds the unload of "first" until released.</summary>
+        private class HoldingAssetBundleLoader : IAssetBundleLoader, IAssetBundleUnloader
+        {
+            public readonly Deferred HeldUnload = new Deferred();
+            public volatile bool UnloadHeld;
+
+            public IPromise<AssetBundle> LoadAssetBundleDeferred(IAssetBundleMetadata metadata, string path) => Promise.FromValue(AssetBundle.LoadFromFile(path));
+
+            public void UnloadAssetBundle(IAssetBundleMetadata metadata, AssetBundle assetBundle, bool disposeAll) { }
+
+            public IPromise UnloadAssetBundleDeferred(IAssetBundleMetadata metadata, AssetBundle assetBundle, bool disposeAll)
+            {
+                if (metadata.ResourceId != (ResourceId)"first") return Promise.Success;
+                UnloadHeld = true;
+                return HeldUnload.Promise;
+            }
+        }
+
+        [Fact]
+        public void AnUnloadReachingABundleAnOverlappingUnloadRemoved_StillSucceeds()
+        {
+            var database = new ResourceDatabase();
+            foreach (var name in new[] { "first", "second" })
+            {
+                File.WriteAllBytes(Path.Combine(folder, name + ".7"), Content);
+                database.AddEntry(new AssetBundleResourceDatabaseEntry(name, 7, name, null, 0, Content.Length, null, new List<ResourceId>(), new List<ResourceId>()));
+            }
+            var resourceManager = new ResourceManager(database, new PhysicalResourceProvider(folder, FileVersionResourcePathFormatter.Default));
+            var bundles = new HoldingAssetBundleLoader();
+
+            using (var residencyManager = new ResourceResidencyManager(new ResourceResidencyManagerOptions(), resourceManager))
+            using (var manager = new AssetBundleManager(new AssetBundleManagerOptions(), database, resourceManager, residencyManager, new NoFrameUnityTaskScheduler(), bundles, bundles))
+            {
+                var load = manager.LoadAssetBundlesDeferred(new ResourceId[] { "first", "second" });
+                Await(load);
+                Assert.True(load.IsSucceeded, load.Exception?.ToString());
+
+                // While "first" is being unloaded, another request unloads "second".
+                var unloadBoth = manager.UnloadAssetBundlesDeferred(new ResourceId[] { "first", "second" });
+                Assert.True(SpinWait.SpinUntil(() => bundles.UnloadHeld, TimeSpan.FromSeconds(20)));
+                Await(manager.UnloadAssetBundlesDeferred(new ResourceId[] { "second" }));
+                bundles.HeldUnload.Succeed();
+                Await(unloadBoth);
+
+                Assert.True(unloadBoth.IsSucceeded, unloadBoth.Exception?.ToString());
+                Assert.Empty(manager.LoadedAssetBundles);
+            }
         }
 
         [Fact]
