@@ -117,6 +117,21 @@ Game\.Tests\.Turbine\.Unity\.Banner.big{
         }
 
         [Fact]
+        public void ANumberBeforeAUnitStartingWithE_IsReadApartFromTheUnit()
+        {
+            using (var reader = new StyleSheetReader("1.5em 2e3"))
+            {
+                Assert.Equal(StyleSheetTokenType.Number, reader.Read());
+                Assert.Equal(1.5, reader.Value);
+                Assert.Equal(StyleSheetTokenType.Identifier, reader.Read());
+                Assert.Equal("em", reader.RawValue);
+                Assert.Equal(StyleSheetTokenType.Whitespace, reader.Read());
+                Assert.Equal(StyleSheetTokenType.Number, reader.Read());
+                Assert.Equal(2000.0, reader.Value);
+            }
+        }
+
+        [Fact]
         public void CompoundSelectors_MatchAsWritten()
         {
             var styleSheets = root.AddComponent<StyleSheets>();

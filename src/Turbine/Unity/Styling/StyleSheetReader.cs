@@ -321,7 +321,7 @@ namespace Turbine.Unity.Styling
 			return StyleSheetTokenType.None;
 		}
 
-		protected int PeekChar() => this.reader.Peek();
+		protected int PeekChar() => this.pendingChar ?? this.reader.Peek();
 
 		protected bool IsNextChar(char expected)
 		{
@@ -347,7 +347,8 @@ namespace Turbine.Unity.Styling
 		/// </summary>
 		protected char ReadChar()
 		{
-			int c = this.reader.Read();
+			int c = this.pendingChar ?? this.reader.Read();
+			this.pendingChar = null;
 			if (c == -1)
 			{
 				this.IsEndOfStream = true;
@@ -953,9 +954,19 @@ namespace Turbine.Unity.Styling
 			// exponent
 			if (c == 'e' || c == 'E')
 			{
-				this.ReadChar();
+				char exponent = this.ReadChar();
 
 				c = this.PeekChar();
+				// An 'e' with no digit or sign after it starts a unit, as in "1.5em", so it is
+				// given back for the next token.
+				if (!char.IsDigit((char)c) && c != '+' && c != '-')
+				{
+					this.valueAccumulator.Length--;
+					this.currentPosition--;
+					this.pendingChar = exponent;
+					return true;
+				}
+
 				// sign
 				if (c == '+' || c == '-')
 				{
@@ -1038,6 +1049,11 @@ namespace Turbine.Unity.Styling
 		}
 
 		private TextReader reader;
+
+		/// <summary>
+		/// A character read from the reader and given back, returned before the reader's next one.
+		/// </summary>
+		private int? pendingChar;
 
 		private int lineNumber = 1;
 		private int currentPosition;
