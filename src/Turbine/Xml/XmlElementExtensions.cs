@@ -83,12 +83,12 @@ namespace Turbine.Xml
 
 			var str = element.GetAttribute(attribute);
 
-			// Parsing follows the current culture, so a date written elsewhere may read
-			// differently.
+			// Parsing uses the invariant culture, so a stored date reads the same whatever the
+			// current culture.
 			DateTime value = defaultValue != null ? defaultValue.Value : DateTime.MinValue;
 			if (!string.IsNullOrEmpty(str))
 			{
-				value = DateTime.Parse(str);
+				value = DateTime.Parse(str, CultureInfo.InvariantCulture);
 			}
 
 			return value;

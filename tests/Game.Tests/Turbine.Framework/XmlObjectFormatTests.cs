@@ -84,5 +84,23 @@ namespace Game.Tests.Turbine.Framework
                 CultureInfo.CurrentCulture = culture;
             }
         }
+
+        [Fact]
+        public void DateAttributes_ReadTheSameWhereTheDayComesBeforeTheMonth()
+        {
+            var document = new XmlDocument();
+            var createdOn = new System.DateTime(2020, 1, 2, 3, 4, 5);
+            document.LoadXml($"<Metadata CreatedOn=\"{createdOn.ToString(CultureInfo.InvariantCulture)}\" />");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(createdOn, document.DocumentElement.GetAttributeAsDateTime("CreatedOn"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }
