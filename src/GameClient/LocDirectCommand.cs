@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security;
 using System.Text;
 using System.Xml;
 using Turbine;
@@ -53,8 +54,8 @@ namespace GameClient
     class LoginTaskCommand : IAdminBoxCommand
     {
         /// <summary>
-        /// Request template where {0} is the user name and {1} the password; they are inserted
-        /// without XML escaping, so characters like '&lt;' or '&amp;' break the request.
+        /// Request template where {0} is the user name and {1} the password; they are XML-escaped
+        /// before insertion, so characters like '&lt;' or '&amp;' are sent as they were typed.
         /// </summary>
         protected const string StringLogin = @"<?xml version='1.0' encoding='UTF-8'?>
                                           <EXECUTION client='API' version='1.0'>
@@ -93,7 +94,7 @@ namespace GameClient
             WebRequestFactory factory = new WebRequestFactory(new WebRequestFactoryOptions());
             Uri serviceRoot = new Uri(LocDirectCommand.SERVER);
 
-            string loginRequestString = string.Format(StringLogin, userName, password);
+            string loginRequestString = string.Format(StringLogin, SecurityElement.Escape(userName), SecurityElement.Escape(password));
 
             byte[] requestBytes = Encoding.UTF8.GetBytes(loginRequestString);
 
