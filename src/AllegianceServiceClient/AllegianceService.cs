@@ -331,9 +331,8 @@ namespace AllegianceServiceClient {
 		}
 
 		/// <summary>
-		/// A 400 with ERROR_OFFER_NOT_FOUND throws OfferNotFound. A 400 with any other error code
-		/// returns without throwing, so the Catch then resolves the promise with null rather than
-		/// rejecting it.
+		/// A 400 with ERROR_OFFER_NOT_FOUND throws OfferNotFound; every other failure throws
+		/// Unhandled.
 		/// </summary>
 		private void HandleDeleteOfferError(Exception exc)
 		{
@@ -352,8 +351,7 @@ namespace AllegianceServiceClient {
 							throw new GameShared.GameException<DeleteOfferStatus>(DeleteOfferStatus.OfferNotFound, exc);
 						}
 					}
-					// Here the promise resolves to null instead of rejecting.
-					return;
+					break;
 				}
 			}
 			throw new GameShared.GameException<DeleteOfferStatus>(DeleteOfferStatus.Unhandled, exc);
@@ -379,8 +377,7 @@ namespace AllegianceServiceClient {
 		}
 
 		/// <summary>
-		/// A 409 whose error code is not listed breaks out without throwing. The caller's Catch
-		/// then resolves with null rather than rejecting.
+		/// A 409 whose error code is not listed maps to Unhandled, like any other status.
 		/// </summary>
 		private void HandleAcceptOfferError(Exception exc)
 		{
@@ -411,7 +408,7 @@ namespace AllegianceServiceClient {
 							throw new GameShared.GameException<AcceptOfferStatus>(AcceptOfferStatus.VassalAlreadyPledged, exc);
 						}
 					}
-					break;
+					throw new GameShared.GameException<AcceptOfferStatus>(AcceptOfferStatus.Unhandled, exc);
 				}
 				default:
 				{

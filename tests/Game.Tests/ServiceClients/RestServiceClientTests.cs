@@ -89,5 +89,32 @@ namespace Game.Tests.ServiceClients
             var error = Assert.IsType<GameException<AllegianceService.CreateOfferStatus>>(promise.Exception);
             Assert.Equal(AllegianceService.CreateOfferStatus.CooldownError, error.status);
         }
+
+        [Fact]
+        public void Accept_offer_refused_with_an_unlisted_conflict_fails_as_unhandled()
+        {
+            server.Handler = r => (409,
+                "{\"errorCode\":\"ERROR_OFFER_EXPIRED\",\"httpStatus\":409,\"title\":\"expired\"}");
+
+            var promise = services.Get<AllegianceService>().AcceptOfferDeferred(Guid.NewGuid(), Guid.NewGuid()).Settle();
+
+            Assert.True(promise.IsFailed);
+            var error = Assert.IsType<GameException<AllegianceService.AcceptOfferStatus>>(promise.Exception);
+            Assert.Equal(AllegianceService.AcceptOfferStatus.Unhandled, error.status);
+            Assert.Equal("PUT", Assert.Single(server.Requests).Method);
+        }
+
+        [Fact]
+        public void Delete_offer_refused_as_a_bad_request_fails_as_unhandled()
+        {
+            server.Handler = r => (400,
+                "{\"errorCode\":\"ERROR_INVALID_REQUEST\",\"httpStatus\":400,\"title\":\"bad request\"}");
+
+            var promise = services.Get<AllegianceService>().DeleteOfferDeferred(Guid.NewGuid(), Guid.NewGuid()).Settle();
+
+            Assert.True(promise.IsFailed);
+            var error = Assert.IsType<GameException<AllegianceService.DeleteOfferStatus>>(promise.Exception);
+            Assert.Equal(AllegianceService.DeleteOfferStatus.Unhandled, error.status);
+        }
     }
 }
