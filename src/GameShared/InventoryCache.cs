@@ -197,9 +197,9 @@ namespace GameShared
 		public System.Collections.ObjectModel.ReadOnlyCollection<InventoryItem> GetItems( long bagID )
 		{
 			InventoryBag bag = null;
-			if ( _bagMetadata.TryGetValue( bagID, out bag ) )
+			lock ( _syncRoot )
 			{
-				lock ( _syncRoot )
+				if ( _bagMetadata.TryGetValue( bagID, out bag ) )
 				{
 					// Builds a snapshot under the lock so later updates do not change the returned
 					// collection.
@@ -259,15 +259,15 @@ namespace GameShared
 			{
 				if ( !_items.TryGetValue( itemID, out wrapper ) )
 					return default(KeyValuePair<DataID, InventoryItem>);
+				InventoryBag bag;
+				// The item can exist while its bag metadata is missing; callers then get the default
+				// pair with a null item.
+				if ( !_bagMetadata.TryGetValue( wrapper.Bag, out bag ) )
+				{
+					return default(KeyValuePair<DataID, InventoryItem>);
+				}
+				return new KeyValuePair<DataID, InventoryItem>( bag.BagType, wrapper.Item );
 			}
-			InventoryBag bag;
-			// The item can exist while its bag metadata is missing; callers then get the default
-			// pair with a null item.
-			if ( !_bagMetadata.TryGetValue( wrapper.Bag, out bag ) )
-			{
-				return default(KeyValuePair<DataID, InventoryItem>);
-			}
-			return new KeyValuePair<DataID, InventoryItem>( bag.BagType, wrapper.Item );
 		}
 
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using GameShared;
 using Turbine.Logging;
 using Turbine.Threading.Tasks;
@@ -66,6 +67,37 @@ namespace Game.Tests.GameShared
             Assert.Equal(new long[] { 1 }, cache.GetItems(Resources).Select(i => i.id));
             Assert.Equal(3, events.Count);
             Assert.True(events[1].UpdateStamp < events[2].UpdateStamp);
+        }
+
+        /// <summary>
+        /// Hands every message the cache logs to a hook, so a test can act while an update runs.
+        /// </summary>
+        private class HookLogger : BaseLogger
+        {
+            public static Action<string> OnMessage;
+            public override bool IsEnabled(LogLevel level) => true;
+            public override void Log(LogEvent logEvent) => OnMessage?.Invoke(logEvent.Message);
+        }
+
+        [Fact]
+        public void ItemsReadWhileAnUpdateAddsTheirBagAreReadAfterTheUpdate()
+        {
+            var cache = new InventoryCache(new Support.SignedInAccount(Player), new LogManager<HookLogger>());
+            cache.UnityTaskScheduler = ImmediateTaskScheduler.Instance;
+            IList<InventoryItem> seen = null;
+            Thread reader = null;
+            HookLogger.OnMessage = message =>
+            {
+                if (reader != null || !message.StartsWith("Creating bag metadata")) return;
+                reader = new Thread(() => seen = cache.GetItems(Resources));
+                reader.Start();
+                reader.Join(500);
+            };
+            try { cache.UpdateInventory(Response(Player, Item(1, 100))); }
+            finally { HookLogger.OnMessage = null; }
+            reader.Join();
+
+            Assert.Equal(new long[] { 1 }, seen.Select(i => i.id));
         }
 
         [Fact]
