@@ -16,7 +16,6 @@ namespace ToolsShared.MapGeneration
         }
 
         IDictionary<DataID, float> m_decoTypeRadii = new Dictionary<DataID, float>();
-        MapRect searchArea;
         IMapLayer layer;
 
         protected abstract IMapLayer GetLayer(DecoGenerationInputs inputs);
@@ -34,8 +33,6 @@ namespace ToolsShared.MapGeneration
                 m_decoTypeRadii.Add(decoID, maxDecoObjectRadius);
             }
 
-            searchArea = new MapRect(0.0f, 0.0f, 0.0f, 0.0f);
-
             layer = GetLayer(inputs);
         }
 
@@ -45,8 +42,8 @@ namespace ToolsShared.MapGeneration
 
             // Throws if the current deco type is missing from the metadata table.
             float radius = m_decoTypeRadii[inputs.DecoType];
-            // searchArea is a single field that is overwritten on every call. Concurrent callers
-            // share it.
+            // Each call fills its own search square, as parallel segments run this at the same time.
+            MapRect searchArea = new MapRect(0.0f, 0.0f, 0.0f, 0.0f);
             searchArea.X = tileCoord.x - radius;
             searchArea.Y = tileCoord.y - radius;
             searchArea.Width = radius * 2.0f;
