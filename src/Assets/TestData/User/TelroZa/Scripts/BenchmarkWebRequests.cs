@@ -227,10 +227,9 @@ namespace Assets.TestData.User.TelroZa.Scripts
 
                        return responsePromise.Then(stream =>
                             {
-                                // Reading stops at the first short read, which normally means end
-                                // of stream; the data itself is discarded because only the time is
-                                // measured.
-                                while (stream.Read(Buffer, 0, Buffer.Length) == Buffer.Length)
+                                // Reading stops at the end of the stream; the data itself is
+                                // discarded because only the time is measured.
+                                while (stream.Read(Buffer, 0, Buffer.Length) > 0)
                                 {
                                 }
                             })
