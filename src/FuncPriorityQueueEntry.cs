@@ -17,9 +17,9 @@ public abstract class FuncPriorityQueueEntry : PriorityQueueEntry
     {
         try
         {
-            // The entry finishes only once the returned promise succeeds. If the promise fails,
-            // Finish is never called from here.
-            func().Then(() =>
+            // The entry finishes once the returned promise completes, whether it succeeds or
+            // fails.
+            func().Always(ex =>
             {
                 Finish();
             });

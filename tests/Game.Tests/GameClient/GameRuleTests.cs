@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using ServiceClients;
 using Turbine.Logging;
 using Turbine.Mgp;
+using Turbine.Threading.Deferrable;
 using Turbine.Threading.Tasks;
 using GameShared;
 using GameShared.Error;
@@ -88,6 +89,35 @@ namespace Game.Tests.GameClient
                         MonoBehaviourHost.Shutdown();
                         UnityPlayerLoop.RunFrame();
                     }
+                }
+            }
+        }
+
+        [Fact]
+        public void A_queued_quest_claim_whose_request_fails_lets_the_next_queued_claim_run()
+        {
+            // QuestModel.ClaimQuestDeferred queues each claim's request on its GamePriorityQueue.
+            bool hostWasUp = MonoBehaviourHost.IsInitialized;
+            MonoBehaviourHost.Initialize();
+            try
+            {
+                var queue = new GamePriorityQueue();
+                var firstClaim = new Deferred();
+                bool secondClaimSent = false;
+                queue.AddFuncPriorityQueueEntry<QuestResponsePriorityQueueEntry>(() => firstClaim.Promise, 1);
+                queue.AddFuncPriorityQueueEntry<QuestResponsePriorityQueueEntry>(() => { secondClaimSent = true; return Promise.FromSuccess(); }, 1);
+
+                firstClaim.Fail(new Exception("claim refused"));
+
+                Assert.True(secondClaimSent);
+                Assert.True(queue.IsPriorityQueueEmpty());
+            }
+            finally
+            {
+                if (!hostWasUp)
+                {
+                    MonoBehaviourHost.Shutdown();
+                    UnityPlayerLoop.RunFrame();
                 }
             }
         }
