@@ -412,8 +412,8 @@ namespace GameClient
         }
 
         /// <summary>
-        /// With gold-spend confirmation turned off, the command runs at once and no panel is shown.
-        /// Note that commandArgs is passed only on that path.
+        /// With gold-spend confirmation turned off, the command runs at once and no panel is shown;
+        /// otherwise the panel's confirm runs it. Either way it gets commandArgs.
         /// </summary>
         public static void ConfirmGoldSpendDialog(string headerText, string bodyText, ICommand confirmCommand, object commandArgs = null)
         {
@@ -432,7 +432,7 @@ namespace GameClient
             {
                 HeaderText = headerText,
                 BodyText = bodyText,
-                ConfirmCommand = confirmCommand,
+                ConfirmCommand = commandArgs == null ? confirmCommand : new RelayCommand(arg => confirmCommand.Execute(commandArgs), arg => confirmCommand.CanExecute(commandArgs)),
             };
             options.ModelInitArg = goldSpendParameters;
 

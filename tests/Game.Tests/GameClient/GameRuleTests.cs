@@ -143,6 +143,54 @@ namespace Game.Tests.GameClient
             }
         }
 
+        /// <summary>
+        /// The UI scene's panel queue, which here only keeps the panels it is given.
+        /// </summary>
+        sealed class RecordedPanelQueue : global::GameClient.PanelViewQueue
+        {
+            public readonly List<global::GameClient.PanelOptions> Enqueued = new List<global::GameClient.PanelOptions>();
+
+            public override void EnqueuePanel(global::GameClient.PanelOptions panelOptions) => Enqueued.Add(panelOptions);
+        }
+
+        [Fact]
+        public void A_confirmed_gold_spend_runs_the_command_with_the_callers_arguments()
+        {
+            // The switch is read once per run (GoldSpendConfirmationUtils); this run reads it here.
+            var ripcordChecked = typeof(global::GameClient.GoldSpendConfirmationUtils).GetField("ripcordChecked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            ripcordChecked.SetValue(null, false);
+            var objects = new List<GameObject>();
+            using (var game = new GameHarness())
+            {
+                try
+                {
+                    game.EnableRipcords("ripcord_GoldSpendConfirmation");
+                    var queueObject = new GameObject("PanelViewQueue");
+                    objects.Add(queueObject);
+                    var queue = queueObject.AddComponent<RecordedPanelQueue>();
+                    object received = null;
+                    var command = new global::Turbine.ComponentModel.RelayCommand(arg => received = arg);
+
+                    global::GameClient.DialogUtils.ConfirmGoldSpendDialog("Forge", "Spend 40 gold?", command, "sword");
+                    // The panel's confirm button, as the queue shows it.
+                    var panelObject = new GameObject("GoldSpendConfirm");
+                    objects.Add(panelObject);
+                    var panel = panelObject.AddComponent<global::GameClient.GoldSpendConfirmationView>();
+                    var options = Assert.Single(queue.Enqueued);
+                    panel.Initialize(options.ModelInitArg, options.panelType);
+                    panel.ConfirmDialogCommand.Execute(null);
+
+                    Assert.Equal("sword", received);
+                }
+                finally
+                {
+                    foreach (var gameObject in objects)
+                        UnityEngine.Object.DestroyImmediate(gameObject);
+                    ripcordChecked.SetValue(null, false);
+                }
+            }
+        }
+
         [Fact]
         public void A_tutorial_module_without_stages_is_completed_once_and_not_played_again()
         {
