@@ -325,14 +325,14 @@ namespace GameClient
             this.targetNodeDef = nodeType;
             this.searchedNodeCount = 0;
 
-            // Subscribing precedes the first pass so later map updates refine the result;
-            // analytics start after the first pass, so a node found immediately reports before the
-            // start event.
+            // Analytics start before the first pass, so a node found immediately reports under this
+            // search's id and start time. Subscribing precedes the first pass so later map updates
+            // refine the result.
+            StartSearchAnalytics();
             SubscribeToMapLayerUpdates();
             SearchCurrentLayerNodes();
 
             this.OnSearchStarted.Invoke();
-            StartSearchAnalytics();
         }
 
         public void StopSearch(string condition)
