@@ -107,12 +107,13 @@ public abstract class AbstractHierarchyNode : NotificationObject
         AbstractHierarchyNode currentNode = FindDeepestToggledNode();
         if (currentNode != null)
         {
-            // Stops at Parent, so the parent itself stays expanded. Clearing children does not
+            // Stops at Parent, so the parent itself stays expanded. Each node is cleared while still
+            // expanded, as ClearChildren reaches the real list only then. Clearing children does not
             // reset the populated flag, so a cleared node shows an empty list when expanded again.
             while (currentNode != null && currentNode != Parent)
             {
-                currentNode.IsExpanded = false;
                 currentNode.ClearChildren();
+                currentNode.IsExpanded = false;
                 currentNode = currentNode.parent;
             }
         }

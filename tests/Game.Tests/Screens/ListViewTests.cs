@@ -6,6 +6,7 @@ using System.Reflection;
 using Game.Tests.Turbine.Unity;
 using GameClient;
 using Turbine;
+using Turbine.Collections;
 using Turbine.ComponentModel;
 using Turbine.DependencyInjection;
 using Turbine.Threading.Tasks;
@@ -35,6 +36,28 @@ namespace Game.Tests.Screens
             }
 
             public string Name { get; }
+        }
+
+        /// <summary>
+        /// A node of a tree list, as the allegiance members list's nodes are: expanding it the first
+        /// time sets its children.
+        /// </summary>
+        public class TreeNode : AbstractHierarchyNode
+        {
+            public readonly NotifyList<AbstractHierarchyNode> Populated = new NotifyList<AbstractHierarchyNode>();
+
+            public TreeNode(TreeNode parent, int children) : base(parent)
+            {
+                for (int i = 0; i < children; i++)
+                    Populated.Add(new TreeNode(this, 0));
+            }
+
+            protected override void PopulateChildren()
+            {
+                Children = Populated;
+            }
+
+            public void CloseOtherExpandedNodes() => CloseExpandedNodes();
         }
 
         private readonly Func<IServiceProvider> previousLocator = ServiceProvider.Locator;
@@ -155,6 +178,24 @@ namespace Game.Tests.Screens
             UnityPlayerLoop.RunFrame();
             Assert.Equal(new[] { "Scouts", "Archers", "Cavalry" }, ShownRows());
             Assert.Contains(firstRow, Enumerable.Range(0, 3).Select(i => list.transform.GetChild(i).gameObject));
+        }
+
+        [Fact]
+        public void ClosingTheExpandedNodesOfATree_CollapsesAndClearsThemBelowTheParent()
+        {
+            var root = new TreeNode(null, 2);
+            root.Toggle();
+            var (opened, other) = ((TreeNode)root.Children[0], (TreeNode)root.Children[1]);
+            opened.Populated.Add(new TreeNode(opened, 0));
+            opened.Toggle();
+
+            // Closed from a sibling: the expanded nodes below their shared parent close.
+            other.CloseOtherExpandedNodes();
+
+            Assert.False(opened.IsExpanded);
+            Assert.Empty(opened.Populated);
+            Assert.True(root.IsExpanded);
+            Assert.Equal(2, root.Children.Count);
         }
     }
 }
