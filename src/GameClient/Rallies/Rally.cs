@@ -401,10 +401,11 @@ namespace GameClient.Rallies
         {
           if(OwnerMarch == null)
           {
-            // The owner march is added straight to Marches, bypassing AddMarch, so MarchCount and
-            // MyMarch are not updated for it.
+            // The owner march is added straight to Marches, bypassing AddMarch, so MyMarch is not
+            // updated for it; MarchCount counts it here.
             OwnerMarch = new RallyMarch(march, this, troopLoadout, playerMetadata);
             Marches.Add(OwnerMarch);
+            ++MarchCount;
 
             if(OwnerMarchChanged != null)
             {

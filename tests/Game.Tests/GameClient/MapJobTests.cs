@@ -184,6 +184,7 @@ namespace Game.Tests.GameClient
                     Assert.Equal(1, rally.OwnerMarch.March.RallySlotsUsed);
                     Assert.True(rally.IsMyRally);
                     Assert.Equal(new long[] { 1, 2 }, rally.Marches.Select(m => m.March.id));
+                    Assert.Equal(2, rally.MarchCount);
                     Assert.Equal("Jon", rally.Marches[1].Metadata.Player.Name);
                     Assert.Equal(20, rally.TotalTroopCount);
                 }
