@@ -132,10 +132,10 @@ namespace GameClient.Map
             get { return selectedMapNode; }
             set
             {
-                SetProperty(ref selectedMapNode, value, "SelectedMapNode");
-                // Unregister here runs after the node field is already replaced, so it only finds
-                // a seat-of-power node if the new value is one.
+                // Unregister runs before the node field is replaced, so it releases the previous
+                // seat-of-power node's handler.
                 UnregisterForSeatOfPowerOwnerUpdates();
+                SetProperty(ref selectedMapNode, value, "SelectedMapNode");
 
                 if (SelectedMapNode != null)
                 {

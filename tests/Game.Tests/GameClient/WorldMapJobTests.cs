@@ -221,6 +221,32 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
+        public void A_tap_off_the_seat_stops_the_seats_owner_updates_reaching_the_selection()
+        {
+            IMapLayer pois = game.Get<CombatMapModel>().LayeredMap.GetLayer(MapLayerType.Poi);
+            Run(pois.LoadDeferred(pois.Extents));
+            SearchedMap();
+            var selection = game.Get<MapSelectionModel>().CurrentSelection;
+            void Tap(float x, float y)
+            {
+                var tapped = new Deferred();
+                selection.SetSelectedMapCoord(new MapCoord(x, y), () => tapped.Succeed());
+                Run(tapped.Promise);
+            }
+            Tap(31, 31);
+            Tap(20, 12);
+            int populated = 0;
+            selection.RegisterForDataPopulated(() => ++populated);
+            game.Server.Handler = r => (200, "{\"seats\":{\"" + Seat.ID + "\":{}},\"metadata\":{\"owners\":{}}}");
+
+            // The seat's data arrives from the server while the monster stays selected.
+            Run(game.Get<SeatsOfPowerModel>().UpdateSeatDataIfNeededDeferred(Seat));
+
+            Assert.Equal(1000000, selection.SelectedMapNode.InstanceID);
+            Assert.Equal(0, populated);
+        }
+
+        [Fact]
         public void The_node_finder_finds_the_searched_monster_of_the_level()
         {
             SearchedMap();
