@@ -22,7 +22,7 @@ namespace GameClient
 
         /// <summary>
         /// Returns the cached sheet, or the promise already in progress, so each language code
-        /// loads its asset only once.
+        /// loads its asset only once. A failed load is not reused, so a later call fetches again.
         /// </summary>
         public IPromise<TextAsset> LoadStyleSheetDeferred(string languageCode)
         {
@@ -35,15 +35,15 @@ namespace GameClient
             {
                 return Promise<TextAsset>.FromValue(asset);
             }
-            if (loading.ContainsKey(assetName))
+            if (loading.ContainsKey(assetName) && !loading[assetName].IsFailed)
             {
                 return loading[assetName];
             }
 
             var unityTaskScheduler = ServiceProvider.Current.GetRequiredService<IUnityTaskScheduler>();
             // The continuation runs on the Unity scheduler and moves the asset from the loading
-            // table to the cache. If the fetch fails, the entry stays in loading and later calls
-            // get the same promise.
+            // table to the cache. If the fetch fails, the entry stays in loading until the next
+            // call replaces it with a new fetch.
             loading[assetName] = AssetBundleUtils.FetchAssetDeferred<TextAsset>(assetName).Then(unityTaskScheduler, loadedAsset =>
             {
                 loading.Remove(assetName);

@@ -71,6 +71,7 @@ namespace Game.Tests.GameClient
                 services.AddSingleton<NodeFinderService>();
                 services.AddSingleton<SeatsOfPowerModel>();
                 services.AddMapPresentationService();
+                services.AddSingleton<StyleSheetLocalizerCacheService>();
                 services.AddSingleton(new RStarTreeConfig());
                 global::GameClient.IServiceCollectionExtensions.AddAnalytics(services);
                 // The content as the client bootstrapper makes it reachable: the asset database and the bundles.
@@ -258,6 +259,27 @@ namespace Game.Tests.GameClient
             Assert.True(finder.IsSearching);
             Assert.Equal(1000000, finder.SelectedNode.InstanceID);
             Assert.Equal(20, finder.SelectedLocation.Value.X);
+        }
+
+        [Fact]
+        public void A_stylesheet_whose_bundle_failed_to_load_loads_on_the_next_request()
+        {
+            var assets = (ResourceDatabase)game.Get<IResourceDatabase>();
+            assets.AddEntry(new AssetBundleResourceDatabaseEntry("styles", 1, "Assets/Styles", "0", 0u, 0, "0", new List<ResourceId>(), new List<ResourceId>()));
+            assets.AddEntry(new AssetInfoResourceDatabaseEntry("style.en", 1, "Assets/Styles/style.en.txt", "0", "styles"));
+            var styles = game.Get<StyleSheetLocalizerCacheService>();
+
+            // The styles bundle is not on the device yet, so the first load fails.
+            var failed = styles.LoadStyleSheetDeferred("en");
+            for (var clock = Stopwatch.StartNew(); !failed.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(20); Thread.Sleep(5)) UnityPlayerLoop.RunFrame();
+            Assert.True(failed.IsFailed);
+            using (var zip = ZipFile.Open(Path.Combine(content, "styles.unity3d"), ZipArchiveMode.Create))
+            using (var entry = new StreamWriter(zip.CreateEntry("Assets/Styles/style.en.txt").Open()))
+            {
+                entry.Write(".title { color: gold; }");
+            }
+
+            Assert.Equal(".title { color: gold; }", Run(styles.LoadStyleSheetDeferred("en")).Result.text);
         }
 
         /// <summary>The combat map scene's presenter, which the layers tell of their changes; it draws nothing here.</summary>
