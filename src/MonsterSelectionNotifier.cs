@@ -16,8 +16,8 @@ public class MonsterSelectionNotifier : MonoBehaviour
     private NpcRenderer npcRenderer;
 
     /// <summary>
-    /// Resolves services once and subscribes NotifyMonster to selection changes; if no MapPresenter
-    /// is found, npcRenderer stays null.
+    /// Resolves services once and subscribes NotifyMonster to selection changes until destroyed; if
+    /// no MapPresenter is found, npcRenderer stays null.
     /// </summary>
     private void Start()
     {
@@ -31,6 +31,15 @@ public class MonsterSelectionNotifier : MonoBehaviour
         }
         
         npcRenderer = (NpcRenderer)mapPresenter.GetLayerRenderer(MapLayerType.Npc);
+    }
+
+    private void OnDestroy()
+    {
+        // Start may not have run, so there may be nothing to unregister.
+        if (mapSelectionModel != null)
+        {
+            mapSelectionModel.UnregisterForSelectionChangedDelegate(NotifyMonster);
+        }
     }
 
     public void NotifyMonster()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Threading;
 using GameClient;
 using GameClient.Map;
@@ -248,6 +249,25 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
+        public void A_destroyed_monster_notifier_no_longer_hears_selection_changes()
+        {
+            // The combat map's NPC layer, whose monsters carry the notifier.
+            var npcLayer = new GameObject("NpcLayer");
+            npcLayer.SetActive(false);
+            ((ScenePresenter)game.Get<IValueOwner<MapPresenter>>().Value).Renders(MapLayerType.Npc, npcLayer.AddComponent<NpcRenderer>());
+            var selection = game.Get<MapSelectionModel>();
+            var monster = new GameObject("Monster");
+            var notifier = monster.AddComponent<MonsterSelectionNotifier>();
+            UnityPlayerLoop.RunFrame();
+            Assert.Contains(notifier, selection.SelectionChanged.GetInvocationList().Select(d => d.Target));
+
+            UnityEngine.Object.Destroy(monster);
+            UnityPlayerLoop.RunFrame();
+
+            Assert.DoesNotContain(notifier, selection.SelectionChanged?.GetInvocationList().Select(d => d.Target) ?? new object[0]);
+        }
+
+        [Fact]
         public void The_node_finder_finds_the_searched_monster_of_the_level()
         {
             SearchedMap();
@@ -289,6 +309,8 @@ namespace Game.Tests.GameClient
             {
                 renderersByLayer = new Dictionary<MapLayerType, ILayerRenderer>();
             }
+
+            public void Renders(MapLayerType layer, ILayerRenderer renderer) => renderersByLayer[layer] = renderer;
         }
     }
 }
