@@ -22,14 +22,13 @@ namespace GameClient
                         var staminaModel = ServiceProvider.Current.GetRequiredService<StaminaModel>();
                         try
                         {
-                            // Analytics run before the caches update; a failure is rethrown, so
-                            // the inventory and stamina model then stay unchanged.
+                            // Analytics run before the caches update; a failure is only logged,
+                            // so the inventory and stamina model still update.
                             AnalyticEventUtils.UseStamina(args, staminaModel);
                         }
-                        catch (Exception exc)
+                        catch (Exception)
                         {
                             LogManager.Current.GetLogger<Stamina>().Warn("failed to send stamina analytic event");
-                            throw exc;
                         }
                         var inventory = ServiceProvider.Current.GetRequiredService<InventoryCache>();
                         inventory.UpdateInventory(itemStaminaResponse.InventoryResult, InventoryUpdateType.None);
