@@ -272,6 +272,8 @@ namespace Game.Tests.GameClient
         {
             SearchedMap();
             var finder = game.Get<NodeFinderService>();
+            var sent = new List<Avro.Specific.ISpecificRecord>();
+            game.Get<AnalyticsManager>().SendingEvent += (_, e) => sent.Add(e.Event);
 
             finder.TargetNodeLevel = 1;
             finder.StartSearchForMonsterCamp();
@@ -279,6 +281,8 @@ namespace Game.Tests.GameClient
             Assert.True(finder.IsSearching);
             Assert.Equal(1000000, finder.SelectedNode.InstanceID);
             Assert.Equal(20, finder.SelectedLocation.Value.X);
+            // The monster is found in the first pass, and reported under the search that found it.
+            Assert.Equal(sent.OfType<NodeFinderStart>().Single().search_guid, sent.OfType<NodeFinderFound>().Single().search_guid);
         }
 
         [Fact]
