@@ -193,6 +193,15 @@ namespace Game.Tests.GameClient
             return map;
         }
 
+        /// <summary>A tap on the map at a coordinate, as the combat map's input gives it; the tapped node's type.</summary>
+        string TapAt(MapSelectionData selection, float x, float y)
+        {
+            var tapped = new Deferred();
+            selection.SetSelectedMapCoord(new MapCoord(x, y), () => tapped.Succeed());
+            Run(tapped.Promise);
+            return selection.SelectedNodeType?.DID.Name;
+        }
+
         [Fact]
         public void A_tap_selects_the_searched_node_under_it_with_its_node_type_or_the_terrain()
         {
@@ -202,13 +211,7 @@ namespace Game.Tests.GameClient
             Run(pois.LoadDeferred(pois.Extents));
             SearchedMap();
             var selection = game.Get<MapSelectionModel>().CurrentSelection;
-            string Tap(float x, float y)
-            {
-                var tapped = new Deferred();
-                selection.SetSelectedMapCoord(new MapCoord(x, y), () => tapped.Succeed());
-                Run(tapped.Promise);
-                return selection.SelectedNodeType?.DID.Name;
-            }
+            string Tap(float x, float y) => TapAt(selection, x, y);
 
             Assert.Equal("nodeType_playerkeep_mine", Tap(14, 10));
             Assert.Equal(1, selection.SelectedMapNode.InstanceID);
@@ -229,14 +232,8 @@ namespace Game.Tests.GameClient
             Run(pois.LoadDeferred(pois.Extents));
             SearchedMap();
             var selection = game.Get<MapSelectionModel>().CurrentSelection;
-            void Tap(float x, float y)
-            {
-                var tapped = new Deferred();
-                selection.SetSelectedMapCoord(new MapCoord(x, y), () => tapped.Succeed());
-                Run(tapped.Promise);
-            }
-            Tap(31, 31);
-            Tap(20, 12);
+            TapAt(selection, 31, 31);
+            TapAt(selection, 20, 12);
             int populated = 0;
             selection.RegisterForDataPopulated(() => ++populated);
             game.Server.Handler = r => (200, "{\"seats\":{\"" + Seat.ID + "\":{}},\"metadata\":{\"owners\":{}}}");
