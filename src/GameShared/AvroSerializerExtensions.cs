@@ -161,13 +161,9 @@ namespace GameShared
         {
             using (var stream = new FileStream(fileName, FileMode.Create))
             {
-                using (var writer = new StreamWriter(stream))
-                {
-                    // The bytes are decoded as UTF-8 text before writing, so only data that is
-                    // valid UTF-8 survives unchanged. FileMode.Create overwrites any existing
-                    // file.
-                    writer.Write(ByteArrayToString(data));
-                }
+                // The bytes are written as given, binary records included. FileMode.Create
+                // overwrites any existing file.
+                stream.Write(data, 0, data.Length);
             }
         }
 

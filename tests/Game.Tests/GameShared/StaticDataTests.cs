@@ -57,5 +57,23 @@ namespace Game.Tests.GameShared
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void BinaryRecordBytesWrittenToAFileAreKeptAsGiven()
+        {
+            // A record of a long (-65, zig-zag 0x81 0x01: not valid UTF-8) and the string "abc", as Avro writes it.
+            var record = new byte[] { 0x81, 0x01, 0x06, (byte)'a', (byte)'b', (byte)'c' };
+            string path = Path.Combine(Path.GetTempPath(), "record." + Guid.NewGuid().ToString("N") + ".bin");
+            try
+            {
+                AvroSerializerExtensions.WriteToFile(path, record);
+
+                Assert.Equal(record, File.ReadAllBytes(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
