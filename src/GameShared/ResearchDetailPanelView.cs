@@ -214,8 +214,8 @@ namespace GameShared
 			private set 
 			{ 
 				realModdedResearchTime = value;
-				// The truncated whole-second value feeds the displayed time and the finish-now
-				// cost of running research; the fractional value feeds gold cost for new research.
+				// The truncated whole-second value feeds the displayed time and the researcher time
+				// check; the fractional value feeds gold cost for new research.
 				ModdedResearchTime = (int)value;
 			} 
 		}
@@ -437,9 +437,9 @@ namespace GameShared
 		{
 			if (ResearchModel.Current.ResearchInProgress.Contains(CurrentSelection))
 			{
-				// Research already running only needs gold for the remaining modded time, and no
-				// missing resources apply.
-				CurrentSelection.FinishNowCost = GoldConversionUtils.SecondsToGold(ModdedResearchTime);
+				// Research already running only needs gold for its time remaining, as its entry
+				// prices it, and no missing resources apply.
+				CurrentSelection.FinishNowCost = GoldConversionUtils.SecondsToGold(CurrentSelection.TimeRemaining);
 				MissingResourcesGoldCost = 0;
 			}
 			else

@@ -204,6 +204,39 @@ namespace Game.Tests.GameClient
         }
 
         [Fact]
+        public void A_research_partly_done_costs_in_its_detail_panel_the_gold_of_the_time_left_to_finish_now()
+        {
+            // The research's entry opens ResearchDetailPanelView (internal to the game) with itself as the panel's
+            // init argument; the view's Update prices finishing now. The research is 900 s long, started 600 s ago.
+            var tech = DataID.GetOrCreate("tech_Masonry");
+            var time = DataID.GetOrCreate("prog_MasonryTime");
+            var zero = DataID.GetOrCreate("prog_MasonryZero");
+            StaticDataProvider.Get<ProgressionTable>().Progressions.Add(time.ID, new TableProgression<long>(time, new List<long> { 900 }));
+            StaticDataProvider.Get<ProgressionTable>().Progressions.Add(zero.ID, new TableProgression<long>(zero, new List<long> { 0 }));
+            game.LoadStaticTable<TechCategoryTable>(("techCategory_Economy", null));
+            game.LoadStaticTable<TechTable>(("tech_Masonry", new
+            {
+                Category = DataID.GetOrCreate("techCategory_Economy"), MaxRanks = 3, TimeProgressionDID = time,
+                PowerProgressionDID = zero, BuildingLevelReqProgressionDID = zero, RequiredResearch = new object[0], Costs = new object[0],
+            }));
+            game.LoadStaticTable<PropertyModderTable>(("tech_Masonry", new { PropMods = new object[0] }));
+            var now = DateTime.UtcNow;
+            Have(("research", new InventoryItem { id = 12, item_def = tech, quantity = 1, level = 1,
+                in_progress = new InProgress { start_time = now.AddSeconds(-600), finish_time = now.AddSeconds(300) } }));
+            var entry = Assert.Single(game.Get<ResearchModel>().ResearchInProgress);
+            entry.Update(null, EventArgs.Empty); // the scheduler's tick that counts the entry down each frame
+            var panel = new UnityEngine.GameObject("ResearchDetailsPanel");
+            var view = (IInitializable)panel.AddComponent(typeof(ResearchModel).Assembly.GetType("GameShared.ResearchDetailPanelView", true));
+
+            view.Initialize(entry, global::GameClient.PanelType.ResearchDetailsPanel);
+            UnityEngine.UnityPlayerLoop.RunFrame();
+            UnityEngine.Object.DestroyImmediate(panel);
+
+            Assert.InRange(entry.TimeRemaining, 299, 300);
+            Assert.Equal(global::GameClient.GoldConversionUtils.SecondsToGold(entry.TimeRemaining), entry.FinishNowCost);
+        }
+
+        [Fact]
         public void Train_troops_posts_a_training_set_on_the_building_and_the_building_shows_it_training()
         {
             // TroopTrainingManager (a scene MonoBehaviour) calls TroopService.TrainTroopsDeferred; the barracks'
