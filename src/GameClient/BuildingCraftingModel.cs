@@ -396,9 +396,13 @@ namespace GameClient
         			#endregion
 
 					ReadOnlyCollection<InventoryItem> items = inventoryCache.GetItems( (long)ReservedDataID.CraftingBag );
-					// This assumes the crafting bag holds at least one item and that the first one
-					// belongs to this craft. An empty bag throws inside the continuation.
-					this.UpdateTimerStatus( items[0] );
+					// Only this craft's own item sets the timer; when the finish moved it out of the
+					// crafting bag there is nothing to update.
+					InventoryItem craftedItem = items.FirstOrDefault( item => item.id == this.ProductionTarget );
+					if ( craftedItem != null )
+					{
+						this.UpdateTimerStatus( craftedItem );
+					}
 			         
                 } )
                 .Catch( exc =>

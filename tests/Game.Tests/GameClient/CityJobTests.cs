@@ -518,6 +518,65 @@ namespace Game.Tests.GameClient
             Assert.Equal(helmet, crafting.ItemCrafting.DID);
         }
 
+        /// <summary>Stands in for the game's CommonErrorHandler: the failures reported to the player.</summary>
+        sealed class ReportedErrors : global::GameShared.Error.IErrorHandler<global::ServiceClients.CommonError>
+        {
+            public readonly List<global::ServiceClients.CommonError> Reported = new List<global::ServiceClients.CommonError>();
+
+            public bool Handle(GameException<global::ServiceClients.CommonError> error)
+            {
+                Reported.Add(error.status);
+                return true;
+            }
+        }
+
+        [Fact]
+        public void Forge_finish_now_for_gold_whose_answer_moves_the_item_to_the_equipment_bag_reports_no_failure()
+        {
+            // The forge's finish-now confirm dialog runs the craft's ConfirmedFinishCraftNowCommand; the server moves the
+            // finished item out of the crafting bag into the equipment bag.
+            var helmet = DataID.GetOrCreate("equip_Helmet");
+            game.LoadStaticTable<ItemTable>(("equip_Helmet", new { ItemType = "Equipment", DefaultBag = ReservedDataID.EquipmentBag }));
+            game.Get<BuildingModel>().Initialize();
+            var crafted = new InventoryItem { id = 81, item_def = helmet, quantity = 1, level = 1, in_progress = Timer(300) };
+            Have(("crafting", crafted), ("wallet", new InventoryItem { id = 2, item_def = DataID.GetOrCreate("curr_gold"), quantity = 1000 }),
+                ("buildingFixed", new InventoryItem { id = 80, item_def = ReservedDataID.ForgeBuilding, quantity = 1, slot = -1, level = 1, producing_id = 81 }));
+            game.Server.Handler = r => (200, Answer(("equipment", new InventoryItem(crafted) { in_progress = null })));
+            var crafting = game.Get<BuildingModel>().GetHighestLevelModelEntryForBuildingDID(ReservedDataID.ForgeBuilding).CraftingModel;
+            // The UI scene's panel stack, and the game's UnityTaskScheduler over the MonoBehaviourHost, so the answer is
+            // handled on this thread in a frame.
+            var stack = new UnityEngine.GameObject("PanelViewStack");
+            stack.AddComponent<global::GameClient.PanelViewStack>();
+            global::Turbine.Unity.MonoBehaviourHost.Shutdown();
+            UnityEngine.UnityPlayerLoop.RunFrame();
+            global::Turbine.Unity.MonoBehaviourHost.Initialize();
+            var scheduler = new global::Turbine.Threading.Tasks.UnityTaskScheduler();
+            var errors = new ReportedErrors();
+            var services = new global::Turbine.DependencyInjection.CompositeServiceProvider(global::Turbine.ServiceProvider.Build(s => s
+                .AddSingleton<global::Turbine.Threading.Tasks.IUnityTaskScheduler>(scheduler)
+                .AddSingleton<global::GameShared.Error.IErrorHandler<global::ServiceClients.CommonError>>(errors)), game.Services);
+            global::Turbine.ServiceProvider.Locator = () => services;
+            try
+            {
+                crafting.ConfirmedFinishCraftNowCommand.Execute(null);
+                for (int frame = 0; frame < 500 && game.Get<InventoryCache>().GetItems(ReservedDataID.EquipmentBag).Count == 0; frame++)
+                {
+                    System.Threading.Thread.Sleep(10);
+                    UnityEngine.UnityPlayerLoop.RunFrame();
+                }
+
+                Assert.Equal(81, Assert.Single(game.Get<InventoryCache>().GetItems(ReservedDataID.EquipmentBag)).id);
+                Assert.Empty(errors.Reported);
+            }
+            finally
+            {
+                scheduler.Dispose();
+                global::Turbine.Unity.MonoBehaviourHost.Shutdown();
+                UnityEngine.UnityPlayerLoop.RunFrame();
+                UnityEngine.Object.DestroyImmediate(stack);
+            }
+        }
+
         [Fact]
         public void Equip_posts_the_item_to_its_slot_and_the_paper_doll_bag_holds_it_there()
         {
