@@ -89,6 +89,39 @@ namespace Game.Tests.GameClient
         void Have(params (string Bag, InventoryItem Item)[] items) =>
             game.Get<InventoryCache>().UpdateInventory(Newtonsoft.Json.JsonConvert.DeserializeObject<InventoryResponse>(Answer(items)));
 
+        /// <summary>Starts a job as the game runs it: on its UnityTaskScheduler over the MonoBehaviourHost, also the
+        /// inventory cache's (RoninGame.InitializeInventoryCache), with the given services over the game's; frames run
+        /// until it is done, as the answer comes back on another thread.</summary>
+        void RunOnTheGamesScheduler(Action start, Func<bool> done, Action<IServiceCollection> services = null)
+        {
+            global::Turbine.Unity.MonoBehaviourHost.Shutdown();
+            UnityEngine.UnityPlayerLoop.RunFrame();
+            global::Turbine.Unity.MonoBehaviourHost.Initialize();
+            var scheduler = new global::Turbine.Threading.Tasks.UnityTaskScheduler();
+            var provider = new global::Turbine.DependencyInjection.CompositeServiceProvider(global::Turbine.ServiceProvider.Build(s =>
+            {
+                s.AddSingleton<global::Turbine.Threading.Tasks.IUnityTaskScheduler>(scheduler);
+                services?.Invoke(s);
+            }), game.Services);
+            global::Turbine.ServiceProvider.Locator = () => provider;
+            game.Get<InventoryCache>().UnityTaskScheduler = scheduler;
+            try
+            {
+                start();
+                for (int frame = 0; frame < 500 && !done(); frame++)
+                {
+                    System.Threading.Thread.Sleep(10);
+                    UnityEngine.UnityPlayerLoop.RunFrame();
+                }
+            }
+            finally
+            {
+                scheduler.Dispose();
+                global::Turbine.Unity.MonoBehaviourHost.Shutdown();
+                UnityEngine.UnityPlayerLoop.RunFrame();
+            }
+        }
+
         /// <summary>The barracks in slot 3 and the permanent builder (building it when upgrading): the barracks' entry in
         /// the building model.</summary>
         // Slot 3's platform, joined to its entry as PlatformSlotted.Start joins it, and selected.
@@ -543,38 +576,18 @@ namespace Game.Tests.GameClient
                 ("buildingFixed", new InventoryItem { id = 80, item_def = ReservedDataID.ForgeBuilding, quantity = 1, slot = -1, level = 1, producing_id = 81 }));
             game.Server.Handler = r => (200, Answer(("equipment", new InventoryItem(crafted) { in_progress = null })));
             var crafting = game.Get<BuildingModel>().GetHighestLevelModelEntryForBuildingDID(ReservedDataID.ForgeBuilding).CraftingModel;
-            // The UI scene's panel stack, and the game's UnityTaskScheduler over the MonoBehaviourHost, so the answer is
-            // handled on this thread in a frame.
+            // The UI scene's panel stack.
             var stack = new UnityEngine.GameObject("PanelViewStack");
             stack.AddComponent<global::GameClient.PanelViewStack>();
-            global::Turbine.Unity.MonoBehaviourHost.Shutdown();
-            UnityEngine.UnityPlayerLoop.RunFrame();
-            global::Turbine.Unity.MonoBehaviourHost.Initialize();
-            var scheduler = new global::Turbine.Threading.Tasks.UnityTaskScheduler();
             var errors = new ReportedErrors();
-            var services = new global::Turbine.DependencyInjection.CompositeServiceProvider(global::Turbine.ServiceProvider.Build(s => s
-                .AddSingleton<global::Turbine.Threading.Tasks.IUnityTaskScheduler>(scheduler)
-                .AddSingleton<global::GameShared.Error.IErrorHandler<global::ServiceClients.CommonError>>(errors)), game.Services);
-            global::Turbine.ServiceProvider.Locator = () => services;
-            try
-            {
-                crafting.ConfirmedFinishCraftNowCommand.Execute(null);
-                for (int frame = 0; frame < 500 && game.Get<InventoryCache>().GetItems(ReservedDataID.EquipmentBag).Count == 0; frame++)
-                {
-                    System.Threading.Thread.Sleep(10);
-                    UnityEngine.UnityPlayerLoop.RunFrame();
-                }
 
-                Assert.Equal(81, Assert.Single(game.Get<InventoryCache>().GetItems(ReservedDataID.EquipmentBag)).id);
-                Assert.Empty(errors.Reported);
-            }
-            finally
-            {
-                scheduler.Dispose();
-                global::Turbine.Unity.MonoBehaviourHost.Shutdown();
-                UnityEngine.UnityPlayerLoop.RunFrame();
-                UnityEngine.Object.DestroyImmediate(stack);
-            }
+            RunOnTheGamesScheduler(() => crafting.ConfirmedFinishCraftNowCommand.Execute(null),
+                () => game.Get<InventoryCache>().GetItems(ReservedDataID.EquipmentBag).Count > 0,
+                s => s.AddSingleton<global::GameShared.Error.IErrorHandler<global::ServiceClients.CommonError>>(errors));
+            UnityEngine.Object.DestroyImmediate(stack);
+
+            Assert.Equal(81, Assert.Single(game.Get<InventoryCache>().GetItems(ReservedDataID.EquipmentBag)).id);
+            Assert.Empty(errors.Reported);
         }
 
         [Fact]
@@ -626,33 +639,10 @@ namespace Game.Tests.GameClient
             int? researchersAtRetry = null;
             var dialog = new global::GameClient.ItemUseOrPurchaseDialogModel { OnConfirmCallback = () => researchersAtRetry = researchers.NumResearchers };
             dialog.ItemStaticData = StaticDataProvider.Get<ItemTable>().Get(item);
-            // As the game runs it: its UnityTaskScheduler over the MonoBehaviourHost, also the inventory cache's
-            // (RoninGame.InitializeInventoryCache); the answer comes back on another thread.
-            global::Turbine.Unity.MonoBehaviourHost.Shutdown();
-            UnityEngine.UnityPlayerLoop.RunFrame();
-            global::Turbine.Unity.MonoBehaviourHost.Initialize();
-            var scheduler = new global::Turbine.Threading.Tasks.UnityTaskScheduler();
-            var services = new global::Turbine.DependencyInjection.CompositeServiceProvider(
-                global::Turbine.ServiceProvider.Build(s => s.AddSingleton<global::Turbine.Threading.Tasks.IUnityTaskScheduler>(scheduler)), game.Services);
-            global::Turbine.ServiceProvider.Locator = () => services;
-            game.Get<InventoryCache>().UnityTaskScheduler = scheduler;
-            try
-            {
-                dialog.ConfirmUseCommand.Execute(null);
-                for (int frame = 0; frame < 500 && researchersAtRetry == null; frame++)
-                {
-                    System.Threading.Thread.Sleep(10);
-                    UnityEngine.UnityPlayerLoop.RunFrame();
-                }
 
-                Assert.Equal(2, researchersAtRetry);
-            }
-            finally
-            {
-                scheduler.Dispose();
-                global::Turbine.Unity.MonoBehaviourHost.Shutdown();
-                UnityEngine.UnityPlayerLoop.RunFrame();
-            }
+            RunOnTheGamesScheduler(() => dialog.ConfirmUseCommand.Execute(null), () => researchersAtRetry != null);
+
+            Assert.Equal(2, researchersAtRetry);
         }
     }
 }
